@@ -1,0 +1,7 @@
+namespace Obbenor.Game.Data
+{
+	public class PaidShieldData : StaticDataComponent
+	{
+		public int ShieldTimeHours;
+	}
+}

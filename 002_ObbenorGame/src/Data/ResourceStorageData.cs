@@ -1,0 +1,11 @@
+namespace Obbenor.Game.Data
+{
+    public class ResourceStorageData : StaticDataComponent
+    {
+        public int SupplyStorage;
+        public int GasStorage;
+        public int ZChemicalStorage;
+        public int PeopleStorage;
+        public float ProtectionRatePct;
+    }
+}

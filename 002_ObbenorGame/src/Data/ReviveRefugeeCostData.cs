@@ -1,0 +1,11 @@
+using Obbenor.Game.Core;
+using UnityEngine;
+
+namespace Obbenor.Game.Data
+{
+    public class ReviveRefugeeCostData : StaticDataComponent
+    {
+        public Currency Currency;
+        public int Amount;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Obbenor.Game.Data
+{
+    public class StringListData : StaticDataComponent
+    {
+        public List<string> Strings;
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using I2.Loc;
+using UnityEngine.UI;
+
+namespace Obbenor.Game.Data
+{
+	/// <summary>
+	/// Achievement counted on thrown zombies.
+	/// </summary>
+	public class ThrowZombiesAchievement : BaseAchievementData
+    {
+		public ThrowZombiesAchievement()
+        {
+			Type = AchievementType.ThrowZombies;
+        }
+    }
+
+	[System.Serializable]
+	public class ThrowZombiesAchievementData
+    {
+		public int Count;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Obbenor.Game.Data
+{
+    public class UpgradableComponent : UserActionComponent
+    {
+        public StaticLevelData EntityLevel;
+    }
+}

@@ -1,0 +1,948 @@
+using System;
+using Obbenor.Game.Core;
+using Obbenor.Game.Data;
+using Obbenor.Game.UI;
+using Obbenor.Game.Util;
+using UnityEngine;
+
+namespace Obbenor.Game.UI
+{
+    /// <summary>
+    /// Panel for one selected building. DisplayBuildingInfo picks which stat rows to show from the
+    /// static data found for the building name, Update refreshes the time-driven rows once per
+    /// second, and DisplayUpgradeUI overlays the difference to the next level's data on the rows
+    /// that are currently active.
+    /// </summary>
+    public class BuildingInfoContent : MonoBehaviour
+    {
+        public GameObject InfoObject;
+        public BackgroundResizer BackgroundObject;
+
+        public BuildingInfoTextUI HpInfo;
+        public BuildingInfoTextUI DpsInfo;
+        public BuildingInfoTextUI PowerInfo;
+        public BuildingInfoTextUI ZombieSeatInfo;
+        public BuildingInfoTextUI WallCrashDamageInfo;
+        public BuildingInfoTextUI ResearchIconInfo;
+
+        public AttackInfoUI AttackTypeInfo;
+        public BuildingInfoTextUI InstantDamageInfo;
+        public BuildingInfoTextUI DotDamageInfo;
+        public BuildingInfoTextUI StackDamageInfo;
+        public BuildingInfoTextUI TriggerRadiusInfo;
+        public BuildingInfoTextUI RadiusInfo;
+
+        public BuildingInfoTextUI PeopleCapacityInfo;
+        public BuildingInfoTextUI ResourceProductionInfo;
+        public BuildingInfoSliderUI GasStoredInfo;
+        public BuildingInfoSliderUI SupplyStoredInfo;
+        public BuildingInfoSliderUI ZChemicalStoredInfo;
+        public BuildingInfoTextUI RefugeeStorageInfo;
+        public BuildingInfoSliderUI RefugeeArrivalInfo;
+        public BuildingInfoTextUI AntilootingInfo;
+        public BuildingInfoSliderUI GeneratedAntilootingInfo;
+        public BuildingInfoTextUI SlowEffectInfo;
+        public BuildingInfoTextUIForQS ArrivalRefugeeGradeInfo;
+
+        private StructureData structData;
+        private ResourceGenerationData resGenData;
+        private ResourceStorageData resStoreData;
+        private QuarantineStationData quarantineStationData;
+        private BunkerData bunkerData;
+        private ProtectionRateBuffData protectionRateData;
+        private CargoTruckData cargoTruckData;
+        private PawnData pawnData;
+        private LoudspeakerData loudspeakerData;
+        private ArrivalRefugeeInfoData arrivalRefugeeInfoData;
+
+        private const string AdditionalValueFormat = "<color=#F2B597FF>+{1:#,##0.#}</color>";
+
+        private const string AdditionalSmallValueFormat = "<color=#F2B597FF>+{1:#,##0.##}</color>";
+
+        private const string SubtractValueDescription = "<color=#F2B597FF>-{1:n0}</color>";
+
+        private const string AddPctValueWithDecimalDescription = "<color=#F2B597FF>+{1:0.#}%</color>";
+
+        private const string AddBunkerPctValueDescription = "<color=#9BCCDDFF>+{1:0.#}%</color>";
+
+        private const string AddBunkerPctValueAfterRefugeeAntilootingDescription = "<color=#9BCCDDFF>+{2:0.#}%</color>";
+
+        private const string ResearchTimeValueFormat = "<color=#F2B597FF>{0:0}</color>";
+
+        private const string MaxValueDescription = "max_value_description";
+
+        private const string ValueDescription = "{0:n0}";
+
+        private const string DpsValueDescription = "{0:#,##0.#}";
+
+        private const string DotDamageValueDescription = "dot_damage_value_description";
+
+        private const string DotDamageWithBonusValueDescription = "dot_damage_value_with_bonus_description";
+
+        private const string PtcValueDescription = "{0:n0}%";
+
+        private const string StackValueDescription = "x{0:n0}";
+
+        private const string QuaratineStationOverPopulationCountFormat = "<color=#D6263DFF>{0:n0}</color>/{1:n0}";
+
+        private const string LoudspeakerDistanceValueDescription = "normal_tile_unit";
+
+        private const string LoudspeakerMinMaxDistanceValueDescription = "min_max_title_unit";
+
+        private const string ArrivalTimeValueDescription = "arrival_time_value_description";
+
+        private const string AntilootingText = "antilooting";
+
+        private const string GeneratedAntilootingText = "generated_antilooting";
+
+        private const string AttackTypeSplashStart = "attack_type_splash_start";
+
+        private const string AttackTypeSplashEnd = "attack_type_splash_end";
+
+        private const string AttackTypeMultiple = "attack_type_multiple";
+
+        private const string AttackTypeSingle = "attack_type_single";
+
+        private const string AttackTypeAttract = "attack_type_attract";
+
+        private const string FullText = "full";
+
+        private const string DisableText = "disable";
+
+        private const string DisabledText = "disabled";
+
+        private const float BunkerAntilootingRatePct = 100f;
+        private const float UpdateTimeValue = 1f;
+        private float currentUpdateTimeValue;
+
+        private string buildingId;
+        private UserDataModel userData;
+
+        private static Obbenor.Game.IOC.Context context
+        {
+            get
+            {
+                return Obbenor.Game.IOC.MainContext.Instance;
+            }
+        }
+
+        private UserDataManager userDataManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<UserDataManager>(true);
+            }
+        }
+
+        private AssignmentManager assignmentManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<AssignmentManager>(true);
+            }
+        }
+
+        private AssignmentBonusManager assignmentBonusManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<AssignmentBonusManager>(true);
+            }
+        }
+
+        private UserRefugeeManager userRefugeeManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<UserRefugeeManager>(true);
+            }
+        }
+
+        private Obbenor.Game.Util.ILoggerHandler logger
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<Obbenor.Game.Util.ILoggerHandler>(true);
+            }
+        }
+
+        private IStaticDataModel staticData
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<IStaticDataModel>(true);
+            }
+        }
+
+        private Obbenor.Game.World.WorldEngine worldEngine
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<Obbenor.Game.World.WorldEngine>(true);
+            }
+        }
+
+        private MissionManager missionManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<MissionManager>(true);
+            }
+        }
+
+        private CurrencyManager currenyManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<CurrencyManager>(true);
+            }
+        }
+
+        private TimerManager timerManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<TimerManager>(true);
+            }
+        }
+
+        private CargoTruckManager cargoTruckManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<CargoTruckManager>(true);
+            }
+        }
+
+        private LockManager lockManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<LockManager>(true);
+            }
+        }
+
+        private BuffEffectManager buffEffectManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<BuffEffectManager>(true);
+            }
+        }
+
+        private LocalizationManager localizationManager
+        {
+            get
+            {
+                return BuildingInfoContent.context.GetInstance<LocalizationManager>(true);
+            }
+        }
+
+        public void DisplayBuildingInfo(UserDataModel userData, string buildingId, string buildingName)
+        {
+            this.currentUpdateTimeValue = 1f;
+            this.userData = userData;
+            this.buildingId = buildingId;
+            Obbenor.Game.World.Structure structureFromId = this.worldEngine.World.GetStructureFromId(buildingId);
+            if (structureFromId != null && structureFromId.HasTag(StructureTag.Nature))
+            {
+                this.InfoObject.SetActive(false);
+            }
+            else
+            {
+                this.InfoObject.SetActive(true);
+                this.structData = this.staticData.GetFirstDataComponent<StructureData>(buildingName, false);
+                this.resGenData = this.staticData.GetFirstDataComponent<ResourceGenerationData>(buildingName, false);
+                this.resStoreData = this.staticData.GetFirstDataComponent<ResourceStorageData>(buildingName, false);
+                this.quarantineStationData = this.staticData.GetFirstDataComponent<QuarantineStationData>(buildingName, false);
+                this.bunkerData = this.staticData.GetFirstDataComponent<BunkerData>(buildingName, false);
+                this.protectionRateData = this.staticData.GetFirstDataComponent<ProtectionRateBuffData>(buildingName, false);
+                this.loudspeakerData = this.staticData.GetFirstDataComponent<LoudspeakerData>(buildingName, false);
+                this.arrivalRefugeeInfoData = this.staticData.GetFirstDataComponent<ArrivalRefugeeInfoData>(buildingName, false);
+                string buildingName1 = buildingId;
+                string id = buildingName;
+                this.cargoTruckData = this.staticData.GetFirstDataComponent<CargoTruckData>(id, false);
+                this.pawnData = this.staticData.GetFirstDataComponent<PawnData>(id, false);
+
+                this.ClearInfoObject();
+                // Because of operator precedence this reads "structure exists OR (data exists AND
+                // is a wall)". So when a placed structure is found, structData is dereferenced
+                // with no null check and must exist for it.
+                if (structureFromId != null || this.structData != null && this.structData.Tags.Contains(StructureTag.Wall))
+                {
+                    float health = this.structData.Health;
+                    float buildingHpBonusPct = this.assignmentBonusManager.GetBuildingHpBonusPct(userData, buildingId);
+                    // The bonus is a percentage of base health, floored. For example, 1,250 health
+                    // with a 15% bonus gives 187.5, which shows as +187.
+                    float num = health * (buildingHpBonusPct / 100f);
+                    num = Mathf.Floor(num);
+                    this.HpInfo.SetValue(health, num, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                }
+                // Cargo trucks are excluded even when their structure data names a defence weapon;
+                // their damage row comes from the pawn weapon further down instead.
+                if (this.structData != null && !string.IsNullOrEmpty(this.structData.DefenceWeapon) && this.cargoTruckData == null)
+                {
+                    WeaponData firstDataComponent = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
+                    if (firstDataComponent != null)
+                    {
+                        // A weapon that poisons or burns counts as damage-over-time. It gets the
+                        // DoT row instead of the instant-damage or DPS rows.
+                        bool flag = (double)firstDataComponent.PoisonDuration > 0.0 || (double)firstDataComponent.BurningDuration > 0.0;
+                        // The multiplier is stored as a factor, so subtracting 1 leaves only the
+                        // bonus part. A factor of 1.2 gives 0.2, and the bonus shown is 20% of the
+                        // base value.
+                        float multiplier = this.assignmentBonusManager.GetDefensiveBuildingDamageMultiplier(userData, buildingId) - 1f;
+                        // Traps without DoT show damage per hit rather than DPS, because a trap
+                        // fires once when triggered instead of on a reload cycle.
+                        if (this.structData.HasTag(StructureTag.Trap) && !flag)
+                        {
+                            StructureControllerData firstDataComponent1 = this.staticData.GetFirstDataComponent<StructureControllerData>(this.structData.EntityName, false);
+                            float dam = firstDataComponent.Damage;
+                            float num = UiUtil.ConvertDamageForDisplay(multiplier * dam);
+                            this.InstantDamageInfo.SetValue(dam, num, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                            if (firstDataComponent1 != null)
+                            {
+                                this.TriggerRadiusInfo.SetValue(firstDataComponent1.TriggerRadius, 0.0f, this.localizationManager.GetString("normal_tile_unit"), (string)null);
+                            }
+                        }
+                        else if ((double)firstDataComponent.Damage > 1.0)
+                        {
+                            float n1 = this.GetDps(firstDataComponent);
+                            float n2 = UiUtil.ConvertDamageForDisplay(multiplier * n1);
+                            // Bonuses below 0.1 would round to +0 with one decimal, so a
+                            // two-decimal format is used to keep them visible.
+                            if (n2 >= 0.1f)
+                            {
+                                this.DpsInfo.SetValue(n1, n2, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                            }
+                            else
+                            {
+                                this.DpsInfo.SetValue(n1, n2, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.##}</color>");
+                            }
+                        }
+                        if (flag)
+                        {
+                            float n1 = this.GetDotDamage(firstDataComponent);
+                            float num = 0.0f;
+                            if ((double)firstDataComponent.PoisonDuration > 0.0)
+                            {
+                                num = firstDataComponent.PoisonDuration;
+                                // The stack row appears only for poison with a positive cumulation
+                                // cap. Burning never shows stacks.
+                                if (firstDataComponent.PoisonCumulationMax > 0)
+                                {
+                                    float maximumValue = (float)firstDataComponent.PoisonCumulationMax;
+                                    this.StackDamageInfo.SetValue(maximumValue, 0.0f, "x{0:n0}", string.Empty);
+                                }
+                            }
+                            else if ((double)firstDataComponent.BurningDuration > 0.0)
+                                num = firstDataComponent.BurningDuration;
+                            // The DoT text has two localized forms. The bonus form takes arguments
+                            // {0}=base, {1}=bonus and {2}=duration, and the plain form takes
+                            // {0}=base and {1}=duration, so the argument order must match each
+                            // string.
+                            float n2 = UiUtil.ConvertDamageForDisplay(multiplier * n1);
+                            if ((double)multiplier > 0.0)
+                            {
+                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_with_bonus_description"), (object)n1, (object)n2, (object)num);
+                            }
+                            else
+                            {
+                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_description"), (object)n1, (object)num);
+                            }
+                            this.DotDamageInfo.SetActive(true);
+                        }
+                        // A splash radius with no target cap shows area splash. A splash radius
+                        // with a target cap shows multi-target. No radius shows single target.
+                        if ((double)firstDataComponent.AreaDamageRadius > 0.0 && firstDataComponent.MaxTargetsPerShot == 0)
+                        {
+                            // structureFromId is dereferenced here and in the later bonus lookups
+                            // that use its Id.
+                            float splashAreaIncrease = this.assignmentBonusManager.GetSplashAreaIncrease(userData, structureFromId.Id);
+                            this.AttackTypeInfo.SetSplashValue(firstDataComponent.AreaDamageRadius, splashAreaIncrease, this.localizationManager.GetString("attack_type_splash_start"), "<color=#F2B597FF>+{1:#,##0.#}</color>", this.localizationManager.GetString("attack_type_splash_end"));
+                        }
+                        else if ((double)firstDataComponent.AreaDamageRadius > 0.0)
+                        {
+                            int maxTargetsIncrease = this.assignmentBonusManager.GetMaxTargetsIncrease(userData, structureFromId.Id);
+                            this.AttackTypeInfo.SetMultipleAttackValue(this.localizationManager.GetString("attack_type_multiple"), firstDataComponent.MaxTargetsPerShot, "{0:n0}", maxTargetsIncrease, "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                        }
+                        else
+                            this.AttackTypeInfo.SetValue(0.0f, 0.0f, this.localizationManager.GetString("attack_type_single"), string.Empty);
+                        if ((double)firstDataComponent.BuffDuration > 0.0)
+                        {
+                            float crossbowSlowPct = this.assignmentBonusManager.GetCrossbowSlowPct(userData, structureFromId.Id);
+                            this.SlowEffectInfo.SetValue(firstDataComponent.BuffSpeedBonus, crossbowSlowPct, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                            this.SlowEffectInfo.SetActive(true);
+                        }
+                    }
+                }
+                if (structureFromId != null && structureFromId.HasAnyTag(StructureTag.MissionBuilding, StructureTag.Zlab, StructureTag.Armory))
+                {
+                    int researchTimeReductionSec = this.assignmentBonusManager.GetResearchTimeReductionSec(userData, buildingId);
+                    // The reduction is negated, so the time string is built from a negative span.
+                    string buildTimeString = UiUtil.GetTimeStringWithStringBuilder(new TimeSpan(0, 0, -researchTimeReductionSec), false, true);
+                    // The colored format only applies when there is a research-time reduction to
+                    // highlight.
+                    if (researchTimeReductionSec != 0)
+                    {
+                        this.ResearchIconInfo.AmountText.text = string.Format("<color=#F2B597FF>{0:0}</color>", (object)buildTimeString);
+                    }
+                    else
+                    {
+                        this.ResearchIconInfo.AmountText.text = string.Format("{0:n0}", (object)buildTimeString);
+                    }
+
+                    this.ResearchIconInfo.SetActive(true);
+                }
+                if (this.resStoreData != null && this.resStoreData.PeopleStorage > 0)
+                    this.PeopleCapacityInfo.SetValue((float)this.resStoreData.PeopleStorage, 0.0f, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                if (this.protectionRateData != null)
+                    this.UpdateProtectionBuffData();
+                if (this.bunkerData != null)
+                {
+                    // Bunkers that have never banked anything have no user record, so an empty one
+                    // stands in and both sliders start at zero.
+                    BunkerUserData bunkerUserData = this.userDataManager.GetBunkerUserData(userData, buildingId);
+                    if (bunkerUserData == null)
+                    {
+                        bunkerUserData = new BunkerUserData();
+                        bunkerUserData.BankedSupply = 0;
+                        bunkerUserData.BankedGas = 0;
+                    }
+                    // For bunkers the storage bonus is a multiplier on the base capacity. For
+                    // generic storage below, it is an absolute amount.
+                    float maximumValue1 = (float)this.bunkerData.MaxGasStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
+                    float maximumValue2 = (float)this.bunkerData.MaxSupplyStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
+                    this.GasStoredInfo.InitializeSlider((float)this.bunkerData.MaxGasStorage, maximumValue1, (float)bunkerUserData.BankedGas, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.SupplyStoredInfo.InitializeSlider((float)this.bunkerData.MaxSupplyStorage, maximumValue2, (float)bunkerUserData.BankedSupply, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.GasStoredInfo.SetActive(true);
+                    // The text icon is hidden for storage sliders. Only production sliders turn it
+                    // on, in UpdateResourceProductionData.
+                    this.GasStoredInfo.TextIcon.SetActive(false);
+                    this.SupplyStoredInfo.SetActive(true);
+                    this.SupplyStoredInfo.TextIcon.SetActive(false);
+                    this.ZChemicalStoredInfo.SetActive(false);
+                    this.ZChemicalStoredInfo.TextIcon.SetActive(false);
+                }
+                if (this.resGenData != null)
+                {
+                    this.UpdateResourceProductionData();
+                    this.ResourceProductionInfo.SetActive(true);
+                }
+                if (this.resStoreData != null)
+                {
+                    // When a building has both bunker data and storage data, these calls
+                    // re-initialize the same Gas and Supply sliders, and the last writer wins.
+                    if (this.resStoreData.GasStorage > 0)
+                    {
+                        float gasStorage = (float)this.resStoreData.GasStorage;
+                        float storageIncreaseAmount = this.assignmentBonusManager.GetResourceStorageIncreaseAmount(userData, buildingId, Currency.Gas);
+                        float remainedResource = structureFromId.GetRemainedResource(Currency.Gas);
+                        this.GasStoredInfo.InitializeSlider(gasStorage, storageIncreaseAmount, remainedResource, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                        this.GasStoredInfo.SetActive(true);
+                        this.GasStoredInfo.TextIcon.SetActive(false);
+                    }
+                    if (this.resStoreData.SupplyStorage > 0)
+                    {
+                        float supplyStorage = (float)this.resStoreData.SupplyStorage;
+                        float storageIncreaseAmount = this.assignmentBonusManager.GetResourceStorageIncreaseAmount(userData, buildingId, Currency.Supply);
+                        float remainedResource = structureFromId.GetRemainedResource(Currency.Supply);
+                        this.SupplyStoredInfo.InitializeSlider(supplyStorage, storageIncreaseAmount, remainedResource, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                        this.SupplyStoredInfo.SetActive(true);
+                        this.SupplyStoredInfo.TextIcon.SetActive(false);
+                    }
+                }
+                // The loot-protection row needs a base rate. Storage data takes priority over
+                // generation data when both exist.
+                if (this.resGenData != null || this.resStoreData != null && (this.resStoreData.SupplyStorage > 0 || this.resStoreData.GasStorage > 0))
+                {
+                    float num1 = this.resStoreData != null ? (float)this.resStoreData.ProtectionRatePct : (float)this.resGenData.ProtectionRatePct;
+                    float num2 = num1 / 100f;
+                    float protectionRateIncreaseMultiplier = this.assignmentBonusManager.GetProtectionRateIncreaseMultiplier(userData, structureFromId.Id);
+                    // The refugee assignment and the bunker buff each recompute the rate from the
+                    // base fraction, and both are converted back to percent for display. For
+                    // example, base 20% becomes 0.2, goes through the calculation, and is
+                    // multiplied back by 100.
+                    float num3 = BuffEffectManager.CalculateRefugeeProtectionRate(num2, protectionRateIncreaseMultiplier) * 100f;
+                    ProtectionRateBuffData fromBuilding = this.buffEffectManager.GetBuffStaticDataFromBuilding(userData, "antiLootingActive");
+                    float num4 = 0.0f;
+                    if (fromBuilding != null)
+                    {
+                        float num5 = (float)fromBuilding.ProtectionEffectRatePct / 100f;
+                        num4 = BuffEffectManager.CalculateBunkerProtectionRate(num2, num5) * 100f;
+                    }
+                    // The bunker bonus format reads argument {2} when a refugee bonus is shown and
+                    // argument {1} otherwise, which lets the bunker value sit in the slot the
+                    // display uses.
+                    string format = (double)num3 > 0.0 ? "<color=#9BCCDDFF>+{2:0.#}%</color>" : "<color=#9BCCDDFF>+{1:0.#}%</color>";
+                    this.AntilootingInfo.SetValue(num1, num3, num4, "{0:n0}%", "<color=#F2B597FF>+{1:0.#}%</color>", format);
+                    this.GeneratedAntilootingInfo.SetActive(false);
+                }
+                if (this.quarantineStationData != null)
+                {
+                    this.UpdateQuarantineStationData();
+                    this.RefugeeStorageInfo.SetActive(true);
+                    this.RefugeeArrivalInfo.SetActive(true);
+                }
+                if (this.cargoTruckData != null)
+                {
+                    // buildingName1 is the building id, not the name. Truck seat and wall-damage
+                    // bonuses are looked up by id.
+                    int seatCountIncrease = this.assignmentBonusManager.GetCargoTruckSeatSpaceIncrease(userData, buildingName1);
+                    this.ZombieSeatInfo.SetValue((float)this.cargoTruckData.SeatCount, (float)seatCountIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    // The seat text produced by SetValue is wrapped as "used/capacity", so this
+                    // must run after SetValue.
+                    this.ZombieSeatInfo.AmountText.text = string.Format("{0}/{1}", (object)this.cargoTruckManager.GetTruckSeatUsage(userData, buildingName1), (object)this.ZombieSeatInfo.AmountText.text);
+                }
+                if (this.pawnData != null)
+                {
+                    WeaponData firstDataComponent = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
+                    if (firstDataComponent != null)
+                    {
+                        float wallDamageIncrease = this.assignmentBonusManager.GetCargoTruckWallDamageIncrease(userData, buildingName1);
+                        this.WallCrashDamageInfo.SetValue(firstDataComponent.Damage, wallDamageIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    }
+                }
+                if (this.loudspeakerData != null)
+                {
+                    // Loudspeakers reuse the attack-type row to show an attract label in place of
+                    // an attack type.
+                    this.AttackTypeInfo.AmountText.text = this.localizationManager.GetString("attack_type_attract");
+                    this.AttackTypeInfo.SetActive(true);
+                    float triggerRadiusIncrease = this.assignmentBonusManager.GetTriggerRadiusIncrease(userData, structureFromId.Id);
+                    this.TriggerRadiusInfo.SetValue(this.loudspeakerData.TriggerArea, triggerRadiusIncrease, this.localizationManager.GetString("normal_tile_unit"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.RadiusInfo.AmountText.text = string.Format(this.localizationManager.GetString("min_max_title_unit"), (object)this.loudspeakerData.InitialRadius, (object)this.loudspeakerData.RadiusMax);
+                    this.RadiusInfo.SetActive(true);
+                }
+                if (structureFromId != null && structureFromId.HasTag(StructureTag.Armory))
+                {
+                    // The armory's power row comes from the user's current war truck, not from the
+                    // building's own data.
+                    WarTruckData firstDataComponent = this.staticData.GetFirstDataComponent<WarTruckData>(userData.WarTruck, false);
+                    if (firstDataComponent != null)
+                    {
+                        int increase = this.assignmentBonusManager.GetTotalWarTruckPowerIncrease(userData);
+                        this.PowerInfo.SetValue(firstDataComponent.Power, (float)increase, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    }
+                }
+                if (this.arrivalRefugeeInfoData != null)
+                {
+                    this.ArrivalRefugeeGradeInfo.SetActive(true);
+                    this.ArrivalRefugeeGradeInfo.SetValue(this.arrivalRefugeeInfoData);
+                }
+                // The background is resized last, after every row's visibility has been decided.
+                this.BackgroundObject.SetSize();
+            }
+
+        }
+
+        private void Update()
+        {
+            // The throttle counter is set to 1 in DisplayBuildingInfo. Each Update method returns
+            // early when its data is absent, so buildings without those features are unaffected.
+            if (this.userData != null && UpdateTime.UpdateTimeInaccurately(1f, ref this.currentUpdateTimeValue))
+            {
+                this.UpdateQuarantineStationData();
+                this.UpdateResourceProductionData();
+                this.UpdateProtectionBuffData();
+            }
+        }
+
+        private void UpdateQuarantineStationData()
+        {
+            // There are two states: waiting for a refugee shows a countdown, and anything else
+            // shows the station as full or disabled.
+            if (this.quarantineStationData != null && this.userRefugeeManager.IsAwaitingArrival(userData, buildingId))
+            {
+                RefugeeArrivalData refugeeArrivalData = this.userRefugeeManager.GetRefugeeArrivalData(userData, buildingId);
+                float value;
+                float data;
+                // Until the first refugee has arrived, the interval comes from a named constant
+                // with a default of 60 seconds, and no assignment bonus is shown.
+                if (userData.TutorialFlags.Contains("_FIRST_REFUGEE_ARRIVED"))
+                {
+                    value = (float)(this.quarantineStationData.RefugeeArrivalIntervalMinutes * 60.0);
+                    data = this.assignmentBonusManager.GetRefugeeArrivalTimeSec(userData, buildingId);
+                }
+                else
+                {
+                    DataUtil.TryGetFloatConstantWithName(this.staticData, "FirstRefugeeArrivalInterval", out value, 60f);
+                    data = 0.0f;
+                }
+                // Clamped at zero so an arrival time that has already passed doesn't show a
+                // negative countdown.
+                float currentTime = Mathf.Max((float)(refugeeArrivalData.NextArrivalTime - GlobalManager.Instance.GetTime()).TotalSeconds, 0.0f);
+                this.RefugeeStorageInfo.AmountText.text = string.Format("{0:n0}/{1:n0}", (object)RefugeeUtil.GetRefugeesPhysicallyInStation(this.buildingId).Count, (object)this.quarantineStationData.MaximumCapacity);
+                this.RefugeeArrivalInfo.InitializeSlider(value, data, currentTime, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
+                // After the first arrival, the slider range is the actual scheduled span minus the
+                // bonus seconds, so the bar matches the bonus-reduced wait rather than the base
+                // interval.
+                if (userData.TutorialFlags.Contains("_FIRST_REFUGEE_ARRIVED"))
+                    this.RefugeeArrivalInfo.Slider.maxValue = (float)(refugeeArrivalData.NextArrivalTime - refugeeArrivalData.StartArrivalTime).TotalSeconds - data;
+                else
+                    this.RefugeeArrivalInfo.Slider.maxValue = value;
+                this.RefugeeArrivalInfo.Slider.value = currentTime;
+            }
+            else
+            {
+                if (!(this.quarantineStationData != null))
+                    return;
+                RefugeeArrivalData refugeeArrivalData = this.userRefugeeManager.GetRefugeeArrivalData(userData, buildingId);
+                float num1 = (float)(this.quarantineStationData.RefugeeArrivalIntervalMinutes * 60.0);
+                float refugeeArrivalTimeSec = this.assignmentBonusManager.GetRefugeeArrivalTimeSec(userData, buildingId);
+                int count = RefugeeUtil.GetRefugeesPhysicallyInStation(this.buildingId).Count;
+                // The count is drawn in red when more refugees are physically present than the
+                // station's capacity.
+                string format = count > this.quarantineStationData.MaximumCapacity ? "<color=#D6263DFF>{0:n0}</color>/{1:n0}" : "{0:n0}/{1:n0}";
+                this.RefugeeStorageInfo.AmountText.text = string.Format(format, (object)count, (object)this.quarantineStationData.MaximumCapacity);
+                // The slider is filled to its maximum, and its text is then overwritten with a
+                // state label.
+                this.RefugeeArrivalInfo.InitializeSlider(num1, refugeeArrivalTimeSec, num1, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
+                // A station that is not waiting reads "full" unless it is being upgraded, in which
+                // case it reads "disabled".
+                if (!this.timerManager.IsBuildingUpgrading(this.userData, refugeeArrivalData.StationId))
+                    this.RefugeeArrivalInfo.AmountText.text = this.localizationManager.GetString("full");
+                else
+                    this.RefugeeArrivalInfo.AmountText.text = this.localizationManager.GetString("disabled");
+            }
+        }
+
+        private void UpdateResourceProductionData()
+        {
+            if (this.resGenData == null)
+                return;
+            float resourcePerHour = (float)this.resGenData.ResourcePerHour;
+            float generatorProductionRate = this.assignmentBonusManager.GetResourceGenerationIncrease(this.userData, this.buildingId);
+            // The generation bonus is converted to a percentage before being applied. For example,
+            // 600 per hour with a 12.5% bonus gives 75.
+            float num1 = UiUtil.ConvertDataForDisplay(generatorProductionRate);
+            float num2 = resourcePerHour * num1 / 100f;
+            float num3 = Mathf.Floor(num2);
+            this.ResourceProductionInfo.SetValue(resourcePerHour, num3, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+            float holdsMax = (float)this.resGenData.HoldsMax;
+            float holdingIncrease = this.assignmentBonusManager.GetGeneratorMaxHoldingIncrease(this.userData, this.buildingId);
+            BuildingInfoSliderUI buildingInfoSliderUi = (BuildingInfoSliderUI)null;
+            // Image indexes 0, 1 and 2 correspond to Supply, Gas and ZChemical. Any other resource
+            // kind leaves the image unchanged and shows no slider.
+            if (this.resGenData.ResourceKind == Currency.Supply)
+            {
+                this.ResourceProductionInfo.ChangeImage(0);
+                buildingInfoSliderUi = this.SupplyStoredInfo;
+            }
+            else if (this.resGenData.ResourceKind == Currency.Gas)
+            {
+                this.ResourceProductionInfo.ChangeImage(1);
+                buildingInfoSliderUi = this.GasStoredInfo;
+            }
+            else if (this.resGenData.ResourceKind == Currency.ZChemical)
+            {
+                this.ResourceProductionInfo.ChangeImage(2);
+                buildingInfoSliderUi = this.ZChemicalStoredInfo;
+            }
+            // While the building is upgrading, the slider is shown full at max plus bonus and
+            // labeled "disabled" instead of showing the collectable amount.
+            if (buildingInfoSliderUi != (BuildingInfoSliderUI)null && !this.timerManager.IsBuildingUpgrading(this.userData, this.buildingId))
+            {
+                buildingInfoSliderUi.SetActive(true);
+                buildingInfoSliderUi.InitializeSlider(holdsMax, holdingIncrease, (float)this.currenyManager.GetCollectableCurrency(this.userData, this.buildingId).Amount, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+            }
+            else if (buildingInfoSliderUi != (BuildingInfoSliderUI)null)
+            {
+                buildingInfoSliderUi.SetActive(true);
+                buildingInfoSliderUi.InitializeSlider(holdsMax, holdingIncrease, holdsMax + holdingIncrease, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                buildingInfoSliderUi.AmountText.text = this.localizationManager.GetString("disabled");
+            }
+            if (!(buildingInfoSliderUi != (BuildingInfoSliderUI)null) || buildingInfoSliderUi.TextIcon.activeSelf)
+                return;
+            buildingInfoSliderUi.TextIcon.SetActive(true);
+        }
+
+        private void UpdateProtectionBuffData()
+        {
+            if (this.protectionRateData == null)
+                return;
+            // Buildings with this buff always show a flat 100% protection, with no bonus.
+            this.AntilootingInfo.SetValue(100f, 0.0f, "{0:n0}%", (string)null);
+            this.GeneratedAntilootingInfo.SetActive(true);
+            TimerEvent buffEffect = this.buffEffectManager.GetBuffEffect(this.userData, "antiLootingActive", this.buildingId);
+            if (buffEffect != null)
+            {
+                TimeSpan timeSpan1 = buffEffect.ExpirationTime - buffEffect.StartTime;
+                TimeSpan timeSpan2 = buffEffect.ExpirationTime - GlobalManager.Instance.GetTime();
+                // The buff slider measures seconds: the range is the buff's total length and the
+                // value is the time left.
+                this.GeneratedAntilootingInfo.InitializeSlider((float)timeSpan1.TotalSeconds, 0.0f, (float)timeSpan2.TotalSeconds, true, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+            }
+            else
+            {
+                this.GeneratedAntilootingInfo.InitializeSlider(0.0f, 0.0f, 0.0f, false, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                this.GeneratedAntilootingInfo.AmountText.text = this.localizationManager.GetString("disabled");
+            }
+            // The max label is replaced with the buff's effect rate inserted into the localized
+            // text.
+            this.GeneratedAntilootingInfo.MaxText.text = string.Format(this.localizationManager.GetString("generated_antilooting"), (object)this.protectionRateData.ProtectionEffectRatePct);
+        }
+
+        /// <summary>
+        /// Every row is hidden before each display, so only rows that match the current building
+        /// stay visible. Some reconfigured rows set themselves active again inside SetValue or
+        /// InitializeSlider.
+        /// </summary>
+        private void ClearInfoObject()
+        {
+            this.HpInfo.SetActive(false);
+            this.DpsInfo.SetActive(false);
+            this.PowerInfo.SetActive(false);
+            this.ResearchIconInfo.SetActive(false);
+            this.ZombieSeatInfo.SetActive(false);
+            this.WallCrashDamageInfo.SetActive(false);
+            this.PeopleCapacityInfo.SetActive(false);
+            this.AntilootingInfo.SetActive(false);
+            this.GeneratedAntilootingInfo.SetActive(false);
+            this.ResourceProductionInfo.SetActive(false);
+            this.GasStoredInfo.SetActive(false);
+            this.SupplyStoredInfo.SetActive(false);
+            this.ZChemicalStoredInfo.SetActive(false);
+            this.RefugeeStorageInfo.SetActive(false);
+            this.RefugeeArrivalInfo.SetActive(false);
+            this.AttackTypeInfo.SetActive(false);
+            this.InstantDamageInfo.SetActive(false);
+            this.DotDamageInfo.SetActive(false);
+            this.StackDamageInfo.SetActive(false);
+            this.TriggerRadiusInfo.SetActive(false);
+            this.RadiusInfo.SetActive(false);
+            this.SlowEffectInfo.SetActive(false);
+            this.ArrivalRefugeeGradeInfo.SetActive(false);
+        }
+
+        /// <summary>
+        /// Upgrade deltas are only drawn on rows that are already active. The current weapon comes
+        /// from structure data first, then pawn data; the next weapon comes from the next level's
+        /// structure data first, then its pawn data.
+        /// </summary>
+        public void DisplayUpgradeUI(string nextBuildingName)
+        {
+            PawnData firstDataComponent1 = this.staticData.GetFirstDataComponent<PawnData>(nextBuildingName, false);
+            StructureData firstDataComponent2 = this.staticData.GetFirstDataComponent<StructureData>(nextBuildingName, false);
+            ResourceStorageData firstDataComponent3 = this.staticData.GetFirstDataComponent<ResourceStorageData>(nextBuildingName, false);
+            WeaponData weaponData1 = (WeaponData)null;
+            if (this.structData != null)
+                weaponData1 = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
+            else if (this.pawnData != null)
+                weaponData1 = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
+            WeaponData weaponData2 = (WeaponData)null;
+            if (firstDataComponent2 != null)
+                weaponData2 = this.staticData.GetFirstDataComponent<WeaponData>(firstDataComponent2.DefenceWeapon, false);
+            else if (firstDataComponent1 != null)
+                weaponData2 = this.staticData.GetFirstDataComponent<WeaponData>(firstDataComponent1.DefaultWeapon, false);
+            // The row's active state is what gates these blocks. The next-level data is assumed to
+            // exist whenever the matching row is visible.
+            if (this.HpInfo.GetActiveSelf())
+            {
+                float data = (float)(firstDataComponent2.Health - this.structData.Health);
+                if ((double)data != 0.0)
+                    this.HpInfo.DisplayUpgradeUI(data, false);
+            }
+            if (this.DpsInfo.GetActiveSelf())
+            {
+                float dps = this.GetDps(weaponData1);
+                float num = this.GetDps(weaponData2) - dps;
+                if ((double)num != 0.0)
+                    this.DpsInfo.DisplayUpgradeUI(num, true);
+            }
+            if (this.InstantDamageInfo.GetActiveSelf())
+            {
+                float data = (float)((double)weaponData2.Damage - (double)weaponData1.Damage);
+                if ((double)data != 0.0)
+                    this.InstantDamageInfo.DisplayUpgradeUI(data, true);
+            }
+            // Stack, target-count, radius, protection-buff and supply-storage rows only show
+            // increases. The other rows show any nonzero change, including decreases.
+            if (this.StackDamageInfo.GetActiveSelf())
+            {
+                float data = (float)((double)weaponData2.PoisonCumulationMax - (double)weaponData1.PoisonCumulationMax);
+                if ((double)data > 0.0)
+                    this.StackDamageInfo.DisplayUpgradeUI(data, false);
+            }
+            if (this.DotDamageInfo.GetActiveSelf())
+            {
+                float dotDamage = this.GetDotDamage(weaponData1);
+                float num = this.GetDotDamage(weaponData2) - dotDamage;
+                if ((double)num != 0.0)
+                    this.DotDamageInfo.DisplayUpgradeUI(num, true);
+            }
+            if (this.AttackTypeInfo.GetActiveSelf() && weaponData1 != null && weaponData2 != null)
+            {
+                // The target-count check here uses greater than zero, which is the reverse of the
+                // splash/multi split in DisplayBuildingInfo.
+                if ((double)weaponData1.AreaDamageRadius > 0.0 && weaponData1.MaxTargetsPerShot > 0)
+                {
+                    float data = (float)((double)weaponData2.MaxTargetsPerShot - (double)weaponData1.MaxTargetsPerShot);
+                    if ((double)data > 0.0)
+                        this.AttackTypeInfo.DisplayUpgradeUI(data, false);
+                }
+                else if ((double)weaponData1.AreaDamageRadius > 0.0)
+                {
+                    float data = weaponData2.AreaDamageRadius - weaponData1.AreaDamageRadius;
+                    if ((double)data > 0.0)
+                        this.AttackTypeInfo.DisplayUpgradeUI(data, true);
+                }
+            }
+            if (this.PeopleCapacityInfo.GetActiveSelf())
+            {
+                float data = (float)(firstDataComponent3.PeopleStorage - this.resStoreData.PeopleStorage);
+                if ((double)data != 0.0)
+                    this.PeopleCapacityInfo.DisplayUpgradeUI(data, false);
+            }
+            if (this.GeneratedAntilootingInfo.GetActiveSelf())
+            {
+                ProtectionRateBuffData firstDataComponent4 = this.staticData.GetFirstDataComponent<ProtectionRateBuffData>(nextBuildingName, false);
+                float data = (float)(firstDataComponent4.ProtectionEffectRatePct - this.protectionRateData.ProtectionEffectRatePct);
+                if ((double)data > 0.0)
+                    this.GeneratedAntilootingInfo.DisplayUpgradeUI(data, false, true);
+            }
+            if (this.bunkerData != null)
+            {
+                BunkerData firstDataComponent4 = this.staticData.GetFirstDataComponent<BunkerData>(nextBuildingName, false);
+                float data1 = (float)(firstDataComponent4.MaxGasStorage - this.bunkerData.MaxGasStorage);
+                float data2 = (float)(firstDataComponent4.MaxSupplyStorage - this.bunkerData.MaxSupplyStorage);
+                if ((double)data1 != 0.0)
+                    this.GasStoredInfo.DisplayUpgradeUI(data1, false, true);
+                if ((double)data2 != 0.0)
+                    this.SupplyStoredInfo.DisplayUpgradeUI(data2, false, true);
+            }
+            // num1 and num2 hold the current and next protection percentages. Storage data below
+            // overwrites generation data, keeping the same priority as the antilooting row.
+            float num1 = 0.0f;
+            float num2 = 0.0f;
+            if (this.ResourceProductionInfo.GetActiveSelf())
+            {
+                ResourceGenerationData firstDataComponent4 = this.staticData.GetFirstDataComponent<ResourceGenerationData>(nextBuildingName, false);
+                float data1 = (float)(firstDataComponent4.ResourcePerHour - this.resGenData.ResourcePerHour);
+                num1 = (float)this.staticData.GetFirstDataComponent<ResourceGenerationData>(this.structData.EntityName, false).ProtectionRatePct;
+                num2 = (float)firstDataComponent4.ProtectionRatePct;
+                if ((double)data1 != 0.0)
+                    this.ResourceProductionInfo.DisplayUpgradeUI(data1, false);
+                BuildingInfoSliderUI buildingInfoSliderUi = (BuildingInfoSliderUI)null;
+                if (this.resGenData.ResourceKind == Currency.Gas)
+                    buildingInfoSliderUi = this.GasStoredInfo;
+                else if (this.resGenData.ResourceKind == Currency.Supply)
+                    buildingInfoSliderUi = this.SupplyStoredInfo;
+                else if (this.resGenData.ResourceKind == Currency.ZChemical)
+                    buildingInfoSliderUi = this.ZChemicalStoredInfo;
+                if (buildingInfoSliderUi != (BuildingInfoSliderUI)null)
+                {
+                    float data3 = (float)(firstDataComponent4.HoldsMax - this.resGenData.HoldsMax);
+                    if ((double)data3 != 0.0)
+                        buildingInfoSliderUi.DisplayUpgradeUI(data3, false, true);
+                }
+                // Production is redrawn after the deltas, so the slider values reflect current
+                // state.
+                this.UpdateResourceProductionData();
+            }
+            if (this.resStoreData != null)
+            {
+                num1 = (float)this.resStoreData.ProtectionRatePct;
+                num2 = (float)firstDataComponent3.ProtectionRatePct;
+                if (this.resStoreData.GasStorage > 0)
+                {
+                    float data = (float)(firstDataComponent3.GasStorage - this.resStoreData.GasStorage);
+                    if ((double)data != 0.0)
+                        this.GasStoredInfo.DisplayUpgradeUI(data, false, true);
+                }
+                if (this.resStoreData.SupplyStorage > 0)
+                {
+                    float data = (float)(firstDataComponent3.SupplyStorage - this.resStoreData.SupplyStorage);
+                    if ((double)data > 0.0)
+                        this.SupplyStoredInfo.DisplayUpgradeUI(data, false, true);
+                }
+            }
+            if (this.AntilootingInfo.GetActiveSelf() && (double)num2 - (double)num1 > 0.0)
+                this.AntilootingInfo.DisplayUpgradeUI(num2 - num1, false);
+            if (this.RefugeeStorageInfo.GetActiveSelf())
+            {
+                QuarantineStationData firstDataComponent4 = this.staticData.GetFirstDataComponent<QuarantineStationData>(nextBuildingName, false);
+                // The interval delta is in minutes, while the arrival slider runs in seconds.
+                float data1 = firstDataComponent4.RefugeeArrivalIntervalMinutes - this.quarantineStationData.RefugeeArrivalIntervalMinutes;
+                float data2 = (float)(firstDataComponent4.MaximumCapacity - this.quarantineStationData.MaximumCapacity);
+                if ((double)data2 != 0.0)
+                    this.RefugeeStorageInfo.DisplayUpgradeUI(data2, false);
+                if ((double)data1 != 0.0)
+                    this.RefugeeArrivalInfo.DisplayUpgradeUI(data1, true, false);
+            }
+            if (this.ZombieSeatInfo.GetActiveSelf())
+            {
+                int data = this.staticData.GetFirstDataComponent<CargoTruckData>(nextBuildingName, false).SeatCount - this.cargoTruckData.SeatCount;
+                if (data != 0)
+                    this.ZombieSeatInfo.DisplayUpgradeUI(data, false);
+            }
+            if (this.WallCrashDamageInfo.GetActiveSelf())
+            {
+                float data = weaponData2.Damage - weaponData1.Damage;
+                if ((double)data != 0.0)
+                    this.WallCrashDamageInfo.DisplayUpgradeUI(data, true);
+            }
+            if (this.RadiusInfo.GetActiveSelf())
+            {
+                float data = this.staticData.GetFirstDataComponent<LoudspeakerData>(nextBuildingName, false).RadiusMax - this.loudspeakerData.RadiusMax;
+                if (this.loudspeakerData != null)
+                    this.RadiusInfo.DisplayUpgradeUI(data, true);
+            }
+        }
+
+        /// <summary>
+        /// Clears the upgrade overlays only. Row visibility and values are left as they are.
+        /// </summary>
+        public void HideUpgradeUI()
+        {
+            this.HpInfo.HideUpgradeUI();
+            this.DpsInfo.HideUpgradeUI();
+            this.ResearchIconInfo.HideUpgradeUI();
+            this.ZombieSeatInfo.HideUpgradeUI();
+            this.WallCrashDamageInfo.HideUpgradeUI();
+            this.PeopleCapacityInfo.HideUpgradeUI();
+            this.AntilootingInfo.HideUpgradeUI();
+            this.GeneratedAntilootingInfo.HideUpgradeUI();
+            this.ResourceProductionInfo.HideUpgradeUI();
+            this.GasStoredInfo.HideUpgradeUI();
+            this.SupplyStoredInfo.HideUpgradeUI();
+            this.ZChemicalStoredInfo.HideUpgradeUI();
+            this.RefugeeStorageInfo.HideUpgradeUI();
+            this.RefugeeArrivalInfo.HideUpgradeUI();
+            this.AttackTypeInfo.HideUpgradeUI();
+            this.InstantDamageInfo.HideUpgradeUI();
+            this.StackDamageInfo.HideUpgradeUI();
+            this.DotDamageInfo.HideUpgradeUI();
+            this.TriggerRadiusInfo.HideUpgradeUI();
+            this.RadiusInfo.HideUpgradeUI();
+        }
+
+        private float GetDotDamage(WeaponData weaponData)
+        {
+            float num = 0.0f;
+            if ((double)weaponData.PoisonDuration > 0.0)
+            {
+                // Total poison damage equals the number of ticks times damage per tick. For
+                // example, a 6-second duration with a 2-second interval and 5 damage per tick
+                // gives 15.
+                num = (float)((double)weaponData.PoisonDuration / (double)weaponData.PoisonInterval * (double)weaponData.PoisonDamagePerInterval);
+            }
+            else if ((double)weaponData.BurningDuration > 0.0)
+            {
+                num = weaponData.BurningDamagePerSecond * weaponData.BurningDuration;
+            }
+            return num;
+        }
+
+        private float GetDps(WeaponData weaponData)
+        {
+            // DPS is hit damage over reload time, plus the poison damage rate when poison ticks.
+            float num = weaponData.Damage / weaponData.ReloadTime;
+            if ((double)weaponData.PoisonDuration > 0.0 && (double)weaponData.PoisonInterval > 0.0)
+            {
+                num += weaponData.PoisonDamagePerInterval / weaponData.PoisonInterval;
+            }
+            return num;
+        }
+    }
+}
