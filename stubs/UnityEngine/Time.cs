@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine.Time: the frame clock that StandInPlayerLoop advances, and the real clock.
+using System.Diagnostics;
+
+namespace UnityEngine {
+    public static class Time {
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedTime { get { return time; } }
+        public static float smoothDeltaTime { get { return deltaTime; } }
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; private set; }
+        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
+        static float levelLoadTime;
+
+        internal static void BeginFrame(float unscaled) {
+            frameCount++;
+            unscaledDeltaTime = unscaled;
+            unscaledTime += unscaled;
+            deltaTime = unscaled * timeScale;
+            time += deltaTime;
+        }
+
+        internal static void LevelLoaded() { levelLoadTime = time; }
+    }
+}
