@@ -6,8 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     // The listeners of an event; a copy is walked, so a listener may add or remove listeners.
     [Serializable]
@@ -39,16 +37,6 @@ namespace UnityEngine.Events {
         public void Invoke(T0 arg0) {
             foreach(Delegate d in Listeners)
                 ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase {
-        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1) {
-            foreach(Delegate d in Listeners)
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
         }
     }
 }

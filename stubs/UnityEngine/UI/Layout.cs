@@ -8,8 +8,6 @@ namespace UnityEngine {
     public class RectOffset {
         public int left { get; set; }
         public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
     }
 }
 
@@ -18,7 +16,7 @@ namespace UnityEngine.UI {
         public RectOffset padding { get; set; } = new RectOffset();
 
         internal override void CopyFrom(Object original) {
-            padding = new RectOffset { left = padding.left, right = padding.right, top = padding.top, bottom = padding.bottom };
+            padding = new RectOffset { left = padding.left, right = padding.right };
         }
     }
 

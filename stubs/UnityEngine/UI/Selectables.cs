@@ -108,14 +108,13 @@ namespace UnityEngine.UI {
         public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
     }
 
-    // value stays within minValue..maxValue (whole when wholeNumbers); a change calls onValueChanged.
+    // value stays within minValue..maxValue; a change calls onValueChanged.
     public class Slider : Selectable {
         [System.Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
         float minValueField;
         float maxValueField = 1f;
-        bool wholeNumbersField;
         float valueField;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
@@ -140,32 +139,16 @@ namespace UnityEngine.UI {
                 Set(valueField);
             }
         }
-        public bool wholeNumbers {
-            get { return wholeNumbersField; }
-            set {
-                if(wholeNumbersField == value)
-                    return;
-                wholeNumbersField = value;
-                Set(valueField);
-            }
-        }
 
-        public float value { get { return wholeNumbersField ? Round(valueField) : valueField; } set { Set(value); } }
+        public float value { get { return valueField; } set { Set(value); } }
 
         public float normalizedValue {
-            get { return Mathf.Approximately(minValueField, maxValueField) ? 0f : Mathf.Clamp01((value - minValueField) / (maxValueField - minValueField)); }
+            get { return Mathf.Approximately(minValueField, maxValueField) ? 0f : Mathf.Clamp01((valueField - minValueField) / (maxValueField - minValueField)); }
             set { this.value = Mathf.Lerp(minValueField, maxValueField, value); }
         }
 
-        static float Round(float f) { return (float)System.Math.Round(f, System.MidpointRounding.ToEven); }
-
-        float ClampValue(float input) {
-            float clamped = minValueField < maxValueField ? Mathf.Clamp(input, minValueField, maxValueField) : Mathf.Clamp(input, maxValueField, minValueField);
-            return wholeNumbersField ? Round(clamped) : clamped;
-        }
-
         void Set(float input) {
-            float newValue = ClampValue(input);
+            float newValue = minValueField < maxValueField ? Mathf.Clamp(input, minValueField, maxValueField) : Mathf.Clamp(input, maxValueField, minValueField);
             if(valueField == newValue)
                 return;
             valueField = newValue;

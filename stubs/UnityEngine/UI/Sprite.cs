@@ -3,10 +3,9 @@ namespace UnityEngine {
     public sealed class Sprite : Object {
         public Texture texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture texture, Rect rect, Vector2 pivot) {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite { texture = texture, rect = rect };
         }
     }
 }
