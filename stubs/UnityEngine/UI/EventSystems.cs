@@ -28,7 +28,6 @@ namespace UnityEngine.EventSystems {
                 current = null;
         }
 
-        public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
     }
