@@ -2,9 +2,7 @@ namespace Obbenor.Game.Core
 {
     using IOC;
     using UI;
-    using ICSharpCode.SharpZipLib.GZip;
     using Newtonsoft.Json;
-    using RestSharp;
     using System;
     using UI.Menu;
     using UnityEngine;

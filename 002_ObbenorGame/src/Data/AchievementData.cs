@@ -1,5 +1,4 @@
 using UnityEngine;
-using I2.Loc;
 using UnityEngine.UI;
 
 namespace Obbenor.Game.Data

@@ -2,7 +2,6 @@ namespace Obbenor.Game.Data
 {
     using UnityEngine;
     using Obbenor.Game.Core;
-	using I2.Loc;
 	using UnityEngine.UI;
 
     /// <summary>

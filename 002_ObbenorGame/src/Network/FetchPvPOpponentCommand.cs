@@ -1,7 +1,6 @@
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.Unity;
-using Facebook.MiniJSON;
 using System;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LitJson;
 using System;
 using Obbenor.Game.Data;
 using Obbenor.Game.Core;

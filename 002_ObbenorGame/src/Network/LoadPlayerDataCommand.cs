@@ -1,5 +1,4 @@
 using UnityEngine;
-using Facebook.MiniJSON;
 using Obbenor.Game.Data;
 using Obbenor.Game.Unity;
 

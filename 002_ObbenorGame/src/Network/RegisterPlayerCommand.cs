@@ -1,4 +1,3 @@
-using LitJson;
 using System;
 
 namespace Obbenor.Game.Network

@@ -1,7 +1,6 @@
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
-using Facebook.MiniJSON;
 
 namespace Obbenor.Game.Network
 {

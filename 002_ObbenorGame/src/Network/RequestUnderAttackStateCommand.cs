@@ -1,6 +1,5 @@
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
-using Facebook.MiniJSON;
 using System;
 
 namespace Obbenor.Game.Network

@@ -1,5 +1,4 @@
 using Obbenor.Game.Data;
-using LitJson;
 using System;
 
 namespace Obbenor.Game.Network

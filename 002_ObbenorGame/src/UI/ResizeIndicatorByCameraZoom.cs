@@ -4,7 +4,6 @@ using Obbenor.Game.Core;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Unity;
 using UnityEngine;
-using Simulation.Util;
 using Obbenor.Game.Data;
 using Obbenor.Game.Util;
 using UnityEngine.UI;

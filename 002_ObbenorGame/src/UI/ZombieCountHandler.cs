@@ -1,5 +1,4 @@
 using Obbenor.Game.IOC;
-using Vectrosity;
 using UnityEngine;
 using UnityEngine.UI;
 using Obbenor.Game.Unity;

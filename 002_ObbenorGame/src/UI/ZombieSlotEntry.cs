@@ -8,7 +8,6 @@ using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
-using GameDesign;
 using Obbenor.Game.Assets;
 
 namespace Obbenor.Game.UI

@@ -3,7 +3,6 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
 using Obbenor.Game.UI;
 using UnityEngine;
-using RangerApo.UI;
 
 namespace Obbenor.Game.Util
 {

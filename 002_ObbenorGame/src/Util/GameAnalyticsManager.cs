@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using GameAnalyticsSDK;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Network;
 using Obbenor.Game.Core;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using GameAnalyticsSDK;
-using Facebook.Unity;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;

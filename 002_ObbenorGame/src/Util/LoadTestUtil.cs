@@ -1,8 +1,6 @@
 using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
-using GameAnalyticsSDK;
-using Facebook.Unity;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;

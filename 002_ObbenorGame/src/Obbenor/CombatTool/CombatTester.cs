@@ -6,7 +6,6 @@ using Obbenor.Game.Util;
 using Obbenor.Game.World;
 using Obbenor.Game.World.Objective;
 using Obbenor.Game.World.State;
-using StrangeIoC.scripts.strange.extensions.command.api;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
