@@ -119,13 +119,13 @@ namespace Obbenor.Game
                 if (networkManager.LastSignInResult == SignInPlayerCommand.Result.Created)
                 {
                     SceneNavigationManager sceneNavigationManager = MainContext.Instance.GetInstance<SceneNavigationManager>();
-                    sceneNavigationManager.LoadScene(Scene.Intro_Narrative);
+                    sceneNavigationManager.LoadScene(UI.Scene.Intro_Narrative);
                 }
                 else
                 {
                     SceneNavigationManager sceneNavigationManager = MainContext.Instance.GetInstance<SceneNavigationManager>();
                     BlackScreen.Initialize();
-                    sceneNavigationManager.LoadScene(Scene.Home);
+                    sceneNavigationManager.LoadScene(UI.Scene.Home);
                 }
             }
 

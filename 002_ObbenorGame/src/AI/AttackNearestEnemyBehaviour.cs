@@ -14,7 +14,7 @@ namespace Obbenor.Game.AI
 		protected override bool DoAction(Pawn actingPawn)
 		{
 			// refugees who aren't working don't go looking for enemies
-			if(actingPawn.Team == Team.Player && 
+			if(actingPawn.Team == WorldObject.GameTeam.Defense && 
 				worldEngine.SiteUserData.Refugees.Contains(actingPawn.Id) && 
 				assignmentManager.GetPersonsCurrentAssignment(worldEngine.SiteUserData, actingPawn.Id) == null)
 				return false;
@@ -34,7 +34,7 @@ namespace Obbenor.Game.AI
 				return null;
 			
 			// The list of enemies is not the same for both sides, so we decide what to look at here.
-			IEnumerator<Pawn> allEnemyPawns = actingPawn.Team == Team.Player ? worldEngine.World.GetPawns() : worldEngine.AttackableDefenders.GetEnumerator();
+			IEnumerator<Pawn> allEnemyPawns = actingPawn.Team == WorldObject.GameTeam.Defense ? worldEngine.World.GetPawns() : worldEngine.AttackableDefenders.GetEnumerator();
 
 			Pawn closestEnemyPawn = null;
 			float closestEnemyDistanceSq = float.MaxValue;

@@ -31,7 +31,7 @@ namespace Obbenor.Game.AI
                         fleeRange += enumerator.Current.GetMaxWeaponRange();
                     }
 
-                    if (actingPawn.PawnController.FleeMode == PawnController.FleeModes.FleeWhenMinDistance ||
+                    if (actingPawn.PawnController.FleeMode == PawnController.FleeModes.FleeWhenMinDistanceFromAttacker ||
                         actingPawn.PawnController.FleeMode == PawnController.FleeModes.FleeWhenMinDistanceFromRange)
                     {
                         if ((actingPawn.Position - enumerator.Current.Position).sqrMagnitude >=

@@ -18,7 +18,7 @@ namespace Obbenor.Game.AI
         
         protected override bool DoAction(Pawn actingPawn)
         {
-            if (worldEngine.Mode != WorldEngine.GameMode.Play)
+            if (worldEngine.Mode != WorldEngine.SimMode.Combat)
             {
                 return false;
             }

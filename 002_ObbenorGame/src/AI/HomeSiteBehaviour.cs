@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Obbenor.Framework;
 using Obbenor.Game.World;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;

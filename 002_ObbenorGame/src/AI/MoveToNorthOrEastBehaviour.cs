@@ -1,7 +1,6 @@
 using System;
 using Obbenor.Game.World;
 using UnityEngine;
-using Obbenor.Framework;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Obbenor.Framework;
 using Obbenor.Game.World;
 using Obbenor.Game.Core;
 

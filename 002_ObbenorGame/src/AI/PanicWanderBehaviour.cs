@@ -1,4 +1,3 @@
-using Obbenor.Framework;
 using Obbenor.Game.World;
 
 namespace Obbenor.Game.AI

@@ -389,7 +389,7 @@ namespace Obbenor.Game.Core
 
         private void OnUpgradingBuildingComplete(TimerEvent timerEvent)
         {
-            if (timerEvent.Type == TimerEvent.EventType.BuildingLevelUp)
+            if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
             {
                 SetBuildingLevel(timerEvent.TargetOfEvent);
             }

@@ -6,7 +6,6 @@ namespace Obbenor.Game.Core
     using Newtonsoft.Json;
     using RestSharp;
     using System;
-    using UI.Menu;
     using UnityEngine;
     using UnityEngine.SceneManagement;
     using Util;

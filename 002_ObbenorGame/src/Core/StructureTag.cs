@@ -35,12 +35,29 @@ namespace Obbenor.Game.Core
         Trap,
         TruckHealing,
         TruckRestocking,
-        Walls,
+        Wall,
         WarTruck,
         Window,
         Terrain,
         Land,
-        Scaffolding
+        Scaffolding,
+        Nature,
+        Tree,
+        Decoration,
+        QuarantineStation,
+        Headquarters,
+        ResourceGeneration,
+        ResourceStorage,
+        Defence,
+        SpawnArea,
+        CargoTruck,
+        NotSelectable,
+        AllowsConstruction,
+        Armory,
+        Bunker,
+        Zlab,
+        MissionBuilding,
+        Accommodation
     }
 
     /// <summary>

@@ -979,7 +979,7 @@ namespace Obbenor.Game.Core
         {
             for (var i = 0; i < userData.TimerEvents.Count; ++i)
             {
-                if (userData.TimerEvents[i].Type == TimerEventType.Construct)
+                if (userData.TimerEvents[i].Type == TimerEvent.EventType.BuildingUpgrade)
                 {
                     if (userData.TimerEvents[i].BuildingOrTruckId == structureId)
                     {

@@ -75,7 +75,7 @@ namespace Obbenor.Game.Data
         public float ArrowAnchorX = 0.5f;
         public float ArrowAnchorY = 0.5f;
 
-        // for NewsPopupType.Helpshift
+        // for NewsPopupType.GoToHelpshift
         public int HelpShiftLandingFAQID;
         public int HelpShiftLandingFAQSectionID;
     }

@@ -57,7 +57,7 @@ namespace Obbenor.Game.Network
             {
                 logger.LogError("No mission reward data for scouts of level " + scoutData.Level);
             }
-            else if (missionData.RewardCategory == AbilityCategoryEnum.None)
+            else if (missionData.RewardCategory == PeopleAbilityCategory.None)
             {
                 logger.LogError("Mission has no reward category");
             }

@@ -1,8 +1,6 @@
 using System;
-using Obbenor.Common;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
-using Obbenor.Game.Network.Data;
 using UnityEngine;
 
 namespace Obbenor.Game.Network

@@ -623,7 +623,7 @@ namespace Obbenor.Game.Tutorial
         private void OnBuildTimerComplete(TimerEvent timer)
         {
             // NotSet covers building construction, and reinforce timers also use it.
-            if (timer.Type == TimerEvent.EventType.NotSet ||
+            if (timer.Type == TimerEvent.EventType.BuildingUpgrade ||
                 timer.Type == TimerEvent.EventType.CargoTruckReinforce ||
                 timer.Type == TimerEvent.EventType.CargoTruckUpgrade)
             {

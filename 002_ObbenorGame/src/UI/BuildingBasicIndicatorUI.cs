@@ -110,7 +110,7 @@ namespace Obbenor.Game.UI
             AddClickListener(BuildingButtons.Type.Cancel, targetIndicator.OnCancelButtonClick);
             AddClickListener(BuildingButtons.Type.Upgrade, targetIndicator.OnUpgradeButtonClick);
 
-            var structureDescriptionData = staticData.GetFirstDataComponent<DescriptionData>(structure.Name, allowNull: false);
+            var structureDescriptionData = staticData.GetFirstDataComponent<DescriptionData>(structure.Name, errorOnFail: true);
             UpdateLocalizedTexts(structureDescriptionData);
             // The folded tooltip stub is hidden when the building has no description to show, so
             // it cannot be opened onto empty text.
@@ -432,7 +432,7 @@ namespace Obbenor.Game.UI
                 // clipped.
                 BuildingNameTransform.sizeDelta = new Vector2(BuildingNameTransform.sizeDelta.x, BuildingNameText.preferredHeight);
 
-                var structureTypeNameData = staticData.GetFirstDataComponent<StructureTypeNameData>(structure.Name, allowNull: false);
+                var structureTypeNameData = staticData.GetFirstDataComponent<StructureTypeNameData>(structure.Name, errorOnFail: true);
                 // The type bubble is used only when static data supplies a non-empty type name.
                 hasTypeBubble = structureTypeNameData != null && !string.IsNullOrEmpty(structureTypeNameData.TypeName);
                 if (hasTypeBubble)
@@ -459,7 +459,7 @@ namespace Obbenor.Game.UI
             // untouched.
             if (busyTimerEvent.Type == Data.TimerEvent.EventType.AbilityUpgrade || busyTimerEvent.Type == Data.TimerEvent.EventType.ZombieUpgrade)
             {
-                PortraitDataComponent portraitData = staticData.GetFirstDataComponent<PortraitDataComponent>(busyTimerEvent.TargetOfEvent, allowNull: false);
+                PortraitDataComponent portraitData = staticData.GetFirstDataComponent<PortraitDataComponent>(busyTimerEvent.TargetOfEvent, errorOnFail: true);
 
                 if (portraitData != null && !portraitData.PortraitAsset.IsNull())
                 {
@@ -514,7 +514,7 @@ namespace Obbenor.Game.UI
 
             if (structure.HasTag(StructureTag.ResourceGeneration))
             {
-                var structureProductionData = staticData.GetFirstDataComponent<ResourceGenerationData>(structure.Name, allowNull: false);
+                var structureProductionData = staticData.GetFirstDataComponent<ResourceGenerationData>(structure.Name, errorOnFail: true);
                 if (structureProductionData.ResourceKind == Currency.Gas)
                 {
                     imageListName = "Gas";

@@ -475,7 +475,7 @@ namespace Obbenor.Game.UI
             {
                 // An event of type None is handled like an upgrade completion, so the state is
                 // re-read from timers.
-                if (timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade || timerEvent.Type == TimerEvent.EventType.None)
+                if (timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade || timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
                 {
                     CheckUpgradingState();
 

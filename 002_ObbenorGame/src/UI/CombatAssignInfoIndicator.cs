@@ -1,6 +1,4 @@
-using Obbenor.Game.Animation;
 using Obbenor.Game.Core;
-using Obbenor.Game.Cotweeno;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Tutorial;
@@ -9,7 +7,6 @@ using Obbenor.Game.Util;
 using UnityEngine;
 using Obbenor.Game.Assets;
 using Obbenor.Game.World;
-using Obbenor.Game.Analytics;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 

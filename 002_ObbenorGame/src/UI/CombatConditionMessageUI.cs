@@ -3,7 +3,7 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
 using Obbenor.Game.World;
-using Obbenor.Game.World.Objective;
+using static Obbenor.Game.World.Objective;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -114,7 +114,7 @@ namespace Obbenor.Game.UI
                     if(applyDiscount)
                     {
                         float discountPct = 1f;
-                        staticDataModel.TryGetFloatConstantWithName(DataUtil.GetPvERetryReinforceCostPctDataName(), out discountPct);
+                        DataUtil.TryGetFloatConstantWithName(staticDataModel, DataUtil.GetPvERetryReinforceCostPctDataName(), out discountPct);
                         RetryButtonImage.color = RetryWithReinforcingButtonColor;
                         DiscountPctText.SetText(string.Format(localizationManager.GetString(DiscountFormat), discountPct));
                         DiscountButtonText.text = localizationManager.GetString(RetryWithReinforcingButtonContext);
@@ -174,7 +174,7 @@ namespace Obbenor.Game.UI
                 // If the constant is missing, discountPct stays 1, which CalculatePvERetryCost
                 // reads as 1% of the full price.
                 float discountPct = 1f;
-                staticDataModel.TryGetFloatConstantWithName(DataUtil.GetPvERetryReinforceCostPctDataName(), out discountPct);
+                DataUtil.TryGetFloatConstantWithName(staticDataModel, DataUtil.GetPvERetryReinforceCostPctDataName(), out discountPct);
                 var totalCost = new CurrencyAmount(Currency.Diamond);
                 var discountCost = new CurrencyAmount(Currency.Diamond);
 

@@ -9,7 +9,6 @@ using UnityEngine.UI;
 
 using Obbenor.Game.Util;
 using Obbenor.Game.Core;
-using Obbenor.Game.Component;
 using System.Text;
 
 namespace Obbenor.Game.UI

@@ -1,4 +1,3 @@
-using Obbenor.Game.Component;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;

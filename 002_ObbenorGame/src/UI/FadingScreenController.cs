@@ -38,7 +38,7 @@ namespace Obbenor.Game.UI
             SceneManager.sceneLoaded += StartBlackScreenAnimation;
         }
 
-        private void StartBlackScreenAnimation(Scene scene, LoadSceneMode mode)
+        private void StartBlackScreenAnimation(UnityEngine.SceneManagement.Scene scene, LoadSceneMode mode)
         {
             this.gameObject.SetActive(true);
             SceneManager.sceneLoaded -= StartBlackScreenAnimation;

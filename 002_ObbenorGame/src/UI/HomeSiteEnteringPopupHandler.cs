@@ -293,7 +293,7 @@ namespace Obbenor.Game.UI
         {
             switch (timerEvent.Type)
             {
-                case TimerType.StructureUpgrade:
+                case TimerEvent.EventType.BuildingUpgrade:
                     var structureData = staticData.GetFirstDataComponent<StructureData>(timerEvent.TargetOfEvent);
                     // An HQ upgrade that finishes while the world map is open is queued here, to
                     // show after the map closes.

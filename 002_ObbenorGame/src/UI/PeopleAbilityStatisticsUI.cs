@@ -6,7 +6,6 @@ using Obbenor.Game.Unity;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
-using Obbenor.Game.Core.Sanctuary;
 using Obbenor.Game.Util;
 
 namespace Obbenor.Game.UI

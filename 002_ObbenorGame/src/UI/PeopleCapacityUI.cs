@@ -5,7 +5,6 @@ namespace Obbenor.Game.UI
     using UnityEngine.UI;
     using Obbenor.Game.Core;
     using Obbenor.Game.Data;
-    using Obbenor.Game.Extension;
     using Obbenor.Game.IOC;
     using Obbenor.Game.Unity;
 

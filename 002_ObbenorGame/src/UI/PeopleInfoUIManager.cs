@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using Obbenor.Game.Data;
-using Obbenor.Game.RefugeeAssignments;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
 using Obbenor.Game.Util;

@@ -177,7 +177,7 @@ namespace Obbenor.Game.UI
 		{
 			// Only building and cargo truck upgrade timers are refreshed here, as only they are
 			// taken to change the slot count.
-			if(timerEvent.Type == TimerEvent.EventType.Building || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade)
+			if(timerEvent.Type == TimerEvent.EventType.BuildingUpgrade || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade)
 			{
 				UpdateButtonState();
 			}

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Obbenor.Game.Util;
-using Obbenor.Game.Util.Data;
 using Obbenor.Game.Data;
-using Obbenor.Game.Data.Meta;
 using Obbenor.Game.Core;
 using Obbenor.Game.Unity;
-using Obbenor.Game.Unity.UI;
 using Obbenor.Game.World;
 using System;
 

@@ -5,7 +5,6 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
 using Obbenor.Game.World;
-using Obbenor.Game.World.Config;
 using UnityEngine;
 using UnityEngine.UI;
 

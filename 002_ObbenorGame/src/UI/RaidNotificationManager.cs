@@ -6,7 +6,6 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Obbenor.Game.Loading;
 using Obbenor.Game.Unity;
 
 namespace Obbenor.Game.UI

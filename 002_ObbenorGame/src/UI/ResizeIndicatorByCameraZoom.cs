@@ -10,7 +10,6 @@ using Obbenor.Game.Util;
 using UnityEngine.UI;
 using Obbenor.Game.Assets;
 using Obbenor.Game.World;
-using Obbenor.Game.Network.Impl;
 
 namespace Obbenor.Game.UI
 {

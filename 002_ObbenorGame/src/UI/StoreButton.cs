@@ -438,7 +438,7 @@ namespace Obbenor.Game.UI
 				// With no custom entry, the default pawn is picked by the refugee's gender.
 				if (string.IsNullOrEmpty(pawnEntityName))
 				{
-					pawnEntityName = refugeeData.Gender == Data.GenderEnum.Male ? refugeeDataList.MalePawnEntityName : refugeeDataList.FemalePawnEntityName;
+					pawnEntityName = refugeeData.Gender == Data.GenderEnum.MALE ? refugeeDataList.MalePawnEntityName : refugeeDataList.FemalePawnEntityName;
 				}
 
 				var pawnData = staticData.GetFirstDataComponent<Obbenor.Game.Data.PawnData>(pawnEntityName);
@@ -557,7 +557,7 @@ namespace Obbenor.Game.UI
 
 			switch (paidEventData.Type)
 			{
-				case Data.PaidEventType.Facebook:
+				case Data.PaidEventData.EventType.FacebookLike:
 					DisplayEvent_Facebook(paidEventData);
 					break;
 				default:
@@ -917,8 +917,8 @@ namespace Obbenor.Game.UI
 				if (bodyRandomizer != null)
 				{
 					var gender = (Unity.BodyRandomizer.CharacterClass)refugeeData.Grade;
-					var isMale = refugeeData.Race == Data.RaceEnum.Mutant;
-					bodyRandomizer.SetUpBody(refugeeData.Level, gender, isMale ? Unity.BodyRandomizer.CharacterRace.Outsider : Unity.BodyRandomizer.CharacterRace.NotOutsider, refugeeData.BodyPartNumber);
+					var isMale = refugeeData.Race == Data.CharacterRace.A;
+					bodyRandomizer.SetUpBody(refugeeData.Level, gender, isMale ? Unity.BodyRandomizer.CharacterRace.White : Unity.BodyRandomizer.CharacterRace.Black, refugeeData.BodyPartNumber);
 				}
 
 				itemModelObject.transform.localPosition = storeUIManager.PeopleModelPosition;

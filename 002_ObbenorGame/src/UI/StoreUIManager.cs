@@ -660,7 +660,7 @@ namespace Obbenor.Game.UI
         {
             StoreItem storeItem = storeButton.StoreItem;
             PaidResourcesData paidResourcesData = staticData.GetFirstDataComponent<PaidResourcesData>(storeItem.EntityName);
-            string title = (paidResourcesData.ResourceType == Currency.SupplyPoint) ? "purchase_resources_supply_title" : "purchase_resources_gas_title";
+            string title = (paidResourcesData.ResourceType == Currency.Supply) ? "purchase_resources_supply_title" : "purchase_resources_gas_title";
 
             PromotionData promotionData = staticData.GetFirstDataComponent<PromotionData>(storeItem.EntityName);
 
@@ -766,7 +766,7 @@ namespace Obbenor.Game.UI
 
             // Only Facebook events the player has not yet liked open a popup; other event types
             // just play the click sound.
-            if (paidEventData.Type == EventType.Facebook && userData.FacebookLike == false)
+            if (paidEventData.Type == PaidEventData.EventType.FacebookLike && userData.FacebookLike == false)
             {
                 GameObject popupObject = GameObject.Instantiate(homePrefabModel.FacebookConfirmPopup) as GameObject;
                 FacebookLikePopup popup = popupObject.GetComponent<FacebookLikePopup>();

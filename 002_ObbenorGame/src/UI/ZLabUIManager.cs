@@ -8,7 +8,6 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
 using Obbenor.Game.World;
-using Obbenor.Game.SocialMedia.Twitter;
 using Vectrosity;
 using UnityEngine;
 using UnityEngine.UI;

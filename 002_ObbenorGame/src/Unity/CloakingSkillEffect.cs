@@ -1,6 +1,5 @@
 using Obbenor.Game.Data;
 using Obbenor.Game.World;
-using Obbenor.Game.World.CharacterLoading;
 using UnityEngine;
 
 namespace Obbenor.Game.Unity

@@ -201,7 +201,7 @@ namespace Obbenor.Game.Unity
         private void OnCheckHQUpgradeStarted(TimerEvent timerEvent)
         {
             if (activatedGuideMission != null && this.activatedGuideMission.IsHQ &&
-                timerEvent.Type == TimerEventType.UpgradeBuilding) {
+                timerEvent.Type == TimerEvent.EventType.BuildingUpgrade) {
                 string hqId = GetHeadQuarterId();
                 if (timerEvent.BuildingOrTruckId == hqId) {
                     this.activatedGuideMission.GuideMissionUI.ChangeButtonDirection(true);
@@ -212,7 +212,7 @@ namespace Obbenor.Game.Unity
         private void OnCheckHQUpgradeCanceled(TimerEvent timerEvent)
         {
             if (activatedGuideMission != null && this.activatedGuideMission.IsHQ &&
-                timerEvent.Type == TimerEventType.UpgradeBuilding) {
+                timerEvent.Type == TimerEvent.EventType.BuildingUpgrade) {
                 string hqId = GetHeadQuarterId();
                 if (timerEvent.BuildingOrTruckId == hqId) {
                     this.activatedGuideMission.GuideMissionUI.ChangeButtonDirection(false);
@@ -222,7 +222,7 @@ namespace Obbenor.Game.Unity
 
         private void OnCheckHQUpgraded(TimerEvent timerEvent)
         {
-            if (timerEvent.Type == TimerEventType.UpgradeBuilding &&
+            if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade &&
                 this.userDataManager.HQUpgraded) {
                 if (activatedGuideMission != null && this.activatedGuideMission.IsHQ) {
                     // The HQ object may be replaced on upgrade, so the indicator is hooked up
@@ -261,7 +261,7 @@ namespace Obbenor.Game.Unity
             var nonOccupyRefugeeList = new List<Pawn>();
             while (pawns.MoveNext()) {
                 Pawn pawn = pawns.Current;
-                if (pawn.Team == Team.Self && pawn.IsRefugee && pawn.OccupyingObject == null && !pawn.Banished &&
+                if (pawn.Team == WorldObject.GameTeam.Defense && pawn.IsRefugee && pawn.OccupyingObject == null && !pawn.Banished &&
                     (String.IsNullOrEmpty(userRefugeeManager.GetStationIdForRefugee(userData, pawn.Id))) &&
                     assignmentManager.GetPersonsCurrentAssignment(userData, pawn.Id) == null) {
                     // The survivor already being pointed at is left out, so each pick moves to a

@@ -231,9 +231,9 @@ namespace Obbenor.Game.Unity
 
         private void OnTimerCompleted(TimerEvent timerEvent)
         {
-            if (timerEvent.Type == TimerEvent.EventType.Building)
+            if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
             {
-                var structureData = staticData.GetFirstDataComponent<StructureData>(timerEvent.TargetOfEvent, throwWhenNotFound: false);
+                var structureData = staticData.GetFirstDataComponent<StructureData>(timerEvent.TargetOfEvent, errorOnFail: false);
 
                 // Finishing a Headquarters building timer reloads the advertisement data, since it
                 // may change with the headquarters level.

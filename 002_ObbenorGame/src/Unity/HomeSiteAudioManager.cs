@@ -150,7 +150,7 @@ namespace Obbenor.Game.Unity
                 // The lookup is done without throwing, so unknown targets just return with no
                 // sound.
                 var upgradableData = staticData.GetFirstDataComponent<UpgradableComponent>(targetOfEventName,
-                    throwWhenNotFound: false);
+                    errorOnFail: false);
                 if (upgradableData == null)
                     return;
 
@@ -159,7 +159,7 @@ namespace Obbenor.Game.Unity
                 if (upgradableData.EntityLevel.BaseEntityName != targetOfEventName)
                     PlaySoundEffect(AudioDataType.Research_Start);
             }
-            else if (timerEvent.Type == TimerEvent.EventType.Building ||
+            else if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade ||
                      timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade)
             {
                 // Run on taskManager rather than this component, so the coroutine does not depend
@@ -182,7 +182,7 @@ namespace Obbenor.Game.Unity
 
         public void PlayTimerCompletedSound(TimerEvent timerEvent)
         {
-            if (timerEvent.Type == TimerEvent.EventType.Building)
+            if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
             {
                 PlaySoundEffect(AudioDataType.Upgrade_Building);
             }
@@ -209,7 +209,7 @@ namespace Obbenor.Game.Unity
             {
                 var targetOfEventName = timerEvent.TargetOfEvent;
                 var upgradableData = staticData.GetFirstDataComponent<UpgradableComponent>(targetOfEventName,
-                    throwWhenNotFound: false);
+                    errorOnFail: false);
                 if (upgradableData == null)
                     return;
 

@@ -7,7 +7,6 @@ using Obbenor.Game.Data;
 using Obbenor.Game.Util;
 using Obbenor.Game.World;
 using System.Collections;
-using Obbenor.Game.Other;
 using Obbenor.Game.Assets;
 using Obbenor.Game.Tutorial;
 
@@ -843,7 +842,7 @@ namespace Obbenor.Game.Unity
 
 		void CheckForUpgradingBuilding(TimerEvent timerEvent)
 		{
-			if (timerEvent.Type == TimerEvent.EventType.Building)
+			if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
 			{
 				World.WorldObject structure = worldEngine.GetWorldObjectFromId(timerEvent.BuildingOrTruckId);
 				if (structure != null)
@@ -901,7 +900,7 @@ namespace Obbenor.Game.Unity
 
         void OnBuildingStarted(TimerEvent timerEvent)
         {
-            if (timerEvent.Type != TimerEvent.EventType.Building)
+            if (timerEvent.Type != TimerEvent.EventType.BuildingUpgrade)
             {
                 return;
             }
@@ -933,7 +932,7 @@ namespace Obbenor.Game.Unity
 
 		void CheckForUpgradedBuilding(TimerEvent timerEvent)
 		{
-			if (timerEvent.Type == TimerEvent.EventType.Building)
+			if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
 			{
 				Structure structure = worldEngine.World.GetStructureFromId(timerEvent.BuildingOrTruckId);
 				string upgradedToBuildingName = timerEvent.TargetOfEvent;
@@ -1049,7 +1048,7 @@ namespace Obbenor.Game.Unity
 
         void OnBuildingCompleted(TimerEvent timerEvent)
         {
-            if (timerEvent.Type != TimerEvent.EventType.Building)
+            if (timerEvent.Type != TimerEvent.EventType.BuildingUpgrade)
             {
                 return;
             }
@@ -1581,7 +1580,7 @@ namespace Obbenor.Game.Unity
 
         private void OnTimerEventCancelled(TimerEvent timerEvent)
 		{
-			if (timerEvent.Type == TimerEvent.EventType.Building)
+			if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
 			{
 				if (timerEvent.BuildingOrTruckId == userData.WestWallEnd.Id || timerEvent.BuildingOrTruckId == userData.SouthWallEnd.Id)
 				{
@@ -1639,7 +1638,7 @@ namespace Obbenor.Game.Unity
             }
 
 			if ((timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade
-				|| timerEvent.Type == TimerEvent.EventType.Building)
+				|| timerEvent.Type == TimerEvent.EventType.BuildingUpgrade)
 				&& ((SelectedStructure != null && SelectedStructure.Id.Equals(timerEvent.BuildingOrTruckId))
 				|| (SelectedCargoTruckData != null && SelectedCargoTruckData.Id.Equals(timerEvent.BuildingOrTruckId))
                 || string.IsNullOrEmpty(timerEvent.BuildingOrTruckId)))

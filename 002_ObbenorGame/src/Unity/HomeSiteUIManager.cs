@@ -660,7 +660,7 @@ namespace Obbenor.Game.Unity
 		{
 			// Construction, truck upgrade and removal can change what is buildable and the builder
 			// count. Truck timers change whether refill or finish-all should show.
-			if (timerEvent.Type == TimerEvent.EventType.ObjectConstruction || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade || timerEvent.Type == TimerEvent.EventType.ObjectRemoval)
+			if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade || timerEvent.Type == TimerEvent.EventType.ObjectRemoval)
 			{
 				this.UpdateStoreNewItemsBadge();
 				this.RefreshDisplay(this.userData);
@@ -673,7 +673,7 @@ namespace Obbenor.Game.Unity
 
 		private void OnTimerCanceled(TimerEvent timerEvent)
 		{
-			if (timerEvent.Type == TimerEvent.EventType.ObjectConstruction || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade || timerEvent.Type == TimerEvent.EventType.ObjectRemoval)
+			if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade || timerEvent.Type == TimerEvent.EventType.ObjectRemoval)
 			{
 				this.UpdateStoreNewItemsBadge();
 			}
@@ -687,7 +687,7 @@ namespace Obbenor.Game.Unity
 		{
 			// On completion, removal is not listed, unlike the start and cancel handlers, so the
 			// store badge is not refreshed when a removal finishes.
-			if (timerEvent.Type == TimerEvent.EventType.ObjectConstruction || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade)
+			if (timerEvent.Type == TimerEvent.EventType.BuildingUpgrade || timerEvent.Type == TimerEvent.EventType.CargoTruckUpgrade)
 			{
 				this.UpdateStoreNewItemsBadge();
 			}

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Obbenor.Game.World;
 using Obbenor.Game.Data;
-using Obbenor.Game.World.CharacterLoading;
 
 namespace Obbenor.Game.Unity
 {

@@ -6,7 +6,6 @@ using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
 using Obbenor.Game.World;
-using Obbenor.Game.Loading;
 using UnityEngine;
 
 

@@ -1,7 +1,6 @@
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
-using Obbenor.Game.Loading;
 using Obbenor.Game.Util;
 using Obbenor.Game.World;
 using UnityEngine;

@@ -4,8 +4,6 @@ using Obbenor.Game.UI;
 using Obbenor.Game.World;
 using UnityEngine;
 using UnityEngine.UI;
-using Obbenor.Game.Net;
-using Obbenor.Game.Loading;
 using Obbenor.Game.Data;
 
 namespace Obbenor.Game.Unity

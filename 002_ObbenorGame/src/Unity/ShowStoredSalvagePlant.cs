@@ -3,7 +3,6 @@ using Obbenor.Game.Core;
 using Obbenor.Game.World;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Data;
-using Obbenor.Game.Loading;
 using Obbenor.Game.Util;
 
 namespace Obbenor.Game.Unity

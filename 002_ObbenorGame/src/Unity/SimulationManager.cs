@@ -481,7 +481,7 @@ namespace Obbenor.Game.Unity
                 return;
             }
 
-            if (worldEngine.GameState == WorldEngine.EngineState.Undefined)
+            if (worldEngine.GameState == WorldEngine.EngineState.Preparing)
             {
                 // Undefined lasts while scattered pawns walk back to their buildings. Once
                 // scattering has started and the list is empty, the engine moves on to Waiting.
@@ -785,7 +785,7 @@ namespace Obbenor.Game.Unity
         {
             // Taps are ignored while the engine is still Undefined, which includes the time
             // scattered pawns are walking back.
-            if (worldEngine.GameState == WorldEngine.EngineState.Undefined)
+            if (worldEngine.GameState == WorldEngine.EngineState.Preparing)
             {
                 return;
             }
@@ -1870,7 +1870,7 @@ namespace Obbenor.Game.Unity
                         break;
                 }
                 bodyRandomizer.SetUpBody(refugeeData.Level, characterClass, refugeeData.Race == 
-                    GenderEnum.Male ? BodyRandomizer.CharacterRace.Male : BodyRandomizer.CharacterRace.Female, refugeeData.BodyPartNumber);
+                    Data.CharacterRace.A ? BodyRandomizer.CharacterRace.White : BodyRandomizer.CharacterRace.Black, refugeeData.BodyPartNumber);
             }
         }
 

@@ -163,7 +163,7 @@ namespace Obbenor.Game.Unity
 				physicalObjectForWorldObject.ShowAttackEffect();
 				if (weaponName != null)
 				{
-					WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, optionalData: false);
+					WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
 					audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.AttemptFireSound, attacker.Id);
 				}
 			}
@@ -332,7 +332,7 @@ namespace Obbenor.Game.Unity
 		{
 			try
 			{
-				WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, optionalData: false);
+				WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
 				audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.FireSound, weaponName);
 				simManager.CreateAndTrackProjectile(projectile);
 			}
@@ -364,7 +364,7 @@ namespace Obbenor.Game.Unity
 		{
 			try
 			{
-				WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, optionalData: false);
+				WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
 				if (target != null)
 				{
 					if (target.IsPawn())
@@ -894,7 +894,7 @@ namespace Obbenor.Game.Unity
 
 		private IEnumerator EatZombieAndGrow(Pawn greatZPawn, Pawn eatenPawn, int oldLevel)
 		{
-			Data.GreatZombieData greatZombieData = staticData.GetFirstDataComponent<Data.GreatZombieData>(greatZPawn.Name, optionalData: false);
+			Data.GreatZombieData greatZombieData = staticData.GetFirstDataComponent<Data.GreatZombieData>(greatZPawn.Name, errorOnFail: true);
 			if (greatZombieData == null)
 			{
 				logger.LogError("Great zombie datas are missing");

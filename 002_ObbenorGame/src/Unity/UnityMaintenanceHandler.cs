@@ -59,7 +59,7 @@ namespace Obbenor.Game.Unity
                 // A pending deferred popup is dropped once one has been shown at home.
                 delayMaintenanceWarningAction = null;
             }
-            else if (worldEngine.Mode == WorldEngine.SimMode.QuarantineStation)
+            else if (worldEngine.Mode == WorldEngine.SimMode.Combat)
             {
                 delayMaintenanceWarningAction = CreateMaintenancePopup;
             }

@@ -76,7 +76,7 @@ namespace Obbenor.Game.Util
             // Male gets the female pawn.
             RefugeeDataListComponent refugeeDataList = staticData.GetFirstDataComponent<RefugeeDataListComponent>(DataUtil.GetRefugeeDataListName());
 
-            string pawnName = refugeeData.Gender == RefugeeData.RefugeeGender.Male ? refugeeDataList.MalePawnEntityName : refugeeDataList.FemalePawnEntityName;
+            string pawnName = refugeeData.Gender == GenderEnum.MALE ? refugeeDataList.MalePawnEntityName : refugeeDataList.FemalePawnEntityName;
             PawnData pawnData = staticData.GetFirstDataComponent<PawnData>(pawnName);
             assetLoader.Load(pawnData.Prefab, onLoadCallback);
         }

@@ -6,7 +6,7 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.World;
 using System.IO;
 using Obbenor.Game.UI;
-using Obbenor.Game.World.Objective;
+using static Obbenor.Game.World.Objective;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Facebook.Unity;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
-using Obbenor.Game.GameEvent;
 using Obbenor.Game.Network;
 using Newtonsoft.Json;
 

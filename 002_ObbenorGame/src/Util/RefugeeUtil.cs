@@ -3,9 +3,6 @@ using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.World;
 using Obbenor.Game.IOC;
-using Obbenor.Game.Action;
-using Obbenor.Game.Action.Facility;
-using Obbenor.Game.Action.Refugee;
 
 namespace Obbenor.Game.Util
 {

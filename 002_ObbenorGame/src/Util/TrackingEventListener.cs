@@ -481,7 +481,7 @@ namespace Obbenor.Game.Util
         {
             // The gain flag picks between the gain event and the lose event. The arguments are the
             // same for both.
-            PushTrackingEvent(isGain ? TrackingEventType.OnGainResourceStatus : TrackingEventType.OnLoseResourceStatus, hqLevel, resourceKind, resourceAmount, source, GetVersion(balancingVersion));
+            PushTrackingEvent(isGain ? TrackingEventType.OnResourceGain : TrackingEventType.OnResourceUsed, hqLevel, resourceKind, resourceAmount, source, GetVersion(balancingVersion));
         }
 
         public void PushForDayBuildingInfo(UserDataModel userDataModel)

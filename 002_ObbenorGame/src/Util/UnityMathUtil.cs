@@ -1,5 +1,4 @@
 using UnityEngine;
-using Util;
 
 namespace Obbenor.Game.Util {
     public class UnityMathUtil {

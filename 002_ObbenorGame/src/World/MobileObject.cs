@@ -1,5 +1,4 @@
 using System;
-using Obbenor.Game.Loads;
 
 namespace Obbenor.Game.World
 {

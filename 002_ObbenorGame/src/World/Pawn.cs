@@ -399,7 +399,7 @@ namespace Obbenor.Game.World
 
             // In campaign mode, a unit that is occupying a structure skips movement, the skill
             // update and the controller update. Only its timers and weapons advance.
-            if (this.OccupyingObject != null && worldEngine.Mode == GameMode.Campaign)
+            if (this.OccupyingObject != null && worldEngine.Mode == WorldEngine.SimMode.Combat)
             {
                 return;
             }
@@ -862,7 +862,7 @@ namespace Obbenor.Game.World
         private void UpdateEnvironmentSpeedMultiplier()
         {
             // Slow down by target structure. And only for rampaging ground zombie.
-            if (worldEngine.Mode != GameMode.Campaign || Team != WorldObject.GameTeam.Attack || (Passengers != null && Passengers.Count > 0))
+            if (worldEngine.Mode != WorldEngine.SimMode.Combat || Team != WorldObject.GameTeam.Attack || (Passengers != null && Passengers.Count > 0))
             {
                 environmentSpeedMultiplier = 0.0f;
                 return;

@@ -4,7 +4,6 @@ using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Util;
-using Obbenor.Game.Extension;
 using Fabric.Crashlytics;
 
 namespace Obbenor.Game.World
@@ -278,7 +277,7 @@ namespace Obbenor.Game.World
             { // Pawn spawning
                 // The checks below do not stop at the first match. Each hit creates fresh
                 // attributes, and only IsRefugee is ever set on them.
-                if (spawnEvent.Team == WorldObject.GameTeam.Defend)
+                if (spawnEvent.Team == WorldObject.GameTeam.Defense)
                 {
                     for (int i = 0; i < userData.RefugeeArrivals.Count; i++)
                     {

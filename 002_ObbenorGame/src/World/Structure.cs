@@ -247,7 +247,7 @@ namespace Obbenor.Game.World {
 					// Spawn points are spread uniformly over the whole footprint, ±GridSize *
 					// WorldToPosition on each axis.
 					Vec2 spawnPosition = Position + new Vec2((rand.NextFloat() * 2.0f - 1.0f) * spawnMaxDistanceX, (rand.NextFloat() * 2.0f - 1.0f) * spawnMaxDistanceY);
-					WorldObject.GameTeam team = (spawnAreaData.Team == SpawnAreaData.SpawnTeam.Attack) ? GameTeam.Attack : GameTeam.Defence;
+					WorldObject.GameTeam team = (spawnAreaData.Team == SpawnAreaData.SpawnTeam.Attack) ? GameTeam.Attack : GameTeam.Defense;
 					worldEngine.SpawnManager.SpawnPawn(spawnAreaData.PawnType, null, spawnPosition, team);
 				}
 			}
@@ -805,7 +805,7 @@ namespace Obbenor.Game.World {
 			base.TakeDamage(damageAmount);
 			// Fires once, on the hit that takes a defending non-wall structure from at least half
 			// health to below half. Later hits under 50% do not fire it again.
-			if (Team == GameTeam.Defence && !this.HasTag(StructureTag.Wall) && Health / MaxHealth < 0.5f && prevHealth / MaxHealth >= 0.5f) {
+			if (Team == GameTeam.Defense && !this.HasTag(StructureTag.Wall) && Health / MaxHealth < 0.5f && prevHealth / MaxHealth >= 0.5f) {
 				gameEventHandler.HPReachHalf(this);
 			}
 		}

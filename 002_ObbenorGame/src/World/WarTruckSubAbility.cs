@@ -28,7 +28,7 @@ namespace Obbenor.Game.World
         {
             switch (AbilityType)
             {
-                case SubAbilityType.AutoCollect:
+                case SubAbilityType.AutoCollecting:
                     DoMakeWarTruckAutoCollect(toggleOn);
                     break;
             }

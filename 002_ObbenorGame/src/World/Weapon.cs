@@ -108,7 +108,7 @@ namespace Obbenor.Game.World
 			reloadTimeRemaining				= weaponData.StartUnloaded ? weaponData.ReloadTime : 0.0f;
 			prepareTimeRemaining			= weaponData.PreparingTime;
 			// The range delta from spawn attributes is applied only in manual tactical mode.
-			MaxRange						= weaponData.MaxRange + (worldEngine.Mode == TacticalMode.Manual ? weaponAttributes.MaxRangeDelta : 0f);
+			MaxRange						= weaponData.MaxRange + (worldEngine.Mode == WorldEngine.SimMode.Combat ? weaponAttributes.MaxRangeDelta : 0f);
 			MinRange						= weaponData.MinRange;
 			TargettingRange					= weaponData.TargettingRange;
 			Damage							= weaponData.Damage * weaponAttributes.DamageMultiplier;

@@ -93,7 +93,7 @@ namespace Obbenor.Game.World
             
             // Every non-defender team goes into the attacker quad tree, matching the removal
             // branch below.
-            if (pawn.Team == Team.Defender)
+            if (pawn.Team == WorldObject.GameTeam.Defense)
             {
                 DefenderQuadTree.Insert(pawn);
             }
@@ -104,7 +104,7 @@ namespace Obbenor.Game.World
             
             // Refugees join the defender side but do not count toward the original defender total,
             // and removals never lower it.
-            if (pawn.Team == Team.Defender && pawn.IsRefugee == false)
+            if (pawn.Team == WorldObject.GameTeam.Defense && pawn.IsRefugee == false)
             {
                 TotalOriginalDefenders++;
             }
@@ -117,7 +117,7 @@ namespace Obbenor.Game.World
             
             pawns.Remove(pawn);
             
-            if (pawn.Team == Team.Defender)
+            if (pawn.Team == WorldObject.GameTeam.Defense)
             {
                 DefenderQuadTree.Remove(pawn);
             }

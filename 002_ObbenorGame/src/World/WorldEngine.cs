@@ -299,7 +299,7 @@ namespace Obbenor.Game.World
             IEnumerator<Pawn> pawns = World.GetPawns();
             while (pawns.MoveNext())
             {
-                if (pawns.Current.Team == WorldObject.GameTeam.Defence && !pawns.Current.IsRefugee)
+                if (pawns.Current.Team == WorldObject.GameTeam.Defense && !pawns.Current.IsRefugee)
                 {
                     ret++;
                 }

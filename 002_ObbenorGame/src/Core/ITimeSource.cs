@@ -1,0 +1,9 @@
+using System;
+
+namespace Obbenor.Game.Core
+{
+    public interface ITimeSource
+    {
+        DateTime GetTime();
+    }
+}

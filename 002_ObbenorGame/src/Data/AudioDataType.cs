@@ -1,0 +1,61 @@
+namespace Obbenor.Game.Data
+{
+    /// <summary>
+    /// The game's sounds. Static data holds these as numbers, and AudioListData lists every
+    /// value below Max, so Max must stay last and new sounds go just before it.
+    /// </summary>
+    public enum AudioDataType
+    {
+        Assign_People,
+        Attack_Shooter_Flight,
+        Attack_shooter_Landing,
+        Attract_Zombie,
+        BGM_Intro,
+        BGM_Refugee_Pack,
+        BGM_Site_01,
+        Banish_People,
+        Building_Confirm,
+        Building_Start,
+        Bunker_Protection,
+        Bus_Appear,
+        Bus_Door,
+        Capture_Zombie,
+        Collect_Diamond,
+        Collect_Gas,
+        Collect_Supply,
+        Collect_ZChemicals,
+        Error_Alarm,
+        Hit_Wartruck,
+        IceCreamTruckTune,
+        Increase_Diamond,
+        Increase_People,
+        Increase_Supply,
+        Increse_Gas,
+        League_Demoted,
+        League_Promoted,
+        Move_Building_Grid,
+        Move_Building_Right,
+        Move_Building_Wrong,
+        Move_Wartruck,
+        Open_Entrance,
+        Refugee_Arrived,
+        Refugee_Pack_Refugee_Popout,
+        Refugee_Pack_Refugee_Reveal,
+        Reinforce_Finish,
+        Reinforce_Start,
+        Remove_Tree,
+        Research_Finish,
+        Research_Start,
+        Rush_CargoTruck,
+        Stop_CargoTruck,
+        Tap_Building,
+        Tap_Icon,
+        Tap_Tree,
+        Tap_Zombie,
+        Unassign_People,
+        Unlock_Paid_Slot,
+        Upgrade_Building,
+        Upgrade_CargoTruck,
+        Max
+    }
+}

@@ -1,0 +1,11 @@
+namespace Obbenor.Game.Data
+{
+    /// <summary>
+    /// A refugee's skin, chosen from the refugee's internal id.
+    /// </summary>
+    public enum CharacterRace
+    {
+        A,
+        B
+    }
+}

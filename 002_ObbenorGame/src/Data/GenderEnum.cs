@@ -1,0 +1,8 @@
+namespace Obbenor.Game.Data
+{
+    public enum GenderEnum
+    {
+        MALE,
+        FEMALE
+    }
+}

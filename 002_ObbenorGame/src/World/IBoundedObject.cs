@@ -1,0 +1,7 @@
+namespace Obbenor.Game.World
+{
+    public interface IBoundedObject
+    {
+        Bounds2 GetBounds();
+    }
+}
