@@ -4,7 +4,6 @@ namespace Obbenor.Game.Core
     using UI;
     using Newtonsoft.Json;
     using System;
-    using UI.Menu;
     using UnityEngine;
     using UnityEngine.SceneManagement;
     using Util;

@@ -9,7 +9,6 @@ using Obbenor.Game.Util;
 using UnityEngine.UI;
 using Obbenor.Game.Assets;
 using Obbenor.Game.World;
-using Obbenor.Game.Network.Impl;
 
 namespace Obbenor.Game.UI
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
-using Obbenor.Game.GameEvent;
 using Obbenor.Game.Network;
 using Newtonsoft.Json;
 
