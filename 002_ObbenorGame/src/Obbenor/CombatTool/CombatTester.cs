@@ -4,13 +4,7 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.Network;
 using Obbenor.Game.Util;
 using Obbenor.Game.World;
-<<<<<<< HEAD
-using Obbenor.Game.World.Objective;
-using Obbenor.Game.World.State;
-=======
 using static Obbenor.Game.World.Objective;
-using StrangeIoC.scripts.strange.extensions.command.api;
->>>>>>> wt-shared
 using System;
 using System.Collections.Generic;
 using UnityEngine;
