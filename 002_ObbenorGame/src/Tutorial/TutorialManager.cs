@@ -622,7 +622,7 @@ namespace Obbenor.Game.Tutorial
         
         private void OnBuildTimerComplete(TimerEvent timer)
         {
-            // NotSet covers building construction, and reinforce timers also use it.
+            // BuildingUpgrade covers building construction too.
             if (timer.Type == TimerEvent.EventType.BuildingUpgrade ||
                 timer.Type == TimerEvent.EventType.CargoTruckReinforce ||
                 timer.Type == TimerEvent.EventType.CargoTruckUpgrade)
