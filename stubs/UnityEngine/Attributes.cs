@@ -41,7 +41,8 @@ namespace UnityEngine {
         public MultilineAttribute(int lines) { }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
+    // The game marks methods with it too.
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
     public sealed class ExecuteInEditMode : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]

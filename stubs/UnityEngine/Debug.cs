@@ -7,11 +7,13 @@ namespace UnityEngine {
     public interface ILogger {
         bool logEnabled { get; set; }
         void Log(object message);
+        void LogWarning(string tag, object message);
     }
 
     class ConsoleLogger : ILogger {
         public bool logEnabled { get; set; } = true;
         public void Log(object message) { Debug.Log(message); }
+        public void LogWarning(string tag, object message) { Debug.LogWarning(tag + ": " + message); }
     }
 
     public static class Debug {

@@ -10,6 +10,8 @@ namespace UnityEngine {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
         internal bool wasActiveInHierarchy;
+        // Made by the stand-in for absent scene content or assets (see Placeholders).
+        internal bool isPlaceholder;
         Transform transformValue;
 
         public GameObject() : this("New Game Object") { }
@@ -29,7 +31,7 @@ namespace UnityEngine {
             transformValue = new Transform();
             transformValue.gameObjectValue = this;
             components.Add(transformValue);
-            scene = SceneManagement.SceneManager.GetActiveScene();
+            scene = SceneManagement.SceneManager.SceneForNewObjects;
             All.Add(this);
         }
 
@@ -54,10 +56,12 @@ namespace UnityEngine {
             Refresh(this);
         }
 
+        // The new transform takes the old one's place, values, parent and children.
         internal Transform ReplaceTransform(Type type) {
             Transform t = (Transform)Activator.CreateInstance(type, true);
             t.gameObjectValue = this;
             components[components.IndexOf(transformValue)] = t;
+            t.TakeOver(transformValue);
             transformValue = t;
             return t;
         }
@@ -65,6 +69,9 @@ namespace UnityEngine {
         // Brings the hierarchy's behaviours to its active state: Awake and OnEnable on becoming
         // active, OnDisable (and the end of its coroutines) on becoming inactive.
         internal static void Refresh(GameObject go) {
+            // A scene being set up wakes when its set-up is done.
+            if(SceneManagement.SceneManager.IsSettingUp(go.scene))
+                return;
             bool active = go.activeInHierarchy;
             if(active != go.wasActiveInHierarchy) {
                 go.wasActiveInHierarchy = active;
@@ -87,9 +94,12 @@ namespace UnityEngine {
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType) {
             Component c = AddComponentSilently(componentType);
+            WakeComponent(c);
+            return c;
+        }
+        internal void WakeComponent(Component c) {
             if(c is MonoBehaviour mb && activeInHierarchy && wasActiveInHierarchy)
                 mb.Activate();
-            return c;
         }
         internal Component AddComponentSilently(Type componentType) {
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -99,16 +109,23 @@ namespace UnityEngine {
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
+        // A placeholder gives a blank component of the type when it has none.
+        public Component GetComponent(Type type) {
+            Component found = components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+            return found == null && isPlaceholder ? Placeholders.AddBlank(this, type) : found;
+        }
         public Component GetComponent(string type) { return components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type); }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-        public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+        public Component GetComponentInChildren(Type type, bool includeInactive) {
+            Component found = GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+            return found == null && isPlaceholder ? Placeholders.AddBlank(this, type) : found;
+        }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }

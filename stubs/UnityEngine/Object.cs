@@ -42,6 +42,7 @@ namespace UnityEngine {
             if(!IsNull(obj))
                 StandInPlayerLoop.ScheduleDestroy(obj, t);
         }
+        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) {
             if(!IsNull(obj))
@@ -93,7 +94,7 @@ namespace UnityEngine {
         // The copy Instantiate makes: the object with its children, the components' serialized
         // field values (and every field of the stand-in's own components), references into the
         // original's hierarchy pointing into the copy.
-        static class Copier {
+        internal static class Copier {
             public static Object Copy(Object original, Transform parent, bool worldSpace, Tuple<Vector3, Quaternion> placement) {
                 if(IsNull(original))
                     throw new ArgumentException("The Object you want to instantiate is null.");
@@ -123,7 +124,7 @@ namespace UnityEngine {
                 }
                 else if(parent != null)
                     t.SetParent(parent, worldSpace);
-                copyRoot.scene = parent != null ? parent.gameObject.scene : SceneManagement.SceneManager.GetActiveScene();
+                copyRoot.scene = parent != null ? parent.gameObject.scene : SceneManagement.SceneManager.SceneForNewObjects;
                 GameObject.Wake(copyRoot);
                 return map[original];
             }
@@ -133,6 +134,7 @@ namespace UnityEngine {
                 copy.activeSelfValue = source.activeSelf;
                 copy.tag = source.tag;
                 copy.layer = source.layer;
+                copy.isPlaceholder = source.isPlaceholder;
                 map[source] = copy;
                 foreach(Component c in source.components) {
                     Component cc = c is Transform ? copy.transform : copy.AddComponentSilently(c.GetType());

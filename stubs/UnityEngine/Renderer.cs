@@ -48,6 +48,23 @@ namespace UnityEngine {
         public virtual int height { get; set; }
     }
 
+    public enum TextureFormat { DXT1, PVRTC_RGBA4 }
+
+    public class Texture2D : Texture {
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public class Mesh : Object { }
+
+    public class MeshFilter : Component {
+        public Mesh sharedMesh { get; set; }
+        // The filter's own mesh; assigning it sets the shared one too, as in Unity.
+        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+    }
+
     public class Renderer : Component {
         Material sharedMaterialValue;
         Material materialInstance;
@@ -80,5 +97,17 @@ namespace UnityEngine {
             get { return sharedMaterialsValue ?? new[] { material }; }
             set { sharedMaterialsValue = value; }
         }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer { }
+
+    public class SpriteRenderer : Renderer {
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class TrailRenderer : Renderer {
+        public float widthMultiplier { get; set; } = 1f;
     }
 }

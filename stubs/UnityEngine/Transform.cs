@@ -47,6 +47,18 @@ namespace UnityEngine {
                 parent.children.Add(this);
             hasChanged = true;
         }
+        // Takes the place of the transform it replaces on the same object.
+        internal void TakeOver(Transform from) {
+            CopyLocal(from);
+            parentValue = from.parentValue;
+            if(parentValue != null)
+                parentValue.children[parentValue.children.IndexOf(from)] = this;
+            foreach(Transform child in from.children)
+                child.parentValue = this;
+            children.AddRange(from.children);
+            from.parentValue = null;
+            from.children.Clear();
+        }
         internal void CopyLocal(Transform from) {
             localPositionValue = from.localPositionValue;
             localRotationValue = from.localRotationValue;

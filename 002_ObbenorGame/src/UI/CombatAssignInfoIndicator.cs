@@ -10,7 +10,6 @@ using UnityEngine;
 using Obbenor.Game.Assets;
 using Obbenor.Game.World;
 using Obbenor.Game.Analytics;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace Obbenor.Game.UI

@@ -3,7 +3,6 @@ using Obbenor.Game.Unity;
 using System.Collections.Generic;
 using Obbenor.Game.IOC;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Obbenor.Game.Util;
 

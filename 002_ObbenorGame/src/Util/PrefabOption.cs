@@ -3,7 +3,6 @@ using Obbenor.Game.IOC;
 using Obbenor.Game.World;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
-using UnityEngine.Animations;
 
 namespace Obbenor.Game.Util
 {

@@ -1,0 +1,41 @@
+// The stand-in's own scene calls (not a Unity API). The scenes' content is absent, so a host
+// registers, for each scene name, a set-up that makes the objects that scene holds;
+// SceneManager.LoadScene and LoadSceneAsync run it. The objects made during a set-up wake
+// (Awake, OnEnable) only when it is done, so the set-up can give them their field values first,
+// as Unity's loader does; before they wake, every serialized field the set-up left empty gets a
+// blank placeholder (FillPlaceholders).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+    public static class StandInScenes {
+        static readonly Dictionary<string, Action> setUps = new Dictionary<string, Action>();
+        static readonly List<string> names = new List<string>();
+
+        // Registering a name again replaces its set-up.
+        public static void Register(string sceneName, Action setUp) {
+            if(!names.Contains(sceneName))
+                names.Add(sceneName);
+            setUps[sceneName] = setUp;
+        }
+
+        internal static Action SetUpOf(string sceneName) {
+            Action setUp;
+            return sceneName != null && setUps.TryGetValue(sceneName, out setUp) ? setUp : null;
+        }
+        internal static int BuildIndexOf(string sceneName) { return names.IndexOf(sceneName); }
+
+        // Gives each serialized field of the game's components in the object and its children
+        // (public or [SerializeField], not [NonSerialized], of a UnityEngine.Object type, or a
+        // list or array of them) that is still null a blank placeholder, as Unity's loader would
+        // give the authored object: a blank GameObject for a GameObject field, a blank GameObject
+        // holding the component for a component field, a blank asset for an asset field. A null
+        // list or array becomes an empty one; null entries get placeholders. The placeholders'
+        // own components are filled the same way.
+        public static void FillPlaceholders(GameObject root) {
+            foreach(Component c in root.GetComponentsInChildren<Component>(true))
+                FillPlaceholders(c);
+        }
+        public static void FillPlaceholders(Component component) { Placeholders.Fill(component); }
+    }
+}
