@@ -36,21 +36,16 @@ namespace UnityEngine {
             return (int)hash;
         }
 
-        T Get<T>(int id) {
-            object v;
-            return values.TryGetValue(id, out v) && v is T t ? t : default(T);
-        }
-
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { values[id] = true; }
         public void ResetTrigger(string name) { values.Remove(StringToHash(name)); }
-        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-        public void SetBool(int id, bool value) { values[id] = value; }
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value) { values[id] = value; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { values[id] = value; }
+        public void SetBool(string name, bool value) { values[StringToHash(name)] = value; }
+        public void SetInteger(string name, int value) { values[StringToHash(name)] = value; }
+        public void SetFloat(string name, float value) { values[StringToHash(name)] = value; }
+        public float GetFloat(string name) {
+            object v;
+            return values.TryGetValue(StringToHash(name), out v) && v is float f ? f : 0f;
+        }
 
         // The played state is what GetCurrentAnimatorStateInfo reports afterwards.
         public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }

@@ -91,6 +91,19 @@ namespace UnityEngine {
 
         internal static void Wake(GameObject go) { Refresh(go); }
 
+        // A placeholder (in no scene) put under an object of a scene becomes part of that scene.
+        internal static void Adopt(GameObject go, SceneManagement.Scene scene) {
+            if(!scene.IsValid())
+                return;
+            if(!go.scene.IsValid()) {
+                go.scene = scene;
+                if(!All.Contains(go))
+                    All.Add(go);
+            }
+            foreach(Transform child in go.transform.children)
+                Adopt(child.gameObject, scene);
+        }
+
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType) {
             Component c = AddComponentSilently(componentType);

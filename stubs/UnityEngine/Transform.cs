@@ -35,6 +35,8 @@ namespace UnityEngine {
                 Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
                 localScaleValue = new Vector3(Divide(scale.x, parentScale.x), Divide(scale.y, parentScale.y), Divide(scale.z, parentScale.z));
             }
+            if(parent != null && !gameObject.scene.IsValid())
+                GameObject.Adopt(gameObject, parent.gameObject.scene);
             if(parent != null)
                 gameObject.scene = parent.gameObject.scene;
             GameObject.Refresh(gameObject);
