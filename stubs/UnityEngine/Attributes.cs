@@ -41,6 +41,7 @@ namespace UnityEngine {
         public MultilineAttribute(int lines) { }
     }
 
+    // The game marks methods with it too.
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
     public sealed class ExecuteInEditMode : Attribute { }
 

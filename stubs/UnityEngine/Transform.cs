@@ -35,6 +35,8 @@ namespace UnityEngine {
                 Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
                 localScaleValue = new Vector3(Divide(scale.x, parentScale.x), Divide(scale.y, parentScale.y), Divide(scale.z, parentScale.z));
             }
+            if(parent != null && !gameObject.scene.IsValid())
+                GameObject.Adopt(gameObject, parent.gameObject.scene);
             if(parent != null)
                 gameObject.scene = parent.gameObject.scene;
             GameObject.Refresh(gameObject);
@@ -46,6 +48,18 @@ namespace UnityEngine {
             if(parent != null)
                 parent.children.Add(this);
             hasChanged = true;
+        }
+        // Takes the place of the transform it replaces on the same object.
+        internal void TakeOver(Transform from) {
+            CopyLocal(from);
+            parentValue = from.parentValue;
+            if(parentValue != null)
+                parentValue.children[parentValue.children.IndexOf(from)] = this;
+            foreach(Transform child in from.children)
+                child.parentValue = this;
+            children.AddRange(from.children);
+            from.parentValue = null;
+            from.children.Clear();
         }
         internal void CopyLocal(Transform from) {
             localPositionValue = from.localPositionValue;

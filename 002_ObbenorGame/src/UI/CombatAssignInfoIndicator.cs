@@ -7,7 +7,6 @@ using Obbenor.Game.Util;
 using UnityEngine;
 using Obbenor.Game.Assets;
 using Obbenor.Game.World;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace Obbenor.Game.UI

@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI {
     public class Selectable : UIBehaviour {
         public bool interactable { get; set; } = true;
+        public Animator animator { get { return GetComponent<Animator>(); } }
 
         public virtual bool IsInteractable() { return interactable; }
         public virtual void Select() {
