@@ -16,7 +16,7 @@ namespace Obbenor.Game.Util
   /// Static helpers that resolve their services from MainContext on every access, so each call sees
   /// the currently registered instances.
   /// </summary>
-  public class DataUtil
+  public static class DataUtil
   {
     public const string UserSiteName = "PlayerDefault";
     private const string ConstantsEntityName = "Constants";
@@ -790,7 +790,7 @@ namespace Obbenor.Game.Util
       return localizationManager.GetString(displayNameData.EntityObjectName + LegendaryAbilitySubfix);
     }
 
-    public static string GetEntireDisplayName(string entity)
+    public static string GetEntireDisplayName(this string entity)
     {
       var displayNameData = staticData.GetFirstDataComponent<DisplayNameData>(entity);
 
@@ -801,7 +801,7 @@ namespace Obbenor.Game.Util
     /// The level is appended only for positive levels, so unlevelled entities show the bare
     /// localized name.
     /// </summary>
-    public static string GetEntireDisplayName(DisplayNameData displayNameData)
+    public static string GetEntireDisplayName(this DisplayNameData displayNameData)
     {
       var name = GetDisplayName(displayNameData);
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Obbenor.Game.World;
 using UnityEngine;
@@ -24,6 +25,35 @@ namespace Obbenor.Game.Util
         public static Vector3 Vector3(this Vec2 vector)
         {
             return new Vector3(vector.x, 0f, vector.y);
+        }
+
+        /// <summary>
+        /// Calls SetActive only when the state changes.
+        /// </summary>
+        public static void SetActiveIfNot(this GameObject gameObject, bool active)
+        {
+            if (gameObject.activeSelf != active)
+            {
+                gameObject.SetActive(active);
+            }
+        }
+
+        /// <summary>
+        /// Drops the part of the time below whole seconds.
+        /// </summary>
+        public static DateTime RoundToSeconds(this DateTime time)
+        {
+            return new DateTime(time.Ticks - time.Ticks % TimeSpan.TicksPerSecond, time.Kind);
+        }
+
+        public static string WithEndSlash(this string path)
+        {
+            return path.EndsWith("/") ? path : path + "/";
+        }
+
+        public static string WithoutStartSlash(this string path)
+        {
+            return path.TrimStart('/');
         }
 
         /// <summary>

@@ -350,7 +350,7 @@ namespace Obbenor.Game.Util
         {
             googleAnalytics.LogEvent(EventName.DayAssignedStatus, hqLevel, jobClass, (long)capacity);
         }
-        public void PushForResourceStatus(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string source, bool isGain)
+        public void PushForResourceStatus(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string source, bool isGain = false)
         {
             // A Currency value outside the four cases leaves the kind empty, so the label then
             // starts with a space.
@@ -590,7 +590,7 @@ namespace Obbenor.Game.Util
         {
             googleAnalytics.LogEvent(EventName.Scout, hqLevel, ScoutCategory, 0);
         }
-        public void PushForResourceSpent(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string resourceLocation, bool isGain)
+        public void PushForResourceSpent(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string resourceLocation, bool isGain = false)
         {
             string hQLevel = GetHQLevel(userDataModel);
             PushForResourceSpent(hQLevel, resourceKind.ToString(), resourceAmount, resourceLocation, isGain);

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Obbenor.Game.Util
 {
     /// <summary>This is an util class for some behaviours we must need use recursively</summary>
-    public class MonobehaviourUtil
+    public static class MonobehaviourUtil
     {
         /// <summary>
         /// The Default layer refers physics, this is a well-known UnityLayer
@@ -35,7 +35,7 @@ namespace Obbenor.Game.Util
         /// <summary>
         /// Recursion is on by default.
         /// </summary>
-        public static void TranslateLayer(Transform objectTransform, string layerName, bool recursibly = true)
+        public static void TranslateLayer(this Transform objectTransform, string layerName, bool recursibly = true)
         {
             var layerIndex = LayerMask.NameToLayer(layerName);
             TranslateLayer(objectTransform, layerIndex, recursibly);
@@ -101,7 +101,7 @@ namespace Obbenor.Game.Util
         /// Checks direct children first, then searches depth first; returns the first match or
         /// null.
         /// </summary>
-        public static Transform FindDeepChild(Transform parent, string childName)
+        public static Transform FindDeepChild(this Transform parent, string childName)
         {
             Transform resultChild = parent.Find(childName);
 

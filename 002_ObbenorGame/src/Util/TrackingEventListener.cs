@@ -472,7 +472,7 @@ namespace Obbenor.Game.Util
             PushTrackingEvent(TrackingEventType.OnDayAssignedStatus, hqLevel, jobClass, capacity, capacityRate, peopleInTown, peopleInTownRate, peopleAssigned, peopleAssignedRate, GetVersion(balancingVersion));
         }
 
-        public void PushForResourceStatus(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string source, bool isGain)
+        public void PushForResourceStatus(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string source, bool isGain = false)
         {
             PushForResourceStatus(GetHQLevel(userDataModel), resourceKind, resourceAmount, source, isGain, defaultVersion);
         }
@@ -691,7 +691,7 @@ namespace Obbenor.Game.Util
             PushTrackingEvent(TrackingEventType.OnScout, hqLevel, ScoutCategory, GetVersion(balancingVersion));
         }
 
-        public void PushForResourceSpent(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string resourceLocation, bool isGain)
+        public void PushForResourceSpent(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string resourceLocation, bool isGain = false)
         {
             var hqLevel = GetHQLevel(userDataModel);
             PushForResourceSpent(hqLevel, resourceKind.ToString(), resourceAmount, resourceLocation, isGain, defaultVersion);
