@@ -1,3 +1,4 @@
+using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
 using Obbenor.Game.Unity;

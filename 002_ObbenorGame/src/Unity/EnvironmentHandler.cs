@@ -38,31 +38,31 @@ namespace Obbenor.Game.Unity
         }
 
         private SimulationManager simulationManager {
-            get { return context.GetInstance<SimulationManager>(dontCreate: true); }
+            get { return context.GetInstance<SimulationManager>(true); }
         }
 
         private HomeSiteManager homeSiteManager {
-            get { return context.GetInstance<HomeSiteManager>(dontCreate: true); }
+            get { return context.GetInstance<HomeSiteManager>(true); }
         }
 
         private VisitSiteManager visitSiteManager {
-            get { return context.GetInstance<VisitSiteManager>(dontCreate: true); }
+            get { return context.GetInstance<VisitSiteManager>(true); }
         }
 
         private CombatUIManager combatUIManager {
-            get { return context.GetInstance<CombatUIManager>(dontCreate: true); }
+            get { return context.GetInstance<CombatUIManager>(true); }
         }
 
         private Obbenor.Game.Tutorial.TutorialManager tutorialManager {
-            get { return context.GetInstance<Obbenor.Game.Tutorial.TutorialManager>(dontCreate: true); }
+            get { return context.GetInstance<Obbenor.Game.Tutorial.TutorialManager>(true); }
         }
 
         private Obbenor.Game.World.WorldEngine worldEngine {
-            get { return context.GetInstance<Obbenor.Game.World.WorldEngine>(dontCreate: true); }
+            get { return context.GetInstance<Obbenor.Game.World.WorldEngine>(true); }
         }
 
         private Obbenor.Game.Core.AssignmentBonusManager assignmentBonusManager {
-            get { return context.GetInstance<Obbenor.Game.Core.AssignmentBonusManager>(dontCreate: true); }
+            get { return context.GetInstance<Obbenor.Game.Core.AssignmentBonusManager>(true); }
         }
 
         #endregion Vars & Accessors

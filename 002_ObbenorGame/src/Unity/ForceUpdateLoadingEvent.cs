@@ -18,7 +18,7 @@ namespace Obbenor.Game.Unity
 
         private NetworkManager networkManager
         {
-            get { return context.GetInstance<NetworkManager>(dontCreate: true); }
+            get { return context.GetInstance<NetworkManager>(true); }
         }
 
 		///////////////////////////////////////////////////////////////////////////////////////

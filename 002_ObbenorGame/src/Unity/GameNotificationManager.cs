@@ -88,7 +88,7 @@ namespace Obbenor.Game.Unity
         }
 
         private HomeSiteAudioManager homeSiteAudioManager {
-            get { return context.GetInstance<HomeSiteAudioManager>(dontCreate: true); }
+            get { return context.GetInstance<HomeSiteAudioManager>(true); }
         }
 
         #endregion Private Vars/Accessors

@@ -45,52 +45,52 @@ namespace Obbenor.Game.Unity
 
         private IStaticDataModel staticData
         {
-            get { return context.GetInstance<IStaticDataModel>(dontCreate: true); }
+            get { return context.GetInstance<IStaticDataModel>(true); }
         }
 
         private GuideMissionManager guideMissionManager {
-            get { return context.GetInstance<GuideMissionManager>(dontCreate: true); }
+            get { return context.GetInstance<GuideMissionManager>(true); }
         }
 
         private WorldEngine worldEngine {
-            get { return context.GetInstance<WorldEngine>(dontCreate: true); }
+            get { return context.GetInstance<WorldEngine>(true); }
         }
 
         private SimulationManager simulationManager
         {
-            get { return context.GetInstance<SimulationManager>(dontCreate: true); }
+            get { return context.GetInstance<SimulationManager>(true); }
         }
 
         private UserDataModel userData
         {
-            get { return context.GetInstance<UserDataManager>(dontCreate: true).GetLocalUserData(); }
+            get { return context.GetInstance<UserDataManager>(true).GetLocalUserData(); }
         }
 
         private UserDataManager userDataManager
         {
-            get { return context.GetInstance<UserDataManager>(dontCreate: true); }
+            get { return context.GetInstance<UserDataManager>(true); }
         }
 
         private UserRefugeeManager userRefugeeManager
         {
-            get { return context.GetInstance<UserRefugeeManager>(dontCreate: true); }
+            get { return context.GetInstance<UserRefugeeManager>(true); }
         }
 
         private AssignmentManager assignmentManager
         {
-            get { return context.GetInstance<AssignmentManager>(dontCreate: true); }
+            get { return context.GetInstance<AssignmentManager>(true); }
         }
 
         private TimerManager timerManager {
-            get { return context.GetInstance<TimerManager>(dontCreate: true); }
+            get { return context.GetInstance<TimerManager>(true); }
         }
 
         private TutorialManager tutorialManager {
-            get { return context.GetInstance<TutorialManager>(dontCreate: true); }
+            get { return context.GetInstance<TutorialManager>(true); }
         }
 
         private UserSiteManager userSiteManager {
-            get { return context.GetInstance<UserSiteManager>(dontCreate: true); }
+            get { return context.GetInstance<UserSiteManager>(true); }
         }
 
         private IEnumerator Start() {

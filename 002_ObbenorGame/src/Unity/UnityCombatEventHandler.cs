@@ -54,7 +54,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<ILoggerHandler>(optional: true);
+				return context.GetInstance<ILoggerHandler>(true);
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<WorldEngine>(optional: true);
+				return context.GetInstance<WorldEngine>(true);
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<AssetLoader>(optional: true);
+				return context.GetInstance<AssetLoader>(true);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<SimulationManager>(optional: true);
+				return context.GetInstance<SimulationManager>(true);
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<CombatPrefabModel>(optional: true);
+				return context.GetInstance<CombatPrefabModel>(true);
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<AchievementManager>(optional: true);
+				return context.GetInstance<AchievementManager>(true);
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<AudioManager>(optional: true);
+				return context.GetInstance<AudioManager>(true);
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<CombatModel>(optional: true);
+				return context.GetInstance<CombatModel>(true);
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<IStaticDataModel>(optional: true);
+				return context.GetInstance<IStaticDataModel>(true);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<TaskManager>(optional: true);
+				return context.GetInstance<TaskManager>(true);
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<TutorialManager>(optional: true);
+				return context.GetInstance<TutorialManager>(true);
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace Obbenor.Game.Unity
 		{
 			get
 			{
-				return context.GetInstance<CombatUIManager>(optional: true);
+				return context.GetInstance<CombatUIManager>(true);
 			}
 		}
 
