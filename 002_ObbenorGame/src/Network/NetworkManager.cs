@@ -29,7 +29,7 @@ namespace Obbenor.Game.Network
 
         private const string BannedUserMessage = "banned_notice_popup_message";//用户被禁言
 
-        private bool useLocalServer = false;//默认使用外部服务器
+        private bool useLocalServer = System.Environment.GetEnvironmentVariable("OBBENOR_LOCAL_SERVER") == "1";//默认使用外部服务器; OBBENOR_LOCAL_SERVER=1 uses the local server
         private const string LocalServerBaseUrl = "http://localhost:17080";//用于连接本地代码服务器
 
         private const string KeyChainUserName = "PaleLandsUser";
