@@ -528,7 +528,7 @@ namespace Obbenor.Game.AI
                 }
 
                 // don't use these cached paths if joining them would leave the mesh
-                if (navGrid.NavMesh.IsLineOnMesh(startPoint, cachedPathStart, includeOffsetRegions: true) && navGrid.NavMesh.IsLineOnMesh(endPoint, cachedPathEnd, includeOffsetRegions: true))
+                if (navGrid.NavMesh.IsLineOnMesh(startPoint, cachedPathStart, onlyClearRegions: true) && navGrid.NavMesh.IsLineOnMesh(endPoint, cachedPathEnd, onlyClearRegions: true))
                 {
                     // check where the path coincides with the exact start and end points given
                     var cachedPathStartsAfter = path[1].Position;
@@ -585,7 +585,7 @@ namespace Obbenor.Game.AI
             for (int i = 0; ((i * i) < sectionLength); i++)
             {
                 var testPos = sectionStart + (sectionDirection * i);
-                if (navGrid.NavMesh.IsLineOnMesh(testPosition, testPos, includeOffsetRegions: true))
+                if (navGrid.NavMesh.IsLineOnMesh(testPosition, testPos, onlyClearRegions: true))
                 {
                     accessPoint = testPos;
                     return true;

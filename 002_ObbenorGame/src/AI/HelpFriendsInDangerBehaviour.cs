@@ -77,7 +77,7 @@ namespace Obbenor.Game.AI
                 }
             }
 
-            return TryToAttackTarget(actingPawn, attackingObject);
+            return TryToAttackTarget(actingPawn, attackingObject, actingPawn.PawnController.MoveToAttack);
         }
     }
 }

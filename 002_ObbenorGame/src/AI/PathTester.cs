@@ -110,7 +110,7 @@ namespace Obbenor.Game.AI
             Vector3 goal = GoalPointer.transform.position;
             goal.y = 0;
 
-            bool isWalkable = navGrid.NavMesh.IsLineOnMesh(start.Vec2(), goal.Vec2());
+            bool isWalkable = navGrid.NavMesh.IsLineOnMesh(start.Vec2(), goal.Vec2(), true);
 
             Debug.DrawLine(start, goal, isWalkable ? Color.green : Color.red, ShowPathTime);
         }

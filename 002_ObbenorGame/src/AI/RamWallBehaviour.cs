@@ -182,7 +182,7 @@ public class RamWallBehaviour : PawnBehaviour {
 				minHitpoints = rammingWalls[i].Health;
 			}
 		}
-		ApplyPenalties(minHitpoints - rammingPawn.Weapons[0].CalculateDamage(wallWithMinHitpoints));
+		ApplyPenalties(minHitpoints - rammingPawn.Weapons[0].CalculateDamage(wallWithMinHitpoints, 0f));
 
 		for (int i = 0; i < rammingWalls.Count; ++i) {
 			rammingPawn.Weapons[0].Attack(rammingPawn, rammingWalls[i]);

@@ -12,7 +12,7 @@ public class ReasignBuildingBehaviour : PawnBehaviour {
 
 	protected override bool DoAction(Pawn actingPawn) {
 		// Only pawns that currently have an assignment look for a building.
-		Core.AssignmentBase assignment = assignmentManager.GetPersonsCurrentAssignment(worldEngine.SiteUserData, actingPawn.Id);
+		Data.AssignmentUserData assignment = assignmentManager.GetPersonsCurrentAssignment(worldEngine.SiteUserData, actingPawn.Id);
 		if (assignment == null) {
 			return false;
 		}
@@ -74,7 +74,7 @@ public class ReasignBuildingBehaviour : PawnBehaviour {
 		if (actingPawn.PawnController.NavManager.Arrived()) {
 			// Re-run every tick, so the target is chosen again each time; occupying happens only
 			// on the tick the pawn has arrived.
-			closestBuildingWithSlots.Occupy(actingPawn);
+			closestBuildingWithSlots.Occupy(actingPawn, true);
 			closestBuildingWithSlots.SetBonusInCombat(actingPawn.RefugeeAbilityDataList, actingPawn.RefugeeLegendaryAbilityDataList);
 		}
 

@@ -315,7 +315,7 @@ namespace Obbenor.Game.Core
             List<AchievementRecord> achievementUserData = GetAchievementUserData(AchievementType.ThrowZombies);
             SetAchievementUserData(achievementUserData, shootAmount, true);
         }
-        public void SetRefugeeGrade(int refugeeGrade, int refugeeAmount)
+        public void SetRefugeeGrade(int refugeeGrade, int refugeeAmount = 1)
         {
             List<AchievementRecord> achievementUserData = GetAchievementUserData(AchievementType.RefugeeGrade);
             SetAchievementUserData(achievementUserData, refugeeAmount, true, false, refugeeGrade);
@@ -337,7 +337,7 @@ namespace Obbenor.Game.Core
             SetAchievementUserData(achievementUserData, destroyAmount, true, false, entityTypeName);
         }
 
-        public void SetBanishRefugee(int vanishAmount)
+        public void SetBanishRefugee(int vanishAmount = 1)
         {
             List<AchievementRecord> achievementUserData = GetAchievementUserData(AchievementType.BanishRefugees);
             SetAchievementUserData(achievementUserData, vanishAmount, true);

@@ -174,7 +174,7 @@ namespace Obbenor.Game.Core
             // normal interval.
             userData.AdInfoUserData.ForceSuggestionCount = 0;
 
-            currencyManager.Receive(userData, rewardCurrency.Currency, rewardCurrency.Amount, notify: false, animateGain: false);
+            currencyManager.Receive(userData, rewardCurrency.Currency, rewardCurrency.Amount, sendCallback: false);
 
             if (OnReceivedReward != null)
             {

@@ -755,7 +755,7 @@ namespace Obbenor.Game.Core
 					continue;
 				}
 
-				item.UIOrder = DataUtil.GetUIOrderData(staticData, item.EntityName);
+				item.UIOrder = DataUtil.GetUIOrderData(staticData, item.EntityName, 0);
 				// The item goes into its own Category list, which is read from the item rather
 				// than from the loop's switch value.
 				storeCategoryList[item.Category].Add(item);

@@ -72,7 +72,7 @@ namespace Obbenor.Game.Core
 
         public static string CompressReplayData(ReplayData replayData)
         {
-            string compressedReplayData = CompressionUtil.CompressJsonObject<ReplayData>(replayData);
+            string compressedReplayData = CompressionUtil.CompressJsonObject(replayData);
             return compressedReplayData;
         }
 

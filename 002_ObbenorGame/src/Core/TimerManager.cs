@@ -868,7 +868,7 @@ namespace Obbenor.Game.Core
 			}
 			
 			// Converts remaining seconds to diamonds through the tier tables from static data.
-			float tierCalculationResult		= DataUtil.GetTierCalculationResult(totalSeconds, DiamondTimeExchangeSecondsAmounts, DiamondTimeExchangeDiamondCosts);
+			int tierCalculationResult		= DataUtil.GetTierCalculationResult(totalSeconds, DiamondTimeExchangeSecondsAmounts, DiamondTimeExchangeDiamondCosts);
 			result.Amount					= tierCalculationResult;
 			
 			return result; 

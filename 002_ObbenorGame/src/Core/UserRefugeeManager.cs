@@ -1618,7 +1618,7 @@ namespace Obbenor.Game.Core
                 {
                     for (int j = 0; j < entry.Abilities.Count; j++)
                     {
-                        baseStats.AbilityList.Add(new RefugeeAbilityData(entry.Abilities[j]));
+                        baseStats.AbilityList.Add(new RefugeeAbilityData(entry.Abilities[j], 0f));
                     }
 
                     // Only Hero grade gets a legendary ability, and only if its category lists
@@ -1766,7 +1766,7 @@ namespace Obbenor.Game.Core
         /// <summary>
         /// includeQS is not read. Station inhabitants, alive or dead, are always included.
         /// </summary>
-        public bool HasRefugee(UserDataModel userData, string refugeeId, bool includeQS)
+        public bool HasRefugee(UserDataModel userData, string refugeeId, bool includeQS = true)
         {
             bool exist = false;
             if (userData.Refugees.Contains(refugeeId))

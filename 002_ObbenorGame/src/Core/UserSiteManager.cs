@@ -285,7 +285,7 @@ namespace Obbenor.Game.Core
                     lockManager.CanExecuteUserActionForEntity(userData, name, typeof(UpgradableComponent), false))
                 {
                     // this is a bit ugly - there's no nl for unlocked research so have to pretend it's in the queue
-                    timerManager.RequestZombieUpgrade(userData, name, false, overrideUnlockCheck : true);
+                    timerManager.RequestZombieUpgrade(userData, name, false, true, null);
                 }
             }
         }

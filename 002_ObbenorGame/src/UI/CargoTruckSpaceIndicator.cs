@@ -549,7 +549,7 @@ namespace Obbenor.Game.UI
                 return;
             }
             
-            if (lockManager.CanBuildCargoTruck(worldEngine.SiteUserData, targetOfEvent))
+            if (lockManager.CanBuildCargoTruck(worldEngine.SiteUserData, targetOfEvent, false))
             {
                 upgradeState = CargoTruckUpgradableStates.Upgradable;
             }

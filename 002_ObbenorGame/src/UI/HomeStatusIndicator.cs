@@ -1065,7 +1065,7 @@ namespace Obbenor.Game.UI
 
         private bool IsBuildingUpgradeAvailable()
         {
-            return lockManager.CanBuildBuilding(userDataModel, lockManager.GetNextLevelEntityName(structure.Name));
+            return lockManager.CanBuildBuilding(userDataModel, lockManager.GetNextLevelEntityName(structure.Name), false);
         }
 
         private bool IsWallUpgradeButtonAvailable()

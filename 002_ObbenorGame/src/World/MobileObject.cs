@@ -10,7 +10,7 @@ namespace Obbenor.Game.World
     {
         protected float baseSpeed;
 
-        public MobileObject(WorldEngine worldEngine, string entityName, string id, UserSpawnAttributes spawnAttributes = null)
+        public MobileObject(WorldEngine worldEngine, string entityName, string id = null, UserSpawnAttributes spawnAttributes = null)
             : base(worldEngine, entityName, id, spawnAttributes)
         {
             LastMovedDirection = Vec2.east;

@@ -149,7 +149,7 @@ namespace Obbenor.Game.World
                 SkillData skilldata = staticData.GetFirstDataComponent<SkillData>(pawnData.Skill, false);
                 if (skilldata != null)
                 {
-                    Skill = World.Skill.CreateSkill(worldEngine, this, skilldata);
+                    Skill = Obbenor.Game.World.Skill.CreateSkill(worldEngine, this, skilldata);
                 }
             }
 

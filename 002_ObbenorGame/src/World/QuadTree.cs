@@ -37,7 +37,7 @@ namespace Obbenor.Game.World
 
     private bool performUpdates;
 
-    public QuadTree(Bounds2 bounds, QuadTree<T> parent, bool performUpdates)
+    public QuadTree(Bounds2 bounds, QuadTree<T> parent = null, bool performUpdates = true)
     {
       Bounds = bounds;
       Parent = parent;
