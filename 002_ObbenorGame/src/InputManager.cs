@@ -248,7 +248,7 @@ namespace Obbenor.Game
 
                         Vector3 currentWorldPos = InputAuxiliary.GetSingleInputWorldPos();
 
-                        if (!simManager.OnSimulationDrag(dragLastWorldPos, currentWorldPos) || InputAuxiliary.AreAllInputsUp())
+                        if (!simManager.OnSimulationDrag(dragLastWorldPos, currentWorldPos, null) || InputAuxiliary.AreAllInputsUp())
                         {
                             simManager.OnSimulationEndDrag();
                             dragState = DragState.NotDragging;

@@ -41,7 +41,7 @@ namespace Obbenor.Game.Core
         /// <param name="buildNew"></param>
         /// <returns>True if there is a requirement met, if there is no requirement and for general errors it returns
         /// False</returns>
-		public bool CanBuildBuilding(UserDataModel userData, string buildingName, bool buildNew)
+		public bool CanBuildBuilding(UserDataModel userData, string buildingName, bool buildNew = true)
 		{
 			if (string.IsNullOrEmpty(buildingName))
 			{
@@ -65,7 +65,7 @@ namespace Obbenor.Game.Core
 			return BuildingRequirementMet(userData, requirement);
 		}
 
-		public string GetBuildingRequireStructure(UserDataModel userData, string buildingName, bool buildNew)
+		public string GetBuildingRequireStructure(UserDataModel userData, string buildingName, bool buildNew = true)
 		{
 			var existingBuildingCount = 0;
 
@@ -198,7 +198,7 @@ namespace Obbenor.Game.Core
 			return existingCount;
 		}
 
-        public bool CanBuildCargoTruck(UserDataModel userDataModel, string truckName, bool buildNew)
+        public bool CanBuildCargoTruck(UserDataModel userDataModel, string truckName, bool buildNew = true)
 		{
 			string requirement = GetCargoTruckRequireStructure(userDataModel, truckName, buildNew);
 
@@ -215,7 +215,7 @@ namespace Obbenor.Game.Core
 			return BuildingRequirementMet(userDataModel, requirement);
 		}
 
-		public string GetCargoTruckRequireStructure(UserDataModel userDataModel, string truckName, bool buildNew)
+		public string GetCargoTruckRequireStructure(UserDataModel userDataModel, string truckName, bool buildNew = true)
         {
 			var existingBuildingCount = userDataModel.CargoTrucks.Count;
 			int maxTruckCount;

@@ -115,7 +115,7 @@ namespace Obbenor.Game.UI
                 isConnected = true;
 
                 peopleManagementDragHandler.OnEndDrag.AddListener(OnRevicedEndDragEvent);
-                peopleManagementDragHandler.ConnectDragEvent(PeopleManagementDragHandler.DragType.BuildingAssignement);
+                peopleManagementDragHandler.ConnectDragEvent(PeopleManagementDragHandler.DragType.BuildingAssignement, true);
             }
         }
 

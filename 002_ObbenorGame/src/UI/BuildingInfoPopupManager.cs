@@ -191,7 +191,7 @@ namespace Obbenor.Game.UI
             homeSiteManager.SetHighlight(
                         !isTruck ? homeSiteManager.SelectedStructure.Id : homeSiteManager.SelectedCargoTruckData.Id,
                         isTruck,
-                        enableBuildingHighlight);
+                        enableBuildingHighlight, enableBuildingHighlight);
         }
 
         public bool IsUpgradingUIOpened()

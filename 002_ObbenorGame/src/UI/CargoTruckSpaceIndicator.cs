@@ -230,7 +230,7 @@ namespace Obbenor.Game.UI
             }
 
             //create a Dummy structure even at visit mode to prevent a crash.
-            DummyStructure = new DummyStructure(worldEngine, workerAnchor.transform.position.Vec2(), truckUserData.TruckName, truckUserData.Id, StructureTag.CargoTruck);
+            DummyStructure = new DummyStructure(worldEngine, workerAnchor.transform.position.Vec2(), truckUserData.TruckName, truckUserData.Id, new[] { StructureTag.CargoTruck });
             //put back pawns with dummy structure
             if (null != oldStructure)
             {
@@ -549,7 +549,7 @@ namespace Obbenor.Game.UI
                 return;
             }
             
-            if (lockManager.CanBuildCargoTruck(worldEngine.SiteUserData, targetOfEvent))
+            if (lockManager.CanBuildCargoTruck(worldEngine.SiteUserData, targetOfEvent, false))
             {
                 upgradeState = CargoTruckUpgradableStates.Upgradable;
             }

@@ -175,8 +175,8 @@ namespace Obbenor.Game.UI
                 // reads as 1% of the full price.
                 float discountPct = 1f;
                 DataUtil.TryGetFloatConstantWithName(staticDataModel, DataUtil.GetPvERetryReinforceCostPctDataName(), out discountPct);
-                var totalCost = new CurrencyAmount(Currency.Diamond);
-                var discountCost = new CurrencyAmount(Currency.Diamond);
+                var totalCost = new CurrencyAmount(Currency.Diamond, 0);
+                var discountCost = new CurrencyAmount(Currency.Diamond, 0);
 
                 for (int i = 0; i < battleLog.DeployedUnits.Count; i++)
                 {

@@ -1065,7 +1065,7 @@ namespace Obbenor.Game.UI
 
         private bool IsBuildingUpgradeAvailable()
         {
-            return lockManager.CanBuildBuilding(userDataModel, lockManager.GetNextLevelEntityName(structure.Name));
+            return lockManager.CanBuildBuilding(userDataModel, lockManager.GetNextLevelEntityName(structure.Name), false);
         }
 
         private bool IsWallUpgradeButtonAvailable()
@@ -1214,7 +1214,7 @@ namespace Obbenor.Game.UI
         {
             homeSiteAudioManager.PlayGeneralButtonSound();
             string selectedStructureId = homeSiteManager.GetSelectedStructureId();
-            buildingInfoManager.DisplayUpgradingUI(selectedStructureId);
+            buildingInfoManager.DisplayUpgradingUI(selectedStructureId, false);
         }
 
         // 즉시 업그레이드

@@ -36,7 +36,7 @@ namespace Obbenor.Game.UI
             gameObject.SetActive(true);
         }
 
-        public void Show(float timeOutValue, Action notifyCallback)
+        public void Show(float timeOutValue, Action notifyCallback = null)
         {
             this.timeOutValue = timeOutValue;
             this.notifyCallback = notifyCallback;

@@ -109,7 +109,7 @@ namespace Obbenor.Game.UI
 
                 // Filled with the same refugee data, since the copy is redrawn and not taken to
                 // carry the original's content.
-                dragEntry.DisplayAssignmentEntry(userData, selectedEntry.RefugeeData.DataName, false, false);
+                dragEntry.DisplayAssignmentEntry(userData, selectedEntry.RefugeeData.DataName, false, false, 0);
             }
         }
 

@@ -293,14 +293,14 @@ namespace Obbenor.Game.UI
                 {
                     // The overall view clears the detail-mode filter so everyone is listed.
                     peopleManagementManager.PeopleConditionInDetailMode = null;
-                    peopleManagementManager.DisplayPeopleManagementManager(editingMode: true);
+                    peopleManagementManager.DisplayPeopleManagementManager(enableAutoAssignButton: true);
                 }
                 else
                 {
                     // The same predicate is stored for detail mode and passed for the list itself,
                     // so both views filter alike.
                     peopleManagementManager.PeopleConditionInDetailMode = this.CheckPeopleListCondition;
-                    peopleManagementManager.DisplayPeopleManagementManager(this.CheckPeopleListCondition, editingMode: true);
+                    peopleManagementManager.DisplayPeopleManagementManager(this.CheckPeopleListCondition, enableAutoAssignButton: true);
                 }
             }
         }

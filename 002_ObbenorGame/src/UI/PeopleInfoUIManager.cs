@@ -420,7 +420,7 @@ namespace Obbenor.Game.UI
 					string bonusValue = assignmentBonusManager.GetBonusValueDescription (refugeeAbilityType, abilityValue);
 
 					PeopleAbilityList [abilityCount].SetActive (true);
-					PeopleAbilityList [abilityCount].SetText (refugeeAbilityType, bonusName, bonusValue);
+					PeopleAbilityList [abilityCount].SetText (refugeeAbilityType, bonusName, bonusValue, true);
 					abilityCount++;
 				}
 			}

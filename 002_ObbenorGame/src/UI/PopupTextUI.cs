@@ -9,7 +9,7 @@ namespace Obbenor.Game.UI
 
         private bool doDestroy = false;
 
-        public void Initialize(string text, bool destroyAfterFinish)
+        public void Initialize(string text, bool destroyAfterFinish = false)
         {
             Context.text = text;
             // When false, the popup object stays alive after the animation finishes so it can be

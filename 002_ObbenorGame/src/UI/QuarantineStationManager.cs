@@ -405,7 +405,7 @@ namespace Obbenor.Game.UI
 			}
 			else
 			{
-				gameNotificationManager.ShowMessage(localizationManager.GetString(CannotAcceptRefugee));
+				gameNotificationManager.ShowMessage(localizationManager.GetString(CannotAcceptRefugee), GameNotificationManager.InGameMessageType.Alert);
 			}
 		}
 		

@@ -101,7 +101,7 @@ namespace Obbenor.Game.UI
 		{
             // This passes the time computed in Show, so the time matches what the pop-up
             // displayed.
-            timerManager.RequestObjectRemoval(userData, structure, paymentContent, removeTime);
+            timerManager.RequestObjectRemoval(userData, structure, paymentContent, removeTime, false);
             OnClose();
         }
 

@@ -200,7 +200,7 @@ namespace Obbenor.Game.Unity
             {
                var occupiedStructure = (Structure)pawn.OccupyingObject;
                occupiedStructure.Abandon(pawn);
-               structure.Occupy(pawn);
+               structure.Occupy(pawn, true);
             }
         }
 

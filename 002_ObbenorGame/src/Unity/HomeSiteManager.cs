@@ -1274,11 +1274,11 @@ namespace Obbenor.Game.Unity
 					structureId = GetWallId(SelectedStructure);
 				}
 
-				buildingInfoPopup.DisplayBuildingInfo(userData, structureId);
+				buildingInfoPopup.DisplayBuildingInfo(userData, structureId, false);
 			}
 			else if(SelectedCargoTruckData != null)
 			{
-				buildingInfoPopup.DisplayBuildingInfo(userData, SelectedCargoTruckData.Id, SelectedCargoTruckData.TruckName);
+				buildingInfoPopup.DisplayBuildingInfo(userData, SelectedCargoTruckData.Id, SelectedCargoTruckData.TruckName, true);
 			}
 		}
 
@@ -1563,7 +1563,7 @@ namespace Obbenor.Game.Unity
             }
 			else
 			{
-				userSiteManager.AddPurchasedBuilding(buildingName, gridX, gridY);
+				userSiteManager.AddPurchasedBuilding(buildingName, gridX, gridY, false);
 			}
 		}
 

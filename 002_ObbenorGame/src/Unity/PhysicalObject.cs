@@ -788,7 +788,7 @@ namespace Obbenor.Game.Unity
             this.UnDie();
 		}
 
-		public void SetStatusEffectActive(Effects effect, bool active, bool useEffectSocket)
+		public void SetStatusEffectActive(Effects effect, bool active, bool useEffectSocket = false)
 		{
 			if (this.effectHandler != null)
 			{

@@ -202,7 +202,7 @@ namespace Obbenor.Game.Unity
 				{
 					effectOrigin.y = weapon.ProjectileFinishingHeight;
 				}
-				string impactEffectPrefab = weapon.ImpactEffectPrefab;
+				AssetLink impactEffectPrefab = weapon.ImpactEffectPrefab;
 				assetLoader.Load(impactEffectPrefab, delegate(UnityEngine.Object loadedAsset)
 				{
 					if (loadedAsset != null)
@@ -521,7 +521,7 @@ namespace Obbenor.Game.Unity
 				PopupTextUI component = gameObject.GetComponent<PopupTextUI>();
 				// The amount is truncated to an integer and grouped with thousands separators, for
 				// example 1234.7 shows as "1,234".
-				component.Initialize(((int)amountOfPower).ToString("n0"), pooled: false);
+				component.Initialize(((int)amountOfPower).ToString("n0"), destroyAfterFinish: true);
 				CollectingEffectManager component2 = gameObject.GetComponent<CollectingEffectManager>();
 				component2.SetUICamera(combatUIManager.UICamera);
 				// The power total on screen is updated only when the collecting animation reaches

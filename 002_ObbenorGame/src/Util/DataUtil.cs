@@ -815,7 +815,7 @@ namespace Obbenor.Game.Util
       return entireName;
     }
 
-    public static string GetDisplayNameWithLine(string entity)
+    public static string GetDisplayNameWithLine(this string entity)
     {
       var displayNameData = staticData.GetFirstDataComponent<DisplayNameData>(entity);
 

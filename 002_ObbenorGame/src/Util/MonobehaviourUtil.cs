@@ -41,7 +41,7 @@ namespace Obbenor.Game.Util
             TranslateLayer(objectTransform, layerIndex, recursibly);
         }
 
-        public static void TranslateLayer(Transform objectTransform, int layerIndex, bool recursibly = true)
+        public static void TranslateLayer(this Transform objectTransform, int layerIndex, bool recursibly = true)
         {
             if (recursibly)
             {

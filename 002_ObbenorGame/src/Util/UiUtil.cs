@@ -20,7 +20,7 @@ namespace Obbenor.Game.Util {
         /// Output has space-separated units. 1d 2h 3m 4s gives "1d 2h 3m" unless full, because
         /// seconds only show under an hour. 5m 0s gives "5m". Zero gives "0s".
         /// </summary>
-        public static string GetTimeStringWithStringBuilder(TimeSpan time, bool full = false, bool addSign = false) {
+        public static string GetTimeStringWithStringBuilder(TimeSpan time, bool full = false, bool addSign = false, bool allowDays = true) {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
             TimeSpan calculateSpan = time;
@@ -30,15 +30,17 @@ namespace Obbenor.Game.Util {
                 // Formats the absolute value; the sign is added only through addSign.
                 calculateSpan = TimeSpan.FromSeconds(Math.Abs(time.TotalSeconds));
             }
-            if (calculateSpan.TotalDays >= 1) {
+            if (allowDays && calculateSpan.TotalDays >= 1) {
                 sb.AppendFormat("{0}d", calculateSpan.Days);
             }
 
-            if (calculateSpan.Hours >= 1) {
+            // Without days the whole span's hours are shown, so 1d 2h reads "26h".
+            int hours = allowDays ? calculateSpan.Hours : (int)calculateSpan.TotalHours;
+            if (hours >= 1) {
                 if (sb.Length > 0) {
                     sb.Append(" ");
                 }
-                sb.AppendFormat("{0}h", calculateSpan.Hours);
+                sb.AppendFormat("{0}h", hours);
             }
 
             if (calculateSpan.Minutes >= 1) {
