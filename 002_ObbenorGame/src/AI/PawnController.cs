@@ -26,7 +26,7 @@ namespace Obbenor.Game.AI
             FleeWhenMinDistanceFromAttacker
         }
 
-        private World.World world;
+        private World world;
         private Pawn pawn;
         private List<PawnBehaviour> priorities;
         private List<PawnBehaviour> scriptedPriorities;

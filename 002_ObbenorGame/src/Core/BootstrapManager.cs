@@ -36,7 +36,7 @@ namespace Obbenor.Game.Core {
 
 		private bool bootstrapComplete;
 
-		private Queue<Tuple<string, Action>> bootstrapSteps;
+		private Queue<Util.Tuple<string, Action>> bootstrapSteps;
 
 		// counter holder
 		private int stepNumber;
@@ -47,7 +47,7 @@ namespace Obbenor.Game.Core {
 
 		public BootstrapManager() {
 			BootstrapMessages = new List<string>();
-			bootstrapSteps = new Queue<Tuple<string, Action>>();
+			bootstrapSteps = new Queue<Util.Tuple<string, Action>>();
 		}
 
 		public void StartBootstrap(TaskManager taskManager) {
@@ -112,7 +112,7 @@ namespace Obbenor.Game.Core {
 
 		private void AddBootstrapStep( string description, Action action ) {
 			BootstrapMessages.Add( description );
-			bootstrapSteps.Enqueue( new Tuple<string, Action> { Object1 = description, Object2 = action } );
+			bootstrapSteps.Enqueue( new Util.Tuple<string, Action> { Object1 = description, Object2 = action } );
 		}
 
 		private IEnumerator StartNextBootstrapStepAfterDelay() {
@@ -120,7 +120,7 @@ namespace Obbenor.Game.Core {
 			// it.
 			OnNextTask(BootstrapMessages[stepNumber++]);
 			yield return null;
-			Tuple<string, Action> nextStep = bootstrapSteps.Dequeue();
+			Util.Tuple<string, Action> nextStep = bootstrapSteps.Dequeue();
 			logger.Log( "Bootstrap: " + nextStep.Object1 );
 			nextStep.Object2();
 		}

@@ -1,3 +1,4 @@
+using Obbenor.Game.IOC;
 using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
 using System;

@@ -1,4 +1,5 @@
 using Obbenor.Game.Core;
+using Obbenor.Game.IOC;
 using Obbenor.Game.Util;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
 using Obbenor.Game.UI;

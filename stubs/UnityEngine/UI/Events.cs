@@ -6,6 +6,7 @@ using System.Collections.Generic;
 namespace UnityEngine.Events {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // The listeners of an event; a copy is walked, so a listener may add or remove listeners.
     [Serializable]
@@ -37,6 +38,16 @@ namespace UnityEngine.Events {
         public void Invoke(T0 arg0) {
             foreach(Delegate d in Listeners)
                 ((UnityAction<T0>)d)(arg0);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase {
+        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1) {
+            foreach(Delegate d in Listeners)
+                ((UnityAction<T0, T1>)d)(arg0, arg1);
         }
     }
 }
