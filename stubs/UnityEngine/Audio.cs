@@ -13,7 +13,10 @@ namespace UnityEngine {
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get { return false; } }
+        public float time { get; set; }
         public void Play() { }
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { }
     }
 }

@@ -1639,8 +1639,7 @@ namespace Obbenor.Game.Unity
                     }
                     else if (useSingleCell)
                     {
-                        var gridSquare = worldEngine.World.NavGrid.GetGridSquareContainingPosition(position.Vec2(),
-                                                                                                   includeRemovedStructures: true);
+                        var gridSquare = worldEngine.World.NavGrid.GetGridSquareContainingPosition(position.Vec2());
                         var structure = gridSquare.OccupyingStructure;
 
                         var physicalObject = simulationManager.GetPhysicalObjectForWorldObject(structure);

@@ -477,7 +477,7 @@ namespace Obbenor.Game.Unity
 				}
 				// The attract sound loops, keyed by building id, until OnBuildingEndAttracting
 				// stops it.
-				audioManager.Play(CustomAudioSource.Type.Effect, AudioDataType.Attract_Zombie, building.Id, loop: true);
+				audioManager.Play(CustomAudioSource.Type.Effect, AudioDataType.Attract_Zombie, building.Id, bLoop: true);
 			}
 			catch (Exception ex)
 			{

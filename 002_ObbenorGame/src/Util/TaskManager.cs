@@ -28,7 +28,7 @@ namespace Obbenor.Game.Util
         {
             if (hostComponent == null)
             {
-                MainContext.Instance.OnClear += OnClear;
+                ((MainContext)MainContext.Instance).OnClear += OnClear;
                 hostComponent = OnRequestTaskManagerComponent(HostObjectName);
                 // The per-frame loop lives on the host component, so it ends when that component
                 // is destroyed.
