@@ -33,7 +33,7 @@ namespace UnityEngine {
             return asset;
         }
 
-        static GameObject NewObject(string name) {
+        internal static GameObject NewObject(string name) {
             GameObject go = new GameObject(name, true);
             GameObject.All.Remove(go);
             go.scene = new SceneManagement.Scene();

@@ -37,5 +37,11 @@ namespace UnityEngine {
                 FillPlaceholders(c);
         }
         public static void FillPlaceholders(Component component) { Placeholders.Fill(component); }
+
+        // A prefab asset that a set-up gives part of its content (components and their values):
+        // like a placeholder, it is in no scene and never woken, Instantiate makes live copies of
+        // it, and it answers GetComponent<T>() with a new blank T for the content it lacks. The
+        // set-up fills its empty fields with FillPlaceholders once it has given its values.
+        public static GameObject NewPrefab(string name) { return Placeholders.NewObject(name); }
     }
 }

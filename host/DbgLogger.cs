@@ -1,0 +1,9 @@
+namespace Obbenor.Host
+{
+    public class DbgLogger : Obbenor.Game.IOC.ISingleton, Obbenor.Game.Util.ILoggerHandler
+    {
+        public void Log(string message) { UnityEngine.Debug.Log("[game] " + message); }
+        public void LogWarning(string message) { UnityEngine.Debug.LogWarning("[game] " + message); }
+        public void LogError(string message) { UnityEngine.Debug.LogError("[game] " + message); }
+    }
+}

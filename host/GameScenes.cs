@@ -1,0 +1,126 @@
+// The scenes' content, which is absent: for each scene name the game loads, the root objects that
+// scene holds, with the values the game's code needs and the placeholders do not give (every
+// serialized UnityEngine.Object field left empty gets a blank placeholder when the scene loads).
+using System;
+using System.Collections.Generic;
+using Obbenor.Game;
+using Obbenor.Game.Core;
+using Obbenor.Game.IOC;
+using Obbenor.Game.Tutorial;
+using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
+using Obbenor.Game.Util;
+using UnityEngine;
+
+namespace Obbenor.Host
+{
+    public static class GameScenes
+    {
+        /// <summary>
+        /// Seconds the intro narrative's animation runs before it moves on to Home (the animation is
+        /// absent; its length is the host's choice).
+        /// </summary>
+        public const float NarrativeSeconds = 10f;
+
+        public static void RegisterAll()
+        {
+            StandInScenes.Register(Scene.Loading.ToString(), SetUpLoading);
+            StandInScenes.Register("Persistent", SetUpPersistent);
+            StandInScenes.Register(Scene.Intro.ToString(), SetUpIntro);
+            StandInScenes.Register(Scene.Intro_Narrative.ToString(), SetUpIntroNarrative);
+            StandInScenes.Register(Scene.Home.ToString(), SetUpHome);
+            StandInScenes.Register(Scene.Mission.ToString(), SetUpMission);
+            StandInScenes.Register(Scene.Visit.ToString(), SetUpVisit);
+        }
+
+        static T Root<T>(string name) where T : Component
+        {
+            return new GameObject(name).AddComponent<T>();
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent<T>();
+        }
+
+        // The first scene: the loading screen, whose manager runs the start-up.
+        static void SetUpLoading()
+        {
+            LoadingManager loadingManager = Root<LoadingManager>("LoadingManager");
+            // The tips are localisation keys; the data holds one.
+            loadingManager.Tips = new List<string> { "loading_tip_1" };
+            LoadingProgress loadingProgress = Child<LoadingProgress>(loadingManager, "LoadingProgress");
+            // The loading text's authored text is its localisation key.
+            loadingProgress.LoadingText = Child<UnityEngine.UI.Text>(loadingProgress, "LoadingText");
+            loadingProgress.LoadingText.text = "loading";
+            loadingManager.LoadingObject = loadingProgress;
+        }
+
+        // Loaded additively by the loading screen and kept: the global manager and the services
+        // it registers from its children, the analytics and notification components.
+        static void SetUpPersistent()
+        {
+            GlobalManager globalManager = Root<GlobalManager>("GlobalManager");
+            // The popup container's prefab holds one popup prefab for each GlobalPopupType.
+            GameObject globalPopupPrefab = StandInScenes.NewPrefab("GlobalPopupList");
+            globalPopupPrefab.AddComponent<GlobalPopupList>().PopupPrefabs = new GameObject[Enum.GetValues(typeof(GlobalPopupType)).Length];
+            StandInScenes.FillPlaceholders(globalPopupPrefab);
+            globalManager.GlobalPopupPrefab = globalPopupPrefab;
+            Child<TutorialManager>(globalManager, "TutorialManager");
+            Child<GameNotificationManager>(globalManager, "GameNotificationManager");
+            Child<RemoteNotificationManager>(globalManager, "RemoteNotificationManager");
+            Child<LocalNotificationManager>(globalManager, "LocalNotificationManager");
+            Child<TrackingeEventComponent>(globalManager, "TrackingEventComponent");
+            Child<UISpriteLoader>(globalManager, "UISpriteLoader");
+            Child<GoogleAnalyticsManager>(globalManager, "GoogleAnalyticsManager");
+            Child<GameAnalyticsManager>(globalManager, "GameAnalyticsManager");
+            Child<CrashlysticManager>(globalManager, "CrashlysticManager");
+            Child<IronSourceManager>(globalManager, "IronSourceManager");
+        }
+
+        static void SetUpIntro()
+        {
+            Root<IntroStartBGM>("IntroStartBGM");
+        }
+
+        // The narrative for a new player: its animation ends by moving on to Home.
+        static void SetUpIntroNarrative()
+        {
+            Root<IntroStartBGM>("IntroStartBGM");
+            Root<NarrativeAnimation>("NarrativeAnimation").Seconds = NarrativeSeconds;
+        }
+
+        static void SetUpHome()
+        {
+            SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
+            simulationManager.Mode = SimulationManager.SimMode.Home;
+            Root<HomeSiteManager>("HomeSiteManager");
+            Root<HomeSiteUiManager>("HomeSiteUiManager");
+            Root<HomePrefabModel>("HomePrefabModel");
+            Root<HomeSiteZombieManager>("HomeSiteZombieManager");
+            Root<HomeSiteAudioManager>("HomeSiteAudioManager");
+            Root<HomeSitePoolManager>("HomeSitePoolManager");
+        }
+
+        static void SetUpMission()
+        {
+            SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
+            simulationManager.Mode = SimulationManager.SimMode.Combat;
+            Root<CombatUIManager>("CombatUIManager");
+            Root<CombatPrefabModel>("CombatPrefabModel");
+            Root<CombatAudioManager>("CombatAudioManager");
+        }
+
+        static void SetUpVisit()
+        {
+            SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
+            simulationManager.Mode = SimulationManager.SimMode.Visit;
+            Root<VisitSiteManager>("VisitSiteManager");
+            Root<VisitUIManager>("VisitUIManager");
+            Root<HomePrefabModel>("HomePrefabModel");
+            Root<VisitSitePoolManager>("VisitSitePoolManager");
+        }
+    }
+}
