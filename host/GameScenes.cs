@@ -31,6 +31,14 @@ namespace Obbenor.Host
             StandInScenes.Register(Scene.Home.ToString(), SetUpHome);
             StandInScenes.Register(Scene.Mission.ToString(), SetUpMission);
             StandInScenes.Register(Scene.Visit.ToString(), SetUpVisit);
+
+            // The quarantine station's model holds its front and back doors, each under the part
+            // whose Animator opens it.
+            GameObject quarantineStation = StandInScenes.NewPrefab("QuarantineStation");
+            StandInScenes.NewPrefab("FrontDoor", StandInScenes.NewPrefab("FrontDoorHinge", quarantineStation)).AddComponent<Door>().IsFront = true;
+            StandInScenes.NewPrefab("BackDoor", StandInScenes.NewPrefab("BackDoorHinge", quarantineStation)).AddComponent<Door>();
+            StandInScenes.FillPlaceholders(quarantineStation);
+            StandInAssets.Register("QuarantineStation", quarantineStation);
         }
 
         static T Root<T>(string name) where T : Component
@@ -43,6 +51,16 @@ namespace Obbenor.Host
             GameObject child = new GameObject(name);
             child.transform.SetParent(parent.transform);
             return child.AddComponent<T>();
+        }
+
+        // A body prefab for world objects: its model (VisualObject) is made at run time from the
+        // world object's own prefab, so the authored field is empty.
+        static GameObject PhysicalObjectPrefab(string name)
+        {
+            GameObject prefab = StandInScenes.NewPrefab(name);
+            StandInScenes.FillPlaceholders(prefab.AddComponent<PhysicalObject>());
+            prefab.GetComponent<PhysicalObject>().VisualObject = null;
+            return prefab;
         }
 
         // The first scene: the loading screen, whose manager runs the start-up.
@@ -98,10 +116,17 @@ namespace Obbenor.Host
             simulationManager.Mode = SimulationManager.SimMode.Home;
             Root<HomeSiteManager>("HomeSiteManager");
             Root<HomeSiteUiManager>("HomeSiteUiManager");
-            Root<HomePrefabModel>("HomePrefabModel");
+            HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
+            homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
+            homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<HomeSiteZombieManager>("HomeSiteZombieManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
+            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            // One badge for each store tab that shows one: buildings, defence, attack, people.
+            Root<StoreUIManager>("StoreUIManager").StoreBadgeList = new BadgeUI[4];
+            Root<PeopleManagementManager>("PeopleManagementManager");
+            Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
         }
 
         static void SetUpMission()
@@ -109,7 +134,10 @@ namespace Obbenor.Host
             SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
             simulationManager.Mode = SimulationManager.SimMode.Combat;
             Root<CombatUIManager>("CombatUIManager");
-            Root<CombatPrefabModel>("CombatPrefabModel");
+            CombatPrefabModel combatPrefabModel = Root<CombatPrefabModel>("CombatPrefabModel");
+            combatPrefabModel.StandardPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPhysicalObject");
+            combatPrefabModel.CombatBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("CombatBuildingPhysicalObject");
+            combatPrefabModel.EnemyPhysicalObjectPrefab = PhysicalObjectPrefab("EnemyPhysicalObject");
             Root<CombatAudioManager>("CombatAudioManager");
         }
 
@@ -117,9 +145,10 @@ namespace Obbenor.Host
         {
             SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
             simulationManager.Mode = SimulationManager.SimMode.Visit;
-            Root<VisitSiteManager>("VisitSiteManager");
+            VisitSiteManager visitSiteManager = Root<VisitSiteManager>("VisitSiteManager");
+            visitSiteManager.VisitBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("VisitBuildingPhysicalObject");
+            visitSiteManager.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<VisitUIManager>("VisitUIManager");
-            Root<HomePrefabModel>("HomePrefabModel");
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's asset bundles and their cache: plain. The bundles are absent, so a
-// bundle holds a blank placeholder for every asset asked of it.
+// bundle holds a blank placeholder for every asset asked of it, or the content a host gave for
+// that asset's name (StandInAssets).
 using System;
 
 namespace UnityEngine {
@@ -7,6 +8,9 @@ namespace UnityEngine {
 
     public class AssetBundle : Object {
         public Object LoadAsset(string name, Type type) {
+            Object registered = StandInAssets.Find(name);
+            if(registered != null && type.IsInstanceOfType(registered))
+                return registered;
             Object asset = Placeholders.Make(type == typeof(Object) ? typeof(GameObject) : type);
             if(asset != null)
                 asset.name = name;

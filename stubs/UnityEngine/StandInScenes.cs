@@ -43,5 +43,11 @@ namespace UnityEngine {
         // it, and it answers GetComponent<T>() with a new blank T for the content it lacks. The
         // set-up fills its empty fields with FillPlaceholders once it has given its values.
         public static GameObject NewPrefab(string name) { return Placeholders.NewObject(name); }
+        // A part of such a prefab, under the given part of it.
+        public static GameObject NewPrefab(string name, GameObject parent) {
+            GameObject part = Placeholders.NewObject(name);
+            part.transform.SetParentRaw(parent.transform);
+            return part;
+        }
     }
 }

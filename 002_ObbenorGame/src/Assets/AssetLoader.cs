@@ -247,9 +247,9 @@ namespace Obbenor.Game.Assets
 					{
 						if (request.CacheAsset)
 						{
-							// Add throws if the same link is queued twice before its first load
-							// finishes, and that exception ends the coroutine.
-							assetCache.Add(request.AssetData, loadedAsset);
+							// The same link can be queued twice before its first load finishes
+							// (two buildings of one type); the later load replaces the entry.
+							assetCache[request.AssetData] = loadedAsset;
 							request.AssetData.Asset = loadedAsset;
 						}
 
