@@ -127,6 +127,20 @@ namespace Obbenor.Host
             Root<StoreUIManager>("StoreUIManager").StoreBadgeList = new BadgeUI[4];
             Root<PeopleManagementManager>("PeopleManagementManager");
             Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
+            Root<PeopleInfoUIManager>("PeopleInfoUIManager");
+            Root<MissionUIManager>("MissionUIManager");
+            Root<WorldMapManager>("WorldMapManager");
+            Root<WorldMapAudioManager>("WorldMapAudioManager");
+            Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
+            Root<QuarantineStationManager>("QuarantineStationManager");
+            Root<ZombieInfoUIManager>("ZombieInfoUIManager");
+            Root<ZLabUIManager>("ZLabUIManager");
+            Root<WarTruckGarageUIManager>("WarTruckGarageUIManager");
+            Root<SettingNewsUIManager>("SettingNewsUIManager");
+            Root<RefugeePackUI>("RefugeePackUI");
+            Root<OldBattleLogManager>("OldBattleLogManager");
+            Root<LeagueUIManager>("LeagueUIManager");
+            Root<BunkerManager>("BunkerManager");
         }
 
         static void SetUpMission()
@@ -139,6 +153,7 @@ namespace Obbenor.Host
             combatPrefabModel.CombatBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("CombatBuildingPhysicalObject");
             combatPrefabModel.EnemyPhysicalObjectPrefab = PhysicalObjectPrefab("EnemyPhysicalObject");
             Root<CombatAudioManager>("CombatAudioManager");
+            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
         }
 
         static void SetUpVisit()
@@ -149,6 +164,8 @@ namespace Obbenor.Host
             visitSiteManager.VisitBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("VisitBuildingPhysicalObject");
             visitSiteManager.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<VisitUIManager>("VisitUIManager");
+            Root<HomeSiteAudioManager>("HomeSiteAudioManager");
+            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }
