@@ -3,9 +3,7 @@
 // serialized UnityEngine.Object field left empty gets a blank placeholder when the scene loads).
 using System;
 using System.Collections.Generic;
-using Obbenor.Game;
 using Obbenor.Game.Core;
-using Obbenor.Game.IOC;
 using Obbenor.Game.Tutorial;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;

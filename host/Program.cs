@@ -19,7 +19,6 @@ namespace Obbenor.Host
 
             GameScenes.RegisterAll();
             SceneManager.LoadScene(Obbenor.Game.UI.Scene.Loading.ToString());
-            if (Environment.GetEnvironmentVariable("HOSTDBG") == "1") Obbenor.Game.IOC.Context.DefaultLogger = new DbgLogger();
 
             Stopwatch clock = Stopwatch.StartNew();
             for (long frame = 0; frame < frames; frame++)
