@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Obbenor.Game.Core;
+using Obbenor.Game.Data;
+using Obbenor.Game.IOC;
+using Obbenor.Game.Unity;
+using Obbenor.Game.World;
+using Obbenor.GameServer;
+using Obbenor.Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The game's tests share the engine stand-in's static state (the player loop, the scenes).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Obbenor.Tests {
+    // The game as the host runs it, against the server stand-in started in-process, in a data
+    // folder of its own: a new player on a new device. Records the errors and exceptions logged.
+    public sealed class GameRun : IDisposable {
+        public const float FrameSeconds = 1f / 30f;
+        const int MaxFrames = 20000;
+
+        public readonly string DataPath = Path.Combine(Path.GetTempPath(), "obbenor-test-" + Guid.NewGuid().ToString("N"));
+        public readonly List<string> Faults = new List<string>();
+        readonly StandInGameServer server = new StandInGameServer();
+
+        public GameRun() {
+            Environment.SetEnvironmentVariable("OBBENOR_LOCAL_SERVER", "1");
+            Environment.SetEnvironmentVariable(Application.DataPathVariable, DataPath);
+            Debug.messageLogged += OnMessage;
+            server.Start();
+            GameScenes.RegisterAll();
+        }
+
+        void OnMessage(string message, LogType type) {
+            if(type == LogType.Exception || type == LogType.Error)
+                Faults.Add(message);
+        }
+
+        public static T Get<T>() where T : class { return MainContext.Instance.GetInstance<T>(); }
+        public static UserDataModel UserData { get { return Get<UserDataManager>().GetLocalUserData(); } }
+
+        // Loads the first scene and runs frames until Home holds a body for each of the player's
+        // buildings in the world, then two seconds more for the rest of the site.
+        public void StartUpToHome() {
+            SceneManager.LoadScene("Loading");
+            Assert.True(RunUntil(HomeHoldsTheBuildings), "the game did not reach Home");
+            RunSeconds(2f);
+        }
+
+        public bool RunUntil(Func<bool> condition, int maxFrames = MaxFrames) {
+            for(int frame = 0; frame < maxFrames && !condition(); frame++)
+                StandInPlayerLoop.RunFrame(FrameSeconds);
+            return condition();
+        }
+
+        public void RunSeconds(float seconds) {
+            for(float time = 0f; time < seconds; time += FrameSeconds)
+                StandInPlayerLoop.RunFrame(FrameSeconds);
+        }
+
+        public static bool HomeHoldsTheBuildings() {
+            if(SceneManager.GetActiveScene().name != "Home")
+                return false;
+            SimulationManager simulationManager = Get<SimulationManager>();
+            World world = Get<WorldEngine>().World;
+            if(simulationManager == null || world == null || UserData.Buildings.Count == 0)
+                return false;
+            return UserData.Buildings.All(building => {
+                Structure structure = world.GetAllStructures().FirstOrDefault(s => s.Id == building.Id);
+                return structure != null && simulationManager.GetPhysicalObjectForWorldObject(structure) != null;
+            });
+        }
+
+        // The player closes the game: every object ends.
+        public void Close() {
+            foreach(GameObject root in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
+                Object.Destroy(root);
+            StandInPlayerLoop.RunFrame(FrameSeconds);
+        }
+
+        public void Dispose() {
+            Close();
+            server.Dispose();
+            Debug.messageLogged -= OnMessage;
+            if(Directory.Exists(DataPath))
+                Directory.Delete(DataPath, true);
+        }
+    }
+}
