@@ -113,9 +113,15 @@ namespace Obbenor.Host
             SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
             simulationManager.Mode = SimulationManager.SimMode.Home;
             Root<HomeSiteManager>("HomeSiteManager");
+            // The world's camera, which the buildings' indicators follow.
+            GameObject worldCamera = Root<Camera>("Main Camera").gameObject;
+            worldCamera.tag = "MainCamera";
+            worldCamera.AddComponent<WorldCamera>();
             Root<HomeSiteUiManager>("HomeSiteUiManager");
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
+            // A building's body holds its status indicator, which the body initializes with the building.
+            StandInScenes.FillPlaceholders(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<HomeSiteZombieManager>("HomeSiteZombieManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");

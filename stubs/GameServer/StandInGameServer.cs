@@ -252,13 +252,40 @@ namespace Obbenor.GameServer
                 }
                 player.Nature.AddRange(site.Nature.Select(nature => new StructureUserData(nature)));
             }
+            // The records each starting building gets when first built, as the game's
+            // UserSiteManager.CompleteBuildingUpgrade adds them on a reset: a station's arrivals
+            // (the first one holding the initial refugees), a home, an assignment.
+            foreach (StructureUserData building in player.Buildings)
+            {
+                StructureData structure = Components<StructureData>().First(data => data.EntityName == building.ObjectName);
+                if (structure.HasTag(StructureTag.QuarantineStation))
+                {
+                    QuarantineStationData station = Components<QuarantineStationData>().First(data => data.EntityName == building.ObjectName);
+                    RefugeeArrivalData arrival = new RefugeeArrivalData { StationId = building.Id, StartArrivalTime = DateTime.Now, NextArrivalTime = DateTime.Now.AddMinutes(station.RefugeeArrivalIntervalMinutes) };
+                    if (player.RefugeeArrivals.Count == 0)
+                    {
+                        arrival.CurrentInhabitants.AddRange(Components<StringListData>().First(data => data.EntityName == "DefaultInitialRefugees").Strings);
+                    }
+                    player.RefugeeArrivals.Add(arrival);
+                }
+                else if (structure.HasTag(StructureTag.Accommodation))
+                {
+                    player.Accommodations.Add(new AccommodationData { StructureId = building.Id });
+                }
+                if (Components<AssignmentData>().Any(data => data.EntityName == building.ObjectName) && !player.Assignments.Any(assignment => assignment.Id == building.Id))
+                {
+                    player.Assignments.Add(new AssignmentUserData { Id = building.Id, AssignmentEntity = building.ObjectName });
+                }
+            }
             return player;
         }
 
+        // A refugee's entity name, as the game reads it back (UserRefugeeManager.GetRefugeeData
+        // decodes it): a level 1 junior of one of the static data's ability categories.
         string RefugeeName()
         {
-            List<string> names = Components<RefugeeNames>().SelectMany(list => list.NamesByGender).SelectMany(entry => entry.Names).ToList();
-            return names[random.Next(names.Count)];
+            List<PeopleAbilityCategory> categories = Components<RefugeeAbilitiesByCategory>().SelectMany(list => list.AbilitiesByCategory).Select(entry => entry.Category).ToList();
+            return RefugeeStringId.EncodeRefugeeData(1, GradeEnum.Junior, categories[random.Next(categories.Count)], random.Next(100000));
         }
 
         // A zombie of the site's spawn list, drawn by its spawn chance.
