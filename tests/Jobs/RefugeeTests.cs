@@ -31,9 +31,10 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 RefugeeArrivalData station = Station;
                 int waiting = station.CurrentInhabitants.Count;
-                DateTime due = GlobalManager.Instance.GetTime().AddSeconds(1);
+                DateTime due = GlobalManager.Instance.GetTime().AddSeconds(0.3);
                 station.NextArrivalTime = due;
-                game.RunSeconds(0.5f);
+                // Frames run unpaced, far quicker than the clock reaches the arrival time.
+                game.RunSeconds(0.2f);
                 Assert.Equal(waiting, station.CurrentInhabitants.Count);
 
                 Assert.True(game.RunUntil(() => station.CurrentInhabitants.Count == waiting + 1), "no refugee arrived");
