@@ -75,7 +75,8 @@ namespace Obbenor.Host
         }
 
         // Loaded additively by the loading screen and kept: the global manager and the services
-        // it registers from its children, the analytics and notification components.
+        // it registers from its children, the analytics and notification components, the ads and the
+        // billing store's listener.
         static void SetUpPersistent()
         {
             GlobalManager globalManager = Root<GlobalManager>("GlobalManager");
@@ -94,6 +95,7 @@ namespace Obbenor.Host
             Child<GameAnalyticsManager>(globalManager, "GameAnalyticsManager");
             Child<CrashlysticManager>(globalManager, "CrashlysticManager");
             Child<IronSourceManager>(globalManager, "IronSourceManager");
+            Child<AndroidInAppPurchase>(globalManager, "AndroidInAppPurchase");
         }
 
         static void SetUpIntro()

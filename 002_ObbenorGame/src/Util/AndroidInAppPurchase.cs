@@ -55,8 +55,9 @@ namespace Obbenor.Game.Util
             this.storeController = storeController;
             this.extensionProvider = extensionProvider;
             // These hooks are attached only after a successful initialization; before that, the
-            // manager has no store to call.
-            iapManager.PurchaseAction += storeController.InitiatePurchase;
+            // manager has no store to call. The store is set, not added: the manager outlives a
+            // reloaded Persistent scene, and a purchase must reach only the current store.
+            iapManager.PurchaseAction = storeController.InitiatePurchase;
             iapManager.CurrencyCode += GetCurrencyCode;
             iapManager.CurrencyPrice += GetPrice;
 
