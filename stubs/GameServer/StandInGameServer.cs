@@ -209,6 +209,9 @@ namespace Obbenor.GameServer
                 case "/siteZombies/nextArrival/1":
                     response["ZombieType"] = ZombieType(players.ContainsKey(deviceId) ? players[deviceId].SiteName : null);
                     break;
+                case "/ad/create/1":
+                    response["AdType"] = (int)AdReward(players.ContainsKey(deviceId) ? players[deviceId] : null);
+                    break;
                 case "/ad/start/1":
                     response["Key"] = Guid.NewGuid().ToString();
                     break;
@@ -275,6 +278,14 @@ namespace Obbenor.GameServer
                 }
             }
             return siteZombies.ZombiesToSpawn.Last().ZombieName;
+        }
+
+        // The first reward of the ad table's row for the player's headquarters.
+        AdRewardType AdReward(UserDataModel player)
+        {
+            List<AdvertisementElement> rows = Components<AdvertisementData>().First().AdvertisementList;
+            AdvertisementElement row = rows.FirstOrDefault(element => player != null && player.Buildings.Any(building => building.ObjectName == element.HeadQuarterName)) ?? rows.First();
+            return row.RewardList.First().AdType;
         }
 
         IEnumerable<T> Components<T>() where T : StaticDataComponent

@@ -74,8 +74,8 @@ namespace Obbenor.Game.Util
         }
 
         /// <summary>
-        /// Removes only the first entry with a matching name. Adding or removing entries for a type
-        /// while its show is running invalidates the list enumerator, and the next MoveNext throws.
+        /// Removes only the first entry with a matching name. A show already running keeps the
+        /// order it started with.
         /// </summary>
         public void RemoveAdEvent(AdEventType adEventType, String name)
         {
@@ -124,9 +124,10 @@ namespace Obbenor.Game.Util
                 logger.LogWarning("There is no advertising list.");
 
             // This entry has no delegate and is tried last, so the server is still contacted when
-            // every provider fails.
+            // every provider fails. It goes on a copy of this show's order: kept in the provider
+            // list, it would come before a provider registered again later.
             AdAction noneAdAction = new AdAction() {TargetDelegate = null, Name = noneAd};
-            adEvent.Add(noneAdAction);
+            adEvent = new List<AdAction>(adEvent) {noneAdAction};
 
             enumActionOrder = adEvent.GetEnumerator();
         }
