@@ -81,7 +81,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(supply + 300, user.Supply);
                 Assert.Equal(diamonds - price, user.Diamond);
 
-                // The store's one-day shield, for the diamonds left.
+                // The store's one-day shield, with just its price in diamonds.
                 user.Diamond = StorePrice(StoreData.StoreCategory.Shield, "Shield1Day");
                 bool shielded = false;
                 Purchases.PurchaseShield("Shield1Day", () => shielded = true);
@@ -100,22 +100,24 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 UserDataModel user = GameRun.UserData;
                 int supply = user.Supply;
+                int shieldPrice = StorePrice(StoreData.StoreCategory.Shield, "Shield1Day");
+                int packPrice = StorePrice(StoreData.StoreCategory.Treasure, "SupplyPack10");
                 bool purchased = false;
 
                 // One diamond short of the shield.
-                user.Diamond = StorePrice(StoreData.StoreCategory.Shield, "Shield1Day") - 1;
+                user.Diamond = shieldPrice - 1;
                 Purchases.PurchaseShield("Shield1Day", () => purchased = true);
                 game.RunSeconds(1f);
                 Assert.False(purchased);
-                Assert.Equal(StorePrice(StoreData.StoreCategory.Shield, "Shield1Day") - 1, user.Diamond);
+                Assert.Equal(shieldPrice - 1, user.Diamond);
                 Assert.False(GameRun.Get<UserDataManager>().CheckShield(user));
 
                 // One diamond short of the supply pack.
-                user.Diamond = StorePrice(StoreData.StoreCategory.Treasure, "SupplyPack10") - 1;
+                user.Diamond = packPrice - 1;
                 Purchases.PurchaseResources("SupplyPack10", () => purchased = true);
                 game.RunSeconds(1f);
                 Assert.False(purchased);
-                Assert.Equal(StorePrice(StoreData.StoreCategory.Treasure, "SupplyPack10") - 1, user.Diamond);
+                Assert.Equal(packPrice - 1, user.Diamond);
                 Assert.Equal(supply, user.Supply);
                 Assert.Empty(game.Faults);
             }
