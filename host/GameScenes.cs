@@ -3,6 +3,7 @@
 // serialized UnityEngine.Object field left empty gets a blank placeholder when the scene loads).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Tutorial;
 using Obbenor.Game.UI;
@@ -19,6 +20,12 @@ namespace Obbenor.Host
         /// absent; its length is the host's choice).
         /// </summary>
         public const float NarrativeSeconds = 10f;
+
+        /// <summary>
+        /// Seconds the world camera's initial movement runs before the player has the camera (the
+        /// animation is absent; its length is the host's choice).
+        /// </summary>
+        public const float CameraIntroSeconds = 1f;
 
         public static void RegisterAll()
         {
@@ -112,17 +119,35 @@ namespace Obbenor.Host
         {
             SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
             simulationManager.Mode = SimulationManager.SimMode.Home;
-            Root<HomeSiteManager>("HomeSiteManager");
+            HomeSiteManager homeSiteManager = Root<HomeSiteManager>("HomeSiteManager");
+            // The site's world camera is the scene's main camera.
+            homeSiteManager.WorldCamera = Root<WorldCamera>("WorldCamera");
+            homeSiteManager.WorldCamera.tag = "MainCamera";
+            homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
+            homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
             Root<HomeSiteUiManager>("HomeSiteUiManager");
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
+            // The building body holds the status indicator that the body initializes with its building.
+            StandInScenes.FillPlaceholders(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<HomeSiteZombieManager>("HomeSiteZombieManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
             Root<PlayerInfoUIManager>("PlayerInfoUIManager");
             // One badge for each store tab that shows one: buildings, defence, attack, people.
-            Root<StoreUIManager>("StoreUIManager").StoreBadgeList = new BadgeUI[4];
+            StoreUIManager storeUIManager = Root<StoreUIManager>("StoreUIManager");
+            storeUIManager.StoreBadgeList = new BadgeUI[4];
+            // One tab for each store category, in the categories' order, each telling the manager
+            // when it is switched on.
+            Action<bool>[] tabClicks = { storeUIManager.OnBuildingsTapClick, storeUIManager.OnDefenseTapClick, storeUIManager.OnAttackTapClick,
+                storeUIManager.OnPeopleTapClick, storeUIManager.OnTreasureTapClick, storeUIManager.OnShieldTapClick };
+            storeUIManager.StoreTapList = tabClicks.Select(tabClick =>
+            {
+                UnityEngine.UI.Toggle tab = Child<UnityEngine.UI.Toggle>(storeUIManager, "StoreTab");
+                tab.onValueChanged.AddListener(tabClick.Invoke);
+                return tab;
+            }).ToArray();
             Root<PeopleManagementManager>("PeopleManagementManager");
             Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
             Root<PeopleInfoUIManager>("PeopleInfoUIManager");

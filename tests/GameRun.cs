@@ -41,6 +41,9 @@ namespace Obbenor.Tests {
                 Faults.Add(message);
         }
 
+        // The server stand-in, to see the commands it answered.
+        public StandInGameServer Server { get { return server; } }
+
         public static T Get<T>() where T : class { return MainContext.Instance.GetInstance<T>(); }
         public static UserDataModel UserData { get { return Get<UserDataManager>().GetLocalUserData(); } }
 

@@ -31,6 +31,7 @@ namespace Obbenor.GameServer
         readonly StaticDatabase staticData;
         readonly Dictionary<string, UserDataModel> players = new Dictionary<string, UserDataModel>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
+        readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
         readonly object sync = new object();
 
@@ -73,6 +74,17 @@ namespace Obbenor.GameServer
             listener.Close();
         }
 
+        /// <summary>
+        /// The payloads of the commands answered at the URL so far, in the order they came.
+        /// </summary>
+        public List<JObject> Answered(string url)
+        {
+            lock (sync)
+            {
+                return answered.Where(command => command.Key == url).Select(command => command.Value).ToList();
+            }
+        }
+
         async Task Serve()
         {
             while (listener.IsListening)
@@ -110,6 +122,7 @@ namespace Obbenor.GameServer
                 lock (sync)
                 {
                     response = Answer(path, payload, responseType);
+                    answered.Add(new KeyValuePair<string, JObject>(path, payload));
                 }
                 Reply(context, 200, response.ToString(Formatting.None));
                 return;
@@ -251,6 +264,30 @@ namespace Obbenor.GameServer
                     });
                 }
                 player.Nature.AddRange(site.Nature.Select(nature => new StructureUserData(nature)));
+            }
+            // What the game's ResetUserData adds when it completes each starting building: its
+            // assignment, its accommodation, a quarantine station's arrivals with the first refugees.
+            foreach (StructureUserData building in player.Buildings)
+            {
+                if (Components<AssignmentData>().Any(data => data.EntityName == building.ObjectName) && player.Assignments.All(assignment => assignment.Id != building.Id))
+                {
+                    player.Assignments.Add(new AssignmentUserData { Id = building.Id, AssignmentEntity = building.ObjectName });
+                }
+                if (Components<StructureData>().First(data => data.EntityName == building.ObjectName).HasTag(StructureTag.Accommodation))
+                {
+                    player.Accommodations.Add(new AccommodationData { StructureId = building.Id });
+                }
+                QuarantineStationData station = Components<QuarantineStationData>().FirstOrDefault(data => data.EntityName == building.ObjectName);
+                if (station != null)
+                {
+                    player.RefugeeArrivals.Add(new RefugeeArrivalData
+                    {
+                        StationId = building.Id,
+                        StartArrivalTime = DateTime.Now,
+                        NextArrivalTime = DateTime.Now.AddMinutes(station.RefugeeArrivalIntervalMinutes),
+                        CurrentInhabitants = Components<StringListData>().First(data => data.EntityName == "DefaultInitialRefugees").Strings.ToList()
+                    });
+                }
             }
             return player;
         }

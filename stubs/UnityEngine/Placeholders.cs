@@ -97,7 +97,7 @@ namespace UnityEngine {
             Type element = type.IsArray ? type.GetElementType()
                 : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
             if(element != null) {
-                if(value == null && typeof(Object).IsAssignableFrom(element))
+                if(value == null)
                     f.SetValue(target, type.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(type));
                 else if(value != null)
                     FillList((IList)value, element, f.Name);

@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Obbenor.Game.Core;
+using Obbenor.Game.Data;
+using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
+using Obbenor.Game.World;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Obbenor.Tests.Jobs {
+    // Building on the home site: buying from the store, upgrading, moving, clearing a tree.
+    public class BuildingTests {
+        // Nothing is built without a worker in the Workshop: the worker store's first worker
+        // (free), bought as its confirm button does; the game puts the worker to work.
+        static void HireWorker() {
+            GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
+        }
+
+        // The store's buildings tab, then the item's button.
+        static void ClickStoreItem(string entityName) {
+            StoreUIManager store = GameRun.Get<StoreUIManager>();
+            store.OpenStoreUI(StoreData.StoreCategory.Buildings);
+            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == entityName).OnButtonClick();
+        }
+
+        static Structure InWorld(string id) {
+            return GameRun.Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(structure => structure.Id == id);
+        }
+
+        static GameObject Body(string id) {
+            PhysicalObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(InWorld(id));
+            return body != null ? body.gameObject : null;
+        }
+
+        // The player taps the object on the site: the camera focuses on it and its info opens.
+        static HomeStatusIndicator Tap(GameRun game, string id) {
+            GameRun.Get<HomeSiteManager>().SelectStructure(Body(id));
+            game.RunSeconds(1f);
+            return Body(id).GetComponent<HomeStatusIndicator>();
+        }
+
+        static void ConfirmAlert(GameRun game) {
+            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
+            game.RunSeconds(0.5f);
+        }
+
+        // Timers run on the clock: frames until the time has passed.
+        static void RunPast(GameRun game, DateTime time) {
+            while(GlobalManager.Instance.GetTime() <= time)
+                game.RunSeconds(0.1f);
+            game.RunSeconds(0.5f);
+        }
+
+        // Frames until the server stand-in has answered the command; the payload it was sent.
+        static JObject Answered(GameRun game, string url) {
+            Assert.True(game.RunUntil(() => game.Server.Answered(url).Count > 0), url + " was not answered");
+            return Assert.Single(game.Server.Answered(url));
+        }
+
+        static StructureUserData Building(string id) { return GameRun.UserData.Buildings.Single(building => building.Id == id); }
+
+        [Fact]
+        public void BuildingBoughtInTheStoreIsPlacedPaidAndBuilt() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HireWorker();
+                HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
+
+                ClickStoreItem("FarmLv1");
+                Assert.True(homeSite.IsStorePreview);
+                Assert.True(homeSite.IsPreviewLocationValid());
+                homeSite.SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
+                game.RunSeconds(1f);
+
+                // The farm's build time is none: the store offers it built at once.
+                StructureUserData farm = Building("FarmLv1_8");
+                Assert.Equal("FarmLv1", farm.ObjectName);
+                Assert.Empty(GameRun.UserData.TimerEvents);
+                Assert.Equal(1000 - 100, GameRun.UserData.Supply);
+                JObject bought = Answered(game, "/building/buy/1");
+                Assert.Equal("FarmLv1", (string)bought["EntityName"]);
+                Assert.Equal(farm.GridPosX, (int)bought["PosX"]);
+                Assert.Equal(farm.GridPosY, (int)bought["PosY"]);
+                Assert.False((bool)bought["PayWithExtraDiamonds"]);
+                Assert.Equal("FarmLv1", InWorld("FarmLv1_8").Name);
+                Assert.NotNull(Body("FarmLv1_8"));
+                Assert.False(homeSite.IsStorePreview);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void BuildingUpgradedFromItsInfoReachesTheNextLevelAfterItsTime() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HireWorker();
+                Tap(game, "WarehouseLv1_3").OnUpgradeButtonClick();
+                GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
+                game.RunSeconds(0.5f);
+
+                TimerEvent timer = Assert.Single(GameRun.UserData.TimerEvents);
+                Assert.Equal(TimerEvent.EventType.BuildingUpgrade, timer.Type);
+                Assert.Equal("WarehouseLv1_3", timer.BuildingOrTruckId);
+                Assert.Equal("WarehouseLv2", timer.TargetOfEvent);
+                Assert.Equal(1000 - 300, GameRun.UserData.Supply);
+                Assert.Equal("WarehouseLv1_3", (string)Answered(game, "/building/upgrade/1")["EntityItemID"]);
+                Assert.Equal("WarehouseLv1", Building("WarehouseLv1_3").ObjectName);
+
+                RunPast(game, timer.ExpirationTime);
+                Assert.Equal("WarehouseLv2", Building("WarehouseLv1_3").ObjectName);
+                Assert.Empty(GameRun.UserData.TimerEvents);
+                Assert.Equal("WarehouseLv2", InWorld("WarehouseLv1_3").Name);
+                Assert.NotNull(Body("WarehouseLv1_3"));
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void BuildingDraggedToAFreePlaceIsMoved() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
+                Tap(game, "WarehouseLv1_3");
+                Vector3 from = Body("WarehouseLv1_3").transform.position;
+
+                // The input manager's drag over the site, three squares north, then its end.
+                homeSite.HandleDrag(from, from + new Vector3(0f, 0f, 3f), new List<GameObject> { Body("WarehouseLv1_3") });
+                homeSite.OnEndDrag();
+                game.RunSeconds(0.5f);
+
+                Assert.Equal(15, Building("WarehouseLv1_3").GridPosX);
+                Assert.Equal(12 + 3, Building("WarehouseLv1_3").GridPosY);
+                JObject moved = Answered(game, "/building/move/1");
+                Assert.Equal("WarehouseLv1_3", (string)moved["BuildingId"]);
+                Assert.Equal(15, (int)moved["PosX"]);
+                Assert.Equal(15, (int)moved["PosY"]);
+                Assert.Equal(new Vec2(from.x, from.z + 3f), InWorld("WarehouseLv1_3").Position);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void TreeRemovedFromTheSiteIsGone() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HireWorker();
+                HomeStatusIndicator tree = Tap(game, "Tree_1");
+                tree.OnRemoveObstacleClick();
+                GameRun.Get<HomeSiteUiManager>().RemoveSiteObstaclePopup.OnNormalRemoval();
+                game.RunSeconds(0.5f);
+
+                TimerEvent timer = Assert.Single(GameRun.UserData.TimerEvents);
+                Assert.Equal(TimerEvent.EventType.ObjectRemoval, timer.Type);
+                Assert.Equal("Tree_1", timer.BuildingOrTruckId);
+                Assert.Equal(1000 - 100, GameRun.UserData.Supply);
+                Assert.Equal("Tree_1", (string)Answered(game, "/obstacles/remove/1")["EntityId"]);
+
+                // Its time is ten seconds; the tree's indicator offers to finish it for diamonds.
+                tree.OnInstantCompleteButtonClick();
+                ConfirmAlert(game);
+                Assert.True(GameRun.UserData.Diamond < 100);
+                Answered(game, "/common/instant_complete/1");
+                Assert.Empty(GameRun.UserData.TimerEvents);
+                Assert.DoesNotContain(GameRun.UserData.Nature, nature => nature.Id == "Tree_1");
+                Assert.Null(InWorld("Tree_1"));
+                Assert.Empty(game.Faults);
+            }
+        }
+        [Fact]
+        public void PurchasesOverTheCountLimitOrBeyondThePlayersMeansAreRefused() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HireWorker();
+                HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
+                ClickStoreItem("FarmLv1");
+                homeSite.SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
+                game.RunSeconds(1f);
+
+                // The first headquarters allows two farms: the store's farm refuses a third.
+                ClickStoreItem("FarmLv1");
+                game.RunSeconds(0.5f);
+                Assert.False(homeSite.IsStorePreview);
+                Assert.Equal(2, GameRun.UserData.Buildings.Count(building => building.ObjectName == "FarmLv1"));
+                Assert.Equal(1000 - 100, GameRun.UserData.Supply);
+
+                // The second worker costs 250 diamonds and the player has 100 (buildings' costs are
+                // all within what the player's diamonds can make up).
+                GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
+                game.RunSeconds(0.5f);
+                Assert.Equal(new[] { "Worker1" }, GameRun.UserData.Refugees);
+                Assert.Equal(100, GameRun.UserData.Diamond);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void UpgradeWaitsForAWorkerAndCancellingItRefundsHalfItsCost() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HomeStatusIndicator warehouse = Tap(game, "WarehouseLv1_3");
+                warehouse.OnUpgradeButtonClick();
+                GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
+                game.RunSeconds(0.5f);
+                Assert.Empty(GameRun.UserData.TimerEvents);
+                Assert.Equal(1000, GameRun.UserData.Supply);
+
+                HireWorker();
+                warehouse.OnUpgradeButtonClick();
+                GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
+                game.RunSeconds(0.5f);
+                Assert.Single(GameRun.UserData.TimerEvents);
+                Assert.Equal(1000 - 300, GameRun.UserData.Supply);
+
+                warehouse.OnCancelButtonClick();
+                ConfirmAlert(game);
+                Assert.Empty(GameRun.UserData.TimerEvents);
+                Assert.Equal(1000 - 300 + 150, GameRun.UserData.Supply);
+                Assert.Equal("WarehouseLv1", Building("WarehouseLv1_3").ObjectName);
+                Assert.Equal("WarehouseLv1", InWorld("WarehouseLv1_3").Name);
+                Answered(game, "/common/cancel_request/1");
+                Assert.Empty(game.Faults);
+            }
+        }
+    }
+}
