@@ -2,7 +2,8 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent.
+// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent,
+// and lists the commands it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -234,7 +235,8 @@ namespace Obbenor.GameServer
 
         /// <summary>
         /// A new player's data: the static data's starting data on the default site, with its
-        /// wall ends and nature, as DataUtil.GetNewPlayerData builds it in the game.
+        /// wall ends and nature, as DataUtil.GetNewPlayerData builds it in the game, and the
+        /// records its starting buildings get when the game completes them.
         /// </summary>
         UserDataModel NewPlayer(string name)
         {
