@@ -2,7 +2,8 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent.
+// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent,
+// and lists the commands it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +32,7 @@ namespace Obbenor.GameServer
         readonly StaticDatabase staticData;
         readonly Dictionary<string, UserDataModel> players = new Dictionary<string, UserDataModel>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
+        readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
         readonly object sync = new object();
 
@@ -73,6 +75,17 @@ namespace Obbenor.GameServer
             listener.Close();
         }
 
+        /// <summary>
+        /// The payloads of the commands answered at the URL so far, in the order they came.
+        /// </summary>
+        public List<JObject> Answered(string url)
+        {
+            lock (sync)
+            {
+                return answered.Where(command => command.Key == url).Select(command => command.Value).ToList();
+            }
+        }
+
         async Task Serve()
         {
             while (listener.IsListening)
@@ -110,6 +123,7 @@ namespace Obbenor.GameServer
                 lock (sync)
                 {
                     response = Answer(path, payload, responseType);
+                    answered.Add(new KeyValuePair<string, JObject>(path, payload));
                 }
                 Reply(context, 200, response.ToString(Formatting.None));
                 return;
@@ -224,7 +238,8 @@ namespace Obbenor.GameServer
 
         /// <summary>
         /// A new player's data: the static data's starting data on the default site, with its
-        /// wall ends and nature, as DataUtil.GetNewPlayerData builds it in the game.
+        /// wall ends and nature, as DataUtil.GetNewPlayerData builds it in the game, and the
+        /// records its starting buildings get when the game completes them.
         /// </summary>
         UserDataModel NewPlayer(string name)
         {
