@@ -20,6 +20,16 @@ namespace Obbenor.Host
         /// </summary>
         public const float NarrativeSeconds = 10f;
 
+        /// <summary>
+        /// Seconds each UI clip runs before its event (the scene transition's, a combat star's; the
+        /// animations are absent, their length is the host's choice).
+        /// </summary>
+        public const float ClipSeconds = 0.5f;
+
+        // The static data's MaxCargoTrucks, and its wall levels.
+        const int MaxCargoTrucks = 4;
+        const int WallLevels = 2;
+
         public static void RegisterAll()
         {
             StandInScenes.Register(Scene.Loading.ToString(), SetUpLoading);
@@ -37,6 +47,27 @@ namespace Obbenor.Host
             StandInScenes.NewPrefab("BackDoor", StandInScenes.NewPrefab("BackDoorHinge", quarantineStation)).AddComponent<Door>();
             StandInScenes.FillPlaceholders(quarantineStation);
             StandInAssets.Register("QuarantineStation", quarantineStation);
+
+            // A person's model holds one head and one body, which suit every refugee.
+            foreach (string person in new[] { "PeopleMale", "PeopleFemale" })
+            {
+                GameObject personPrefab = StandInScenes.NewPrefab(person);
+                BodyRandomizer bodyRandomizer = personPrefab.AddComponent<BodyRandomizer>();
+                bodyRandomizer.Heads = new List<BodyRandomizer.OptionalPart> { BodyPart(personPrefab, "Head") };
+                bodyRandomizer.Bodies = new List<BodyRandomizer.OptionalPart> { BodyPart(personPrefab, "Body") };
+                bodyRandomizer.Accessories = new List<BodyRandomizer.OptionalPart>();
+                StandInScenes.FillPlaceholders(personPrefab);
+                StandInAssets.Register(person, personPrefab);
+            }
+
+            // The PvE stage's map is a text asset of the asset bundles; its file is kept under
+            // Resources/Data/Maps.
+            StandInAssets.Register("Old_Farm", Resources.Load("Data/Maps/Old_Farm", typeof(TextAsset)));
+        }
+
+        static BodyRandomizer.OptionalPart BodyPart(GameObject prefab, string name)
+        {
+            return new BodyRandomizer.OptionalPart { Item = StandInScenes.NewPrefab(name, prefab), Class = BodyRandomizer.CharacterClass.Any };
         }
 
         static T Root<T>(string name) where T : Component
@@ -85,6 +116,11 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(globalPopupPrefab);
             globalManager.GlobalPopupPrefab = globalPopupPrefab;
             Child<TutorialManager>(globalManager, "TutorialManager");
+            // The scene change's overlay, whose clips' events move the navigation on.
+            SceneTransitionAnimation sceneTransition = Child<SceneTransitionAnimation>(globalManager, "SceneTransitionAnimation");
+            sceneTransition.SceneTransitionAnimator = sceneTransition.gameObject.AddComponent<Animator>();
+            ClipEvent.Add(sceneTransition.SceneTransitionAnimator, "OnLeaveScene", ClipSeconds, sceneTransition.OnLeaveSceneFinished);
+            ClipEvent.Add(sceneTransition.SceneTransitionAnimator, "OnEnterScene", ClipSeconds, sceneTransition.OnEnterSceneFinished);
             Child<GameNotificationManager>(globalManager, "GameNotificationManager");
             Child<RemoteNotificationManager>(globalManager, "RemoteNotificationManager");
             Child<LocalNotificationManager>(globalManager, "LocalNotificationManager");
@@ -127,7 +163,7 @@ namespace Obbenor.Host
             Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
             Root<PeopleInfoUIManager>("PeopleInfoUIManager");
             Root<MissionUIManager>("MissionUIManager");
-            Root<WorldMapManager>("WorldMapManager");
+            WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
             Root<QuarantineStationManager>("QuarantineStationManager");
@@ -137,21 +173,130 @@ namespace Obbenor.Host
             Root<SettingNewsUIManager>("SettingNewsUIManager");
             Root<RefugeePackUI>("RefugeePackUI");
             Root<OldBattleLogManager>("OldBattleLogManager");
+            BattleLog(Root<BattleLogManager>("BattleLogManager"));
             Root<LeagueUIManager>("LeagueUIManager");
             Root<BunkerManager>("BunkerManager");
         }
 
         static void SetUpMission()
         {
+            // The combat UI updates before the simulation: it starts a replay's combat before the
+            // engine plays the replay's first inputs.
+            CombatUIManager combatUIManager = Root<CombatUIManager>("CombatUIManager");
             SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
             simulationManager.Mode = SimulationManager.SimMode.Combat;
-            Root<CombatUIManager>("CombatUIManager");
+            // One spawn slot for each cargo truck the player may own, one ability slot for each
+            // war truck ability.
+            combatUIManager.SpawnTogglePanel = SpawnPanel(combatUIManager, "SpawnTogglePanel");
+            combatUIManager.AbilitiesTogglePanel = Child<WarTruckAbilityPanel>(combatUIManager, "AbilitiesTogglePanel");
+            combatUIManager.AbilitiesTogglePanel.AbilityList = new WarTruckAbilityToggleUI[1];
+            // The stars of the score; each star's clip reports its end.
+            combatUIManager.CombatConditionMessageUI = Stars(combatUIManager, "CombatConditionMessageUI");
+            foreach (Animator star in combatUIManager.CombatConditionMessageUI.StarAnimator)
+            {
+                ClipEvent.Add(star, "Play", ClipSeconds, combatUIManager.CombatConditionMessageUI.OnAnimationFinish);
+            }
+            // The result screens and the reward refugee's popup are hidden until they are shown.
+            combatUIManager.ResultUI = Child<CombatResultScreenUI>(combatUIManager, "ResultUI");
+            combatUIManager.ResultUI.ResultUIObject = Hidden(combatUIManager.ResultUI, "ResultUIObject");
+            combatUIManager.ResultUI.ResultScoreUI = Child<CombatResultScore>(combatUIManager.ResultUI, "ResultScoreUI");
+            combatUIManager.ResultUI.ResultScoreUI.StarList = new GameObject[CampaignManager.MaxStars];
+            combatUIManager.RefugeeRewardUI = Child<PeopleInfoUIManager>(combatUIManager, "RefugeeRewardUI");
+            combatUIManager.RefugeeRewardUI.PeopleInfoUIObject = Hidden(combatUIManager.RefugeeRewardUI, "PeopleInfoUIObject");
+            combatUIManager.ReplayUIManager = Child<ReplayUIManager>(combatUIManager, "ReplayUIManager");
+            combatUIManager.ReplayUIManager.SpawnedZombiePanel = SpawnPanel(combatUIManager.ReplayUIManager, "SpawnedZombiePanel");
+            combatUIManager.ReplayUIManager.ReplayResultScreen = Child<ReplayResultScreenUI>(combatUIManager.ReplayUIManager, "ReplayResultScreen");
+            combatUIManager.ReplayUIManager.ReplayResultScreen.ResultUIObject = Hidden(combatUIManager.ReplayUIManager.ReplayResultScreen, "ResultUIObject");
+            combatUIManager.ReplayUIManager.ReplayResultScreen.ReplayResultPointUI = Stars(combatUIManager.ReplayUIManager.ReplayResultScreen, "ReplayResultPointUI");
             CombatPrefabModel combatPrefabModel = Root<CombatPrefabModel>("CombatPrefabModel");
             combatPrefabModel.StandardPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPhysicalObject");
             combatPrefabModel.CombatBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("CombatBuildingPhysicalObject");
             combatPrefabModel.EnemyPhysicalObjectPrefab = PhysicalObjectPrefab("EnemyPhysicalObject");
+            // One debris piece of each kind for each wall level.
+            GameObject wallDebrisPrefab = StandInScenes.NewPrefab("WallDebris");
+            WallDebris wallDebris = wallDebrisPrefab.AddComponent<WallDebris>();
+            wallDebris.BrokenWallBetweenIntactWalls = new List<GameObject>(new GameObject[WallLevels]);
+            wallDebris.BrokenWallBetweenBrokenWalls = new List<GameObject>(new GameObject[WallLevels]);
+            wallDebris.BrokenWallHoleLeftIntactWallRight = new List<GameObject>(new GameObject[WallLevels]);
+            wallDebris.BrokenWallHoleRightIntactWallLeft = new List<GameObject>(new GameObject[WallLevels]);
+            StandInScenes.FillPlaceholders(wallDebrisPrefab);
+            combatPrefabModel.WallDebrisPrefabs = wallDebris;
             Root<CombatAudioManager>("CombatAudioManager");
             Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+        }
+
+        // A panel of truck slots, laid out in a grid.
+        static ZombieSpawnPanel SpawnPanel(Component parent, string name)
+        {
+            ZombieSpawnPanel panel = Child<ZombieSpawnPanel>(parent, name);
+            panel.ZombieList = new ZombieSpawnToggleUI[MaxCargoTrucks];
+            panel.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+            return panel;
+        }
+
+        // A score's stars: one for each win condition.
+        static CombatConditionMessageUI Stars(Component parent, string name)
+        {
+            CombatConditionMessageUI stars = Child<CombatConditionMessageUI>(parent, name);
+            stars.StarAnimator = new Animator[CampaignManager.MaxStars];
+            for (int i = 0; i < stars.StarAnimator.Length; i++)
+            {
+                stars.StarAnimator[i] = Child<Animator>(stars, "Star" + (i + 1));
+            }
+            return stars;
+        }
+
+        // The world map's window, shown once its background image has loaded, and its stage
+        // markers: the one stage of the static data's stage list.
+        static void WorldMap(WorldMapManager worldMapManager)
+        {
+            worldMapManager.WorldMapRoot = Hidden(worldMapManager, "WorldMapRoot");
+            worldMapManager.WorldMapBackground = Child<DynamicImage>(worldMapManager.WorldMapRoot.transform, "WorldMapBackground");
+            worldMapManager.WorldMapBackground.ImagePrefabPath = "UI/WorldMap";
+            WorldMapIndicator worldMapIndicator = Child<WorldMapIndicator>(worldMapManager.WorldMapRoot.transform, "WorldMapIndicator");
+            worldMapIndicator.WorldMapManager = worldMapManager;
+            // The map's canvas is drawn by a UI camera; its scroll view moves the map's content.
+            worldMapIndicator.Canvas = Child<Canvas>(worldMapIndicator, "Canvas");
+            worldMapIndicator.Canvas.worldCamera = Child<Camera>(worldMapIndicator, "UICamera");
+            worldMapIndicator.WorldMapScroll = ScrollView(worldMapIndicator, "WorldMapScroll");
+            // The markers' object names carry the stage's number, which the tracking reads.
+            CampaignStageView stage = Child<CampaignStageView>(worldMapIndicator, "Stage1");
+            stage.StageNumber = 1;
+            stage.StageName = "Old_Farm";
+            stage.Stars = new List<UnityEngine.UI.Image>(new UnityEngine.UI.Image[CampaignManager.MaxStars]);
+            worldMapIndicator.CampaignList = new[] { stage };
+            worldMapManager.WorldMapIndicator = worldMapIndicator;
+        }
+
+        // The battle log's window, hidden until opened, its list of entries (one cell prefab) and
+        // one star for each win condition.
+        static void BattleLog(BattleLogManager battleLogManager)
+        {
+            battleLogManager.UIObject = Hidden(battleLogManager, "UIObject");
+            BattleLogScrollRect list = Child<BattleLogScrollRect>(battleLogManager.UIObject.transform, "BattleLogList");
+            list.ScrollRectUI = ScrollView(list, "ScrollRect");
+            GameObject cellPrefab = StandInScenes.NewPrefab("BattleLogEntry");
+            list.CellPrefab = cellPrefab.AddComponent<BattleLogEntry>();
+            StandInScenes.FillPlaceholders(cellPrefab);
+            battleLogManager.battleLogScrollController = list;
+            battleLogManager.StarArray = new GameObject[CampaignManager.MaxStars];
+        }
+
+        static GameObject Hidden(Component parent, string name)
+        {
+            GameObject hidden = new GameObject(name);
+            hidden.transform.SetParent(parent.transform);
+            hidden.SetActive(false);
+            return hidden;
+        }
+
+        static UnityEngine.UI.ScrollRect ScrollView(Component parent, string name)
+        {
+            UnityEngine.UI.ScrollRect scrollRect = Child<UnityEngine.UI.ScrollRect>(parent, name);
+            GameObject content = new GameObject("Content", typeof(RectTransform));
+            content.transform.SetParent(scrollRect.transform);
+            scrollRect.content = (RectTransform)content.transform;
+            return scrollRect;
         }
 
         static void SetUpVisit()

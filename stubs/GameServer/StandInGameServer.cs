@@ -179,7 +179,7 @@ namespace Obbenor.GameServer
                     break;
                 case "/combat/fetch_pvp_opponent/1":
                 case "/combat/commit_revenge/1":
-                    response["CompressedEnemyData"] = CompressionUtil.CompressJsonObject(NewPlayer(OpponentNamePrefix + random.Next(1000, 10000)));
+                    response["CompressedEnemyData"] = CompressionUtil.CompressJsonObject(Opponent());
                     break;
                 case "/user/fetch_former_opponent_data/1":
                     response["CompressedOpponentData"] = CompressionUtil.CompressJsonObject(NewPlayer(OpponentNamePrefix + random.Next(1000, 10000)));
@@ -253,6 +253,25 @@ namespace Obbenor.GameServer
                 player.Nature.AddRange(site.Nature.Select(nature => new StructureUserData(nature)));
             }
             return player;
+        }
+
+        /// <summary>
+        /// An opponent: a new player who has taken in its first refugees (the static data's
+        /// DefaultInitialRefugees), who live in its accommodation.
+        /// </summary>
+        UserDataModel Opponent()
+        {
+            UserDataModel opponent = NewPlayer(OpponentNamePrefix + random.Next(1000, 10000));
+            StructureUserData home = opponent.Buildings.First(building =>
+                Components<StructureData>().Any(data => data.EntityName == building.ObjectName && data.Tags.Contains(StructureTag.Accommodation)));
+            AccommodationData accommodation = new AccommodationData { StructureId = home.Id };
+            foreach (string refugee in Components<StringListData>().First(data => data.EntityName == "DefaultInitialRefugees").Strings)
+            {
+                opponent.Refugees.Add(refugee);
+                accommodation.Occupants.Add(refugee);
+            }
+            opponent.Accommodations.Add(accommodation);
+            return opponent;
         }
 
         string RefugeeName()

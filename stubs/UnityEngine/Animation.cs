@@ -42,6 +42,11 @@ namespace UnityEngine {
         public void SetBool(string name, bool value) { values[StringToHash(name)] = value; }
         public void SetInteger(string name, int value) { values[StringToHash(name)] = value; }
         public void SetFloat(string name, float value) { values[StringToHash(name)] = value; }
+        // A trigger reads as a bool that is true while it is set.
+        public bool GetBool(string name) {
+            object v;
+            return values.TryGetValue(StringToHash(name), out v) && v is bool b && b;
+        }
         public float GetFloat(string name) {
             object v;
             return values.TryGetValue(StringToHash(name), out v) && v is float f ? f : 0f;
