@@ -193,7 +193,7 @@ namespace Obbenor.GameServer
                     break;
                 case "/combat/fetch_pvp_opponent/1":
                 case "/combat/commit_revenge/1":
-                    response["CompressedEnemyData"] = CompressionUtil.CompressJsonObject(NewPlayer(OpponentNamePrefix + random.Next(1000, 10000)));
+                    response["CompressedEnemyData"] = CompressionUtil.CompressJsonObject(Opponent());
                     break;
                 case "/user/fetch_former_opponent_data/1":
                     response["CompressedOpponentData"] = CompressionUtil.CompressJsonObject(NewPlayer(OpponentNamePrefix + random.Next(1000, 10000)));
@@ -296,6 +296,23 @@ namespace Obbenor.GameServer
                 }
             }
             return player;
+        }
+
+        /// <summary>
+        /// An opponent: a new player who has taken in its first refugees (the static data's
+        /// DefaultInitialRefugees, waiting at its station), who live in its accommodation.
+        /// </summary>
+        UserDataModel Opponent()
+        {
+            UserDataModel opponent = NewPlayer(OpponentNamePrefix + random.Next(1000, 10000));
+            AccommodationData accommodation = opponent.Accommodations.First();
+            foreach (RefugeeArrivalData arrival in opponent.RefugeeArrivals)
+            {
+                opponent.Refugees.AddRange(arrival.CurrentInhabitants);
+                accommodation.Occupants.AddRange(arrival.CurrentInhabitants);
+                arrival.CurrentInhabitants.Clear();
+            }
+            return opponent;
         }
 
         // A refugee's entity name, as the game reads it back (UserRefugeeManager.GetRefugeeData
