@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obbenor.Game.Core;
+using Obbenor.Game.Data;
 using Obbenor.Game.Tutorial;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
@@ -189,7 +190,10 @@ namespace Obbenor.Host
             Root<PeopleManagementManager>("PeopleManagementManager");
             Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
             Root<PeopleInfoUIManager>("PeopleInfoUIManager");
-            Root<MissionUIManager>("MissionUIManager");
+            MissionUIManager missionUIManager = Root<MissionUIManager>("MissionUIManager");
+            // The mission screen shows an icon for each grade of refugee a mission can give.
+            missionUIManager.MissionScreen = Child<MissionScreenUI>(missionUIManager, "MissionScreen");
+            missionUIManager.MissionScreen.GettableGradeIconList = new GameObject[Enum.GetValues(typeof(GradeEnum)).Length];
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");

@@ -66,6 +66,12 @@ namespace Obbenor.Tests {
                 StandInPlayerLoop.RunFrame(FrameSeconds);
         }
 
+        // The game's clock (the server's time plus the time since it was read) moves on by the
+        // seconds given, as if they had passed.
+        public static void PassTime(double seconds) {
+            GlobalManager.Instance.SetTime(GlobalManager.Instance.GetTime().AddSeconds(seconds), DateTime.Now);
+        }
+
         public static bool HomeHoldsTheBuildings() {
             if(SceneManager.GetActiveScene().name != "Home")
                 return false;

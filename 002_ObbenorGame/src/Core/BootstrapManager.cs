@@ -98,6 +98,7 @@ namespace Obbenor.Game.Core {
 			AddBootstrapStep( "Initialising achievement manager", context.GetInstance<AchievementManager>( true ).Initialize );
 			AddBootstrapStep( "Initialising buff effect manager", context.GetInstance<BuffEffectManager>( true ).Initialize );
 			AddBootstrapStep( "Starting timer manager", context.GetInstance<TimerManager>( true ).InitializeForUnity );
+			AddBootstrapStep( "Initialising mission manager", context.GetInstance<MissionManager>( true ).Initialize );
 			AddBootstrapStep( "Initialising audio manager", context.GetInstance<AudioManager>( true ).Initialize );
 			AddBootstrapStep( "Initialising advertisement manager", context.GetInstance<AdvertisementManager>( true ).Initialize );
 

@@ -465,7 +465,7 @@ namespace Obbenor.Game.UI
 			// Runs only after payment succeeds; the start is then recorded and all mission UI is
 			// closed.
 			Action successPayment = () => {
-				missionManager.StartMission(missionData.EntityName, ScoutSlot.RefugeeData.DataName);
+				missionManager.StartMission(missionData.EntityName, ScoutSlot.RefugeeData.DataName, null, true);
 				missionUIManager.CloseAllUI();
 			};
 
@@ -486,7 +486,7 @@ namespace Obbenor.Game.UI
 			// Instant complete starts the mission, then finishes its timer straight away, so both
 			// happen on a single payment.
 			Action completedPayment = () => {
-				missionManager.StartMission(missionData.EntityName, ScoutSlot.RefugeeData.DataName);
+				missionManager.StartMission(missionData.EntityName, ScoutSlot.RefugeeData.DataName, null, true);
 				var missionEvent = timerManager.GetMissionTimer(userData);
 				if (missionEvent != null)
 				{
