@@ -170,7 +170,12 @@ namespace Obbenor.Host
             // The building body holds the status indicator that the body initializes with its building.
             StandInScenes.FillPlaceholders(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
-            Root<HomeSiteZombieManager>("HomeSiteZombieManager");
+            // A killed site zombie's reward message spawns the icons that fly to the resource bar
+            // some at a time.
+            GameObject rewardMessagePrefab = StandInScenes.NewPrefab("RewardMessage");
+            rewardMessagePrefab.AddComponent<CollectingEffectManager>().SpawnNumberPerTime = 1;
+            StandInScenes.FillPlaceholders(rewardMessagePrefab);
+            Root<HomeSiteZombieManager>("HomeSiteZombieManager").RewardMessagePrefab = rewardMessagePrefab;
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
             Root<PlayerInfoUIManager>("PlayerInfoUIManager");
