@@ -55,7 +55,8 @@ namespace Obbenor.Game.IOC
         {
             if (typeBindings.ContainsKey(singleton.GetType()))
             {
-                DeregisterSingletonInstance(singleton);
+                typeBindings.Remove(singleton.GetType());
+                singletonInstances.Remove(singleton.GetType());
             }
 
             typeBindings.Add(singleton.GetType(), singleton.GetType());
@@ -64,10 +65,16 @@ namespace Obbenor.Game.IOC
 
 
         /// <summary>
-        /// An interface still bound to this type afterwards gets a new instance on every call.
+        /// An interface still bound to this type afterwards gets a new instance on every call. An
+        /// instance that a newer one of its type has replaced leaves the newer one registered.
         /// </summary>
         public void DeregisterSingletonInstance(ISingleton singleton)
         {
+            ISingleton registered;
+            if (singletonInstances.TryGetValue(singleton.GetType(), out registered) && registered != singleton)
+            {
+                return;
+            }
             typeBindings.Remove(singleton.GetType());
             singletonInstances.Remove(singleton.GetType());
         }
