@@ -9,6 +9,7 @@ namespace Obbenor.Tests.Jobs {
         const string Mission = "ScoutMission1";
         const string Scout = "Survivor4";
         const int MissionCost = 100;
+        const int CompleteMissionAchievement = 4;
 
         // Home for a new player who has taken in the station's first three refugees and one more
         // (a mission leaves more than the minimum at home), then sends that one from the mission
@@ -46,6 +47,8 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(game.RunUntil(() => user.ActiveMission == null));
                 Assert.Contains(reward, user.RefugeeArrivals[0].CurrentInhabitants);
                 Assert.Null(GameRun.Get<TimerManager>().GetMissionTimer(user));
+                // The first step of the completed missions achievement.
+                Assert.Equal(1, GameRun.Get<AchievementManager>().GetAchievementUserData(user, CompleteMissionAchievement).AchievedScore);
                 Assert.Empty(game.Faults);
             }
         }

@@ -11,6 +11,8 @@ namespace Obbenor.Tests.Jobs {
     public class TruckTests {
         const string Truck = "CargoTruck1";
         const string Biters = "BitersLv1";
+        const int BuildTrucksAchievement = 2;
+        const int ResearchBitersGuideMission = 3;
 
         [Fact]
         public void EmptyTruckIsReinforcedWithZombiesAfterTheirTime() {
@@ -58,6 +60,8 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(game.RunUntil(() => truck.TruckName == "CargoTruckLv2"));
                 Assert.Equal(6, truck.PassengerCount);
                 Assert.Null(timerManager.GetCargoTruckUpgradeTimer(user, Truck));
+                // The first step of the trucks achievement (one truck).
+                Assert.Equal(1, GameRun.Get<AchievementManager>().GetAchievementUserData(user, BuildTrucksAchievement).AchievedScore);
                 game.RunSeconds(1f);
                 Assert.Empty(game.Faults);
             }
@@ -87,6 +91,8 @@ namespace Obbenor.Tests.Jobs {
                 Assert.DoesNotContain(Biters, user.Zombies);
                 // The truck's biters are the new level.
                 Assert.Equal("BitersLv2", user.CargoTrucks.Single(t => t.Id == Truck).PassengerType);
+                // The guide mission to research them is done, its reward ready.
+                Assert.True(GameRun.Get<GuideMissionManager>().CheckGuideMissionState(ResearchBitersGuideMission));
                 game.RunSeconds(1f);
                 Assert.Empty(game.Faults);
             }
