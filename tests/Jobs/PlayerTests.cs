@@ -1,7 +1,6 @@
 using Obbenor.Game.Core;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
-using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -11,7 +10,7 @@ namespace Obbenor.Tests.Jobs {
         const string SetNameUrl = "/user/setname/1";
         const string SetLanguageUrl = "/user/set_langcd/1";
 
-        // The town name's tap opens the rename popup; the player types a name and confirms.
+        // The home UI's rename popup: the player types a name and confirms.
         static ChangeNamePopup Rename(string name) {
             GameRun.Get<HomeSiteUiManager>().OnTryToChangeName(false);
             ChangeNamePopup popup = Object.FindObjectOfType<ChangeNamePopup>();

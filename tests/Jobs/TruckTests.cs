@@ -73,7 +73,8 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 UserDataModel user = GameRun.UserData;
                 TimerManager timerManager = GameRun.Get<TimerManager>();
-                // A Z-lab bought in the store and placed on a free spot (it takes no time to build).
+                // A Z-lab placed on a free spot, as a purchase in the store adds it (it takes no time
+                // to build).
                 int x, y;
                 UserSiteManager userSiteManager = GameRun.Get<UserSiteManager>();
                 Assert.True(userSiteManager.GetOpenPositionOnSite(2, 2, out x, out y));
