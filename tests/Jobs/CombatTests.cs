@@ -9,6 +9,7 @@ using Obbenor.Game.World;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
     // Combat: a PvE stage from the world map, a PvP match and its replay.
@@ -43,8 +44,14 @@ namespace Obbenor.Tests.Jobs {
         // Runs the combat to its end and past the score's stars, accepting the reward refugee when
         // the stage gives one, until the result screen shows.
         static void RunCombatToResult(GameRun game) {
-            Assert.True(game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished), "the combat did not end");
             CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
+            // Four minutes of fighting; a stage has no time limit, so where the attackers stall
+            // outside the buildings left, the player ends the battle from the combat screen.
+            if(!game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished, 7200)) {
+                combatUI.OnEndCombat();
+                Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
+            }
+            Assert.True(game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished), "the combat did not end");
             Assert.True(game.RunUntil(() => combatUI.ResultUI.ResultUIObject.activeSelf || combatUI.RefugeeRewardUI.PeopleInfoUIObject.activeSelf), "no result");
             if(combatUI.RefugeeRewardUI.PeopleInfoUIObject.activeSelf)
                 combatUI.RefugeeRewardUI.OnAcceptButtonClick();
