@@ -9,7 +9,6 @@ using Obbenor.Game.World;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
     // Combat: a PvE stage from the world map, a PvP match and its replay.
@@ -45,12 +44,6 @@ namespace Obbenor.Tests.Jobs {
         // the stage gives one, until the result screen shows.
         static void RunCombatToResult(GameRun game) {
             CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
-            // Four minutes of fighting; a stage has no time limit, so where the attackers stall
-            // outside the buildings left, the player ends the battle from the combat screen.
-            if(!game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished, 7200)) {
-                combatUI.OnEndCombat();
-                Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
-            }
             Assert.True(game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished), "the combat did not end");
             Assert.True(game.RunUntil(() => combatUI.ResultUI.ResultUIObject.activeSelf || combatUI.RefugeeRewardUI.PeopleInfoUIObject.activeSelf), "no result");
             if(combatUI.RefugeeRewardUI.PeopleInfoUIObject.activeSelf)
