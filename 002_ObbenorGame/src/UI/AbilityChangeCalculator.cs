@@ -27,10 +27,7 @@ namespace Obbenor.Game.UI
             }
 
             float bonusPct = assignmentBonusManager.GetBuildingHpBonusPct(userData, structureId);
-            float bonus = UiUtil.ConvertDataForDisplay(structureData.Health * bonusPct * 0.01f);
-            float changedBonus = UiUtil.ConvertDataForDisplay(structureData.Health * GetChangedPct(bonusPct, currentAbility, changingAbility) * 0.01f);
-
-            return changedBonus - bonus;
+            return GetChangedValue(structureData.Health, bonusPct, currentAbility, changingAbility);
         }
 
         /// <summary>
@@ -147,10 +144,7 @@ namespace Obbenor.Game.UI
             }
 
             float bonusPct = assignmentBonusManager.GetResourceGenerationIncrease(userData, structureId);
-            float bonus = UiUtil.ConvertDataForDisplay(generationData.ResourcePerHour * bonusPct * 0.01f);
-            float changedBonus = UiUtil.ConvertDataForDisplay(generationData.ResourcePerHour * GetChangedPct(bonusPct, currentAbility, changingAbility) * 0.01f);
-
-            return changedBonus - bonus;
+            return GetChangedValue(generationData.ResourcePerHour, bonusPct, currentAbility, changingAbility);
         }
 
         private float GetChangedPct(float bonusPct, float currentAbility, float changingAbility)
@@ -167,6 +161,14 @@ namespace Obbenor.Game.UI
             double changedBonus = Math.Round((double)(capacity * changedPct * 0.01f));
 
             return (float)(changedBonus - bonus);
+        }
+
+        private float GetChangedValue(float value, float bonusPct, float currentAbility, float changingAbility)
+        {
+            float bonus = UiUtil.ConvertDataForDisplay(value * bonusPct * 0.01f);
+            float changedBonus = UiUtil.ConvertDataForDisplay(value * GetChangedPct(bonusPct, currentAbility, changingAbility) * 0.01f);
+
+            return changedBonus - bonus;
         }
 
         private float GetChangedDamage(float damage, float bonusPct, float currentAbility, float changingAbility)
