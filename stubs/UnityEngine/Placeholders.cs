@@ -103,7 +103,12 @@ namespace UnityEngine {
                     FillList((IList)value, element, f.Name);
                 return;
             }
-            if(value != null && IsPlainSerializable(type))
+            if(!IsPlainSerializable(type))
+                return;
+            // Unity's serializer gives a serializable class's field an instance.
+            if(value == null && type.GetConstructor(Type.EmptyTypes) != null)
+                f.SetValue(target, value = Activator.CreateInstance(type));
+            if(value != null)
                 FillFields(value);
         }
 
