@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace Obbenor.Host
 {
-    public static class GameScenes
+    public static partial class GameScenes
     {
         /// <summary>
         /// Seconds the intro narrative's animation runs before it moves on to Home (the animation is
