@@ -195,10 +195,7 @@ namespace Obbenor.Host
             Root<PeopleManagementManager>("PeopleManagementManager");
             Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
             Root<PeopleInfoUIManager>("PeopleInfoUIManager");
-            MissionUIManager missionUIManager = Root<MissionUIManager>("MissionUIManager");
-            // The mission screen shows an icon for each grade of refugee a mission can give.
-            missionUIManager.MissionScreen = Child<MissionScreenUI>(missionUIManager, "MissionScreen");
-            missionUIManager.MissionScreen.GettableGradeIconList = new GameObject[Enum.GetValues(typeof(GradeEnum)).Length];
+            Missions(Root<MissionUIManager>("MissionUIManager"));
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
