@@ -85,7 +85,7 @@ namespace Obbenor.Game.UI
             missionData = staticData.GetFirstDataComponent<MissionDataComponent>(missionName);
             missionBuildingName = buildingName;
             //Basic Information, Mission Banner, Mission Name
-            MissionNameText.text = missionData.MissionName;
+            MissionNameText.text = localizationManager.GetString(missionData.MissionName);
 
             //AbilityIcon
             LoadAbilityImage();

@@ -185,7 +185,7 @@ namespace Obbenor.Game.UI
 					// was.
 					MissionProgressSlider.maxValue = 1;
 					MissionProgressSlider.value = 1;
-					SliderText.text = CompleteDescription;
+					SliderText.text = localizationManager.GetString(CompleteDescription);
 					missionEvent = null;
 				}
 				else
@@ -210,8 +210,8 @@ namespace Obbenor.Game.UI
 			InitData();
 			LoadAbilityImage();
 
-			MissionNameText.text = string.Format(localizationManager.GetString(MissionNameDescription), missionData.MissionName);
-			MissionStoryText.text = missionData.Description;
+			MissionNameText.text = string.Format(localizationManager.GetString(MissionNameDescription), localizationManager.GetString(missionData.MissionName));
+			MissionStoryText.text = localizationManager.GetString(missionData.Description);
 			AbilityCategoryText.text = missionData.RewardCategory.ToString();
 
 			// RewardCategory is shifted down by one to index the icon list, so its first enum
@@ -330,12 +330,14 @@ namespace Obbenor.Game.UI
 		}
 		
 		/// <summary>
-		/// Start is allowed only with no active mission, a scout in the slot, and a scout level at
-		/// least the mission's required level.
+		/// Start is allowed only with no active mission, a scout in the slot, a scout level at
+		/// least the mission's required level, and more people than the minimum, as the manager
+		/// requires.
 		/// </summary>
 		private bool CheckReadyButtonsState()
 		{
-			return userData.ActiveMission == null && !ScoutSlot.IsEmptyEntry() && ScoutSlot.RefugeeData.Level >= missionData.RequireRefugeeLevel;
+			return userData.ActiveMission == null && !ScoutSlot.IsEmptyEntry() && ScoutSlot.RefugeeData.Level >= missionData.RequireRefugeeLevel
+				&& userData.Refugees.Count > DataUtil.GetMinimumRefugeesAmount();
 		}
 
 		private void UpdateStartMissionCost()
@@ -367,7 +369,7 @@ namespace Obbenor.Game.UI
 				RewardStateObject.SetActive(true);
 				MissionProgressSlider.maxValue = 1;
 				MissionProgressSlider.value = 1;
-				SliderText.text = CompleteDescription;
+				SliderText.text = localizationManager.GetString(CompleteDescription);
 				GerRewardButton.interactable = true;
 			}
 			else
@@ -490,7 +492,7 @@ namespace Obbenor.Game.UI
 				var missionEvent = timerManager.GetMissionTimer(userData);
 				if (missionEvent != null)
 				{
-					timerManager.InstantComplete(userData, missionEvent);
+					timerManager.InstantComplete(userData, missionEvent, true);
 				}
 
 				RefreshUI();
