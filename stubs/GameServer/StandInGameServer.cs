@@ -2,8 +2,8 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent,
-// and lists the commands it answered.
+// fields use the game's CompressionUtil. It keeps each device's player data, its started mission and
+// the replays it is sent, and lists the commands it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +32,7 @@ namespace Obbenor.GameServer
         readonly StaticDatabase staticData;
         readonly Dictionary<string, UserDataModel> players = new Dictionary<string, UserDataModel>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
+        readonly Dictionary<string, JObject> missions = new Dictionary<string, JObject>();
         readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
         readonly object sync = new object();
@@ -214,8 +215,21 @@ namespace Obbenor.GameServer
                     response["CompressedReplayData"] = replay["CompressedReplayData"];
                     break;
                 case "/refugee/get_arrived/1":
+                    response["ArrivedRefugee"] = RefugeeName();
+                    break;
+                case "/g4d/v1.0/mission/start":
+                    missions[deviceId] = payload;
+                    break;
+                case "/g4d/v1.0/mission/cancel":
+                case "/g4d/v1.0/mission/complete":
+                    missions.Remove(deviceId);
+                    break;
                 case "/sirm/v1.0/mission/getreward":
-                    response[url == "/refugee/get_arrived/1" ? "ArrivedRefugee" : "RewardPerson"] = RefugeeName();
+                    JObject mission;
+                    if (missions.TryGetValue(deviceId, out mission))
+                    {
+                        response["RewardPerson"] = MissionReward((string)mission["MissionEntity"], (string)mission["RefugeeEntity"]);
+                    }
                     break;
                 case "/paid_products/refugee_pack/buy/1":
                     response["RefugeeIDs"] = new JArray(RefugeeName());
@@ -321,6 +335,39 @@ namespace Obbenor.GameServer
         {
             List<PeopleAbilityCategory> categories = Components<RefugeeAbilitiesByCategory>().SelectMany(list => list.AbilitiesByCategory).Select(entry => entry.Category).ToList();
             return RefugeeStringId.EncodeRefugeeData(1, GradeEnum.Junior, categories[random.Next(categories.Count)], random.Next(100000));
+        }
+
+        // A mission's reward, drawn from the static data's reward table as the game draws it: the
+        // row of the mission's reward category and required level and of the scout's level and
+        // grade gives each grade's chance; the reward is a refugee of the refugee list of that
+        // category and grade at the scout's level. None where the table has no such row.
+        string MissionReward(string missionEntity, string scoutName)
+        {
+            MissionDataComponent mission = Components<MissionDataComponent>().First(data => data.EntityName == missionEntity);
+            List<RefugeeData> refugees = Components<RefugeeDataListComponent>().First(data => data.EntityName == DataUtil.GetRefugeeDataListName()).RefugeeDataList;
+            RefugeeData scout = refugees.FirstOrDefault(refugee => refugee.DataName == scoutName);
+            if (scout == null)
+            {
+                scout = new RefugeeData();
+                PeopleAbilityCategory category = PeopleAbilityCategory.None;
+                int internalId = 0, legendaryAbility = -1;
+                RefugeeStringId.DecodeRefugeeData(scoutName, ref scout.Level, ref scout.Grade, ref category, ref internalId, ref legendaryAbility);
+            }
+            MissionScoutGrade row = Components<MissionRewardsDataComponent>().First().GetCategory(mission.RewardCategory)?
+                .GetMissionType(mission.RequireRefugeeLevel)?.GetScoutLevel(scout.Level)?.GetScoutGrade(scout.Grade);
+            if (row == null)
+            {
+                return null;
+            }
+            float[] chances = { row.JuniorChance, row.SeniorChance, row.EliteChance, row.HeroChance };
+            double draw = random.NextDouble() * chances.Sum();
+            int grade = 0;
+            while (grade < chances.Length - 1 && (draw -= chances[grade]) > 0)
+            {
+                grade++;
+            }
+            List<RefugeeData> candidates = refugees.FindAll(refugee => refugee.AbilityCategory == mission.RewardCategory && refugee.Grade == (GradeEnum)grade && refugee.Level == scout.Level);
+            return candidates.Count > 0 ? candidates[random.Next(candidates.Count)].DataName : null;
         }
 
         // A zombie of the site's spawn list, drawn by its spawn chance.

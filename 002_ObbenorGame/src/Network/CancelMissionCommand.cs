@@ -10,8 +10,8 @@ namespace Obbenor.Game.Network
 
 		public CancelMissionCommand(string missionEntity, string refugeeEntity)
 		{
-			// The mission and refugee arguments are not stored here.
 			commandUrl = CommandUrl;
+			payload = new StartMissionCommand.Payload(networkManager) { MissionEntity = missionEntity, RefugeeEntity = refugeeEntity };
 		}
 
         public class Payload : SessionCommandPayload

@@ -16,6 +16,7 @@ namespace Obbenor.Game.Network
         public CompleteMissionCommand(Action completeServerCallback, Action errorCallback)
 		{
 			commandUrl = CommandUrl;
+            payload = new Payload(networkManager);
             this.completeServerCallback = completeServerCallback;
             this.errorCallback = errorCallback;
 		}

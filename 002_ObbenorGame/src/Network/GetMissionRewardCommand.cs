@@ -18,6 +18,7 @@ namespace Obbenor.Game.Network
         public GetMissionRewardCommand(System.Action<string> callback)
         {
             commandUrl = CommandUrl;
+            payload = new SessionCommandPayload(networkManager);
 
             this.callback = callback;
         }

@@ -11,6 +11,7 @@ namespace Obbenor.Game.Network
         public StartMissionCommand(string missionEntity, string refugeeEntity)
         {
             commandUrl = CommandUrl;
+            payload = new Payload(networkManager) { MissionEntity = missionEntity, RefugeeEntity = refugeeEntity };
         }
 
         public class Payload: SessionCommandPayload
