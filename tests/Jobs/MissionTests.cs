@@ -1,52 +1,125 @@
+using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
+using Obbenor.Game.World;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // Missions: a scout sent from the mission screen, the mission's time, its reward; a cancel.
+    // Missions from the scout camp: the mission list, a scout dragged onto the mission and sent, the
+    // mission's time or a skip, its reward; the instant start; a cancel; a start with too few people.
     public class MissionTests {
         const string Mission = "ScoutMission1";
+        const string ScoutCamp = "ScoutCampLv1_6";
         const string Scout = "Survivor4";
         const int MissionCost = 100;
         const int CompleteMissionAchievement = 4;
 
-        // Home for a new player who has taken in the station's first three refugees and one more
-        // (a mission leaves more than the minimum at home), then sends that one from the mission
-        // screen (scout slot, start button).
-        static UserDataModel StartUpAndSendTheScout(GameRun game) {
+        static MissionScreenUI Screen { get { return GameRun.Get<MissionUIManager>().MissionScreen; } }
+
+        // Home for a new player who has taken in the station's first three refugees and, unless
+        // only those, one more (a mission leaves more than the minimum at home).
+        static UserDataModel StartUpWithPeople(GameRun game, bool oneMore = true) {
             game.StartUpToHome();
             UserDataModel user = GameRun.UserData;
             UserRefugeeManager refugees = GameRun.Get<UserRefugeeManager>();
             refugees.AcceptAllRefugee(user, user.RefugeeArrivals[0].StationId);
-            refugees.AcceptRefugeeNotInStation(user, Scout);
-            MissionScreenUI screen = GameRun.Get<MissionUIManager>().MissionScreen;
-            screen.DisplayScreenUI(Mission);
-            screen.DeployPeople(Scout);
-            screen.OnStartMissionClick();
+            if(oneMore)
+                refugees.AcceptRefugeeNotInStation(user, Scout);
             return user;
         }
 
+        // The player taps the scout camp on the site: its info and buttons open.
+        static HomeStatusIndicator ScoutCampButtons(GameRun game) {
+            Structure camp = GameRun.Get<WorldEngine>().World.GetAllStructures().First(structure => structure.Id == ScoutCamp);
+            GameObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(camp).gameObject;
+            GameRun.Get<HomeSiteManager>().SelectStructure(body);
+            game.RunSeconds(1f);
+            return body.GetComponent<HomeStatusIndicator>();
+        }
+
+        // The scout camp's mission button, then the list's entry of the mission.
+        static MissionScreenUI OpenMission(GameRun game) {
+            ScoutCampButtons(game).OnMissionClick();
+            Object.FindObjectsOfType<MissionEntryUI>().Single().OnMissionEntryClicked();
+            return Screen;
+        }
+
+        // The mission screen's empty scout slot opens the people list; the scout's entry there is
+        // dragged up onto the slot.
+        static void DragScoutOntoTheMission(MissionScreenUI screen, string scout) {
+            screen.ScoutSlot.PointerClick(new PointerEventData(null));
+            PeopleAssignmentEntry entry = GameRun.Get<PeopleManagementManager>().PeopleListObject.GetComponentsInChildren<PeopleAssignmentEntry>().Single(e => e.PeopleName == scout);
+            Vector2 slot = GameRun.Get<HomeSiteManager>().UICamera.WorldToScreenPoint(screen.ScoutSlot.rectTransform.position);
+            PointerEventData pointer = new PointerEventData(null) { pressPosition = slot - new Vector2(0f, 100f), position = slot, dragging = true };
+            entry.BeginDrag(pointer);
+            entry.Drag(pointer);
+            entry.EndDrag(pointer);
+        }
+
+        static void ConfirmAlert(GameRun game) {
+            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
+            game.RunSeconds(0.5f);
+        }
+
         [Fact]
-        public void ScoutGoesOnAMissionAndAfterItsTimeARewardRefugeeArrives() {
+        public void ScoutCampsMissionButtonOpensTheListAndTheMission() {
             using(GameRun game = new GameRun()) {
-                UserDataModel user = StartUpAndSendTheScout(game);
+                StartUpWithPeople(game);
+                MissionUIManager missions = GameRun.Get<MissionUIManager>();
+                ScoutCampButtons(game).OnMissionClick();
+                Assert.True(missions.IsOpened());
+                MissionEntryUI entry = Object.FindObjectsOfType<MissionEntryUI>().Single();
+                Assert.Equal("Scout the Road", entry.MissionNameText.text);
+                Assert.Equal(MissionCost.ToString("n0"), entry.RequireCostText.text);
+
+                entry.OnMissionEntryClicked();
+                MissionScreenUI screen = Screen;
+                Assert.True(screen.IsOpened());
+                Assert.Equal("Send a survivor to scout the road.", screen.MissionStoryText.text);
+
+                // Back closes the mission, then the list; the site takes input again.
+                missions.CloseMissionUI();
+                missions.CloseMissionUI();
+                Assert.False(missions.IsOpened());
+                Assert.Equal(0, GameRun.Get<HomeSiteManager>().InputManager.BlockWorldInput);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void ScoutDraggedOntoTheMissionGoesAndAfterItsTimeARewardRefugeeArrives() {
+            using(GameRun game = new GameRun()) {
+                UserDataModel user = StartUpWithPeople(game);
+                MissionScreenUI screen = OpenMission(game);
+                DragScoutOntoTheMission(screen, Scout);
+                Assert.Equal(Scout, screen.GetDeployedScoutName());
+                screen.OnStartMissionClick();
                 Assert.Equal(1000 - MissionCost, user.Supply);
                 Assert.Equal(Scout, user.ActiveMission.ScoutName);
                 TimerEvent timer = GameRun.Get<TimerManager>().GetMissionTimer(user);
                 Assert.Equal(Mission, timer.TargetOfEvent);
+                Assert.True(game.RunUntil(() => game.Server.Answered("/g4d/v1.0/mission/start").Count == 1));
+                Assert.Equal(Scout, (string)game.Server.Answered("/g4d/v1.0/mission/start")[0]["RefugeeEntity"]);
 
                 // The mission's time passes; the reward is fetched.
                 GameRun.PassTime((timer.ExpirationTime - timer.StartTime).TotalSeconds);
                 Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
-                Assert.True(user.ActiveMission.IsComplete);
                 string reward = user.ActiveMission.RewardPersonName;
 
-                // The reward button: the server confirms, the refugee waits in the station.
-                GameRun.Get<MissionUIManager>().MissionScreen.OnGetRewardClick();
+                // The camp's quick button opens the mission; its reward button: the server
+                // confirms, the refugee waits in the station.
+                ScoutCampButtons(game).OnQuickButtonClicked();
+                Assert.True(Screen.IsOpened());
+                Screen.OnGetRewardClick();
                 Assert.True(game.RunUntil(() => user.ActiveMission == null));
                 Assert.Contains(reward, user.RefugeeArrivals[0].CurrentInhabitants);
                 Assert.Null(GameRun.Get<TimerManager>().GetMissionTimer(user));
+                Assert.Single(game.Server.Answered("/g4d/v1.0/mission/complete"));
                 // The first step of the completed missions achievement.
                 Assert.Equal(1, GameRun.Get<AchievementManager>().GetAchievementUserData(user, CompleteMissionAchievement).AchievedScore);
                 Assert.Empty(game.Faults);
@@ -54,17 +127,78 @@ namespace Obbenor.Tests.Jobs {
         }
 
         [Fact]
+        public void MissionSkippedWithDiamondsEndsAtOnceForItsShownCost() {
+            using(GameRun game = new GameRun()) {
+                UserDataModel user = StartUpWithPeople(game);
+                MissionScreenUI screen = OpenMission(game);
+                DragScoutOntoTheMission(screen, Scout);
+                screen.OnStartMissionClick();
+                game.RunSeconds(1f);
+
+                ScoutCampButtons(game).OnQuickButtonClicked();
+                int diamonds = user.Diamond;
+                int shown = int.Parse(Screen.SkipAmountText.text);
+                Screen.OnSkipMissionClick();
+                ConfirmAlert(game);
+                Assert.Equal(diamonds - shown, user.Diamond);
+                Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
+                Assert.True(user.ActiveMission.IsComplete);
+                Assert.Single(game.Server.Answered("/sirm/v1.0/mission/getreward"));
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void InstantStartCostsWhatTheReadyScreenShows() {
+            using(GameRun game = new GameRun()) {
+                UserDataModel user = StartUpWithPeople(game);
+                MissionScreenUI screen = OpenMission(game);
+                DragScoutOntoTheMission(screen, Scout);
+                int diamonds = user.Diamond;
+                int shown = int.Parse(screen.InstantCostText.text);
+
+                screen.OnInstantCompleteMissionClick();
+                ConfirmAlert(game);
+                Assert.Equal(diamonds - shown, user.Diamond);
+                Assert.Equal(1000, user.Supply);
+                Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
+                Assert.True(user.ActiveMission.IsComplete);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void StartWithOnlyTheMinimumOfPeopleIsRefusedBeforePaying() {
+            using(GameRun game = new GameRun()) {
+                UserDataModel user = StartUpWithPeople(game, false);
+                MissionScreenUI screen = OpenMission(game);
+                DragScoutOntoTheMission(screen, user.Refugees[0]);
+
+                screen.OnStartMissionClick();
+                game.RunSeconds(1f);
+                Assert.Equal(1000, user.Supply);
+                Assert.Null(user.ActiveMission);
+                Assert.Empty(game.Server.Answered("/g4d/v1.0/mission/start"));
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
         public void CancelledMissionEndsAndRefundsHalfItsCost() {
             using(GameRun game = new GameRun()) {
-                UserDataModel user = StartUpAndSendTheScout(game);
-                TimerManager timerManager = GameRun.Get<TimerManager>();
+                UserDataModel user = StartUpWithPeople(game);
+                MissionScreenUI screen = OpenMission(game);
+                DragScoutOntoTheMission(screen, Scout);
+                screen.OnStartMissionClick();
+                game.RunSeconds(1f);
 
                 // The scout camp's cancel button, confirmed.
-                Assert.True(timerManager.CancelTimerEvent(user, timerManager.GetMissionTimer(user)));
+                ScoutCampButtons(game).OnCancelButtonClick();
+                ConfirmAlert(game);
                 Assert.Null(user.ActiveMission);
-                Assert.Null(timerManager.GetMissionTimer(user));
+                Assert.Null(GameRun.Get<TimerManager>().GetMissionTimer(user));
                 Assert.Equal(1000 - MissionCost / 2, user.Supply);
-                game.RunSeconds(1f);
+                Assert.True(game.RunUntil(() => game.Server.Answered("/g4d/v1.0/mission/cancel").Count == 1));
                 Assert.Empty(game.Faults);
             }
         }
