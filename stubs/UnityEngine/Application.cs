@@ -2,7 +2,8 @@
 // build. The data folder (persistentDataPath) is the folder named by the environment variable
 // OBBENOR_DATA_PATH, or PersistentData in the output folder; the build's own folders are Assets
 // and Assets/StreamingAssets in the output folder. The device id is a GUID kept in the data
-// folder, so it stays the same for one folder. Opening a URL or playing a movie does nothing.
+// folder, so it stays the same for one folder. Opening a URL prints it and pauses the game, resuming
+// it on the next frame (the player leaves for another app and comes back); playing a movie does nothing.
 using System;
 using System.IO;
 
@@ -33,7 +34,12 @@ namespace UnityEngine {
         public static string dataPath { get { return OutputFolder + "/Assets"; } }
         public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
 
-        public static void OpenURL(string url) { }
+        // Another app comes to the front: the game pauses, and resumes on the next frame.
+        public static void OpenURL(string url) {
+            Debug.Log("Open URL " + url);
+            StandInPlayerLoop.SendToAll("OnApplicationPause", true);
+            StandInPlayerLoop.RunOnMainThread(() => StandInPlayerLoop.SendToAll("OnApplicationPause", false));
+        }
     }
 
     public static class SystemInfo {

@@ -60,6 +60,13 @@ namespace UnityEngine {
                     b.Message(message, null);
         }
 
+        // Sends a message to every active and enabled behaviour (the application paused or resumed).
+        internal static void SendToAll(string message, object argument) {
+            foreach(MonoBehaviour b in behaviours.ToList())
+                if(b.isActiveAndEnabled && !b.destroyed)
+                    b.Message(message, argument);
+        }
+
         internal static void Register(MonoBehaviour b) {
             if(!behaviours.Contains(b))
                 behaviours.Add(b);
