@@ -178,9 +178,9 @@ namespace Obbenor.Host
             Root<HomeSiteZombieManager>("HomeSiteZombieManager").RewardMessagePrefab = rewardMessagePrefab;
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w);
             // One badge for each store tab that shows one: buildings, defence, attack, people.
-            StoreUIManager storeUIManager = Root<StoreUIManager>("StoreUIManager");
+            StoreUIManager storeUIManager = Window<StoreUIManager>("StoreUIManager", (m, w) => m.StoreUIObject = w);
             storeUIManager.StoreBadgeList = new BadgeUI[4];
             // One tab for each store category, in the categories' order, each telling the manager
             // when it is switched on.
@@ -192,26 +192,27 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
-            Root<PeopleManagementManager>("PeopleManagementManager");
-            Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
-            Root<PeopleInfoUIManager>("PeopleInfoUIManager");
-            MissionUIManager missionUIManager = Root<MissionUIManager>("MissionUIManager");
+            Window<PeopleManagementManager>("PeopleManagementManager", (m, w) => m.PeopleManagementCanvas = w, (m, w) => m.PeopleManagementUI = w);
+            Window<BuildingInfoPopupManager>("BuildingInfoPopupManager", (m, w) => m.PopupUIObject = w);
+            Window<PeopleInfoUIManager>("PeopleInfoUIManager", (m, w) => m.PeopleInfoUIObject = w);
+            MissionUIManager missionUIManager = Window<MissionUIManager>("MissionUIManager", (m, w) => m.MissionCanvas = w);
             // The mission screen shows an icon for each grade of refugee a mission can give.
             missionUIManager.MissionScreen = Child<MissionScreenUI>(missionUIManager, "MissionScreen");
+            missionUIManager.MissionScreen.MissionScreenObject = Hidden(missionUIManager.MissionScreen, "MissionScreenObject");
             missionUIManager.MissionScreen.GettableGradeIconList = new GameObject[Enum.GetValues(typeof(GradeEnum)).Length];
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
-            Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
-            Root<QuarantineStationManager>("QuarantineStationManager");
-            Root<ZombieInfoUIManager>("ZombieInfoUIManager");
-            Root<ZLabUIManager>("ZLabUIManager");
-            Root<WarTruckGarageUIManager>("WarTruckGarageUIManager");
-            Root<SettingNewsUIManager>("SettingNewsUIManager");
-            Root<RefugeePackUI>("RefugeePackUI");
+            Window<ReinforceZombieUIManager>("ReinforceZombieUIManager", (m, w) => m.ReinforceUIObject = w);
+            Window<QuarantineStationManager>("QuarantineStationManager", (m, w) => m.QuarantineStationUICanvas = w);
+            Window<ZombieInfoUIManager>("ZombieInfoUIManager", (m, w) => m.ZombieInfoUIObject = w);
+            Window<ZLabUIManager>("ZLabUIManager", (m, w) => m.UIObject = w);
+            Window<WarTruckGarageUIManager>("WarTruckGarageUIManager", (m, w) => m.CanvasUIObject = w);
+            Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w);
+            Window<RefugeePackUI>("RefugeePackUI", (m, w) => m.RefugeePackUIObject = w);
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));
-            Root<LeagueUIManager>("LeagueUIManager");
-            Root<BunkerManager>("BunkerManager");
+            Window<LeagueUIManager>("LeagueUIManager", (m, w) => m.UIObject = w);
+            Window<BunkerManager>("BunkerManager", (m, w) => m.SavingUIObject = w, (m, w) => m.ProtectionUIObject = w);
         }
 
         static void SetUpMission()
@@ -258,7 +259,7 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(wallDebrisPrefab);
             combatPrefabModel.WallDebrisPrefabs = wallDebris;
             Root<CombatAudioManager>("CombatAudioManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w);
         }
 
         // A panel of truck slots, laid out in a grid.
@@ -344,7 +345,7 @@ namespace Obbenor.Host
             visitSiteManager.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<VisitUIManager>("VisitUIManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w);
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }
