@@ -160,7 +160,7 @@ namespace Obbenor.Host
             simulationManager.Mode = SimulationManager.SimMode.Home;
             HomeSiteManager homeSiteManager = Root<HomeSiteManager>("HomeSiteManager");
             // The site's world camera is the scene's main camera.
-            homeSiteManager.WorldCamera = Root<WorldCamera>("WorldCamera");
+            homeSiteManager.WorldCamera = SiteCamera(Root<WorldCamera>("WorldCamera"));
             homeSiteManager.WorldCamera.tag = "MainCamera";
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
@@ -168,8 +168,9 @@ namespace Obbenor.Host
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
             // The building body holds the status indicator that the body initializes with its building.
-            StandInScenes.FillPlaceholders(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
+            BuildingIndicator(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
+            homePrefabModel.StorePreviewPrefab = StorePreview();
             // A killed site zombie's reward message spawns the icons that fly to the resource bar
             // some at a time.
             GameObject rewardMessagePrefab = StandInScenes.NewPrefab("RewardMessage");

@@ -63,8 +63,17 @@ namespace Obbenor.Tests.Jobs {
 
         static StructureUserData Building(string id) { return GameRun.UserData.Buildings.Single(building => building.Id == id); }
 
+        // The walls' squares (the site's WestWallEnd and SouthWallEnd) and the site's last square.
+        const int WallSquare = 8, LastSquare = 29;
+
+        // A building's footprint lies inside the walls.
+        static void InsideTheWalls(StructureUserData building) {
+            Assert.InRange(building.GridPosX, WallSquare + 1, LastSquare - 1);
+            Assert.InRange(building.GridPosY, WallSquare + 1, LastSquare - 1);
+        }
+
         [Fact]
-        public void BuildingBoughtInTheStoreIsPlacedPaidAndBuilt() {
+        public void BuildingsBoughtInTheStoreOneAfterAnotherArePlacedInsideTheWallsPaidAndBuilt() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 HireWorker();
@@ -89,6 +98,31 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal("FarmLv1", InWorld("FarmLv1_8").Name);
                 Assert.NotNull(Body("FarmLv1_8"));
                 Assert.False(homeSite.IsStorePreview);
+                InsideTheWalls(farm);
+
+                // The second opens at another free place; dragged onto the headquarters, its accept
+                // button is disabled, and dragged back it is enabled again.
+                ClickStoreItem("WarehouseLv1");
+                game.RunSeconds(0.5f);
+                StoreBuildingPreview preview = homeSite.SelectedGameObject.GetComponent<StoreBuildingPreview>();
+                Assert.True(preview.AcceptButton.interactable);
+                Vector3 offered = preview.transform.position;
+                homeSite.HandleDrag(offered, Body("HeadquartersLv1_1").transform.position, new List<GameObject> { preview.gameObject });
+                homeSite.OnEndDrag();
+                game.RunSeconds(0.1f);
+                Assert.False(preview.AcceptButton.interactable);
+                homeSite.HandleDrag(preview.transform.position, offered, new List<GameObject> { preview.gameObject });
+                homeSite.OnEndDrag();
+                game.RunSeconds(0.1f);
+                Assert.True(preview.AcceptButton.interactable);
+                preview.Accept();
+                game.RunSeconds(1f);
+
+                StructureUserData warehouse = Building("WarehouseLv1_9");
+                InsideTheWalls(warehouse);
+                Assert.NotEqual((farm.GridPosX, farm.GridPosY), (warehouse.GridPosX, warehouse.GridPosY));
+                Assert.NotNull(Body("WarehouseLv1_9"));
+                Assert.Equal(1000 - 100 - 150, GameRun.UserData.Supply);
                 Assert.Empty(game.Faults);
             }
         }

@@ -1,0 +1,63 @@
+// Home's site: the world camera above the site and the limits of its view, the store's building
+// preview, the collecting effects, the survivor bonus HUD and its popup, the bunker's windows.
+using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
+using UnityEngine;
+
+namespace Obbenor.Host
+{
+    public static partial class GameScenes
+    {
+        // The static data's site (PlayerDefault): 30 squares of one unit a side, centred on the
+        // origin.
+        const float SiteHalfSize = 15f;
+
+        // The world camera looks down at the site's centre from ten units away; the limits of its
+        // view are at the site's edges.
+        static WorldCamera SiteCamera(WorldCamera worldCamera)
+        {
+            worldCamera.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
+            worldCamera.transform.position = worldCamera.transform.rotation * new Vector3(0f, 0f, -10f);
+            worldCamera.LeftViewLimit = ViewLimit("LeftViewLimit", new Vector3(-SiteHalfSize, 0f, 0f));
+            worldCamera.RightViewLimit = ViewLimit("RightViewLimit", new Vector3(SiteHalfSize, 0f, 0f));
+            worldCamera.TopViewLimit = ViewLimit("TopViewLimit", new Vector3(0f, 0f, SiteHalfSize));
+            worldCamera.BottomViewLimit = ViewLimit("BottomViewLimit", new Vector3(0f, 0f, -SiteHalfSize));
+            return worldCamera;
+        }
+
+        static GameObject ViewLimit(string name, Vector3 position)
+        {
+            GameObject limit = new GameObject(name);
+            limit.transform.position = position;
+            return limit;
+        }
+
+        // The store's building preview: its accept and cancel buttons, and the canvas that follows
+        // the building.
+        static GameObject StorePreview()
+        {
+            GameObject prefab = StandInScenes.NewPrefab("StorePreview");
+            prefab.AddComponent<StoreBuildingPreview>();
+            CanvasArrangement canvas = StandInScenes.NewPrefab("Canvas", prefab).AddComponent<CanvasArrangement>();
+            canvas.CanvasObject = canvas.transform;
+            StandInScenes.FillPlaceholders(prefab);
+            return prefab;
+        }
+
+        // The building's indicator spawns the icons of what is collected from it.
+        static void BuildingIndicator(HomeStatusIndicator indicator)
+        {
+            indicator.CollectingResourcePrefab = CollectingEffect("CollectingResource");
+            StandInScenes.FillPlaceholders(indicator);
+        }
+
+        // Icons that fly to the resource bar some at a time.
+        static GameObject CollectingEffect(string name)
+        {
+            GameObject prefab = StandInScenes.NewPrefab(name);
+            prefab.AddComponent<CollectingEffectManager>().SpawnNumberPerTime = 1;
+            StandInScenes.FillPlaceholders(prefab);
+            return prefab;
+        }
+    }
+}
