@@ -192,9 +192,9 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
-            Root<PeopleManagementManager>("PeopleManagementManager");
-            Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
-            Root<PeopleInfoUIManager>("PeopleInfoUIManager");
+            PeopleManagement(Root<PeopleManagementManager>("PeopleManagementManager"));
+            BuildingInfoPopup(Root<BuildingInfoPopupManager>("BuildingInfoPopupManager"));
+            PeopleInfo(Root<PeopleInfoUIManager>("PeopleInfoUIManager"));
             MissionUIManager missionUIManager = Root<MissionUIManager>("MissionUIManager");
             // The mission screen shows an icon for each grade of refugee a mission can give.
             missionUIManager.MissionScreen = Child<MissionScreenUI>(missionUIManager, "MissionScreen");
@@ -202,7 +202,7 @@ namespace Obbenor.Host
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
-            Root<QuarantineStationManager>("QuarantineStationManager");
+            QuarantineStation(Root<QuarantineStationManager>("QuarantineStationManager"));
             Root<ZombieInfoUIManager>("ZombieInfoUIManager");
             Root<ZLabUIManager>("ZLabUIManager");
             Root<WarTruckGarageUIManager>("WarTruckGarageUIManager");

@@ -890,7 +890,7 @@ namespace Obbenor.Game.Util
     /// <summary>
     /// Returns the lowest level among the headquarters structures required by the entity's base
     /// entity. Requirements of level 3 and level 5 give 3. Returns 0 when the base component is
-    /// missing or no required structure is a headquarters.
+    /// missing or no required structure is a headquarters; an empty name is no requirement.
     /// </summary>
     public static int GetUnlockHQLevel(string Id)
     {
@@ -903,7 +903,7 @@ namespace Obbenor.Game.Util
       for (int i = 0; i < data.RequiredStructureNames.Count; ++i)
       {
         var requireStructure = staticData.GetFirstDataComponent<StructureData>(data.RequiredStructureNames[i], false);
-        if (requireStructure.Tags.Contains(StructureTag.Headquarters))
+        if (!string.IsNullOrEmpty(data.RequiredStructureNames[i]) && requireStructure.Tags.Contains(StructureTag.Headquarters))
         {
           var requireLevel = GetLevel(data.RequiredStructureNames[i]);
           hqLevel = requireLevel < hqLevel ? requireLevel : hqLevel;

@@ -1,0 +1,222 @@
+using System.Linq;
+using Obbenor.Game.Core;
+using Obbenor.Game.Data;
+using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
+using Obbenor.Game.World;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Obbenor.Tests.Jobs {
+    // People through their screens: the quarantine station's slots, the people screen (HUD
+    // button), a building's assignment slots and a person's info, auto-assign.
+    public class PeopleTests {
+        const string StationId = "QuarantineStationLv1_7";
+        const string FarmId = "FarmLv1_2";
+        const string WarehouseId = "WarehouseLv1_3";
+        const string WorkshopId = "WorkshopLv1_5";
+        const string ScoutCampId = "ScoutCampLv1_6";
+
+        static UserRefugeeManager Refugees { get { return GameRun.Get<UserRefugeeManager>(); } }
+        static QuarantineStationManager Station { get { return GameRun.Get<QuarantineStationManager>(); } }
+        static PeopleManagementManager PeopleScreen { get { return GameRun.Get<PeopleManagementManager>(); } }
+        static PeopleInfoUIManager PeopleInfo { get { return GameRun.Get<PeopleInfoUIManager>(); } }
+        static BuildingInfoPopupManager BuildingInfo { get { return GameRun.Get<BuildingInfoPopupManager>(); } }
+
+        static GameObject Body(string id) {
+            Structure structure = GameRun.Get<WorldEngine>().World.GetAllStructures().First(s => s.Id == id);
+            return GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(structure).gameObject;
+        }
+
+        static void TapSlot(PeopleAssignmentEntry slot) {
+            slot.PointerClick(new PointerEventData(null));
+        }
+
+        static string[] Names(PeopleAssignmentEntry[] slots) {
+            return slots.Where(slot => slot.gameObject.activeSelf && !slot.IsEmptyEntry()).Select(slot => slot.PeopleName).ToArray();
+        }
+
+        // The people screen's entries as they are laid out.
+        static PeopleAssignmentEntry[] Listed() {
+            Transform list = PeopleScreen.PeopleListObject;
+            return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PeopleAssignmentEntry>())
+                .Where(entry => entry.gameObject.activeSelf).ToArray();
+        }
+
+        static void Accept(params string[] refugees) {
+            foreach(string refugee in refugees)
+                Refugees.AcceptRefugee(GameRun.UserData, refugee, StationId);
+        }
+
+        static string NewRefugee(int level, GradeEnum grade, PeopleAbilityCategory category, int id) {
+            string refugee = RefugeeStringId.EncodeRefugeeData(level, grade, category, id);
+            Refugees.AddRefugeeInAnyStation(GameRun.UserData, refugee, StationId);
+            return refugee;
+        }
+
+        static void ConfirmAlert(GameRun game) {
+            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
+            game.RunSeconds(1f);
+        }
+
+        [Fact]
+        public void StationSlotsShowTheArrivalsAndTheirInfoAcceptsOrRejects() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                // The station's quick button: a slot for each refugee, empty ones up to its capacity.
+                Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
+                Assert.True(Station.IsOpened());
+                Assert.Equal(new[] { "Survivor1", "Survivor2", "Survivor3" }, Names(Station.PeopleAssignmentSlots));
+                Assert.Equal(5, Station.PeopleAssignmentSlots.Count(slot => slot.gameObject.activeSelf));
+
+                // A slot tapped opens the person's info, whose accept button takes the person in.
+                TapSlot(Station.PeopleAssignmentSlots[0]);
+                Assert.Equal("Anna", PeopleInfo.PeopleName.text);
+                PeopleInfo.OnAcceptButtonClick();
+                Assert.Contains("Survivor1", user.Refugees);
+                Assert.Equal(new[] { "Survivor2", "Survivor3" }, Names(Station.PeopleAssignmentSlots));
+
+                // The reject button sends the person away.
+                TapSlot(Station.PeopleAssignmentSlots[0]);
+                PeopleInfo.OnRejectButtonClick();
+                Assert.DoesNotContain("Survivor2", user.Refugees);
+                Assert.Equal(new[] { "Survivor3" }, Names(Station.PeopleAssignmentSlots));
+                Assert.False(PeopleInfo.PeopleInfoUIObject.activeSelf);
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void AFullSiteRefusesTheStationsArrival() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                int max = Refugees.GetRefugeeMax(user);
+                for(int id = 1; user.Refugees.Count < max; id++)
+                    Accept(NewRefugee(1, GradeEnum.Junior, PeopleAbilityCategory.Defence, id));
+
+                Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
+                TapSlot(Station.PeopleAssignmentSlots[0]);
+                PeopleInfo.OnAcceptButtonClick();
+                Assert.DoesNotContain("Survivor1", user.Refugees);
+                Assert.Contains("Survivor1", Names(Station.PeopleAssignmentSlots));
+                Assert.Equal(max, user.Refugees.Count);
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        // Also the stand-in's serializable-class instances (issue 18) reached through the people screen.
+        [Fact]
+        public void PeopleScreenListsThePlayersPeopleSortedWithTheCapacityFigures() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                string storer = NewRefugee(3, GradeEnum.Junior, PeopleAbilityCategory.Storage, 11);
+                string researcher = NewRefugee(2, GradeEnum.Elite, PeopleAbilityCategory.Research, 12);
+                Accept("Survivor1", storer, researcher);
+
+                // The HUD's people button.
+                PeopleScreen.OnPeopleManagementButtonClicked();
+                Assert.True(PeopleScreen.IsOpened());
+                Assert.Equal(new[] { researcher, storer, "Survivor1" }, Listed().Select(entry => entry.PeopleName));
+                // All slots, then production's: nobody assigned yet.
+                Assert.Equal("0/6", PeopleScreen.PeopleCapacityUI.CapacityTooltips[0].AssignedCapacityText.text);
+                Assert.Equal("0/1", PeopleScreen.PeopleCapacityUI.CapacityTooltips[1].AssignedCapacityText.text);
+
+                // The sort buttons: by level, by grade, by ability (storage first).
+                PeopleScreen.OnSortByLevel(true);
+                Assert.Equal(new[] { storer, researcher, "Survivor1" }, Listed().Select(entry => entry.PeopleName));
+                PeopleScreen.OnSortByGrade(true);
+                Assert.Equal(new[] { researcher, storer, "Survivor1" }, Listed().Select(entry => entry.PeopleName));
+                PeopleScreen.OnSortByAbility(true);
+                Assert.Equal(new[] { storer, "Survivor1", researcher }, Listed().Select(entry => entry.PeopleName));
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void PersonIsAssignedAndUnassignedFromTheBuildingInfo() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                Accept("Survivor1", "Survivor2", "Survivor3");
+                // The warehouse tapped: its info shows its free slot, one its next level opens and a paid one.
+                GameRun.Get<HomeSiteManager>().SelectStructure(Body(WarehouseId));
+                game.RunSeconds(1f);
+                Assert.True(BuildingInfo.IsOpened());
+                PeopleAssignmentEntry slot = BuildingInfo.BuildingAssignmentContent.AssignmentSlots[0];
+                Assert.True(slot.IsEmptyEntry() && !slot.IsLocked());
+                Assert.True(BuildingInfo.BuildingAssignmentContent.AssignmentSlots[1].IsLocked());
+                Assert.True(BuildingInfo.BuildingAssignmentContent.AssignmentSlots[2].PayCost);
+
+                // The empty slot opens the people list with the storage people; one tapped and assigned.
+                TapSlot(slot);
+                Assert.Equal(new[] { "Survivor2" }, Listed().Where(entry => !entry.IsDisabled).Select(entry => entry.PeopleName));
+                TapSlot(Listed().Single(entry => entry.PeopleName == "Survivor2"));
+                Assert.True(PeopleInfo.AssignButton.interactable);
+                PeopleInfo.OnAssignButtonClick();
+                AssignmentManager assignments = GameRun.Get<AssignmentManager>();
+                Assert.Equal(new[] { "Survivor2" }, assignments.GetAssignmentForObjectId(GameRun.UserData, WarehouseId).AssignedPeople);
+                Assert.Equal("Survivor2", slot.PeopleName);
+
+                // The person in the slot, tapped, unassigned.
+                TapSlot(slot);
+                PeopleInfo.OnUnassginButtonClick();
+                Assert.Empty(assignments.GetAssignmentForObjectId(GameRun.UserData, WarehouseId).AssignedPeople);
+                Assert.True(slot.IsEmptyEntry());
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void APaidWorkerIsNotUnassignedFromTheWorkshop() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
+                GameRun.Get<HomeSiteManager>().SelectStructure(Body(WorkshopId));
+                game.RunSeconds(1f);
+                PeopleAssignmentEntry slot = BuildingInfo.BuildingAssignmentContent.AssignmentSlots[0];
+                Assert.Equal("Worker1", slot.PeopleName);
+
+                TapSlot(slot);
+                PeopleInfo.OnUnassginButtonClick();
+                Assert.Equal(new[] { "Worker1" }, GameRun.Get<AssignmentManager>().GetAssignmentForObjectId(GameRun.UserData, WorkshopId).AssignedPeople);
+                Assert.Equal("Worker1", slot.PeopleName);
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void AutoAssignPutsEachPersonToWorkThenFindsThemInTheBestPosition() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                AssignmentManager assignments = GameRun.Get<AssignmentManager>();
+                Accept("Survivor1", "Survivor2", "Survivor3");
+                PeopleScreen.OnPeopleManagementButtonClicked();
+
+                // The auto-assign button, confirmed.
+                PeopleScreen.OnAutoAssign();
+                ConfirmAlert(game);
+                Assert.True(game.RunUntil(() => !PeopleScreen.IsAutoAssigining, 300));
+                Assert.Equal(new[] { "Survivor1" }, assignments.GetAssignmentForObjectId(user, FarmId).AssignedPeople);
+                Assert.Equal(new[] { "Survivor2" }, assignments.GetAssignmentForObjectId(user, WarehouseId).AssignedPeople);
+                Assert.Equal(new[] { "Survivor3" }, assignments.GetAssignmentForObjectId(user, ScoutCampId).AssignedPeople);
+                Assert.Equal("3/6", PeopleScreen.PeopleCapacityUI.CapacityTooltips[0].AssignedCapacityText.text);
+
+                // Again: nobody would move, so nothing is asked.
+                PeopleScreen.OnAutoAssign();
+                Assert.Null(Object.FindObjectOfType<AlertPopup>());
+                Assert.False(PeopleScreen.IsAutoAssigining);
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+    }
+}
