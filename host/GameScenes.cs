@@ -193,14 +193,14 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
-            Window<PeopleManagementManager>("PeopleManagementManager", (m, w) => m.PeopleManagementCanvas = w, (m, w) => m.PeopleManagementUI = w);
-            Window<BuildingInfoPopupManager>("BuildingInfoPopupManager", (m, w) => m.PopupUIObject = w);
-            Window<PeopleInfoUIManager>("PeopleInfoUIManager", (m, w) => m.PeopleInfoUIObject = w);
+            PeopleManagement(Root<PeopleManagementManager>("PeopleManagementManager"));
+            BuildingInfoPopup(Root<BuildingInfoPopupManager>("BuildingInfoPopupManager"));
+            PeopleInfo(Root<PeopleInfoUIManager>("PeopleInfoUIManager"));
             Missions(Root<MissionUIManager>("MissionUIManager"));
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             Window<ReinforceZombieUIManager>("ReinforceZombieUIManager", (m, w) => m.ReinforceUIObject = w);
-            Window<QuarantineStationManager>("QuarantineStationManager", (m, w) => m.QuarantineStationUICanvas = w);
+            QuarantineStation(Root<QuarantineStationManager>("QuarantineStationManager"));
             Window<ZombieInfoUIManager>("ZombieInfoUIManager", (m, w) => m.ZombieInfoUIObject = w);
             Window<ZLabUIManager>("ZLabUIManager", (m, w) => m.UIObject = w);
             Window<WarTruckGarageUIManager>("WarTruckGarageUIManager", (m, w) => m.CanvasUIObject = w);
