@@ -222,8 +222,11 @@ namespace Obbenor.Host
             SimulationManager simulationManager = Root<SimulationManager>("SimulationManager");
             simulationManager.Mode = SimulationManager.SimMode.Combat;
             // One spawn slot for each cargo truck the player may own, one ability slot for each
-            // war truck ability.
-            combatUIManager.SpawnTogglePanel = SpawnPanel(combatUIManager, "SpawnTogglePanel");
+            // war truck ability. The combat's spawn panel is shown outside a replay, the replay's
+            // inside one.
+            combatUIManager.CombatUIObjects = Child<RectTransform>(combatUIManager, "CombatUIObjects").gameObject;
+            combatUIManager.ReplayUIObjects = Hidden(combatUIManager, "ReplayUIObjects");
+            combatUIManager.SpawnTogglePanel = SpawnPanel(combatUIManager.CombatUIObjects, "SpawnTogglePanel", true);
             combatUIManager.AbilitiesTogglePanel = Child<WarTruckAbilityPanel>(combatUIManager, "AbilitiesTogglePanel");
             combatUIManager.AbilitiesTogglePanel.AbilityList = new WarTruckAbilityToggleUI[1];
             // The stars of the score; each star's clip reports its end.
@@ -240,7 +243,7 @@ namespace Obbenor.Host
             combatUIManager.RefugeeRewardUI = Child<PeopleInfoUIManager>(combatUIManager, "RefugeeRewardUI");
             combatUIManager.RefugeeRewardUI.PeopleInfoUIObject = Hidden(combatUIManager.RefugeeRewardUI, "PeopleInfoUIObject");
             combatUIManager.ReplayUIManager = Child<ReplayUIManager>(combatUIManager, "ReplayUIManager");
-            combatUIManager.ReplayUIManager.SpawnedZombiePanel = SpawnPanel(combatUIManager.ReplayUIManager, "SpawnedZombiePanel");
+            combatUIManager.ReplayUIManager.SpawnedZombiePanel = SpawnPanel(combatUIManager.ReplayUIObjects, "SpawnedZombiePanel", false);
             combatUIManager.ReplayUIManager.ReplayResultScreen = Child<ReplayResultScreenUI>(combatUIManager.ReplayUIManager, "ReplayResultScreen");
             combatUIManager.ReplayUIManager.ReplayResultScreen.ResultUIObject = Hidden(combatUIManager.ReplayUIManager.ReplayResultScreen, "ResultUIObject");
             combatUIManager.ReplayUIManager.ReplayResultScreen.ReplayResultPointUI = Stars(combatUIManager.ReplayUIManager.ReplayResultScreen, "ReplayResultPointUI");
@@ -261,11 +264,20 @@ namespace Obbenor.Host
             Root<PlayerInfoUIManager>("PlayerInfoUIManager");
         }
 
-        // A panel of truck slots, laid out in a grid.
-        static ZombieSpawnPanel SpawnPanel(Component parent, string name)
+        // A panel of truck slots, laid out in a grid; each slot's toggle tells the slot when it is
+        // switched, and takes taps only in the combat's panel (the replay's shows the trucks).
+        static ZombieSpawnPanel SpawnPanel(GameObject parent, string name, bool takesTaps)
         {
-            ZombieSpawnPanel panel = Child<ZombieSpawnPanel>(parent, name);
+            ZombieSpawnPanel panel = Child<ZombieSpawnPanel>(parent.transform, name);
             panel.ZombieList = new ZombieSpawnToggleUI[MaxCargoTrucks];
+            for (int i = 0; i < panel.ZombieList.Length; i++)
+            {
+                ZombieSpawnToggleUI slot = Child<ZombieSpawnToggleUI>(panel, "ZombieSpawnToggle" + (i + 1));
+                slot.Toggle = slot.gameObject.AddComponent<UnityEngine.UI.Toggle>();
+                slot.Toggle.onValueChanged.AddListener(slot.OnClick);
+                slot.Toggle.interactable = takesTaps;
+                panel.ZombieList[i] = slot;
+            }
             panel.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
             return panel;
         }

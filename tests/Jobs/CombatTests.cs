@@ -15,10 +15,10 @@ namespace Obbenor.Tests.Jobs {
     public class CombatTests {
         const string Stage = "Old_Farm";
 
-        static WorldEngine Engine { get { return GameRun.Get<WorldEngine>(); } }
+        internal static WorldEngine Engine { get { return GameRun.Get<WorldEngine>(); } }
 
         // The Mission scene has built its world and the engine waits for the attack or runs.
-        static bool InMission() {
+        internal static bool InMission() {
             return SceneManager.GetActiveScene().name == "Mission" && Engine.Mode == WorldEngine.SimMode.Combat
                 && (Engine.GameState == WorldEngine.EngineState.Waiting || Engine.GameState == WorldEngine.EngineState.Running);
         }
@@ -35,14 +35,14 @@ namespace Obbenor.Tests.Jobs {
 
         // The combat UI's drop of the selected truck slot on the ground: the drag's end raycasts the
         // ground (the stand-in's physics hits nothing) and hands the hit point on.
-        static void Drop(Vector3 groundPoint) {
+        internal static void Drop(Vector3 groundPoint) {
             typeof(CombatUIManager).GetMethod("HandleLocationChosen", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(GameRun.Get<CombatUIManager>(), new object[] { groundPoint, false });
         }
 
         // Runs the combat to its end and past the score's stars, accepting the reward refugee when
         // the stage gives one, until the result screen shows.
-        static void RunCombatToResult(GameRun game) {
+        internal static void RunCombatToResult(GameRun game) {
             CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
             Assert.True(game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished), "the combat did not end");
             Assert.True(game.RunUntil(() => combatUI.ResultUI.ResultUIObject.activeSelf || combatUI.RefugeeRewardUI.PeopleInfoUIObject.activeSelf), "no result");
@@ -52,7 +52,7 @@ namespace Obbenor.Tests.Jobs {
         }
 
         // The world as the combat left it: each structure's health, each pawn left and its health.
-        static string WorldState() {
+        internal static string WorldState() {
             List<string> state = Engine.World.GetAllStructures().Select(s => s.Name + "@" + s.Position + ":" + s.Health).ToList();
             for(IEnumerator<Pawn> pawns = Engine.World.GetPawns(); pawns.MoveNext();)
                 state.Add(pawns.Current.Name + ":" + pawns.Current.Health);

@@ -147,6 +147,7 @@ namespace Obbenor.Game.UI
 				if(currentZombieCount != 0)
 				{
 					DoSkillTransition();
+					OnSkillActivated();
 				}
 
 				if (true == combatModel.IsPvp())
@@ -413,8 +414,6 @@ namespace Obbenor.Game.UI
 			if(skillData != null) {
 				combatAudioManager.PlaySkillActivation(skillData.ActiveSound);				
 			}
-			
-			worldEngine.ZombieManager.UseSkillOfCargoTruck(TruckId);
 		}
 		
 		public void RegisterDragCallback(
