@@ -178,7 +178,7 @@ namespace Obbenor.Host
             Root<HomeSiteZombieManager>("HomeSiteZombieManager").RewardMessagePrefab = rewardMessagePrefab;
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            PlayerInfoEntries(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
             // One badge for each store tab that shows one: buildings, defence, attack, people.
             StoreUIManager storeUIManager = Root<StoreUIManager>("StoreUIManager");
             storeUIManager.StoreBadgeList = new BadgeUI[4];
@@ -210,7 +210,8 @@ namespace Obbenor.Host
             Root<RefugeePackUI>("RefugeePackUI");
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));
-            Root<LeagueUIManager>("LeagueUIManager");
+            League(Root<LeagueUIManager>("LeagueUIManager"));
+            Leaderboard(Root<LeaderboardUIManager>("LeaderboardUIManager"));
             Root<BunkerManager>("BunkerManager");
         }
 
@@ -258,7 +259,7 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(wallDebrisPrefab);
             combatPrefabModel.WallDebrisPrefabs = wallDebris;
             Root<CombatAudioManager>("CombatAudioManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            PlayerInfoEntries(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
         }
 
         // A panel of truck slots, laid out in a grid.
@@ -342,9 +343,10 @@ namespace Obbenor.Host
             VisitSiteManager visitSiteManager = Root<VisitSiteManager>("VisitSiteManager");
             visitSiteManager.VisitBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("VisitBuildingPhysicalObject");
             visitSiteManager.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
+            VisitSite(visitSiteManager);
             Root<VisitUIManager>("VisitUIManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            PlayerInfoEntries(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }

@@ -2,8 +2,8 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent,
-// and lists the commands it answered.
+// fields use the game's CompressionUtil. It keeps each device's player data (with the name it is
+// given), the rivals it hands out and the replays it is sent, and lists the commands it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +31,7 @@ namespace Obbenor.GameServer
         readonly string dataFolder = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Data");
         readonly StaticDatabase staticData;
         readonly Dictionary<string, UserDataModel> players = new Dictionary<string, UserDataModel>();
+        readonly Dictionary<string, UserDataModel> opponents = new Dictionary<string, UserDataModel>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
         readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
@@ -184,9 +185,27 @@ namespace Obbenor.GameServer
                     response["SessionID"] = Guid.NewGuid().ToString();
                     break;
                 case "/user/player_info/1":
-                    string name = (string)payload["UserName"] ?? (string)payload["Name"];
-                    UserDataModel known = players.Values.FirstOrDefault(player => player.Name == name);
-                    response["CompressedPlayerData"] = CompressionUtil.CompressJsonObject(known ?? NewPlayer(name));
+                    string name = (string)payload["PlayerName"];
+                    UserDataModel known = players.Values.Concat(opponents.Values).FirstOrDefault(player => player.Name == name);
+                    if (known == null)
+                    {
+                        response["Result"] = (int)FetchPlayerDataCommand.Result.CouldNotFind;
+                        break;
+                    }
+                    response["CompressedPlayerData"] = CompressionUtil.CompressJsonObject(known);
+                    break;
+                case "/user/setname/1":
+                    players[deviceId].Name = (string)payload["UserName"];
+                    break;
+                case "/combat/request_leader_board/1":
+                    // Everyone the stand-in keeps, most trophies first.
+                    response["Ranking"] = new JArray(players.Values.Concat(opponents.Values).OrderByDescending(player => player.Trophy).Select((player, index) => JObject.FromObject(new LeaderboardUserData
+                    {
+                        Ranking = index + 1,
+                        Name = player.Name,
+                        Trophy = player.Trophy,
+                        LeagueId = player.LeagueData.LeagueId
+                    })));
                     break;
                 case "/temporary/load_player_data":
                     response["PlayerData"] = JObject.FromObject(players.ContainsKey(deviceId) ? players[deviceId] : NewPlayer(null));
@@ -305,6 +324,7 @@ namespace Obbenor.GameServer
         UserDataModel Opponent()
         {
             UserDataModel opponent = NewPlayer(OpponentNamePrefix + random.Next(1000, 10000));
+            opponents[opponent.Name] = opponent;
             AccommodationData accommodation = opponent.Accommodations.First();
             foreach (RefugeeArrivalData arrival in opponent.RefugeeArrivals)
             {
