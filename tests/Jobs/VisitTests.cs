@@ -56,10 +56,11 @@ namespace Obbenor.Tests.Jobs {
             return rows.Single(row => row.UserNameText.text == name);
         }
 
-        // The player taps the building on the visited site: the raycast hits its body's collider.
+        // The player taps the building on the visited site: the input's raycast hits its body's
+        // collider.
         static void Tap(GameObject body) {
             RaycastHit hit = new RaycastHit { collider = body.GetComponent<Collider>(), point = body.transform.position, distance = 1f };
-            GameRun.Get<VisitSiteManager>().HandleLocationChosen(new List<RaycastHit> { hit });
+            GameRun.Get<SimulationManager>().OnSimulationInput(new[] { hit });
         }
 
         // The first truck dropped on the ground of a PvP match, which then runs to its result
