@@ -179,7 +179,7 @@ namespace Obbenor.Host
             Root<HomeSiteZombieManager>("HomeSiteZombieManager").RewardMessagePrefab = rewardMessagePrefab;
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
-            Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w);
+            PlayerInfoEntries(Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w));
             // One badge for each store tab that shows one: buildings, defence, attack, people.
             StoreUIManager storeUIManager = Window<StoreUIManager>("StoreUIManager", (m, w) => m.StoreUIObject = w);
             storeUIManager.StoreBadgeList = new BadgeUI[4];
@@ -208,7 +208,8 @@ namespace Obbenor.Host
             Window<RefugeePackUI>("RefugeePackUI", (m, w) => m.RefugeePackUIObject = w);
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));
-            Window<LeagueUIManager>("LeagueUIManager", (m, w) => m.UIObject = w);
+            League(Root<LeagueUIManager>("LeagueUIManager"));
+            Leaderboard(Root<LeaderboardUIManager>("LeaderboardUIManager"));
             Window<BunkerManager>("BunkerManager", (m, w) => m.SavingUIObject = w, (m, w) => m.ProtectionUIObject = w);
         }
 
@@ -259,7 +260,7 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(wallDebrisPrefab);
             combatPrefabModel.WallDebrisPrefabs = wallDebris;
             Root<CombatAudioManager>("CombatAudioManager");
-            Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w);
+            PlayerInfoEntries(Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w));
         }
 
         // A panel of truck slots, laid out in a grid; each slot's toggle tells the slot when it is
@@ -352,9 +353,10 @@ namespace Obbenor.Host
             VisitSiteManager visitSiteManager = Root<VisitSiteManager>("VisitSiteManager");
             visitSiteManager.VisitBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("VisitBuildingPhysicalObject");
             visitSiteManager.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
+            VisitSite(visitSiteManager);
             Root<VisitUIManager>("VisitUIManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
-            Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w);
+            PlayerInfoEntries(Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w));
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }
