@@ -192,6 +192,7 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
+            RefugeePackStore(storeUIManager);
             PeopleManagement(Root<PeopleManagementManager>("PeopleManagementManager"));
             BuildingInfoPopup(Root<BuildingInfoPopupManager>("BuildingInfoPopupManager"));
             PeopleInfo(Root<PeopleInfoUIManager>("PeopleInfoUIManager"));
@@ -207,7 +208,7 @@ namespace Obbenor.Host
             Root<ZLabUIManager>("ZLabUIManager");
             Root<WarTruckGarageUIManager>("WarTruckGarageUIManager");
             Root<SettingNewsUIManager>("SettingNewsUIManager");
-            Root<RefugeePackUI>("RefugeePackUI");
+            RefugeePack(Root<RefugeePackUI>("RefugeePackUI"));
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));
             Root<LeagueUIManager>("LeagueUIManager");

@@ -25,6 +25,9 @@ namespace Obbenor.GameServer
     {
         public const int DefaultPort = 17080;
         const string OpponentNamePrefix = "Rival";
+        // A refugee pack's survivors, and a survivor's highest level.
+        const int PackSurvivors = 5;
+        const int SurvivorLevelMax = 6;
 
         readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, Type> responseTypes = new Dictionary<string, Type>();
@@ -218,7 +221,7 @@ namespace Obbenor.GameServer
                     response[url == "/refugee/get_arrived/1" ? "ArrivedRefugee" : "RewardPerson"] = RefugeeName();
                     break;
                 case "/paid_products/refugee_pack/buy/1":
-                    response["RefugeeIDs"] = new JArray(RefugeeName());
+                    response["RefugeeIDs"] = new JArray(PackRefugees((string)payload["EntityName"], players.ContainsKey(deviceId) ? players[deviceId] : null).ToArray());
                     break;
                 case "/siteZombies/nextArrival/1":
                     response["ZombieType"] = ZombieType(players.ContainsKey(deviceId) ? players[deviceId].SiteName : null);
@@ -316,11 +319,37 @@ namespace Obbenor.GameServer
         }
 
         // A refugee's entity name, as the game reads it back (UserRefugeeManager.GetRefugeeData
-        // decodes it): a level 1 junior of one of the static data's ability categories.
-        string RefugeeName()
+        // decodes it): of the grade and level given (a level 1 junior by default) and one of the
+        // static data's ability categories.
+        string RefugeeName(GradeEnum grade = GradeEnum.Junior, int level = 1)
         {
             List<PeopleAbilityCategory> categories = Components<RefugeeAbilitiesByCategory>().SelectMany(list => list.AbilitiesByCategory).Select(entry => entry.Category).ToList();
-            return RefugeeStringId.EncodeRefugeeData(1, GradeEnum.Junior, categories[random.Next(categories.Count)], random.Next(100000));
+            return RefugeeStringId.EncodeRefugeeData(level, grade, categories[random.Next(categories.Count)], random.Next(100000));
+        }
+
+        // A refugee pack's survivors (five, as the store's pack popup tells the player), each of a
+        // grade and level within the pack's range for the player's headquarters level: the lower
+        // grade from the range's least level up, the higher one up to its greatest level.
+        IEnumerable<string> PackRefugees(string packName, UserDataModel player)
+        {
+            SurvivorRangeByHqLevelData range = Components<SurvivorRangeByHqLevelData>().First(data => data.EntityName == packName);
+            int hqLevel = HeadquartersLevel(player);
+            SurvivorRangeByHqLevelData.SurvivorRarity min = range.minByHQLevel[hqLevel - 1];
+            SurvivorRangeByHqLevelData.SurvivorRarity max = range.maxByHQLevel[hqLevel - 1];
+            for (int i = 0; i < PackSurvivors; i++)
+            {
+                GradeEnum grade = (GradeEnum)random.Next((int)min.grade, (int)max.grade + 1);
+                int lowest = grade == min.grade ? min.level : 1;
+                int highest = grade == max.grade ? max.level : SurvivorLevelMax;
+                yield return RefugeeName(grade, random.Next(lowest, highest + 1));
+            }
+        }
+
+        // The level of the player's headquarters (1 for no player).
+        int HeadquartersLevel(UserDataModel player)
+        {
+            StructureUserData headquarters = player == null ? null : player.Buildings.FirstOrDefault(building => Components<StructureData>().Any(data => data.EntityName == building.ObjectName && data.HasTag(StructureTag.Headquarters)));
+            return headquarters == null ? 1 : Components<UpgradableComponent>().First(data => data.EntityName == headquarters.ObjectName).EntityLevel.Level;
         }
 
         // A zombie of the site's spawn list, drawn by its spawn chance.

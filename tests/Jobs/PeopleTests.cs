@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
@@ -215,6 +216,65 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Null(Object.FindObjectOfType<AlertPopup>());
                 Assert.False(PeopleScreen.IsAutoAssigining);
                 game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        // The store's people tab, then the pack's button: its popup tells what the pack holds.
+        static void ClickPack(string pack) {
+            StoreUIManager store = GameRun.Get<StoreUIManager>();
+            store.OpenStoreUI(StoreData.StoreCategory.People);
+            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == pack).OnButtonClick();
+            Assert.True(store.SurvivorPackPopup.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void RefugeePackBoughtWithDiamondsBringsItsSurvivorsToTheStationAndShowsThem() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                RefugeePackUI packScreen = GameRun.Get<RefugeePackUI>();
+                List<string> waiting = user.RefugeeArrivals[0].CurrentInhabitants;
+                int price = GameRun.Get<PurchaseManager>().RequestStoreList()[StoreData.StoreCategory.People].Single(item => item.EntityName == "BronzePack").Cost.Amount;
+                user.Diamond = price;
+
+                // The popup's buy button: the diamonds paid, the server's survivors at the station.
+                ClickPack("BronzePack");
+                GameRun.Get<StoreUIManager>().SurvivorPackPopup.OnClick();
+                Assert.Equal(0, user.Diamond);
+                Assert.True(game.RunUntil(() => waiting.Count == 3 + 5, 300));
+                string[] survivors = waiting.Skip(3).ToArray();
+
+                // The bus brings them to the pack screen; each tapped is revealed with its info.
+                Assert.True(game.RunUntil(() => packScreen.RefugeeButtons.All(button => button.gameObject.activeSelf), 300));
+                Assert.True(packScreen.ModelSlots.All(slot => slot.ModelSlot.childCount == 1));
+                for(int i = 0; i < survivors.Length; i++) {
+                    packScreen.OnRefugeeClicked(i);
+                    Assert.True(game.RunUntil(() => PeopleInfo.PeopleInfoUIObject.activeSelf, 100));
+                    Assert.Equal(Refugees.GetRefugeeData(survivors[i]).RefugeeName, PeopleInfo.PeopleName.text);
+                    PeopleInfo.OnAcceptButtonClick();
+                }
+                Assert.True(packScreen.OkButton.activeSelf);
+                packScreen.OnOkButtonClicked();
+                Assert.False(packScreen.RefugeePackUIObject.activeSelf);
+                game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void RefugeePackIsRefusedWithTooFewDiamonds() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                int diamonds = user.Diamond;
+                ClickPack("GoldPack");
+                GameRun.Get<StoreUIManager>().SurvivorPackPopup.OnClick();
+                game.RunSeconds(1f);
+                Assert.Equal(diamonds, user.Diamond);
+                Assert.Equal(3, user.RefugeeArrivals[0].CurrentInhabitants.Count);
+                Assert.Empty(game.Server.Answered("/paid_products/refugee_pack/buy/1"));
+                Assert.False(GameRun.Get<RefugeePackUI>().RefugeePackUIObject.activeSelf);
                 Assert.Empty(game.Faults);
             }
         }
