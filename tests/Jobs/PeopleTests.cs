@@ -12,7 +12,8 @@ using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
     // People through their screens: the quarantine station's slots, the people screen (HUD
-    // button), a building's assignment slots and a person's info, auto-assign.
+    // button), a building's assignment slots and a person's info, auto-assign, a refugee pack
+    // bought in the store (with diamonds, a game-currency purchase).
     public class PeopleTests {
         const string StationId = "QuarantineStationLv1_7";
         const string FarmId = "FarmLv1_2";
@@ -111,7 +112,8 @@ namespace Obbenor.Tests.Jobs {
             }
         }
 
-        // Also the stand-in's serializable-class instances (issue 18) reached through the people screen.
+        // Also issue 18's test of the engine stand-in's instance for a [Serializable] class field
+        // left null: the people screen opens and lists the player's people.
         [Fact]
         public void PeopleScreenListsThePlayersPeopleSortedWithTheCapacityFigures() {
             using(GameRun game = new GameRun()) {
