@@ -74,9 +74,11 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(new[] { "Survivor1", "Survivor2", "Survivor3" }, Names(Station.PeopleAssignmentSlots));
                 Assert.Equal(5, Station.PeopleAssignmentSlots.Count(slot => slot.gameObject.activeSelf));
 
-                // A slot tapped opens the person's info, whose accept button takes the person in.
+                // A slot tapped opens the person's info with her two abilities; its accept button
+                // takes her in.
                 TapSlot(Station.PeopleAssignmentSlots[0]);
                 Assert.Equal("Anna", PeopleInfo.PeopleName.text);
+                Assert.Equal(2, PeopleInfo.PeopleAbilityList.Count(entry => entry.gameObject.activeSelf));
                 PeopleInfo.OnAcceptButtonClick();
                 Assert.Contains("Survivor1", user.Refugees);
                 Assert.Equal(new[] { "Survivor2", "Survivor3" }, Names(Station.PeopleAssignmentSlots));
