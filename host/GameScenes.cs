@@ -193,6 +193,7 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
+            RefugeePackStore(storeUIManager);
             PeopleManagement(Root<PeopleManagementManager>("PeopleManagementManager"));
             BuildingInfoPopup(Root<BuildingInfoPopupManager>("BuildingInfoPopupManager"));
             PeopleInfo(Root<PeopleInfoUIManager>("PeopleInfoUIManager"));
@@ -205,7 +206,7 @@ namespace Obbenor.Host
             Window<ZLabUIManager>("ZLabUIManager", (m, w) => m.UIObject = w);
             Window<WarTruckGarageUIManager>("WarTruckGarageUIManager", (m, w) => m.CanvasUIObject = w);
             Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w);
-            Window<RefugeePackUI>("RefugeePackUI", (m, w) => m.RefugeePackUIObject = w);
+            RefugeePack(Root<RefugeePackUI>("RefugeePackUI"));
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));
             League(Root<LeagueUIManager>("LeagueUIManager"));
