@@ -111,6 +111,7 @@ namespace Obbenor.Host
             loadingProgress.LoadingText = Child<UnityEngine.UI.Text>(loadingProgress, "LoadingText");
             loadingProgress.LoadingText.text = "loading";
             loadingManager.LoadingObject = loadingProgress;
+            loadingManager.UnderAttackUI = UnderAttackScreen(loadingManager);
         }
 
         // Loaded additively by the loading screen and kept: the global manager and the services

@@ -2,8 +2,9 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data and the replays it is sent,
-// and lists the commands it answered.
+// fields use the game's CompressionUtil. It keeps each device's player data (with the buildings
+// bought, the refugees taken in and the name set), the rivals it hands out, the replays it is
+// sent and which device's player each device is attacking, and lists the commands it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +32,11 @@ namespace Obbenor.GameServer
         readonly string dataFolder = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Data");
         readonly StaticDatabase staticData;
         readonly Dictionary<string, UserDataModel> players = new Dictionary<string, UserDataModel>();
+        readonly Dictionary<string, UserDataModel> opponents = new Dictionary<string, UserDataModel>();
+        // The device whose player each device was last handed to attack (null for a rival), and
+        // the end of the match against each device's player that is under attack.
+        readonly Dictionary<string, string> targets = new Dictionary<string, string>();
+        readonly Dictionary<string, DateTime> attacks = new Dictionary<string, DateTime>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
         readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
@@ -176,9 +182,30 @@ namespace Obbenor.GameServer
                     {
                         players[deviceId] = NewPlayer(null);
                     }
-                    response["Result"] = (int)(created ? SignInPlayerCommand.Result.Created : SignInPlayerCommand.Result.Success);
+                    DateTime matchEnd;
+                    bool underAttack = attacks.TryGetValue(deviceId, out matchEnd) && matchEnd > DateTime.Now;
+                    response["Result"] = (int)(created ? SignInPlayerCommand.Result.Created : underAttack ? SignInPlayerCommand.Result.UnderAttack : SignInPlayerCommand.Result.Success);
+                    response["UnderAttackTime"] = underAttack ? (int)(matchEnd - DateTime.Now).TotalSeconds : 0;
                     response["SessionID"] = Guid.NewGuid().ToString();
                     response["CompressedPlayerData"] = CompressionUtil.CompressJsonObject(players[deviceId]);
+                    break;
+                case "/user/setname/1":
+                    players[deviceId].Name = (string)payload["UserName"];
+                    break;
+                case "/building/buy/1":
+                    // The bought building joins the player's base, with the id the game gives it.
+                    string entityName = (string)payload["EntityName"];
+                    int index = players[deviceId].Buildings.Max(building => int.Parse(building.Id.Substring(building.Id.LastIndexOf('_') + 1))) + 1;
+                    players[deviceId].Buildings.Add(new StructureUserData { ObjectName = entityName, Id = entityName + "_" + index, GridPosX = (int)payload["PosX"], GridPosY = (int)payload["PosY"] });
+                    break;
+                case "/refugee/accept/1":
+                    // The accepted refugees leave the station for the player's people and its first home.
+                    foreach (string refugee in payload["RefugeeNames"].ToObject<List<string>>())
+                    {
+                        players[deviceId].RefugeeArrivals.First(arrival => arrival.StationId == (string)payload["StationId"]).CurrentInhabitants.Remove(refugee);
+                        players[deviceId].Refugees.Add(refugee);
+                        players[deviceId].Accommodations.First().Occupants.Add(refugee);
+                    }
                     break;
                 case "/sirm/v1.0/register/player":
                     response["SessionID"] = Guid.NewGuid().ToString();
@@ -192,16 +219,50 @@ namespace Obbenor.GameServer
                     response["PlayerData"] = JObject.FromObject(players.ContainsKey(deviceId) ? players[deviceId] : NewPlayer(null));
                     break;
                 case "/combat/fetch_pvp_opponent/1":
-                case "/combat/commit_revenge/1":
-                    response["CompressedEnemyData"] = CompressionUtil.CompressJsonObject(Opponent());
+                    // Another device's player with people where one exists (the scouting waits for
+                    // the base's people to go home), otherwise a rival.
+                    targets[deviceId] = players.Keys.Where(device => device != deviceId && players[device].Refugees.Count > 0).OrderBy(device => random.Next()).FirstOrDefault();
+                    response["CompressedEnemyData"] = CompressionUtil.CompressJsonObject(targets[deviceId] != null ? players[targets[deviceId]] : Opponent());
                     break;
+                case "/combat/commit_revenge/1":
                 case "/user/fetch_former_opponent_data/1":
-                    response["CompressedOpponentData"] = CompressionUtil.CompressJsonObject(NewPlayer(OpponentNamePrefix + random.Next(1000, 10000)));
+                    string opponentDevice;
+                    UserDataModel formerOpponent = FormerOpponent((string)payload["BattleLogId"], deviceId, out opponentDevice);
+                    if (formerOpponent == null)
+                    {
+                        response["Result"] = -1;
+                        break;
+                    }
+                    if (url == "/combat/commit_revenge/1")
+                    {
+                        targets[deviceId] = opponentDevice;
+                    }
+                    response[url == "/combat/commit_revenge/1" ? "CompressedEnemyData" : "CompressedOpponentData"] = CompressionUtil.CompressJsonObject(formerOpponent);
+                    break;
+                case "/combat/start_pvp_combat/1":
+                    string target = targets.GetValueOrDefault(deviceId);
+                    if (target != null)
+                    {
+                        attacks[target] = DateTime.Now.AddSeconds(Components<FloatConstantData>().First(data => data.ConstantName == "CombatTime").Value);
+                    }
                     break;
                 case "/combat/end_pvp_combat/1":
                     string battleLogId = Guid.NewGuid().ToString();
                     replays[battleLogId] = payload;
                     response["BattleLogId"] = battleLogId;
+                    // The match is over; the attacked player's battle log holds the defence, with
+                    // the attacker's replay.
+                    string defender = targets.GetValueOrDefault(deviceId);
+                    if (defender != null)
+                    {
+                        attacks.Remove(defender);
+                        BattleLogRecord defence = payload.ToObject<BattleLogRecord>();
+                        defence.BattleTime = DateTime.Now;
+                        defence.AttackerName = players[deviceId].Name;
+                        defence.BattleLogId = battleLogId;
+                        defence.ReplayAvailable = true;
+                        players[defender].BattleLog.Add(defence);
+                    }
                     break;
                 case "/combat/fetch_replay_data/1":
                     JObject replay;
@@ -300,11 +361,15 @@ namespace Obbenor.GameServer
 
         /// <summary>
         /// An opponent: a new player who has taken in its first refugees (the static data's
-        /// DefaultInitialRefugees, waiting at its station), who live in its accommodation.
+        /// DefaultInitialRefugees, waiting at its station), who live in its accommodation, and has
+        /// built the static data's first defence building. It is kept by its name.
         /// </summary>
         UserDataModel Opponent()
         {
             UserDataModel opponent = NewPlayer(OpponentNamePrefix + random.Next(1000, 10000));
+            string defence = Components<StructureData>().First(data => !string.IsNullOrEmpty(data.DefenceWeapon)).EntityName;
+            opponent.Buildings.Add(new StructureUserData { ObjectName = defence, Id = defence + "_" + (opponent.Buildings.Count + 1), GridPosX = 15, GridPosY = 15 });
+            opponents[opponent.Name] = opponent;
             AccommodationData accommodation = opponent.Accommodations.First();
             foreach (RefugeeArrivalData arrival in opponent.RefugeeArrivals)
             {
@@ -313,6 +378,24 @@ namespace Obbenor.GameServer
                 arrival.CurrentInhabitants.Clear();
             }
             return opponent;
+        }
+
+        /// <summary>
+        /// The other side of a logged battle for the device asking, and its device if it is a
+        /// player's: for the attacker, the player or rival named as the log's opponent; for the
+        /// attacked, the attacker's player. Null for an unknown log.
+        /// </summary>
+        UserDataModel FormerOpponent(string battleLogId, string deviceId, out string device)
+        {
+            JObject battle;
+            device = null;
+            if (!replays.TryGetValue(battleLogId ?? string.Empty, out battle))
+            {
+                return null;
+            }
+            string name = (string)battle["OpponentUserName"];
+            device = (string)battle["Duid"] != deviceId ? (string)battle["Duid"] : players.Keys.FirstOrDefault(key => key != deviceId && players[key].Name == name);
+            return device != null ? players[device] : opponents.GetValueOrDefault(name);
         }
 
         // A refugee's entity name, as the game reads it back (UserRefugeeManager.GetRefugeeData

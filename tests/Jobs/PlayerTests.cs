@@ -11,7 +11,7 @@ namespace Obbenor.Tests.Jobs {
         const string SetLanguageUrl = "/user/set_langcd/1";
 
         // The home UI's rename popup: the player types a name and confirms.
-        static ChangeNamePopup Rename(string name) {
+        internal static ChangeNamePopup Rename(string name) {
             GameRun.Get<HomeSiteUiManager>().OnTryToChangeName(false);
             ChangeNamePopup popup = Object.FindObjectOfType<ChangeNamePopup>();
             popup.InputNameField.text = name;
