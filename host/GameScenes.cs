@@ -164,7 +164,8 @@ namespace Obbenor.Host
             homeSiteManager.WorldCamera.tag = "MainCamera";
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
-            Root<HomeSiteUiManager>("HomeSiteUiManager");
+            CargoTruckSpaces(homeSiteManager);
+            RefillPopup(Root<HomeSiteUiManager>("HomeSiteUiManager"));
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
             // The building body holds the status indicator that the body initializes with its building.
@@ -201,11 +202,11 @@ namespace Obbenor.Host
             missionUIManager.MissionScreen.GettableGradeIconList = new GameObject[Enum.GetValues(typeof(GradeEnum)).Length];
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
-            Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
+            ReinforcePopup(Root<ReinforceZombieUIManager>("ReinforceZombieUIManager"));
             Root<QuarantineStationManager>("QuarantineStationManager");
             Root<ZombieInfoUIManager>("ZombieInfoUIManager");
-            Root<ZLabUIManager>("ZLabUIManager");
-            Root<WarTruckGarageUIManager>("WarTruckGarageUIManager");
+            ZLab(Root<ZLabUIManager>("ZLabUIManager"));
+            WarTruckGarage(Root<WarTruckGarageUIManager>("WarTruckGarageUIManager"));
             Root<SettingNewsUIManager>("SettingNewsUIManager");
             Root<RefugeePackUI>("RefugeePackUI");
             Root<OldBattleLogManager>("OldBattleLogManager");
@@ -225,7 +226,7 @@ namespace Obbenor.Host
             // war truck ability.
             combatUIManager.SpawnTogglePanel = SpawnPanel(combatUIManager, "SpawnTogglePanel");
             combatUIManager.AbilitiesTogglePanel = Child<WarTruckAbilityPanel>(combatUIManager, "AbilitiesTogglePanel");
-            combatUIManager.AbilitiesTogglePanel.AbilityList = new WarTruckAbilityToggleUI[1];
+            combatUIManager.AbilitiesTogglePanel.AbilityList = new WarTruckAbilityToggleUI[AbilityKinds];
             // The stars of the score; each star's clip reports its end.
             combatUIManager.CombatConditionMessageUI = Stars(combatUIManager, "CombatConditionMessageUI");
             foreach (Animator star in combatUIManager.CombatConditionMessageUI.StarAnimator)
