@@ -621,9 +621,8 @@ namespace Obbenor.Game.World {
 			if (AttachedLoudspeaker != null) {
 				AttachedLoudspeaker.ResetLoudspeakerRadius();
 			}
-			// StructureController is a cast of Controller and is null for structures that never
-			// got a controller.
-			StructureController.StopAttack();
+			// Structures that never got a controller (walls, nature) have no attack to stop.
+			StructureController?.StopAttack();
 			DisabledTimeRemaining = durationSeconds;
 
 			gameEventHandler.OnBuildingDisabled(this, durationSeconds, weapon);
