@@ -14,15 +14,16 @@ namespace Obbenor.Host
         const int ZombieKinds = 8;
         static readonly int AbilityKinds = Enum.GetValues(typeof(WarTruckAbility.AbilityType)).Length;
 
-        // One space for each cargo truck the player may own, side by side south of the site, each
-        // with the anchor its truck's workers go to and its assignment slots.
+        // One space for each cargo truck the player may own, side by side between the south wall
+        // and the site's edge, each with the anchor its truck's workers go to and its assignment
+        // slots.
         static void CargoTruckSpaces(HomeSiteManager homeSiteManager)
         {
             homeSiteManager.CargoTruckSpaces = new List<CargoTruckSpaceIndicator>();
             for (int i = 0; i < MaxCargoTrucks; i++)
             {
                 CargoTruckSpaceIndicator space = Child<CargoTruckSpaceIndicator>(homeSiteManager, "CargoTruckSpace" + (i + 1));
-                space.transform.position = new Vector3(-6f + 4f * i, 0f, -24f);
+                space.transform.position = new Vector3(-4f + 4f * i, 0f, -12f);
                 space.workerAnchor = new GameObject("WorkerAnchor");
                 space.workerAnchor.transform.SetParent(space.transform, false);
                 space.caroTruckAssignInfoIndicator = Child<CargoTruckAssignInfoIndicator>(space, "AssignInfoIndicator");

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
@@ -7,7 +6,6 @@ using Obbenor.Game.Unity;
 using Obbenor.Game.World;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
     // Zombies and trucks: a truck bought onto its space, upgrading and reinforcing a truck from its
@@ -103,7 +101,6 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(gas, user.Gas);
 
                 HireWorker();
-                info.CloseBuildingPopup();
                 TapTruck(game, Truck).BuildingButtons.UpgradeButton.onClick.Invoke();
                 info.BuildingUpgradingContent.OnUpgradeButtonClick();
                 game.RunSeconds(0.5f);
