@@ -13,10 +13,6 @@ namespace Obbenor.Host
         const int Leagues = 3;
         const int SubLeagues = 3;
 
-        // The static data's attack zombies and war truck abilities (one of each, with its levels).
-        const int ZombieKinds = 1;
-        const int AbilityKinds = 1;
-
         // What the visited site reads as Home has it: the world camera (the scene's main camera,
         // handed to the player after its initial movement), the site zombies, the building info
         // popup (hidden until a building is chosen) and the status indicator on the building body.

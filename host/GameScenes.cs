@@ -165,7 +165,8 @@ namespace Obbenor.Host
             homeSiteManager.WorldCamera.tag = "MainCamera";
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
-            Root<HomeSiteUiManager>("HomeSiteUiManager");
+            CargoTruckSpaces(homeSiteManager);
+            RefillPopup(Root<HomeSiteUiManager>("HomeSiteUiManager"));
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
             // The building body holds the status indicator that the body initializes with its building.
@@ -201,11 +202,11 @@ namespace Obbenor.Host
             Missions(Root<MissionUIManager>("MissionUIManager"));
             WorldMap(Root<WorldMapManager>("WorldMapManager"));
             Root<WorldMapAudioManager>("WorldMapAudioManager");
-            Window<ReinforceZombieUIManager>("ReinforceZombieUIManager", (m, w) => m.ReinforceUIObject = w);
+            ReinforcePopup(Root<ReinforceZombieUIManager>("ReinforceZombieUIManager"));
             QuarantineStation(Root<QuarantineStationManager>("QuarantineStationManager"));
             Window<ZombieInfoUIManager>("ZombieInfoUIManager", (m, w) => m.ZombieInfoUIObject = w);
-            Window<ZLabUIManager>("ZLabUIManager", (m, w) => m.UIObject = w);
-            Window<WarTruckGarageUIManager>("WarTruckGarageUIManager", (m, w) => m.CanvasUIObject = w);
+            ZLab(Root<ZLabUIManager>("ZLabUIManager"));
+            WarTruckGarage(Root<WarTruckGarageUIManager>("WarTruckGarageUIManager"));
             Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w);
             RefugeePack(Root<RefugeePackUI>("RefugeePackUI"));
             Root<OldBattleLogManager>("OldBattleLogManager");
@@ -229,7 +230,7 @@ namespace Obbenor.Host
             combatUIManager.ReplayUIObjects = Hidden(combatUIManager, "ReplayUIObjects");
             combatUIManager.SpawnTogglePanel = SpawnPanel(combatUIManager.CombatUIObjects, "SpawnTogglePanel", true);
             combatUIManager.AbilitiesTogglePanel = Child<WarTruckAbilityPanel>(combatUIManager, "AbilitiesTogglePanel");
-            combatUIManager.AbilitiesTogglePanel.AbilityList = new WarTruckAbilityToggleUI[1];
+            combatUIManager.AbilitiesTogglePanel.AbilityList = new WarTruckAbilityToggleUI[AbilityKinds];
             // The stars of the score; each star's clip reports its end.
             combatUIManager.CombatConditionMessageUI = Stars(combatUIManager, "CombatConditionMessageUI");
             foreach (Animator star in combatUIManager.CombatConditionMessageUI.StarAnimator)
