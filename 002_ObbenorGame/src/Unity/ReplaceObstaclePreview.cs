@@ -71,6 +71,9 @@ namespace Obbenor.Game.Unity
 			grid.RemoveStructure(structureOfObstacle);
 			structureOfObstacle.Position = formerGridXY;
 			grid.AddStructure(structureOfObstacle);
+			int gridX, gridY;
+			grid.GetMinGridCoords(structureOfObstacle, out gridX, out gridY);
+			userSiteManager.MoveBuilding(structureOfObstacle.Id, gridX, gridY);
 			// When re-dragging, the selection and drag state are kept so the drag can go on.
 			if (!isReDragging)
 			{
