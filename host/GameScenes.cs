@@ -194,7 +194,8 @@ namespace Obbenor.Host
                 return tab;
             }).ToArray();
             Root<PeopleManagementManager>("PeopleManagementManager");
-            Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
+            BuildingInfoPopupManager buildingInfoPopupManager = Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
+            buildingInfoPopupManager.PopupUIObject = Hidden(buildingInfoPopupManager, "PopupUIObject");
             Root<PeopleInfoUIManager>("PeopleInfoUIManager");
             MissionUIManager missionUIManager = Root<MissionUIManager>("MissionUIManager");
             // The mission screen shows an icon for each grade of refugee a mission can give.
