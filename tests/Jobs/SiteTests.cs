@@ -10,7 +10,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // Jobs on the home site: collecting by tapping a building, moving an obstacle.
+    // Jobs on the home site: collecting by tapping a building, moving an obstacle, a bunker's
+    // windows.
     public class SiteTests {
         static Structure InWorld(string id) {
             return GameRun.Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(structure => structure.Id == id);
@@ -88,6 +89,42 @@ namespace Obbenor.Tests.Jobs {
                 game.RunSeconds(0.5f);
                 AssertTreeAt(from);
                 Assert.Empty(game.Server.Answered("/obstacles/move/1"));
+                Assert.Empty(game.Faults);
+            }
+        }
+    
+
+        [Fact]
+        public void BunkerBoughtInTheStoreShowsItsSavingsAndItsProtection() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                // A worker to build it, then the store's bunker, placed where it is offered.
+                GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
+                StoreUIManager store = GameRun.Get<StoreUIManager>();
+                store.OpenStoreUI(StoreData.StoreCategory.Buildings);
+                store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "BunkerLv1").OnButtonClick();
+                GameRun.Get<HomeSiteManager>().SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
+                game.RunSeconds(1f);
+                HomeStatusIndicator indicator = Body("BunkerLv1_8").GetComponent<HomeStatusIndicator>();
+                BunkerManager bunker = GameRun.Get<BunkerManager>();
+
+                // The banking button: nothing banked of what it holds, no cooldown.
+                Tap(game, "BunkerLv1_8");
+                indicator.OnBunkerBankingClick();
+                Assert.True(bunker.SavingUIObject.activeSelf);
+                Assert.Equal("0/500", bunker.BankedSupplyText.text);
+                Assert.Equal("0/500", bunker.BankedGasText.text);
+                Assert.False(bunker.CooldownText.gameObject.activeSelf);
+
+                // The protect button, in place of the savings: the protection's rate and cost, none running.
+                indicator.OnBunkerProtectionClick();
+                Assert.False(bunker.SavingUIObject.activeSelf);
+                Assert.True(bunker.ProtectionUIObject.activeSelf);
+                Assert.Equal("20%", bunker.ProtectionRateText.text);
+                Assert.Equal("10", bunker.ProtectionCostText.text);
+                Assert.False(bunker.ProtectionRemainingText.gameObject.activeSelf);
+                bunker.CloseUI();
+                Assert.False(bunker.ProtectionUIObject.activeSelf);
                 Assert.Empty(game.Faults);
             }
         }
