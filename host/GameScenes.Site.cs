@@ -51,6 +51,23 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(indicator);
         }
 
+        // The survivor bonus's HUD, whose info button opens the bonus's popup, and the popups that
+        // entering Home shows: the league's promotion (its window is the popup itself) and the
+        // survivor bonus's when the bonus is won.
+        static void SurvivorBonus(HomeSiteUiManager homeSiteUiManager)
+        {
+            GameObject popupPrefab = StandInScenes.NewPrefab("SurvivorBonusPopup");
+            popupPrefab.AddComponent<SurvivorBonusPopup>().CollectingEffectPrefab = CollectingEffect("SurvivorBonusCollecting");
+            StandInScenes.FillPlaceholders(popupPrefab);
+            Child<SurvivorBonusHUD>(homeSiteUiManager, "SurvivorBonusHUD").SurvivorBonusInfoPopupPrefab = popupPrefab;
+            HomeSiteEnteringPopupHandler enteringPopupHandler = Child<HomeSiteEnteringPopupHandler>(homeSiteUiManager, "EnteringPopupHandler");
+            enteringPopupHandler.SurvivorBonusPopupPrefab = popupPrefab;
+            enteringPopupHandler.LeaguePromotionPrefab = StandInScenes.NewPrefab("LeaguePromotionPopup");
+            enteringPopupHandler.LeaguePromotionPrefab.AddComponent<LeaguePromotionUI>().UIObject = enteringPopupHandler.LeaguePromotionPrefab;
+            StandInScenes.FillPlaceholders(enteringPopupHandler.LeaguePromotionPrefab);
+            homeSiteUiManager.EnteringPopupHandler = enteringPopupHandler;
+        }
+
         // Icons that fly to the resource bar some at a time.
         static GameObject CollectingEffect(string name)
         {

@@ -164,7 +164,7 @@ namespace Obbenor.Host
             homeSiteManager.WorldCamera.tag = "MainCamera";
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
-            Root<HomeSiteUiManager>("HomeSiteUiManager");
+            SurvivorBonus(Root<HomeSiteUiManager>("HomeSiteUiManager"));
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
             // The building body holds the status indicator that the body initializes with its building.

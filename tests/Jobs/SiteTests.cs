@@ -1,17 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
 using Obbenor.Game.World;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // Jobs on the home site: collecting by tapping a building, moving an obstacle, a bunker's
-    // windows.
+    // Jobs on the home site: collecting by tapping a building, moving an obstacle, the survivor
+    // bonus, a bunker's windows.
     public class SiteTests {
         static Structure InWorld(string id) {
             return GameRun.Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(structure => structure.Id == id);
@@ -93,6 +95,56 @@ namespace Obbenor.Tests.Jobs {
             }
         }
     
+
+        // A PvP match from the world map's opponent preview, one truck dropped, played to its result
+        // and left for Home (as CombatTests does).
+        static void PlayPvpMatch(GameRun game) {
+            WorldEngine engine = GameRun.Get<WorldEngine>();
+            GameRun.Get<WorldMapManager>().PreviewRandomOpponent();
+            Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "Mission" && engine.GameState == WorldEngine.EngineState.Waiting), "no opponent");
+            typeof(CombatUIManager).GetMethod("HandleLocationChosen", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(GameRun.Get<CombatUIManager>(), new object[] { new Vector3(0f, 0f, -4f), false });
+            CombatResultScreenUI result = GameRun.Get<CombatUIManager>().ResultUI;
+            Assert.True(game.RunUntil(() => result.ResultUIObject.activeSelf), "no result");
+            result.LeaveMission();
+            Assert.True(game.RunUntil(GameRun.HomeHoldsTheBuildings), "not back home");
+        }
+
+        [Fact]
+        public void SurvivorBonusWonWithFiveCombatStarsIsCollected() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                // A player past the tutorial: the popups on entering Home wait for it.
+                user.TutorialFlags.Add("_SKIP_TUTORIAL");
+
+                // The HUD's info button: no stars yet, the first headquarters' rewards.
+                Object.FindObjectOfType<SurvivorBonusHUD>().OnInfoButtonClick();
+                SurvivorBonusPopup popup = Object.FindObjectOfType<SurvivorBonusPopup>();
+                Assert.Equal("0/5", popup.StarText.text);
+                Assert.Equal(("300", "300", "5"), (popup.SupplyText.text, popup.GasText.text, popup.DiamondText.text));
+                popup.OnClose();
+
+                // A match won with five stars: back home, after the league's promotion, the bonus's
+                // popup shows them filled and its reward button gives the rewards.
+                PlayPvpMatch(game);
+                Assert.Equal(5, GameRun.Get<WorldEngine>().ActiveBattleLog.Score);
+                Object.FindObjectOfType<LeaguePromotionUI>().OnCloseClick();
+                Assert.True(game.RunUntil(() => (popup = Object.FindObjectOfType<SurvivorBonusPopup>()) != null, 100), "no bonus popup");
+                Assert.Equal("5/5", popup.StarText.text);
+                int supply = user.Supply, gas = user.Gas, diamonds = user.Diamond;
+                popup.OnRewardClick();
+                game.RunSeconds(2f);
+                Assert.Equal((supply + 300, gas + 300, diamonds + 5), (user.Supply, user.Gas, user.Diamond));
+
+                // Until the next bonus the HUD counts down, and its info button opens nothing.
+                SurvivorBonusHUD hud = Object.FindObjectOfType<SurvivorBonusHUD>();
+                Assert.NotEqual("0/5", hud.UIText.text);
+                hud.OnInfoButtonClick();
+                Assert.Null(Object.FindObjectOfType<SurvivorBonusPopup>());
+                Assert.Empty(game.Faults);
+            }
+        }
 
         [Fact]
         public void BunkerBoughtInTheStoreShowsItsSavingsAndItsProtection() {
