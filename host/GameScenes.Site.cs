@@ -1,5 +1,5 @@
 // Home's site: the world camera above the site and the limits of its view, the store's building
-// preview, the collecting effects, the survivor bonus HUD and its popup, the bunker's windows.
+// preview, the collecting effects, the survivor bonus's HUD and the popups shown on entering Home.
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
 using UnityEngine;
