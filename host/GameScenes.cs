@@ -166,7 +166,9 @@ namespace Obbenor.Host
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
             CargoTruckSpaces(homeSiteManager);
-            RefillPopup(Root<HomeSiteUiManager>("HomeSiteUiManager"));
+            HomeSiteUiManager homeSiteUiManager = Root<HomeSiteUiManager>("HomeSiteUiManager");
+            RefillPopup(homeSiteUiManager);
+            SurvivorBonus(homeSiteUiManager);
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
             // The building body holds the status indicator that the body initializes with its building.
