@@ -1,5 +1,6 @@
 // Home's mission window: the scout camp's list of missions and a mission's screen.
 using System;
+using System.Linq;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
 using UnityEngine;
@@ -18,7 +19,12 @@ namespace Obbenor.Host
             list.transform.SetParent(missionUIManager.MissionCanvas.transform);
             missionUIManager.MissionListTransform = (RectTransform)list.transform;
             GameObject entryPrefab = StandInScenes.NewPrefab("MissionEntry");
-            entryPrefab.AddComponent<MissionEntryUI>().GettableGradeIconList = new GameObject[Enum.GetValues(typeof(GradeEnum)).Length];
+            MissionEntryUI entry = entryPrefab.AddComponent<MissionEntryUI>();
+            // Each row's own name, time, cost and grade icons.
+            entry.MissionNameText = StandInScenes.NewPrefab("MissionNameText", entryPrefab).AddComponent<UnityEngine.UI.Text>();
+            entry.RequireTimeText = StandInScenes.NewPrefab("RequireTimeText", entryPrefab).AddComponent<UnityEngine.UI.Text>();
+            entry.RequireCostText = StandInScenes.NewPrefab("RequireCostText", entryPrefab).AddComponent<UnityEngine.UI.Text>();
+            entry.GettableGradeIconList = Enum.GetNames(typeof(GradeEnum)).Select(grade => StandInScenes.NewPrefab(grade, entryPrefab)).ToArray();
             StandInScenes.FillPlaceholders(entryPrefab);
             missionUIManager.MissionEntryPrefab = entryPrefab;
             missionUIManager.MissionScreen = Child<MissionScreenUI>(missionUIManager, "MissionScreen");

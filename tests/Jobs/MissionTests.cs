@@ -11,7 +11,8 @@ using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
     // Missions from the scout camp: the mission list, a scout dragged onto the mission and sent, the
-    // mission's time or a skip, its reward; the instant start; a cancel; a start with too few people.
+    // mission's time or a skip, its reward (from the reward table for a level-3 scout on the level-3
+    // mission); the instant start; a cancel; a start with too few people.
     public class MissionTests {
         const string Mission = "ScoutMission1";
         const string ScoutCamp = "ScoutCampLv1_6";
@@ -42,10 +43,16 @@ namespace Obbenor.Tests.Jobs {
             return body.GetComponent<HomeStatusIndicator>();
         }
 
-        // The scout camp's mission button, then the list's entry of the mission.
-        static MissionScreenUI OpenMission(GameRun game) {
+        // The mission list's entries, in the data's order.
+        static MissionEntryUI[] Entries() {
+            return GameRun.Get<MissionUIManager>().MissionListTransform.GetComponentsInChildren<MissionEntryUI>();
+        }
+
+        // The scout camp's mission button, then the list's entry of the mission (the first one
+        // unless another is given).
+        static MissionScreenUI OpenMission(GameRun game, int entry = 0) {
             ScoutCampButtons(game).OnMissionClick();
-            Object.FindObjectsOfType<MissionEntryUI>().Single().OnMissionEntryClicked();
+            Entries()[entry].OnMissionEntryClicked();
             return Screen;
         }
 
@@ -73,8 +80,8 @@ namespace Obbenor.Tests.Jobs {
                 MissionUIManager missions = GameRun.Get<MissionUIManager>();
                 ScoutCampButtons(game).OnMissionClick();
                 Assert.True(missions.IsOpened());
-                MissionEntryUI entry = Object.FindObjectsOfType<MissionEntryUI>().Single();
-                Assert.Equal("Scout the Road", entry.MissionNameText.text);
+                Assert.Equal(new[] { "Scout the Road", "Scout the Town" }, Entries().Select(e => e.MissionNameText.text));
+                MissionEntryUI entry = Entries()[0];
                 Assert.Equal(MissionCost.ToString("n0"), entry.RequireCostText.text);
 
                 entry.OnMissionEntryClicked();
@@ -122,6 +129,37 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Single(game.Server.Answered("/g4d/v1.0/mission/complete"));
                 // The first step of the completed missions achievement.
                 Assert.Equal(1, GameRun.Get<AchievementManager>().GetAchievementUserData(user, CompleteMissionAchievement).AchievedScore);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void LevelThreeScoutOnTheLevelThreeMissionBringsARefugeeOfTheRewardTable() {
+            using(GameRun game = new GameRun()) {
+                UserDataModel user = StartUpWithPeople(game, false);
+                // A level-3 survivor, as a refugee pack brings one (the bronze pack's juniors reach
+                // level 6 at headquarters level 1).
+                string scout = RefugeeStringId.EncodeRefugeeData(3, GradeEnum.Junior, PeopleAbilityCategory.Attack, 1);
+                GameRun.Get<UserRefugeeManager>().AcceptRefugeeNotInStation(user, scout);
+                MissionScreenUI screen = OpenMission(game, 1);
+                DragScoutOntoTheMission(screen, scout);
+                screen.OnStartMissionClick();
+                Assert.Equal("ScoutMission2", user.ActiveMission.MissionEntity);
+
+                // The mission's time passes; the camp's quick button, then its reward button.
+                TimerEvent timer = GameRun.Get<TimerManager>().GetMissionTimer(user);
+                GameRun.PassTime((timer.ExpirationTime - timer.StartTime).TotalSeconds);
+                Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
+                string reward = user.ActiveMission.RewardPersonName;
+                ScoutCampButtons(game).OnQuickButtonClicked();
+                Screen.OnGetRewardClick();
+                Assert.True(game.RunUntil(() => user.ActiveMission == null));
+                Assert.Contains(reward, user.RefugeeArrivals[0].CurrentInhabitants);
+                // A production refugee of the scout's level from the data's list, not the fallback.
+                Assert.NotEqual("Jeff", reward);
+                RefugeeData rewarded = GameRun.Get<UserRefugeeManager>().GetAllRefugeeData().Single(refugee => refugee.DataName == reward);
+                Assert.Equal(PeopleAbilityCategory.Production, rewarded.AbilityCategory);
+                Assert.Equal(3, rewarded.Level);
                 Assert.Empty(game.Faults);
             }
         }
