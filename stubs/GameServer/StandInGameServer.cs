@@ -24,6 +24,8 @@ namespace Obbenor.GameServer
     public class StandInGameServer : IDisposable
     {
         public const int DefaultPort = 17080;
+        // Minutes from the stand-in's start to an announced maintenance; unset, none is announced.
+        public const string MaintenanceMinutesVariable = "OBBENOR_MAINTENANCE_MINUTES";
         const string OpponentNamePrefix = "Rival";
 
         readonly HttpListener listener = new HttpListener();
@@ -36,9 +38,15 @@ namespace Obbenor.GameServer
         readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
         readonly object sync = new object();
+        readonly DateTime? maintenanceStart;
 
         public StandInGameServer(int port = DefaultPort)
         {
+            int maintenanceMinutes;
+            if (int.TryParse(Environment.GetEnvironmentVariable(MaintenanceMinutesVariable), out maintenanceMinutes))
+            {
+                maintenanceStart = DateTime.Now.AddMinutes(maintenanceMinutes);
+            }
             listener.Prefixes.Add("http://localhost:" + port + "/");
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             staticData = StaticDatabase.DeserializeFromText(File.ReadAllText(Path.Combine(dataFolder, "apo_client.json")));
@@ -242,6 +250,14 @@ namespace Obbenor.GameServer
                     break;
                 case "/ad/start/1":
                     response["Key"] = Guid.NewGuid().ToString();
+                    break;
+                case "/common/keep_connection_alive/1":
+                    if (maintenanceStart != null)
+                    {
+                        response["Maintenance"] = true;
+                        response["StartTime"] = maintenanceStart.Value.ToString("o");
+                        response["Time"] = (int)Math.Max(0, (maintenanceStart.Value - DateTime.Now).TotalSeconds);
+                    }
                     break;
                 case "/ad/end/1":
                     response["EntityName"] = (string)payload["Key"];
