@@ -2,8 +2,9 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data, its started mission and
-// the replays it is sent, and lists the commands it answered.
+// fields use the game's CompressionUtil. It keeps each device's player data (with the tutorial flags
+// and push token it is sent), its started mission and the replays it is sent, and lists the commands
+// it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -250,6 +251,19 @@ namespace Obbenor.GameServer
                     break;
                 case "/ad/start/1":
                     response["Key"] = Guid.NewGuid().ToString();
+                    break;
+                case "/common/update_tutorial_flags/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        string flags = (string)payload["TutorialFlags"];
+                        players[deviceId].TutorialFlags = string.IsNullOrEmpty(flags) ? new List<string>() : flags.Split(',').ToList();
+                    }
+                    break;
+                case "/user/set_device_token/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        players[deviceId].DeviceToken = (string)payload["DeviceToken"];
+                    }
                     break;
                 case "/common/keep_connection_alive/1":
                     if (maintenanceStart != null)

@@ -1,14 +1,80 @@
 using System;
+using System.Linq;
+using Obbenor.Game.Core;
+using Obbenor.Game.Data;
 using Obbenor.Game.Network;
+using Obbenor.Game.Tutorial;
 using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
+using Obbenor.Game.World;
 using Obbenor.GameServer;
+using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // What the game tells the player outside its screens, and what the server tells the game: the
-    // maintenance notice.
+    // What the game tells the player outside its screens: the push token it gives the server, the
+    // reminders of its timers; and what the server tells the game: the maintenance notice.
     public class NotificationTests {
+        const string TokenUrl = "/user/set_device_token/1";
+
+        // The player ends the tutorial with its skip button.
+        static void SkipTutorial() {
+            GameRun.Get<TutorialManager>().SkipTutorial();
+        }
+
+        [Fact]
+        public void PushTokenIsSentOnceTheTutorialIsDone() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                // None during the tutorial.
+                Assert.Empty(game.Server.Answered(TokenUrl));
+                SkipTutorial();
+
+                // The player starts the game again: the token is sent, and not again while it is
+                // unchanged.
+                game.Close();
+                game.StartUpToHome();
+                Assert.Equal(StandInPush.Token, (string)Assert.Single(game.Server.Answered(TokenUrl))["DeviceToken"]);
+                game.Close();
+                game.StartUpToHome();
+                Assert.Single(game.Server.Answered(TokenUrl));
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void StartedUpgradeSetsItsReminderAndCancellingItCancelsIt() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                SkipTutorial();
+                StandInNotifications.Scheduled.Clear();
+                // A worker (the store's first, free), then the warehouse's upgrade from its info.
+                GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
+                Structure warehouse = GameRun.Get<WorldEngine>().World.GetAllStructures().First(structure => structure.Id == "WarehouseLv1_3");
+                GameObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(warehouse).gameObject;
+                GameRun.Get<HomeSiteManager>().SelectStructure(body);
+                game.RunSeconds(1f);
+                HomeStatusIndicator indicator = body.GetComponent<HomeStatusIndicator>();
+                indicator.OnUpgradeButtonClick();
+                GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
+                game.RunSeconds(0.5f);
+
+                TimerEvent timer = Assert.Single(GameRun.UserData.TimerEvents);
+                // Its reminder comes half a minute after the timer's end.
+                StandInNotifications.Notification reminder = Assert.Single(StandInNotifications.Scheduled, n => n.Text == "Warehouse is upgraded to level 2.");
+                double seconds = (timer.ExpirationTime - timer.StartTime).TotalSeconds;
+                Assert.InRange(reminder.DelaySeconds, seconds, seconds + 30);
+
+                indicator.OnCancelButtonClick();
+                Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
+                game.RunSeconds(0.5f);
+                Assert.Empty(GameRun.UserData.TimerEvents);
+                Assert.DoesNotContain(StandInNotifications.Scheduled, n => n.Id == reminder.Id);
+                Assert.Empty(game.Faults);
+            }
+        }
+
         // The server announces maintenance in the given minutes on its keep-alive answers; the
         // game's first keep-alive comes after the heartbeat time at Home. The notice's message, if
         // one shows.

@@ -58,6 +58,7 @@ namespace Obbenor.Game.Util
         
         public void OnTutorialComplete()
         {
+            SendToken();
         }
 
         /// <summary>
