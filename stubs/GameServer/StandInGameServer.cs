@@ -2,9 +2,9 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data (with the tutorial flags
-// and push token it is sent), its started mission and the replays it is sent, and lists the commands
-// it answered.
+// fields use the game's CompressionUtil. It keeps each device's player data (with the tutorial flags,
+// push token and app rating it is sent), its started mission and the replays it is sent, and lists
+// the commands it answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -263,6 +263,12 @@ namespace Obbenor.GameServer
                     if (players.ContainsKey(deviceId))
                     {
                         players[deviceId].DeviceToken = (string)payload["DeviceToken"];
+                    }
+                    break;
+                case "/reward/rateAppStore/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        players[deviceId].RatingAppStore = true;
                     }
                     break;
                 case "/common/keep_connection_alive/1":

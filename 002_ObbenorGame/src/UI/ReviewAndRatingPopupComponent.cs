@@ -8,8 +8,8 @@ using UnityEngine;
 namespace Obbenor.Game.UI
 {
     /// <summary>
-    /// The base popup shows nothing and returns false. Only a subclass that overrides it can
-    /// display a prompt.
+    /// The base popup shows nothing and returns false; a subclass (ReviewAndRatingAndroidPopup)
+    /// displays the prompt.
     /// </summary>
     public class ReviewAndRatingPopup
     {
@@ -45,6 +45,8 @@ namespace Obbenor.Game.UI
         private void Awake()
         {
             name = objectName;
+
+            Popup = new ReviewAndRatingAndroidPopup(objectName);
         }
 
         public bool CreateReviewAndRatingPopup(string openTrigger)
