@@ -171,6 +171,7 @@ namespace Obbenor.Host
             BuildingIndicator(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             homePrefabModel.StorePreviewPrefab = StorePreview();
+            homePrefabModel.FacebookConfirmPopup = FacebookLikePopup();
             // A killed site zombie's reward message spawns the icons that fly to the resource bar
             // some at a time.
             GameObject rewardMessagePrefab = StandInScenes.NewPrefab("RewardMessage");

@@ -3,7 +3,7 @@
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
 // fields use the game's CompressionUtil. It keeps each device's player data (with the tutorial flags,
-// push token and app rating it is sent), its started mission and the replays it is sent, and lists
+// push token, app rating and page like it is sent), its started mission and the replays it is sent, and lists
 // the commands it answered.
 using System;
 using System.Collections.Generic;
@@ -263,6 +263,13 @@ namespace Obbenor.GameServer
                     if (players.ContainsKey(deviceId))
                     {
                         players[deviceId].DeviceToken = (string)payload["DeviceToken"];
+                    }
+                    break;
+                case "/reward/likeFacebook/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        response["Result"] = players[deviceId].FacebookLike ? (int)FacebookLikeCommand.Result.AlreadyLiked : 0;
+                        players[deviceId].FacebookLike = true;
                     }
                     break;
                 case "/reward/rateAppStore/1":

@@ -1,13 +1,49 @@
+using System.Linq;
+using Obbenor.Game.Core;
+using Obbenor.Game.Data;
 using Obbenor.Game.Tutorial;
 using Obbenor.Game.UI;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // What the game offers the player on entering Home once the tutorial is done: the rating
-    // prompt.
+    // What the game asks of the player for a reward or a favour: the like of its page, rating the
+    // app.
     public class PromptTests {
         const string RatingPrompt = "ReviewAndRatingPopup";
+
+        // The store's treasure tab, then the like's item.
+        static void ClickFacebookLike() {
+            StoreUIManager store = GameRun.Get<StoreUIManager>();
+            store.OpenStoreUI(StoreData.StoreCategory.Treasure);
+            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "FacebookLike").OnButtonClick();
+        }
+
+        [Fact]
+        public void LikingThePageGivesItsDiamondsOnReturningToTheGame() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                int diamonds = user.Diamond;
+
+                // The popup's like button opens the page; the reward comes when the player is back.
+                ClickFacebookLike();
+                Object.FindObjectOfType<FacebookLikePopup>().OnFacebookLikeButtonClick();
+                Assert.True(game.RunUntil(() => user.FacebookLike, 300), "no like reward");
+                Assert.Equal(diamonds + 10, user.Diamond);
+                game.RunSeconds(1f);
+                Assert.Null(Object.FindObjectOfType<FacebookLikePopup>());
+
+                // Liked once: the treasure tab no longer shows the item.
+                StoreUIManager store = GameRun.Get<StoreUIManager>();
+                store.CloseStore();
+                store.OpenStoreUI(StoreData.StoreCategory.Treasure);
+                Assert.DoesNotContain(store.storeButtonList, button => button.gameObject.activeSelf && button.StoreItem.EntityName == "FacebookLike");
+                Assert.Single(game.Server.Answered("/reward/likeFacebook/1"));
+                Assert.Empty(game.Faults);
+            }
+        }
 
         // The player has ended the tutorial (its skip button) and starts the game again.
         static void StartAfterTheTutorial(GameRun game) {

@@ -1,11 +1,14 @@
 // Stands in for the Facebook SDK glue (sign-in and the game's page), which is absent: no one is
-// ever logged in, and opening the page does nothing.
+// ever logged in, and opening the page opens its address.
 using System;
+using UnityEngine;
 
 namespace Obbenor.Game.Util
 {
     public class FacebookManager
     {
+        private const string FacebookPageUrl = "https://www.facebook.com/obbenor";
+
         private static FacebookManager instance;
 
         public static FacebookManager Instance
@@ -42,6 +45,7 @@ namespace Obbenor.Game.Util
 
         public void OpenFacebookPage()
         {
+            Application.OpenURL(FacebookPageUrl);
         }
     }
 }
