@@ -71,6 +71,7 @@ namespace Obbenor.Host
             // The PvE stage's map is a text asset of the asset bundles; its file is kept under
             // Resources/Data/Maps.
             StandInAssets.Register("Old_Farm", Resources.Load("Data/Maps/Old_Farm", typeof(TextAsset)));
+            RegisterNewsPopup();
         }
 
         static BodyRandomizer.OptionalPart BodyPart(GameObject prefab, string name)
@@ -205,7 +206,7 @@ namespace Obbenor.Host
             Window<ZombieInfoUIManager>("ZombieInfoUIManager", (m, w) => m.ZombieInfoUIObject = w);
             Window<ZLabUIManager>("ZLabUIManager", (m, w) => m.UIObject = w);
             Window<WarTruckGarageUIManager>("WarTruckGarageUIManager", (m, w) => m.CanvasUIObject = w);
-            Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w);
+            SettingNews(Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w));
             Window<RefugeePackUI>("RefugeePackUI", (m, w) => m.RefugeePackUIObject = w);
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));

@@ -2,9 +2,10 @@
 // CDN files the bootstrap asks for and answers every command URL that the game's command classes
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
-// fields use the game's CompressionUtil. It keeps each device's player data (with the tutorial flags,
-// push token, app rating and page like it is sent), its started mission and the replays it is sent, and lists
-// the commands it answered.
+// fields use the game's CompressionUtil. It keeps each device's player data, its started mission and
+// the replays it is sent, and lists the commands it answered.
+// The CDN files include the news images (Data/News); the player data keeps the tutorial flags, push
+// token, app rating and page like the player sends.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -146,18 +147,22 @@ namespace Obbenor.GameServer
                 Reply(context, 200, CompressionUtil.CompressString(File.ReadAllText(Path.Combine(dataFolder, "apo_client.json"))));
                 return;
             }
-            string file = new[] { Path.Combine(dataFolder, fileName), Path.Combine(dataFolder, "Localization", fileName) }.FirstOrDefault(File.Exists);
+            string file = new[] { Path.Combine(dataFolder, fileName), Path.Combine(dataFolder, "Localization", fileName), Path.Combine(dataFolder, "News", fileName) }.FirstOrDefault(File.Exists);
             if (file == null)
             {
                 Reply(context, 404, "Not found: " + path);
                 return;
             }
-            Reply(context, 200, File.ReadAllText(file));
+            Reply(context, 200, File.ReadAllBytes(file));
         }
 
         static void Reply(HttpListenerContext context, int status, string text)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            Reply(context, status, Encoding.UTF8.GetBytes(text));
+        }
+
+        static void Reply(HttpListenerContext context, int status, byte[] bytes)
+        {
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
             context.Response.ContentLength64 = bytes.Length;

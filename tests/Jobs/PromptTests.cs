@@ -8,8 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // What the game asks of the player for a reward or a favour: the like of its page, rating the
-    // app.
+    // What the game asks of the player: the like of its page for a reward, rating the app.
     public class PromptTests {
         const string RatingPrompt = "ReviewAndRatingPopup";
 

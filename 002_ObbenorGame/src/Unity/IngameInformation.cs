@@ -23,9 +23,7 @@ namespace Obbenor.Game.Unity
         {
             this.SortingRecord = new PeopleManagementManager.PeopleSortingRecord();
             this.LeagueChanged = false;
-            // This starts as true, unlike the other flags, so the news popup counts as already
-            // shown until it is reset.
-            this.DisplayedNewsPopup = true;
+            this.DisplayedNewsPopup = false;
         }
     }
 }
