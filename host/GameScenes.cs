@@ -173,6 +173,7 @@ namespace Obbenor.Host
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             homePrefabModel.StorePreviewPrefab = StorePreview();
             homePrefabModel.FacebookConfirmPopup = FacebookLikePopup();
+            AdTruck(homeSiteManager, homePrefabModel);
             // A killed site zombie's reward message spawns the icons that fly to the resource bar
             // some at a time.
             GameObject rewardMessagePrefab = StandInScenes.NewPrefab("RewardMessage");

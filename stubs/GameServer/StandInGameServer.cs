@@ -37,6 +37,7 @@ namespace Obbenor.GameServer
         readonly Dictionary<string, UserDataModel> players = new Dictionary<string, UserDataModel>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
         readonly Dictionary<string, JObject> missions = new Dictionary<string, JObject>();
+        readonly Dictionary<string, AdRewardType> adTypes = new Dictionary<string, AdRewardType>();
         readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
         readonly object sync = new object();
@@ -252,7 +253,8 @@ namespace Obbenor.GameServer
                     response["ZombieType"] = ZombieType(players.ContainsKey(deviceId) ? players[deviceId].SiteName : null);
                     break;
                 case "/ad/create/1":
-                    response["AdType"] = (int)AdReward(players.ContainsKey(deviceId) ? players[deviceId] : null);
+                    adTypes[deviceId] = AdReward(players.ContainsKey(deviceId) ? players[deviceId] : null);
+                    response["AdType"] = (int)adTypes[deviceId];
                     break;
                 case "/ad/start/1":
                     response["Key"] = Guid.NewGuid().ToString();
@@ -292,7 +294,11 @@ namespace Obbenor.GameServer
                     }
                     break;
                 case "/ad/end/1":
-                    response["EntityName"] = (string)payload["Key"];
+                    // The reward of the ad created for the player: a refugee for a refugee ad,
+                    // otherwise the ad type, whose reward the static data gives.
+                    AdRewardType adType;
+                    adTypes.TryGetValue(deviceId, out adType);
+                    response["EntityName"] = adType == AdRewardType.Refugee ? RefugeeName() : adType.ToString();
                     break;
             }
             return response;
@@ -308,6 +314,8 @@ namespace Obbenor.GameServer
             NewUserStartingData starting = Components<NewUserStartingData>().First(data => data.EntityName == "InitialUserData");
             UserDataModel player = JsonConvert.DeserializeObject<UserDataModel>(JsonConvert.SerializeObject(starting.StartingData));
             player.ZombieLastArrivedTime = DateTime.Now;
+            // A record of each ad reward type, none watched yet.
+            player.ImplementedAd = Enum.GetValues(typeof(AdRewardType)).Cast<AdRewardType>().Select(type => new AdvertisementUserData { AdType = type }).ToList();
             if (name != null)
             {
                 player.Name = name;

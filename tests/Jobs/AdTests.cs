@@ -52,7 +52,9 @@ namespace Obbenor.Tests.Jobs {
                 AdvertisementElement table = Ads.GetAdvertisementElementData();
                 int perDay = Ads.GetAdvertisementRewardData(table, AdRewardType.Supply).TimePerDay;
 
-                // All but one of the day's supply ads were watched: the truck still comes.
+                // All the day's ads but one supply ad were watched: the truck still comes.
+                foreach(AdRewardData reward in table.RewardList)
+                    Ads.GetAdvertisementUserData(reward.AdType).Count = reward.TimePerDay;
                 Ads.GetAdvertisementUserData(AdRewardType.Supply).Count = perDay - 1;
                 Assert.True(Ads.AvailableAdvertisement(table));
 
