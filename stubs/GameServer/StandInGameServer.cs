@@ -259,11 +259,18 @@ namespace Obbenor.GameServer
                 case "/ad/start/1":
                     response["Key"] = Guid.NewGuid().ToString();
                     break;
+                case "/ad/end/1":
+                    // The reward of the ad created for the player: a refugee for a refugee ad,
+                    // otherwise the ad type, whose reward the static data gives.
+                    AdRewardType adType;
+                    adTypes.TryGetValue(deviceId, out adType);
+                    response["EntityName"] = adType == AdRewardType.Refugee ? RefugeeName() : adType.ToString();
+                    break;
                 case "/common/update_tutorial_flags/1":
                     if (players.ContainsKey(deviceId))
                     {
                         string flags = (string)payload["TutorialFlags"];
-                        players[deviceId].TutorialFlags = string.IsNullOrEmpty(flags) ? new List<string>() : flags.Split(',').ToList();
+                        players[deviceId].TutorialFlags = string.IsNullOrEmpty(flags) ? new List<string>() : flags.Split(new[] { UpdateTutorialFlagsCommand.LocalTutorialFlagsSeparator }, StringSplitOptions.None).ToList();
                     }
                     break;
                 case "/user/set_device_token/1":
@@ -292,13 +299,6 @@ namespace Obbenor.GameServer
                         response["StartTime"] = maintenanceStart.Value.ToString("o");
                         response["Time"] = (int)Math.Max(0, (maintenanceStart.Value - DateTime.Now).TotalSeconds);
                     }
-                    break;
-                case "/ad/end/1":
-                    // The reward of the ad created for the player: a refugee for a refugee ad,
-                    // otherwise the ad type, whose reward the static data gives.
-                    AdRewardType adType;
-                    adTypes.TryGetValue(deviceId, out adType);
-                    response["EntityName"] = adType == AdRewardType.Refugee ? RefugeeName() : adType.ToString();
                     break;
             }
             return response;
