@@ -35,10 +35,7 @@ namespace Obbenor.Host
 
             // The ad's popup: a currency reward's icons fly to the resource bar some at a time.
             GameObject popupPrefab = StandInScenes.NewPrefab("AdvertisementConfirmPopup");
-            GameObject reward = StandInScenes.NewPrefab("CollectingReward");
-            reward.AddComponent<HomeSiteUICollectingEffectManager>().SpawnNumberPerTime = 1;
-            StandInScenes.FillPlaceholders(reward);
-            popupPrefab.AddComponent<AdvertisementConfirmPopup>().CollectingRewardPrefab = reward;
+            popupPrefab.AddComponent<AdvertisementConfirmPopup>().CollectingRewardPrefab = UICollectingEffect("CollectingReward");
             StandInScenes.FillPlaceholders(popupPrefab);
             homePrefabModel.AdvertisementConfirmPopup = popupPrefab;
         }

@@ -36,10 +36,16 @@ namespace Obbenor.Host
         static GameObject FacebookLikePopup()
         {
             GameObject prefab = StandInScenes.NewPrefab("FacebookLikePopup");
-            GameObject reward = StandInScenes.NewPrefab("CollectingReward");
-            reward.AddComponent<HomeSiteUICollectingEffectManager>().SpawnNumberPerTime = 1;
-            StandInScenes.FillPlaceholders(reward);
-            prefab.AddComponent<FacebookLikePopup>().CollectingRewardPrefab = reward;
+            prefab.AddComponent<FacebookLikePopup>().CollectingRewardPrefab = UICollectingEffect("CollectingReward");
+            StandInScenes.FillPlaceholders(prefab);
+            return prefab;
+        }
+
+        // A reward's icons that fly from a popup to the resource bar some at a time.
+        static GameObject UICollectingEffect(string name)
+        {
+            GameObject prefab = StandInScenes.NewPrefab(name);
+            prefab.AddComponent<HomeSiteUICollectingEffectManager>().SpawnNumberPerTime = 1;
             StandInScenes.FillPlaceholders(prefab);
             return prefab;
         }
