@@ -71,6 +71,7 @@ namespace Obbenor.Host
             // The PvE stage's map is a text asset of the asset bundles; its file is kept under
             // Resources/Data/Maps.
             StandInAssets.Register("Old_Farm", Resources.Load("Data/Maps/Old_Farm", typeof(TextAsset)));
+            RegisterNewsPopup();
         }
 
         static BodyRandomizer.OptionalPart BodyPart(GameObject prefab, string name)
@@ -175,6 +176,8 @@ namespace Obbenor.Host
             BuildingIndicator(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             homePrefabModel.StorePreviewPrefab = StorePreview();
+            homePrefabModel.FacebookConfirmPopup = FacebookLikePopup();
+            AdTruck(homeSiteManager, homePrefabModel);
             // A killed site zombie's reward message spawns the icons that fly to the resource bar
             // some at a time.
             GameObject rewardMessagePrefab = StandInScenes.NewPrefab("RewardMessage");
@@ -209,7 +212,7 @@ namespace Obbenor.Host
             Window<ZombieInfoUIManager>("ZombieInfoUIManager", (m, w) => m.ZombieInfoUIObject = w);
             ZLab(Root<ZLabUIManager>("ZLabUIManager"));
             WarTruckGarage(Root<WarTruckGarageUIManager>("WarTruckGarageUIManager"));
-            Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w);
+            SettingNews(Window<SettingNewsUIManager>("SettingNewsUIManager", (m, w) => m.UIObject = w));
             RefugeePack(Root<RefugeePackUI>("RefugeePackUI"));
             Root<OldBattleLogManager>("OldBattleLogManager");
             BattleLog(Root<BattleLogManager>("BattleLogManager"));

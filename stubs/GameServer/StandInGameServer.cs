@@ -6,6 +6,8 @@
 // bought, the refugees taken in and the name set), its started mission, the rivals it hands out,
 // the replays it is sent and which device's player each device is attacking, and lists the
 // commands it answered.
+// The CDN files include the news images (Data/News); the player data keeps the tutorial flags, push
+// token, app rating and page like the player sends.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +28,8 @@ namespace Obbenor.GameServer
     public class StandInGameServer : IDisposable
     {
         public const int DefaultPort = 17080;
+        // Minutes from the stand-in's start to an announced maintenance; unset, none is announced.
+        public const string MaintenanceMinutesVariable = "OBBENOR_MAINTENANCE_MINUTES";
         const string OpponentNamePrefix = "Rival";
         // A refugee pack's survivors, and a survivor's highest level.
         const int PackSurvivors = 5;
@@ -43,12 +47,19 @@ namespace Obbenor.GameServer
         readonly Dictionary<string, DateTime> attacks = new Dictionary<string, DateTime>();
         readonly Dictionary<string, JObject> replays = new Dictionary<string, JObject>();
         readonly Dictionary<string, JObject> missions = new Dictionary<string, JObject>();
+        readonly Dictionary<string, AdRewardType> adTypes = new Dictionary<string, AdRewardType>();
         readonly List<KeyValuePair<string, JObject>> answered = new List<KeyValuePair<string, JObject>>();
         readonly Random random = new Random();
         readonly object sync = new object();
+        readonly DateTime? maintenanceStart;
 
         public StandInGameServer(int port = DefaultPort)
         {
+            int maintenanceMinutes;
+            if (int.TryParse(Environment.GetEnvironmentVariable(MaintenanceMinutesVariable), out maintenanceMinutes))
+            {
+                maintenanceStart = DateTime.Now.AddMinutes(maintenanceMinutes);
+            }
             listener.Prefixes.Add("http://localhost:" + port + "/");
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             staticData = StaticDatabase.DeserializeFromText(File.ReadAllText(Path.Combine(dataFolder, "apo_client.json")));
@@ -147,18 +158,22 @@ namespace Obbenor.GameServer
                 Reply(context, 200, CompressionUtil.CompressString(File.ReadAllText(Path.Combine(dataFolder, "apo_client.json"))));
                 return;
             }
-            string file = new[] { Path.Combine(dataFolder, fileName), Path.Combine(dataFolder, "Localization", fileName) }.FirstOrDefault(File.Exists);
+            string file = new[] { Path.Combine(dataFolder, fileName), Path.Combine(dataFolder, "Localization", fileName), Path.Combine(dataFolder, "News", fileName) }.FirstOrDefault(File.Exists);
             if (file == null)
             {
                 Reply(context, 404, "Not found: " + path);
                 return;
             }
-            Reply(context, 200, File.ReadAllText(file));
+            Reply(context, 200, File.ReadAllBytes(file));
         }
 
         static void Reply(HttpListenerContext context, int status, string text)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            Reply(context, status, Encoding.UTF8.GetBytes(text));
+        }
+
+        static void Reply(HttpListenerContext context, int status, byte[] bytes)
+        {
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
             context.Response.ContentLength64 = bytes.Length;
@@ -318,13 +333,52 @@ namespace Obbenor.GameServer
                     response["ZombieType"] = ZombieType(players.ContainsKey(deviceId) ? players[deviceId].SiteName : null);
                     break;
                 case "/ad/create/1":
-                    response["AdType"] = (int)AdReward(players.ContainsKey(deviceId) ? players[deviceId] : null);
+                    adTypes[deviceId] = AdReward(players.ContainsKey(deviceId) ? players[deviceId] : null);
+                    response["AdType"] = (int)adTypes[deviceId];
                     break;
                 case "/ad/start/1":
                     response["Key"] = Guid.NewGuid().ToString();
                     break;
                 case "/ad/end/1":
-                    response["EntityName"] = (string)payload["Key"];
+                    // The reward of the ad created for the player: a refugee for a refugee ad,
+                    // otherwise the ad type, whose reward the static data gives.
+                    AdRewardType adType;
+                    adTypes.TryGetValue(deviceId, out adType);
+                    response["EntityName"] = adType == AdRewardType.Refugee ? RefugeeName() : adType.ToString();
+                    break;
+                case "/common/update_tutorial_flags/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        string flags = (string)payload["TutorialFlags"];
+                        players[deviceId].TutorialFlags = string.IsNullOrEmpty(flags) ? new List<string>() : flags.Split(new[] { UpdateTutorialFlagsCommand.LocalTutorialFlagsSeparator }, StringSplitOptions.None).ToList();
+                    }
+                    break;
+                case "/user/set_device_token/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        players[deviceId].DeviceToken = (string)payload["DeviceToken"];
+                    }
+                    break;
+                case "/reward/likeFacebook/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        response["Result"] = players[deviceId].FacebookLike ? (int)FacebookLikeCommand.Result.AlreadyLiked : 0;
+                        players[deviceId].FacebookLike = true;
+                    }
+                    break;
+                case "/reward/rateAppStore/1":
+                    if (players.ContainsKey(deviceId))
+                    {
+                        players[deviceId].RatingAppStore = true;
+                    }
+                    break;
+                case "/common/keep_connection_alive/1":
+                    if (maintenanceStart != null)
+                    {
+                        response["Maintenance"] = true;
+                        response["StartTime"] = maintenanceStart.Value.ToString("o");
+                        response["Time"] = (int)Math.Max(0, (maintenanceStart.Value - DateTime.Now).TotalSeconds);
+                    }
                     break;
             }
             return response;
@@ -340,6 +394,8 @@ namespace Obbenor.GameServer
             NewUserStartingData starting = Components<NewUserStartingData>().First(data => data.EntityName == "InitialUserData");
             UserDataModel player = JsonConvert.DeserializeObject<UserDataModel>(JsonConvert.SerializeObject(starting.StartingData));
             player.ZombieLastArrivedTime = DateTime.Now;
+            // A record of each ad reward type, none watched yet.
+            player.ImplementedAd = Enum.GetValues(typeof(AdRewardType)).Cast<AdRewardType>().Select(type => new AdvertisementUserData { AdType = type }).ToList();
             if (name != null)
             {
                 player.Name = name;
