@@ -124,7 +124,7 @@ namespace Obbenor.Host
             globalPopupPrefab.AddComponent<GlobalPopupList>().PopupPrefabs = new GameObject[Enum.GetValues(typeof(GlobalPopupType)).Length];
             StandInScenes.FillPlaceholders(globalPopupPrefab);
             globalManager.GlobalPopupPrefab = globalPopupPrefab;
-            Child<TutorialManager>(globalManager, "TutorialManager");
+            Tutorial(Child<TutorialManager>(globalManager, "TutorialManager"));
             // The scene change's overlay, whose clips' events move the navigation on.
             SceneTransitionAnimation sceneTransition = Child<SceneTransitionAnimation>(globalManager, "SceneTransitionAnimation");
             sceneTransition.SceneTransitionAnimator = sceneTransition.gameObject.AddComponent<Animator>();
@@ -164,7 +164,10 @@ namespace Obbenor.Host
             homeSiteManager.WorldCamera.tag = "MainCamera";
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
-            Root<HomeSiteUiManager>("HomeSiteUiManager");
+            homeSiteManager.GuideMissionCotroller = GuideMissions(Child<GuideMissionUIController>(homeSiteManager, "GuideMissionUIController"));
+            HomeSiteUiManager homeSiteUiManager = Root<HomeSiteUiManager>("HomeSiteUiManager");
+            // The popups shown on entering Home (news, raids, league, ...) are the scene's and end with it.
+            homeSiteUiManager.EnteringPopupHandler = Child<HomeSiteEnteringPopupHandler>(homeSiteUiManager, "EnteringPopupHandler");
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
             // The building body holds the status indicator that the body initializes with its building.
@@ -178,7 +181,7 @@ namespace Obbenor.Host
             Root<HomeSiteZombieManager>("HomeSiteZombieManager").RewardMessagePrefab = rewardMessagePrefab;
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            PlayerInfo(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
             // One badge for each store tab that shows one: buildings, defence, attack, people.
             StoreUIManager storeUIManager = Root<StoreUIManager>("StoreUIManager");
             storeUIManager.StoreBadgeList = new BadgeUI[4];
@@ -258,7 +261,7 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(wallDebrisPrefab);
             combatPrefabModel.WallDebrisPrefabs = wallDebris;
             Root<CombatAudioManager>("CombatAudioManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            PlayerInfo(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
         }
 
         // A panel of truck slots, laid out in a grid.
@@ -344,7 +347,7 @@ namespace Obbenor.Host
             visitSiteManager.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             Root<VisitUIManager>("VisitUIManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
-            Root<PlayerInfoUIManager>("PlayerInfoUIManager");
+            PlayerInfo(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }

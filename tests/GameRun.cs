@@ -5,6 +5,7 @@ using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
+using Obbenor.Game.Tutorial;
 using Obbenor.Game.Unity;
 using Obbenor.Game.World;
 using Obbenor.GameServer;
@@ -48,8 +49,17 @@ namespace Obbenor.Tests {
         public static UserDataModel UserData { get { return Get<UserDataManager>().GetLocalUserData(); } }
 
         // Loads the first scene and runs frames until Home holds a body for each of the player's
-        // buildings in the world, then two seconds more for the rest of the site.
+        // buildings in the world, then two seconds more for the rest of the site. A new player
+        // meets the tutorial there and ends it with its skip button.
         public void StartUpToHome() {
+            StartUpToHomeInTheTutorial();
+            TutorialManager tutorial = Get<TutorialManager>();
+            if(tutorial.IsTutorialActive())
+                tutorial.SkipTutorial();
+        }
+
+        // The same, leaving a new player in the tutorial.
+        public void StartUpToHomeInTheTutorial() {
             SceneManager.LoadScene("Loading");
             Assert.True(RunUntil(HomeHoldsTheBuildings), "the game did not reach Home");
             RunSeconds(2f);

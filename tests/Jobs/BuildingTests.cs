@@ -191,7 +191,7 @@ namespace Obbenor.Tests.Jobs {
                 // all within what the player's diamonds can make up).
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
                 game.RunSeconds(0.5f);
-                Assert.Equal(new[] { "Worker1" }, GameRun.UserData.Refugees);
+                Assert.Equal(new[] { "1Junior1801", "Worker1" }, GameRun.UserData.Refugees);
                 Assert.Equal(100, GameRun.UserData.Diamond);
                 Assert.Empty(game.Faults);
             }

@@ -140,9 +140,9 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 UserDataModel userData = GameRun.UserData;
+                // With the guide refugee who lives at home from the start, the minimum.
                 Accept("Survivor1");
                 Accept("Survivor2");
-                Accept("Survivor3");
                 // The person info popup's banish, confirmed.
                 Assert.False(Refugees.BanishRefugee(userData, "Survivor1"));
                 Assert.Contains("Survivor1", userData.Refugees);

@@ -287,6 +287,7 @@ namespace Obbenor.Game.Unity
 			this.playerInfoUIManager.OnChangedNameCallback += this.OnChangedName;
 
             achievementManager.OnAchieved += CheckAndDisplayAchievementBadge;
+            achievementManager.OnGetReward += CheckAndDisplayAchievementBadge;
 
 			this.advertisementManager.OnReceivedReward += this.OnReceivedAdReward;
 
@@ -489,6 +490,7 @@ namespace Obbenor.Game.Unity
 			this.timerManager.OnTimerCanceled -= this.OnTimerCanceled;
 
             this.achievementManager.OnAchieved -= CheckAndDisplayAchievementBadge;
+            this.achievementManager.OnGetReward -= CheckAndDisplayAchievementBadge;
 
 			this.advertisementManager.OnReceivedReward -= this.OnReceivedAdReward;
 		}
