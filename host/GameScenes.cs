@@ -170,8 +170,13 @@ namespace Obbenor.Host
             homeSiteUiManager.EnteringPopupHandler = Child<HomeSiteEnteringPopupHandler>(homeSiteUiManager, "EnteringPopupHandler");
             HomePrefabModel homePrefabModel = Root<HomePrefabModel>("HomePrefabModel");
             homePrefabModel.StandardBuildingPhysicalObjectPrefab = PhysicalObjectPrefab("StandardBuildingPhysicalObject");
-            // The building body holds the status indicator that the body initializes with its building.
-            StandInScenes.FillPlaceholders(homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>());
+            // The building body holds the status indicator that the body initializes with its building;
+            // its collected resources fly to the resource bar some at a time.
+            HomeStatusIndicator statusIndicator = homePrefabModel.StandardBuildingPhysicalObjectPrefab.AddComponent<HomeStatusIndicator>();
+            statusIndicator.CollectingResourcePrefab = StandInScenes.NewPrefab("CollectingResource");
+            statusIndicator.CollectingResourcePrefab.AddComponent<CollectingEffectManager>().SpawnNumberPerTime = 1;
+            StandInScenes.FillPlaceholders(statusIndicator.CollectingResourcePrefab);
+            StandInScenes.FillPlaceholders(statusIndicator);
             homePrefabModel.StandardPawnPhysicalObjectPrefab = PhysicalObjectPrefab("StandardPawnPhysicalObject");
             // A killed site zombie's reward message spawns the icons that fly to the resource bar
             // some at a time.
@@ -202,7 +207,9 @@ namespace Obbenor.Host
             // The mission screen shows an icon for each grade of refugee a mission can give.
             missionUIManager.MissionScreen = Child<MissionScreenUI>(missionUIManager, "MissionScreen");
             missionUIManager.MissionScreen.GettableGradeIconList = new GameObject[Enum.GetValues(typeof(GradeEnum)).Length];
-            WorldMap(Root<WorldMapManager>("WorldMapManager"));
+            // The home UI's world map button opens the scene's world map.
+            homeSiteUiManager.HomeWorldMapManager = Root<WorldMapManager>("WorldMapManager");
+            WorldMap(homeSiteUiManager.HomeWorldMapManager);
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             Root<ReinforceZombieUIManager>("ReinforceZombieUIManager");
             Root<QuarantineStationManager>("QuarantineStationManager");

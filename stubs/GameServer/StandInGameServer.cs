@@ -232,6 +232,13 @@ namespace Obbenor.GameServer
                 case "/ad/end/1":
                     response["EntityName"] = (string)payload["Key"];
                     break;
+                case "/common/update_tutorial_flags/1":
+                    // Kept for the player's next sign-in.
+                    if (players.ContainsKey(deviceId))
+                    {
+                        players[deviceId].TutorialFlags = ((string)payload["TutorialFlags"]).Split(new[] { UpdateTutorialFlagsCommand.LocalTutorialFlagsSeparator }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    }
+                    break;
             }
             return response;
         }
@@ -286,7 +293,7 @@ namespace Obbenor.GameServer
                     }
                     player.RefugeeArrivals.Add(arrival);
                 }
-                else if (structure.HasTag(StructureTag.Accommodation))
+                else if (structure.HasTag(StructureTag.Accommodation) && !player.Accommodations.Any(accommodation => accommodation.StructureId == building.Id))
                 {
                     player.Accommodations.Add(new AccommodationData { StructureId = building.Id });
                 }

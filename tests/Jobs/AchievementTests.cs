@@ -3,26 +3,35 @@ using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
+using Obbenor.Game.World;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // Achievements: a reached step's reward collected from its row in the player's profile.
+    // Achievements and guide missions: a reached step's reward collected from its row in the
+    // player's profile; a fulfilled guide mission's from its entry in the guide's popup.
     public class AchievementTests {
         const string RewardUrl = "/achievement/get_reward/1";
+        const string GuideRewardUrl = "/guide_mission/get_mission_reward/1";
+        const string GuideRefugee = "1Junior1801";
 
-        // The headquarters upgraded from its info (a worker hired first), and its time passed.
-        static void UpgradeHeadquarters(GameRun game) {
+        // A building upgraded from its info (a worker hired first), and its time passed.
+        public static void Upgrade(GameRun game, string id, string nextLevel) {
             GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
             SimulationManager simulation = GameRun.Get<SimulationManager>();
-            GameObject body = simulation.GetPhysicalObjectForWorldObject(GameRun.Get<Obbenor.Game.World.WorldEngine>().World.GetAllStructures().Single(s => s.Id == "HeadquartersLv1_1")).gameObject;
-            GameRun.Get<HomeSiteManager>().SelectStructure(body);
-            game.RunSeconds(1f);
+            GameObject body = simulation.GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().World.GetAllStructures().Single(s => s.Id == id)).gameObject;
+            // A tap on a building whose produce waits collects it; the next one selects it.
+            HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
+            for(int tap = 0; tap < 2 && homeSite.SelectedGameObject != body; tap++) {
+                homeSite.SelectStructure(body);
+                game.RunSeconds(1f);
+            }
             body.GetComponent<HomeStatusIndicator>().OnUpgradeButtonClick();
             GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
             TimerEvent timer = Assert.Single(GameRun.UserData.TimerEvents);
             GameRun.PassTime((timer.ExpirationTime - timer.StartTime).TotalSeconds);
-            Assert.True(game.RunUntil(() => GameRun.UserData.Buildings.Single(b => b.Id == "HeadquartersLv1_1").ObjectName == "HeadquartersLv2"), "the upgrade did not end");
+            Assert.True(game.RunUntil(() => GameRun.UserData.Buildings.Single(b => b.Id == id).ObjectName == nextLevel), "the upgrade did not end");
             game.RunSeconds(0.5f);
         }
 
@@ -30,7 +39,7 @@ namespace Obbenor.Tests.Jobs {
         public void ReachedStepsRewardIsCollectedFromItsRowInTheProfile() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
-                UpgradeHeadquarters(game);
+                Upgrade(game, "HeadquartersLv1_1", "HeadquartersLv2");
                 HomeSiteUiManager homeUI = GameRun.Get<HomeSiteUiManager>();
                 Assert.True(homeUI.AchievementBadge.activeSelf);
 
@@ -61,6 +70,48 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(1, GameRun.Get<AchievementManager>().GetAchievementUserData(GameRun.UserData, 1).RewardedScore);
                 Assert.False(headquarters.RewardButtonObject.activeSelf);
                 Assert.False(homeUI.AchievementBadge.activeSelf);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void FulfilledGuideMissionsRewardIsCollectedFromItsEntry() {
+            using(GameRun game = new GameRun()) {
+                // The guide missions start in Home once the tutorial is over: here at the next start.
+                // Their bubble, put up half a second into Home, finds the guide refugee without a
+                // body yet; the headquarters' upgrade puts it up again on the new headquarters.
+                game.StartUpToHome();
+                game.Close();
+                game.StartUpToHome();
+                Upgrade(game, "HeadquartersLv1_1", "HeadquartersLv2");
+                SimulationManager simulation = GameRun.Get<SimulationManager>();
+                Transform headquarters = simulation.GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().GetWorldObjectFromId("HeadquartersLv1_1")).transform;
+                GuideMissionIndicatorUI bubble = null;
+                Assert.True(game.RunUntil(() => (bubble = Object.FindObjectOfType<GuideMissionIndicatorUI>()) != null && bubble.transform.parent == headquarters), "no guide bubble");
+
+                // The bubble opens the guide missions beside the guide refugee's model: the farm's
+                // upgrade, not yet done, is refused.
+                bubble.OnClick();
+                GuideMissionUI popup = Object.FindObjectOfType<GuideMissionUI>();
+                Assert.Equal(simulation.GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().GetWorldObjectFromId(GuideRefugee)).VisualObject.name + "(Clone)", popup.ModelPosition.GetChild(0).name);
+                GuideMissionEntryUI farm = popup.GuideMissionEntryList[0];
+                Assert.Equal(GameRun.Get<LocalizationManager>().GetString("guide_1_title"), farm.TitleText.text);
+                Assert.False(farm.CompletedObject.activeSelf);
+                farm.OnRewardButtonClicked();
+                game.RunSeconds(0.5f);
+                Assert.Empty(game.Server.Answered(GuideRewardUrl));
+                popup.OnClose();
+
+                // The farm upgraded, the entry's reward button collects the mission's diamonds.
+                Upgrade(game, "FarmLv1_2", "FarmLv2");
+                bubble.OnClick();
+                farm = Object.FindObjectOfType<GuideMissionUI>().GuideMissionEntryList[0];
+                Assert.True(farm.CompletedObject.activeSelf);
+                int diamonds = GameRun.UserData.Diamond;
+                farm.OnRewardButtonClicked();
+                Assert.True(game.RunUntil(() => GameRun.UserData.Diamond == diamonds + 5), "no reward");
+                Assert.Equal(1, (int)Assert.Single(game.Server.Answered(GuideRewardUrl))["Id"]);
+                Assert.True(GameRun.UserData.GuideMissionData.Single(mission => mission.Id == 1).ReceivedRewardsYn);
                 Assert.Empty(game.Faults);
             }
         }

@@ -18,13 +18,13 @@ namespace Obbenor.Tests.Jobs {
         static WorldEngine Engine { get { return GameRun.Get<WorldEngine>(); } }
 
         // The Mission scene has built its world and the engine waits for the attack or runs.
-        static bool InMission() {
+        internal static bool InMission() {
             return SceneManager.GetActiveScene().name == "Mission" && Engine.Mode == WorldEngine.SimMode.Combat
                 && (Engine.GameState == WorldEngine.EngineState.Waiting || Engine.GameState == WorldEngine.EngineState.Running);
         }
 
         // The world map opened from Home, on the stage's marker.
-        static CampaignStageView OpenStage(GameRun game) {
+        internal static CampaignStageView OpenStage(GameRun game) {
             WorldMapManager worldMap = GameRun.Get<WorldMapManager>();
             worldMap.OpenWorldMap();
             Assert.True(game.RunUntil(worldMap.IsOpened), "the world map did not open");
@@ -35,14 +35,14 @@ namespace Obbenor.Tests.Jobs {
 
         // The combat UI's drop of the selected truck slot on the ground: the drag's end raycasts the
         // ground (the stand-in's physics hits nothing) and hands the hit point on.
-        static void Drop(Vector3 groundPoint) {
+        internal static void Drop(Vector3 groundPoint) {
             typeof(CombatUIManager).GetMethod("HandleLocationChosen", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(GameRun.Get<CombatUIManager>(), new object[] { groundPoint, false });
         }
 
         // Runs the combat to its end and past the score's stars, accepting the reward refugee when
         // the stage gives one, until the result screen shows.
-        static void RunCombatToResult(GameRun game) {
+        internal static void RunCombatToResult(GameRun game) {
             CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
             Assert.True(game.RunUntil(() => Engine.GameState == WorldEngine.EngineState.Finished), "the combat did not end");
             Assert.True(game.RunUntil(() => combatUI.ResultUI.ResultUIObject.activeSelf || combatUI.RefugeeRewardUI.PeopleInfoUIObject.activeSelf), "no result");
