@@ -2,11 +2,11 @@
 // rows, the guide missions' controller and the new player's tutorial.
 using System.Collections.Generic;
 using Obbenor.Game.Tutorial;
-using static Obbenor.Game.Tutorial.TutorialManager;
 using Obbenor.Game.UI;
 using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
 using UnityEngine;
+using static Obbenor.Game.Tutorial.TutorialManager;
 
 namespace Obbenor.Host
 {
@@ -96,7 +96,7 @@ namespace Obbenor.Host
                 ("tutorial_attack", new[] { TutorialTrigger.RefugeeRewardPopup }),
                 ("tutorial_reward_refugee", new[] { TutorialTrigger.CombatResultScreenDisplayed }));
             // A battle lost gives no refugee: its result ends the sequence from the attack step.
-            battle.Steps[2].NextSteps.Add(new TutorialProgression { Trigger = TutorialTrigger.CombatResultScreenDisplayed, NextStep = battle.Steps[3].NextSteps[0].NextStep });
+            battle.Steps[2].NextSteps.Add(new TutorialProgression { Trigger = TutorialTrigger.CombatResultScreenDisplayed, NextStep = Unassigned<TutorialStep>() });
             battle.FlagsToAddOnComplete.Add("_CHECKPOINT_BATTLE");
             battle.FlagsToRemoveOnComplete.Add("_CHECKPOINT_BUILT");
             TutorialSequence reinforce = Sequence(tutorialManager, speechBubble, speechText, TutorialTrigger.PreviousTutorialFinished, TutorialManager.TutorialFlags.Battle, TutorialManager.TutorialFlags.ReinforceZombie,

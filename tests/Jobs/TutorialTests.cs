@@ -40,7 +40,7 @@ namespace Obbenor.Tests.Jobs {
                 StoreUIManager store = GameRun.Get<StoreUIManager>();
                 Assert.Equal("tutorial_welcome", Step());
 
-                // The store opened before the welcome is read does not move it on; its tap does.
+                // Opening the store at the welcome does not move it on; a tap on the welcome does.
                 Read();
                 store.OpenStoreUI();
                 store.CloseStore();
