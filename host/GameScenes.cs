@@ -126,7 +126,7 @@ namespace Obbenor.Host
             globalPopupPrefab.AddComponent<GlobalPopupList>().PopupPrefabs = new GameObject[Enum.GetValues(typeof(GlobalPopupType)).Length];
             StandInScenes.FillPlaceholders(globalPopupPrefab);
             globalManager.GlobalPopupPrefab = globalPopupPrefab;
-            Child<TutorialManager>(globalManager, "TutorialManager");
+            Tutorial(Child<TutorialManager>(globalManager, "TutorialManager"));
             // The scene change's overlay, whose clips' events move the navigation on.
             SceneTransitionAnimation sceneTransition = Child<SceneTransitionAnimation>(globalManager, "SceneTransitionAnimation");
             sceneTransition.SceneTransitionAnimator = sceneTransition.gameObject.AddComponent<Animator>();
@@ -166,6 +166,7 @@ namespace Obbenor.Host
             homeSiteManager.WorldCamera.tag = "MainCamera";
             homeSiteManager.WorldCamera.gameObject.AddComponent<Camera>();
             homeSiteManager.WorldCamera.gameObject.AddComponent<CameraZoomAnimation>().Seconds = CameraIntroSeconds;
+            homeSiteManager.GuideMissionCotroller = GuideMissions(Child<GuideMissionUIController>(homeSiteManager, "GuideMissionUIController"));
             CargoTruckSpaces(homeSiteManager);
             HomeSiteUiManager homeSiteUiManager = Root<HomeSiteUiManager>("HomeSiteUiManager");
             RefillPopup(homeSiteUiManager);
@@ -186,7 +187,7 @@ namespace Obbenor.Host
             Root<HomeSiteZombieManager>("HomeSiteZombieManager").RewardMessagePrefab = rewardMessagePrefab;
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
             Root<HomeSitePoolManager>("HomeSitePoolManager");
-            PlayerInfoEntries(Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w));
+            PlayerInfo(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
             // One badge for each store tab that shows one: buildings, defence, attack, people.
             StoreUIManager storeUIManager = Window<StoreUIManager>("StoreUIManager", (m, w) => m.StoreUIObject = w);
             storeUIManager.StoreBadgeList = new BadgeUI[4];
@@ -205,7 +206,9 @@ namespace Obbenor.Host
             BuildingInfoPopup(Root<BuildingInfoPopupManager>("BuildingInfoPopupManager"));
             PeopleInfo(Root<PeopleInfoUIManager>("PeopleInfoUIManager"));
             Missions(Root<MissionUIManager>("MissionUIManager"));
-            WorldMap(Root<WorldMapManager>("WorldMapManager"));
+            // The home UI's world map button opens the scene's world map.
+            homeSiteUiManager.HomeWorldMapManager = Root<WorldMapManager>("WorldMapManager");
+            WorldMap(homeSiteUiManager.HomeWorldMapManager);
             Root<WorldMapAudioManager>("WorldMapAudioManager");
             ReinforcePopup(Root<ReinforceZombieUIManager>("ReinforceZombieUIManager"));
             QuarantineStation(Root<QuarantineStationManager>("QuarantineStationManager"));
@@ -268,7 +271,7 @@ namespace Obbenor.Host
             StandInScenes.FillPlaceholders(wallDebrisPrefab);
             combatPrefabModel.WallDebrisPrefabs = wallDebris;
             Root<CombatAudioManager>("CombatAudioManager");
-            PlayerInfoEntries(Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w));
+            PlayerInfo(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
         }
 
         // A panel of truck slots, laid out in a grid; each slot's toggle tells the slot when it is
@@ -364,7 +367,7 @@ namespace Obbenor.Host
             VisitSite(visitSiteManager);
             Root<VisitUIManager>("VisitUIManager");
             Root<HomeSiteAudioManager>("HomeSiteAudioManager");
-            PlayerInfoEntries(Window<PlayerInfoUIManager>("PlayerInfoUIManager", (m, w) => m.UIObject = w));
+            PlayerInfo(Root<PlayerInfoUIManager>("PlayerInfoUIManager"));
             Root<VisitSitePoolManager>("VisitSitePoolManager");
         }
     }

@@ -436,7 +436,7 @@ namespace Obbenor.GameServer
                     }
                     player.RefugeeArrivals.Add(arrival);
                 }
-                else if (structure.HasTag(StructureTag.Accommodation))
+                else if (structure.HasTag(StructureTag.Accommodation) && !player.Accommodations.Any(accommodation => accommodation.StructureId == building.Id))
                 {
                     player.Accommodations.Add(new AccommodationData { StructureId = building.Id });
                 }

@@ -24,7 +24,7 @@ namespace Obbenor.Tests.Jobs {
         }
 
         // The world map opened from Home, on the stage's marker.
-        static CampaignStageView OpenStage(GameRun game) {
+        internal static CampaignStageView OpenStage(GameRun game) {
             WorldMapManager worldMap = GameRun.Get<WorldMapManager>();
             worldMap.OpenWorldMap();
             Assert.True(game.RunUntil(worldMap.IsOpened), "the world map did not open");

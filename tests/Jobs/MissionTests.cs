@@ -28,9 +28,13 @@ namespace Obbenor.Tests.Jobs {
             game.StartUpToHome();
             UserDataModel user = GameRun.UserData;
             UserRefugeeManager refugees = GameRun.Get<UserRefugeeManager>();
-            refugees.AcceptAllRefugee(user, user.RefugeeArrivals[0].StationId);
-            if(oneMore)
+            RefugeeArrivalData station = user.RefugeeArrivals[0];
+            if(oneMore) {
+                refugees.AcceptAllRefugee(user, station.StationId);
                 refugees.AcceptRefugeeNotInStation(user, Scout);
+            }
+            else // With the guide refugee, the minimum number of people.
+                refugees.AcceptRefugee(user, station.CurrentInhabitants[0], station.StationId);
             return user;
         }
 

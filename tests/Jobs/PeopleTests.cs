@@ -127,18 +127,18 @@ namespace Obbenor.Tests.Jobs {
                 // The HUD's people button.
                 PeopleScreen.OnPeopleManagementButtonClicked();
                 Assert.True(PeopleScreen.IsOpened());
-                Assert.Equal(new[] { researcher, storer, "Survivor1" }, Listed().Select(entry => entry.PeopleName));
+                Assert.Equal(new[] { researcher, storer, "Survivor1", "1Junior1801" }, Listed().Select(entry => entry.PeopleName));
                 // All slots, then production's: nobody assigned yet.
                 Assert.Equal("0/6", PeopleScreen.PeopleCapacityUI.CapacityTooltips[0].AssignedCapacityText.text);
                 Assert.Equal("0/1", PeopleScreen.PeopleCapacityUI.CapacityTooltips[1].AssignedCapacityText.text);
 
                 // The sort buttons: by level, by grade, by ability (storage first).
                 PeopleScreen.OnSortByLevel(true);
-                Assert.Equal(new[] { storer, researcher, "Survivor1" }, Listed().Select(entry => entry.PeopleName));
+                Assert.Equal(new[] { storer, researcher, "Survivor1", "1Junior1801" }, Listed().Select(entry => entry.PeopleName));
                 PeopleScreen.OnSortByGrade(true);
-                Assert.Equal(new[] { researcher, storer, "Survivor1" }, Listed().Select(entry => entry.PeopleName));
+                Assert.Equal(new[] { researcher, storer, "Survivor1", "1Junior1801" }, Listed().Select(entry => entry.PeopleName));
                 PeopleScreen.OnSortByAbility(true);
-                Assert.Equal(new[] { storer, "Survivor1", researcher }, Listed().Select(entry => entry.PeopleName));
+                Assert.Equal(new[] { storer, "Survivor1", researcher, "1Junior1801" }, Listed().Select(entry => entry.PeopleName));
                 game.RunSeconds(1f);
                 Assert.Empty(game.Faults);
             }
