@@ -28,13 +28,9 @@ namespace Obbenor.Tests.Jobs {
             game.StartUpToHome();
             UserDataModel user = GameRun.UserData;
             UserRefugeeManager refugees = GameRun.Get<UserRefugeeManager>();
-            RefugeeArrivalData station = user.RefugeeArrivals[0];
-            if(oneMore) {
-                refugees.AcceptAllRefugee(user, station.StationId);
+            refugees.AcceptAllRefugee(user, user.RefugeeArrivals[0].StationId);
+            if(oneMore)
                 refugees.AcceptRefugeeNotInStation(user, Scout);
-            }
-            else // With the guide refugee, the minimum number of people.
-                refugees.AcceptRefugee(user, station.CurrentInhabitants[0], station.StationId);
             return user;
         }
 
@@ -212,7 +208,12 @@ namespace Obbenor.Tests.Jobs {
         [Fact]
         public void StartWithOnlyTheMinimumOfPeopleIsRefusedBeforePaying() {
             using(GameRun game = new GameRun()) {
-                UserDataModel user = StartUpWithPeople(game, false);
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                // With the guide refugee, two arrivals make the minimum number of people.
+                RefugeeArrivalData station = user.RefugeeArrivals[0];
+                for(int i = 0; i < 2; i++)
+                    GameRun.Get<UserRefugeeManager>().AcceptRefugee(user, station.CurrentInhabitants[0], station.StationId);
                 MissionScreenUI screen = OpenMission(game);
                 DragScoutOntoTheMission(screen, user.Refugees[0]);
 
