@@ -13,34 +13,13 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // What the game tells the player outside its screens: the push token it gives the server, the
-    // reminders of its timers; and what the server tells the game: the maintenance notice.
+    // What the game tells the player outside its screens: the reminders of its timers (the push
+    // token it gives the server is in the tutorial's test); and what the server tells the game:
+    // the maintenance notice.
     public class NotificationTests {
-        const string TokenUrl = "/user/set_device_token/1";
-
         // The player ends the tutorial with its skip button.
         static void SkipTutorial() {
             GameRun.Get<TutorialManager>().SkipTutorial();
-        }
-
-        [Fact]
-        public void PushTokenIsSentOnceTheTutorialIsDone() {
-            using(GameRun game = new GameRun()) {
-                game.StartUpToHome();
-                // None during the tutorial.
-                Assert.Empty(game.Server.Answered(TokenUrl));
-                SkipTutorial();
-
-                // The player starts the game again: the token is sent, and not again while it is
-                // unchanged.
-                game.Close();
-                game.StartUpToHome();
-                Assert.Equal(StandInPush.Token, (string)Assert.Single(game.Server.Answered(TokenUrl))["DeviceToken"]);
-                game.Close();
-                game.StartUpToHome();
-                Assert.Single(game.Server.Answered(TokenUrl));
-                Assert.Empty(game.Faults);
-            }
         }
 
         [Fact]

@@ -10,9 +10,11 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
-    // The new player's tutorial: run to its end by doing what each step asks; its skip button.
+    // The new player's tutorial: run to its end by doing what each step asks (the push token sent
+    // at its end); its skip button.
     public class TutorialTests {
         const string FlagsUrl = "/common/update_tutorial_flags/1";
+        const string TokenUrl = "/user/set_device_token/1";
 
         static TutorialManager Tutorial { get { return GameRun.Get<TutorialManager>(); } }
 
@@ -39,6 +41,8 @@ namespace Obbenor.Tests.Jobs {
                 UserDataModel user = GameRun.UserData;
                 StoreUIManager store = GameRun.Get<StoreUIManager>();
                 Assert.Equal("tutorial_welcome", Step());
+                // No push token is asked for during the tutorial.
+                Assert.Empty(game.Server.Answered(TokenUrl));
 
                 // Opening the store at the welcome does not move it on; a tap on the welcome does.
                 Read();
@@ -106,6 +110,12 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(game.RunUntil(() => user.Refugees.Contains("Worker2")), "no worker");
                 Assert.True(Tutorial.HasTutorialBeenCompletedWithReceivingReward());
                 Assert.NotNull(Object.FindObjectOfType<GuideMissionIndicatorUI>());
+                // The push token is sent at the end, and not again at the next start while it is
+                // unchanged.
+                Assert.True(game.RunUntil(() => game.Server.Answered(TokenUrl).Count > 0), "no push token");
+                game.Close();
+                game.StartUpToHome();
+                Assert.Equal(StandInPush.Token, (string)Assert.Single(game.Server.Answered(TokenUrl))["DeviceToken"]);
                 Assert.Empty(game.Faults);
             }
         }
