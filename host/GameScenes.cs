@@ -34,6 +34,12 @@ namespace Obbenor.Host
         /// </summary>
         public const float ClipSeconds = 0.5f;
 
+        /// <summary>
+        /// Seconds an asynchronous load of Home takes to read its content (the content is absent;
+        /// the time is the host's choice). Meanwhile the frames go on, as the asset loads do.
+        /// </summary>
+        public const float HomeLoadSeconds = 1f;
+
         // The static data's MaxCargoTrucks, and its wall levels.
         const int MaxCargoTrucks = 4;
         const int WallLevels = 2;
@@ -44,7 +50,7 @@ namespace Obbenor.Host
             StandInScenes.Register("Persistent", SetUpPersistent);
             StandInScenes.Register(Scene.Intro.ToString(), SetUpIntro);
             StandInScenes.Register(Scene.Intro_Narrative.ToString(), SetUpIntroNarrative);
-            StandInScenes.Register(Scene.Home.ToString(), SetUpHome);
+            StandInScenes.Register(Scene.Home.ToString(), SetUpHome, HomeLoadSeconds);
             StandInScenes.Register(Scene.Mission.ToString(), SetUpMission);
             StandInScenes.Register(Scene.Visit.ToString(), SetUpVisit);
 

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement: the scene an object belongs to, and loading scenes,
 // which runs the set-up a host registered for each scene name (see StandInScenes). A load
-// happens at the start of the next frame; a single load first ends the objects of the scenes
+// happens at the start of the next frame (an asynchronous one once the read time its registration
+// gives has passed, while the frames go on); a single load first ends the objects of the scenes
 // before, except those kept with DontDestroyOnLoad, and makes the new scene the active one.
 using System;
 using System.Collections.Generic;
@@ -45,19 +46,21 @@ namespace UnityEngine.SceneManagement {
                 StandInPlayerLoop.RunOnMainThread(() => Load(sceneName, mode));
         }
 
-        // Completes on a later frame, once allowSceneActivation is true.
+        // Completes on a later frame, once the scene's content is read (the time its
+        // registration gives) and allowSceneActivation is true.
         public static AsyncOperation LoadSceneAsync(string sceneName) {
             if(!CanLoad(sceneName))
                 return null;
             AsyncOperation operation = new AsyncOperation();
-            LoadWhenAllowed(sceneName, LoadSceneMode.Single, operation);
+            LoadWhenAllowed(sceneName, LoadSceneMode.Single, operation, Time.unscaledTime + StandInScenes.AsyncLoadSecondsOf(sceneName));
             return operation;
         }
-        static void LoadWhenAllowed(string sceneName, LoadSceneMode mode, AsyncOperation operation) {
+        static void LoadWhenAllowed(string sceneName, LoadSceneMode mode, AsyncOperation operation, float readTime) {
             StandInPlayerLoop.RunOnMainThread(() => {
-                if(!operation.allowSceneActivation) {
-                    operation.progress = 0.9f;
-                    LoadWhenAllowed(sceneName, mode, operation);
+                if(Time.unscaledTime < readTime || !operation.allowSceneActivation) {
+                    if(Time.unscaledTime >= readTime)
+                        operation.progress = 0.9f;
+                    LoadWhenAllowed(sceneName, mode, operation, readTime);
                     return;
                 }
                 Load(sceneName, mode);

@@ -11,12 +11,15 @@ namespace UnityEngine {
     public static class StandInScenes {
         static readonly Dictionary<string, Action> setUps = new Dictionary<string, Action>();
         static readonly List<string> names = new List<string>();
+        static readonly Dictionary<string, float> readSeconds = new Dictionary<string, float>();
 
-        // Registering a name again replaces its set-up.
-        public static void Register(string sceneName, Action setUp) {
+        // Registering a name again replaces its set-up. asyncLoadSeconds: the time Unity would take
+        // to read the scene's (absent) content in an asynchronous load, while the frames go on.
+        public static void Register(string sceneName, Action setUp, float asyncLoadSeconds = 0f) {
             if(!names.Contains(sceneName))
                 names.Add(sceneName);
             setUps[sceneName] = setUp;
+            readSeconds[sceneName] = asyncLoadSeconds;
         }
 
         internal static Action SetUpOf(string sceneName) {
@@ -24,6 +27,7 @@ namespace UnityEngine {
             return sceneName != null && setUps.TryGetValue(sceneName, out setUp) ? setUp : null;
         }
         internal static int BuildIndexOf(string sceneName) { return names.IndexOf(sceneName); }
+        internal static float AsyncLoadSecondsOf(string sceneName) { return readSeconds[sceneName]; }
 
         // Gives each serialized field of the game's components in the object and its children
         // (public or [SerializeField], not [NonSerialized], of a UnityEngine.Object type, or a

@@ -52,10 +52,13 @@ namespace Obbenor.Tests.Jobs {
         }
 
         // A rating prompt that an earlier session could not show (a PvP win's, queued while in
-        // the combat) is kept on the device and shown on entering Home.
+        // the combat) is kept on the device and shown on entering Home, once the player has
+        // closed the news shown first.
         static GameObject StartWithAQueuedRatingPrompt(GameRun game) {
             PlayerPrefs.SetInt("ReviewQueuedPromptType", (int)ReviewAndRatingPopupController.ReviewDisplayType.PvP);
             game.StartUpToHome();
+            Object.FindObjectOfType<NewsPopupUI>().CloseUI();
+            game.RunSeconds(0.5f);
             return GameObject.Find(RatingPrompt);
         }
 
