@@ -47,6 +47,7 @@ namespace Obbenor.Host
             StandInScenes.Register(Scene.Home.ToString(), SetUpHome);
             StandInScenes.Register(Scene.Mission.ToString(), SetUpMission);
             StandInScenes.Register(Scene.Visit.ToString(), SetUpVisit);
+            RegisterTools();
 
             // The quarantine station's model holds its front and back doors, each under the part
             // whose Animator opens it.
@@ -192,6 +193,7 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
+            storeUIManager.EditorStoreUI = EditorStore(Child<EditorStoreManager>(storeUIManager, "EditorStoreUI"));
             Root<PeopleManagementManager>("PeopleManagementManager");
             Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
             Root<PeopleInfoUIManager>("PeopleInfoUIManager");

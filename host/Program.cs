@@ -1,6 +1,7 @@
 // The start: Unity's part of running the game. Registers the scenes' content, loads the first
 // scene (Loading) and runs the player loop, 30 frames a second in real time, until stopped or
-// for the number of frames given as the first argument.
+// for the number of frames given as the first argument; or a developer tool named as the first
+// argument (Tools).
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -15,6 +16,10 @@ namespace Obbenor.Host
 
         public static int Main(string[] args)
         {
+            if (args.Length > 0 && Tools.Scenes.ContainsKey(args[0]))
+            {
+                return Tools.Run(args[0], args[1..]);
+            }
             long frames = args.Length > 0 ? long.Parse(args[0]) : long.MaxValue;
 
             GameScenes.RegisterAll();

@@ -61,7 +61,7 @@ namespace Obbenor.Game.Data
         {
             // Setup the static data model in a generic way
             string jsonText = System.IO.File.ReadAllText(filePath);
-            jsonText = jsonText.Replace("Assembly-CSharp", "CombatSimulator");
+            jsonText = jsonText.Replace("Assembly-CSharp", typeof(GameStaticDataModel).Assembly.GetName().Name);
             jsonText = jsonText.Replace("AssetType", String.Empty);
             this.LoadData(jsonText);
         }

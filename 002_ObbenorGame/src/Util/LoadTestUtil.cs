@@ -6,6 +6,7 @@ using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.Network;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace Obbenor.Game.Util
 {
@@ -59,9 +60,26 @@ namespace Obbenor.Game.Util
         {
             return new JsonSerializerSettings
             {
-                TypeNameHandling = TypeNameHandling.All
+                TypeNameHandling = TypeNameHandling.All,
+                ContractResolver = new RecordContractResolver()
             };
         }
+
+        // A recorded payload is read back without its constructor, which takes the game's network
+        // manager; its fields are then set as written.
+        private class RecordContractResolver : DefaultContractResolver
+        {
+            protected override JsonObjectContract CreateObjectContract(System.Type objectType)
+            {
+                JsonObjectContract contract = base.CreateObjectContract(objectType);
+                if (typeof(CommandPayload).IsAssignableFrom(objectType))
+                {
+                    contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+                }
+                return contract;
+            }
+        }
+
         private static string GetRecordFilePath()
         {
             return Application.persistentDataPath + "/" + RecordFileName;
