@@ -81,12 +81,15 @@ namespace Obbenor.Host
             return editorStore;
         }
 
-        // The load-test runner's scene: the runner replays the session recorded in the data folder
-        // with the bots of the command line against the game's server; once every bot has ended,
-        // its status text (each bot's name, run time, commands sent and errors) is printed.
-        // Input: <bots>.
+        // The load-test runner's scene: the runner, beside the global manager, replays the session
+        // recorded in the data folder with the bots of the command line against the game's server;
+        // once every bot has ended, its status text (each bot's name, run time, commands sent and
+        // errors) is printed. Input: <bots>.
         static void SetUpLoadTestRunner()
         {
+            // The runner takes the clock and the game's services from the global manager and its
+            // singletons, as the Persistent scene holds them (no start-up runs: nothing loads it).
+            SetUpPersistent();
             LoadTestRunner loadTestRunner = Root<LoadTestRunner>("LoadTestRunner");
             loadTestRunner.TestClients = int.Parse(ToolInput[0]);
             int botsEnded = 0;
