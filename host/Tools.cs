@@ -4,6 +4,7 @@
 // printed its result; the headless simulator runs without the engine.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
@@ -16,8 +17,10 @@ namespace Obbenor.Host
 {
     public static class Tools
     {
-        // The most frames a tool's scene runs before the host gives up on its result.
-        const int MaxFrames = 100000;
+        // The most frames a tool's scene runs before the host gives up on its result; a frame
+        // lasts at least a millisecond, so the load-test runner's bots have time for the server's
+        // answers.
+        const int MaxFrames = 10000;
         const int MaxSimulationSteps = 100000;
 
         // Each start's name on the command line and its tool's scene (none: headless).
@@ -40,6 +43,7 @@ namespace Obbenor.Host
             for (int frame = 0; frame < MaxFrames && !GameScenes.ToolFinished; frame++)
             {
                 StandInPlayerLoop.RunFrame(Program.FrameSeconds);
+                Thread.Sleep(1);
             }
             return GameScenes.ToolFinished ? 0 : 1;
         }
