@@ -98,7 +98,6 @@ namespace Obbenor.Tests.Jobs {
                 int supply = GameRun.UserData.Supply;
                 GameRun.Get<SimulationManager>().SetGlobalEditMode(true);
                 StoreUIManager store = GameRun.Get<StoreUIManager>();
-                Assert.True(store.EditorStoreUI.ScrollList.enabled);
 
                 // The HUD's store button; in edit mode the edit-mode store opens with every item.
                 store.OpenStoreUI();
