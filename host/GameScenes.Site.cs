@@ -9,7 +9,8 @@ namespace Obbenor.Host
     public static partial class GameScenes
     {
         // The static data's site (PlayerDefault): 80 squares of one unit a side, centred on the
-        // origin; the base inside its walls (from squares 9 to 28) in its south-west corner.
+        // origin; its walls run from square 8 to its north and east edges, and the base's
+        // buildings stand around its headquarters (square 18), in its south-west corner.
         const float SiteHalfSize = 40f;
         const float BaseCentre = 18.5f - SiteHalfSize;
 

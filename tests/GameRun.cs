@@ -47,8 +47,9 @@ namespace Obbenor.Tests {
         public static T Get<T>() where T : class { return MainContext.Instance.GetInstance<T>(); }
         public static UserDataModel UserData { get { return Get<UserDataManager>().GetLocalUserData(); } }
 
-        // Loads the first scene and runs frames until Home holds a body for each of the player's
-        // buildings in the world, then two seconds more for the rest of the site.
+        // Loads the first scene and runs frames until Home holds the player's buildings and a body
+        // for each structure of its site (one model loads a frame: the walls of 80 squares take
+        // seconds), then two seconds more for the rest of the site.
         public void StartUpToHome() {
             SceneManager.LoadScene("Loading");
             Assert.True(RunUntil(HomeHoldsTheBuildings), "the game did not reach Home");
@@ -79,10 +80,8 @@ namespace Obbenor.Tests {
             World world = Get<WorldEngine>().World;
             if(simulationManager == null || world == null || UserData.Buildings.Count == 0)
                 return false;
-            return UserData.Buildings.All(building => {
-                Structure structure = world.GetAllStructures().FirstOrDefault(s => s.Id == building.Id);
-                return structure != null && simulationManager.GetPhysicalObjectForWorldObject(structure) != null;
-            });
+            return UserData.Buildings.All(building => world.GetAllStructures().Any(s => s.Id == building.Id))
+                && world.GetStructuresIncludingNature().All(structure => simulationManager.GetPhysicalObjectForWorldObject(structure) != null);
         }
 
         // The player closes the game: every object ends.

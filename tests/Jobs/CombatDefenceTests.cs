@@ -39,7 +39,7 @@ namespace Obbenor.Tests.Jobs {
         static void Attack(GameRun game) {
             GameRun.Get<WorldMapManager>().PreviewRandomOpponent();
             Assert.True(game.RunUntil(CombatTests.InMission), "no opponent to preview");
-            CombatTests.Drop(new Vector3(0f, 0f, -4f));
+            CombatTests.Drop(CombatTests.InBase(7f, 3f));
         }
 
         [Fact]

@@ -40,6 +40,13 @@ namespace Obbenor.Tests.Jobs {
                 .Invoke(GameRun.Get<CombatUIManager>(), new object[] { groundPoint, false });
         }
 
+        // The ground point the given units east and north of the attacked base's building area's
+        // corner (inside its walls).
+        internal static Vector3 InBase(float east, float north) {
+            Vec2 corner = Engine.GetBuildingMinPoint();
+            return new Vector3(corner.x + east, 0f, corner.y + north);
+        }
+
         // Runs the combat to its end and past the score's stars, accepting the reward refugee when
         // the stage gives one, until the result screen shows.
         internal static void RunCombatToResult(GameRun game) {
@@ -68,7 +75,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(game.RunUntil(InMission), "the stage did not load");
 
                 // The first truck's slot is selected; it is dropped inside the base.
-                Drop(new Vector3(-2f, 0f, -4f));
+                Drop(InBase(5f, 3f));
                 RunCombatToResult(game);
                 BattleLogRecord battleLog = Engine.ActiveBattleLog;
                 CompletionRecord completion = GameRun.UserData.Completions.Single(c => c.StageName == Stage);
@@ -104,7 +111,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(gas - scoutCost, GameRun.UserData.Gas);
 
                 // The first drop starts the match; it runs until its time is up.
-                Drop(new Vector3(0f, 0f, -4f));
+                Drop(InBase(7f, 3f));
                 RunCombatToResult(game);
                 BattleLogRecord battleLog = GameRun.UserData.BattleLog.First();
                 Assert.Equal(combatModel.DefenderData.Name, battleLog.OpponentUserName);

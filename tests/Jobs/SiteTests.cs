@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
@@ -102,8 +101,7 @@ namespace Obbenor.Tests.Jobs {
             WorldEngine engine = GameRun.Get<WorldEngine>();
             GameRun.Get<WorldMapManager>().PreviewRandomOpponent();
             Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "Mission" && engine.GameState == WorldEngine.EngineState.Waiting), "no opponent");
-            typeof(CombatUIManager).GetMethod("HandleLocationChosen", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(GameRun.Get<CombatUIManager>(), new object[] { new Vector3(0f, 0f, -4f), false });
+            CombatTests.Drop(CombatTests.InBase(7f, 3f));
             CombatResultScreenUI result = GameRun.Get<CombatUIManager>().ResultUI;
             Assert.True(game.RunUntil(() => result.ResultUIObject.activeSelf), "no result");
             result.LeaveMission();

@@ -68,8 +68,7 @@ namespace Obbenor.Tests.Jobs {
         static BattleLogRecord WinPvpMatch(GameRun game) {
             GameRun.Get<WorldMapManager>().PreviewRandomOpponent();
             Assert.True(game.RunUntil(InMission), "no opponent to preview");
-            typeof(CombatUIManager).GetMethod("HandleLocationChosen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(GameRun.Get<CombatUIManager>(), new object[] { new Vector3(0f, 0f, -4f), false });
+            CombatTests.Drop(CombatTests.InBase(7f, 3f));
             CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
             Assert.True(game.RunUntil(() => combatUI.ResultUI.ResultUIObject.activeSelf), "no result screen");
             BattleLogRecord battleLog = GameRun.UserData.BattleLog.First();

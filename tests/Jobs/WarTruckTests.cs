@@ -100,7 +100,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(new[] { "FlareLv1", "RocketLv1", "ZombieCatapultLv1", "ChemicalBombLv1", "BloodBombLv1" },
                     combatUI.AbilitiesTogglePanel.AbilityList.Select(toggle => toggle.EntityName));
                 // The first truck is dropped outside the base; its biters go for the war truck.
-                Drop(new Vector3(-2f, 0f, -4f));
+                Drop(CombatTests.InBase(5f, 3f));
                 game.RunSeconds(1f);
                 Vector3 target = new Vector3(engine.GetBuildingMinPoint().x + 4f, 0f, engine.GetBuildingMinPoint().y + 4f);
 
