@@ -19,20 +19,20 @@ namespace Obbenor.Tests.Jobs {
         static WorldEngine Engine { get { return CombatTests.Engine; } }
 
         // The game closed, then started on the device whose data folder is given.
-        static void StartOn(GameRun game, string dataPath) {
+        internal static void StartOn(GameRun game, string dataPath) {
             game.Close();
             Environment.SetEnvironmentVariable(Application.DataPathVariable, dataPath);
             game.StartUpToHome();
         }
 
         // The quarantine station UI's accept, for each refugee waiting there: the base has people.
-        static void TakeInTheWaitingRefugees() {
+        internal static void TakeInTheWaitingRefugees() {
             foreach(RefugeeArrivalData station in GameRun.UserData.RefugeeArrivals)
                 foreach(string refugee in station.CurrentInhabitants.ToList())
                     GameRun.Get<UserRefugeeManager>().AcceptRefugee(GameRun.UserData, refugee, station.StationId);
         }
 
-        static string OtherDevice(GameRun game) { return Path.Combine(game.DataPath, "other-device"); }
+        internal static string OtherDevice(GameRun game) { return Path.Combine(game.DataPath, "other-device"); }
 
         // The player scouts from Home (another device's player, where one exists) and drops the
         // first truck, which starts the match.

@@ -111,7 +111,12 @@ namespace Obbenor.Tests.Jobs {
         [Fact]
         public void SurvivorBonusWonWithFiveCombatStarsIsCollected() {
             using(GameRun game = new GameRun()) {
+                // The opponent: this device's player, with its people taken in and no defence
+                // building (against a rival's tower the outcome is chance); the attacker plays on
+                // another device.
                 game.StartUpToHome();
+                CombatDefenceTests.TakeInTheWaitingRefugees();
+                CombatDefenceTests.StartOn(game, CombatDefenceTests.OtherDevice(game));
                 UserDataModel user = GameRun.UserData;
                 // A player past the tutorial: the popups on entering Home wait for it.
                 user.TutorialFlags.Add("_SKIP_TUTORIAL");
