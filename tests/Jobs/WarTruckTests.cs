@@ -92,6 +92,9 @@ namespace Obbenor.Tests.Jobs {
                 CampaignStageView stage = worldMap.WorldMapIndicator.CampaignList.Single(s => s.StageName == "Old_Farm");
                 stage.BroadcastSelecting();
                 stage.StartStage();
+                // The combat's chance fixed, as a replay fixes it: a zombie wandering outside the
+                // base then comes by the war truck (the player's own zombies don't board it).
+                GameRun.Get<CombatModel>().RandomSeed = 1;
                 WorldEngine engine = GameRun.Get<WorldEngine>();
                 Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "Mission" && engine.GameState == WorldEngine.EngineState.Waiting), "the stage did not load");
                 CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
@@ -99,7 +102,7 @@ namespace Obbenor.Tests.Jobs {
                 // A slot for each ability, in their UI order.
                 Assert.Equal(new[] { "FlareLv1", "RocketLv1", "ZombieCatapultLv1", "ChemicalBombLv1", "BloodBombLv1" },
                     combatUI.AbilitiesTogglePanel.AbilityList.Select(toggle => toggle.EntityName));
-                // The first truck is dropped outside the base; its biters go for the war truck.
+                // The first truck is dropped inside the base, which starts the combat.
                 Drop(CombatTests.InBase(5f, 3f));
                 game.RunSeconds(1f);
                 Vector3 target = new Vector3(engine.GetBuildingMinPoint().x + 4f, 0f, engine.GetBuildingMinPoint().y + 4f);
