@@ -10,8 +10,9 @@ namespace Obbenor.Host
     public static partial class GameScenes
     {
         // One gate: the truck comes from south of the site to a free square inside the south wall.
-        static readonly Vector3 InsideEntrance = new Vector3(4f, 0f, -4f);
-        static readonly Vector3 OutsideEntrance = new Vector3(4f, 0f, -14f);
+        // (squares 19,11 and 19,1).
+        static readonly Vector3 InsideEntrance = new Vector3(19f - SiteHalfSize, 0f, 11f - SiteHalfSize);
+        static readonly Vector3 OutsideEntrance = new Vector3(19f - SiteHalfSize, 0f, 1f - SiteHalfSize);
 
         static void AdTruck(HomeSiteManager homeSiteManager, HomePrefabModel homePrefabModel)
         {

@@ -8,16 +8,18 @@ namespace Obbenor.Host
 {
     public static partial class GameScenes
     {
-        // The static data's site (PlayerDefault): 30 squares of one unit a side, centred on the
-        // origin.
-        const float SiteHalfSize = 15f;
+        // The static data's site (PlayerDefault): 80 squares of one unit a side, centred on the
+        // origin; its walls run from square 8 to its north and east edges, and the base's
+        // buildings stand around its headquarters (square 18), in its south-west corner.
+        const float SiteHalfSize = 40f;
+        const float BaseCentre = 18.5f - SiteHalfSize;
 
-        // The world camera looks down at the site's centre from ten units away; the limits of its
+        // The world camera looks down at the base's centre from ten units away; the limits of its
         // view are at the site's edges.
         static WorldCamera SiteCamera(WorldCamera worldCamera)
         {
             worldCamera.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
-            worldCamera.transform.position = worldCamera.transform.rotation * new Vector3(0f, 0f, -10f);
+            worldCamera.transform.position = new Vector3(BaseCentre, 0f, BaseCentre) + worldCamera.transform.rotation * new Vector3(0f, 0f, -10f);
             worldCamera.LeftViewLimit = ViewLimit("LeftViewLimit", new Vector3(-SiteHalfSize, 0f, 0f));
             worldCamera.RightViewLimit = ViewLimit("RightViewLimit", new Vector3(SiteHalfSize, 0f, 0f));
             worldCamera.TopViewLimit = ViewLimit("TopViewLimit", new Vector3(0f, 0f, SiteHalfSize));

@@ -23,7 +23,7 @@ namespace Obbenor.Host
             for (int i = 0; i < MaxCargoTrucks; i++)
             {
                 CargoTruckSpaceIndicator space = Child<CargoTruckSpaceIndicator>(homeSiteManager, "CargoTruckSpace" + (i + 1));
-                space.transform.position = new Vector3(-4f + 4f * i, 0f, -12f);
+                space.transform.position = new Vector3(11f + 4f * i - SiteHalfSize, 0f, 3f - SiteHalfSize);
                 space.workerAnchor = new GameObject("WorkerAnchor");
                 space.workerAnchor.transform.SetParent(space.transform, false);
                 space.caroTruckAssignInfoIndicator = Child<CargoTruckAssignInfoIndicator>(space, "AssignInfoIndicator");

@@ -53,6 +53,7 @@ namespace Obbenor.Host
             StandInScenes.Register(Scene.Home.ToString(), SetUpHome, HomeLoadSeconds);
             StandInScenes.Register(Scene.Mission.ToString(), SetUpMission);
             StandInScenes.Register(Scene.Visit.ToString(), SetUpVisit);
+            RegisterTools();
 
             // The quarantine station's model holds its front and back doors, each under the part
             // whose Animator opens it.
@@ -207,6 +208,7 @@ namespace Obbenor.Host
                 tab.onValueChanged.AddListener(tabClick.Invoke);
                 return tab;
             }).ToArray();
+            storeUIManager.EditorStoreUI = EditorStore(Child<EditorStoreManager>(storeUIManager, "EditorStoreUI"));
             RefugeePackStore(storeUIManager);
             PeopleManagement(Root<PeopleManagementManager>("PeopleManagementManager"));
             BuildingInfoPopup(Root<BuildingInfoPopupManager>("BuildingInfoPopupManager"));

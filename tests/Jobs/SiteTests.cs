@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
@@ -102,8 +101,7 @@ namespace Obbenor.Tests.Jobs {
             WorldEngine engine = GameRun.Get<WorldEngine>();
             GameRun.Get<WorldMapManager>().PreviewRandomOpponent();
             Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "Mission" && engine.GameState == WorldEngine.EngineState.Waiting), "no opponent");
-            typeof(CombatUIManager).GetMethod("HandleLocationChosen", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(GameRun.Get<CombatUIManager>(), new object[] { new Vector3(0f, 0f, -4f), false });
+            CombatTests.Drop(CombatTests.InBase(7f, 3f));
             CombatResultScreenUI result = GameRun.Get<CombatUIManager>().ResultUI;
             Assert.True(game.RunUntil(() => result.ResultUIObject.activeSelf), "no result");
             result.LeaveMission();
@@ -113,7 +111,12 @@ namespace Obbenor.Tests.Jobs {
         [Fact]
         public void SurvivorBonusWonWithFiveCombatStarsIsCollected() {
             using(GameRun game = new GameRun()) {
+                // The opponent: this device's player, with its people taken in and no defence
+                // building (against a rival's tower the outcome is chance); the attacker plays on
+                // another device.
                 game.StartUpToHome();
+                CombatDefenceTests.TakeInTheWaitingRefugees();
+                CombatDefenceTests.StartOn(game, CombatDefenceTests.OtherDevice(game));
                 UserDataModel user = GameRun.UserData;
                 // A player past the tutorial: the popups on entering Home wait for it.
                 user.TutorialFlags.Add("_SKIP_TUTORIAL");

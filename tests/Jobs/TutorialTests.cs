@@ -82,7 +82,7 @@ namespace Obbenor.Tests.Jobs {
                 CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
                 combatUI.SpawnTogglePanel.ZombieList[0].OnClick(true);
                 Read();
-                CombatTests.Drop(new Vector3(-2f, 0f, -4f));
+                CombatTests.Drop(CombatTests.InBase(5f, 3f));
                 CombatTests.RunCombatToResult(game);
                 Assert.Equal("tutorial_reinforce", Step());
                 Assert.Contains("Seventh_TUTORIAL_DONE", user.TutorialFlags);
