@@ -75,7 +75,7 @@ namespace Obbenor.Host
             worldEngine.GameState = WorldEngine.EngineState.Running;
             // The buildings in a row a square apart at the site's middle, the zombies in a row ten
             // squares below it.
-            Vec2 centre = worldEngine.World.NavGrid.GetGridSquarePostion(40, 40);
+            Vec2 centre = worldEngine.World.NavGrid.GetGridSquarePostion((int)worldEngine.World.SizeX / 2, (int)worldEngine.World.SizeY / 2);
             int width = MainContext.Instance.GetInstance<IStaticDataModel>().GetFirstDataComponent<StructureData>(input[1]).GridSizeX;
             for (int i = 0; i < int.Parse(input[2]); i++)
             {

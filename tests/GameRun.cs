@@ -49,7 +49,7 @@ namespace Obbenor.Tests {
         public static UserDataModel UserData { get { return Get<UserDataManager>().GetLocalUserData(); } }
 
         // Loads the first scene and runs frames until Home holds the player's buildings and a body
-        // for each structure of its site (one model loads a frame: the walls of 80 squares take
+        // for each structure of its site (one model loads a frame: the walls take
         // seconds), then two seconds more for the rest of the site. A new player meets the
         // tutorial there and ends it with its skip button.
         public void StartUpToHome() {
