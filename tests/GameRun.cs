@@ -5,6 +5,7 @@ using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.IOC;
+using Obbenor.Game.UI;
 using Obbenor.Game.Tutorial;
 using Obbenor.Game.Unity;
 using Obbenor.Game.World;
@@ -92,6 +93,26 @@ namespace Obbenor.Tests {
                 return false;
             return UserData.Buildings.All(building => world.GetAllStructures().Any(s => s.Id == building.Id))
                 && world.GetStructuresIncludingNature().All(structure => simulationManager.GetPhysicalObjectForWorldObject(structure) != null);
+        }
+
+        // The body of the site's structure (building, wall or tree) of the id, if it has one.
+        public static GameObject Body(string id) {
+            Structure structure = Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(s => s.Id == id);
+            PhysicalObject body = Get<SimulationManager>().GetPhysicalObjectForWorldObject(structure);
+            return body != null ? body.gameObject : null;
+        }
+
+        // The player taps the object on the site: the camera focuses on it and its info opens.
+        public HomeStatusIndicator Tap(string id) {
+            Get<HomeSiteManager>().SelectStructure(Body(id));
+            RunSeconds(1f);
+            return Body(id).GetComponent<HomeStatusIndicator>();
+        }
+
+        // The alert's confirm button.
+        public void ConfirmAlert() {
+            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
+            RunSeconds(0.5f);
         }
 
         // The player closes the game: every object ends.

@@ -31,23 +31,6 @@ namespace Obbenor.Tests.Jobs {
             return GameRun.Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(structure => structure.Id == id);
         }
 
-        static GameObject Body(string id) {
-            PhysicalObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(InWorld(id));
-            return body != null ? body.gameObject : null;
-        }
-
-        // The player taps the object on the site: the camera focuses on it and its info opens.
-        static HomeStatusIndicator Tap(GameRun game, string id) {
-            GameRun.Get<HomeSiteManager>().SelectStructure(Body(id));
-            game.RunSeconds(1f);
-            return Body(id).GetComponent<HomeStatusIndicator>();
-        }
-
-        static void ConfirmAlert(GameRun game) {
-            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
-            game.RunSeconds(0.5f);
-        }
-
         // Timers run on the clock: frames until the time has passed.
         static void RunPast(GameRun game, DateTime time) {
             while(GlobalManager.Instance.GetTime() <= time)
@@ -96,7 +79,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(farm.GridPosY, (int)bought["PosY"]);
                 Assert.False((bool)bought["PayWithExtraDiamonds"]);
                 Assert.Equal("FarmLv1", InWorld("FarmLv1_8").Name);
-                Assert.NotNull(Body("FarmLv1_8"));
+                Assert.NotNull(GameRun.Body("FarmLv1_8"));
                 Assert.False(homeSite.IsStorePreview);
                 InsideTheWalls(farm);
 
@@ -107,7 +90,7 @@ namespace Obbenor.Tests.Jobs {
                 StoreBuildingPreview preview = homeSite.SelectedGameObject.GetComponent<StoreBuildingPreview>();
                 Assert.True(preview.AcceptButton.interactable);
                 Vector3 offered = preview.transform.position;
-                homeSite.HandleDrag(offered, Body("HeadquartersLv1_1").transform.position, new List<GameObject> { preview.gameObject });
+                homeSite.HandleDrag(offered, GameRun.Body("HeadquartersLv1_1").transform.position, new List<GameObject> { preview.gameObject });
                 homeSite.OnEndDrag();
                 game.RunSeconds(0.1f);
                 Assert.False(preview.AcceptButton.interactable);
@@ -121,7 +104,7 @@ namespace Obbenor.Tests.Jobs {
                 StructureUserData warehouse = Building("WarehouseLv1_9");
                 InsideTheWalls(warehouse);
                 Assert.NotEqual((farm.GridPosX, farm.GridPosY), (warehouse.GridPosX, warehouse.GridPosY));
-                Assert.NotNull(Body("WarehouseLv1_9"));
+                Assert.NotNull(GameRun.Body("WarehouseLv1_9"));
                 Assert.Equal(1000 - 100 - 150, GameRun.UserData.Supply);
                 Assert.Empty(game.Faults);
             }
@@ -132,7 +115,7 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 HireWorker();
-                Tap(game, "WarehouseLv1_3").OnUpgradeButtonClick();
+                game.Tap("WarehouseLv1_3").OnUpgradeButtonClick();
                 GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
                 game.RunSeconds(0.5f);
 
@@ -148,7 +131,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal("WarehouseLv2", Building("WarehouseLv1_3").ObjectName);
                 Assert.Empty(GameRun.UserData.TimerEvents);
                 Assert.Equal("WarehouseLv2", InWorld("WarehouseLv1_3").Name);
-                Assert.NotNull(Body("WarehouseLv1_3"));
+                Assert.NotNull(GameRun.Body("WarehouseLv1_3"));
                 Assert.Empty(game.Faults);
             }
         }
@@ -158,11 +141,11 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
-                Tap(game, "WarehouseLv1_3");
-                Vector3 from = Body("WarehouseLv1_3").transform.position;
+                game.Tap("WarehouseLv1_3");
+                Vector3 from = GameRun.Body("WarehouseLv1_3").transform.position;
 
                 // The input manager's drag over the site, three squares north, then its end.
-                homeSite.HandleDrag(from, from + new Vector3(0f, 0f, 3f), new List<GameObject> { Body("WarehouseLv1_3") });
+                homeSite.HandleDrag(from, from + new Vector3(0f, 0f, 3f), new List<GameObject> { GameRun.Body("WarehouseLv1_3") });
                 homeSite.OnEndDrag();
                 game.RunSeconds(0.5f);
 
@@ -182,7 +165,7 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 HireWorker();
-                HomeStatusIndicator tree = Tap(game, "Tree_1");
+                HomeStatusIndicator tree = game.Tap("Tree_1");
                 tree.OnRemoveObstacleClick();
                 GameRun.Get<HomeSiteUiManager>().RemoveSiteObstaclePopup.OnNormalRemoval();
                 game.RunSeconds(0.5f);
@@ -195,7 +178,7 @@ namespace Obbenor.Tests.Jobs {
 
                 // Its time is ten seconds; the tree's indicator offers to finish it for diamonds.
                 tree.OnInstantCompleteButtonClick();
-                ConfirmAlert(game);
+                game.ConfirmAlert();
                 Assert.True(GameRun.UserData.Diamond < 100);
                 Answered(game, "/common/instant_complete/1");
                 Assert.Empty(GameRun.UserData.TimerEvents);
@@ -235,7 +218,7 @@ namespace Obbenor.Tests.Jobs {
         public void UpgradeWaitsForAWorkerAndCancellingItRefundsHalfItsCost() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
-                HomeStatusIndicator warehouse = Tap(game, "WarehouseLv1_3");
+                HomeStatusIndicator warehouse = game.Tap("WarehouseLv1_3");
                 warehouse.OnUpgradeButtonClick();
                 GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
                 game.RunSeconds(0.5f);
@@ -250,7 +233,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(1000 - 300, GameRun.UserData.Supply);
 
                 warehouse.OnCancelButtonClick();
-                ConfirmAlert(game);
+                game.ConfirmAlert();
                 Assert.Empty(GameRun.UserData.TimerEvents);
                 Assert.Equal(1000 - 300 + 150, GameRun.UserData.Supply);
                 Assert.Equal("WarehouseLv1", Building("WarehouseLv1_3").ObjectName);

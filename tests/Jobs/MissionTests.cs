@@ -68,11 +68,6 @@ namespace Obbenor.Tests.Jobs {
             entry.EndDrag(pointer);
         }
 
-        static void ConfirmAlert(GameRun game) {
-            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
-            game.RunSeconds(0.5f);
-        }
-
         [Fact]
         public void ScoutCampsMissionButtonOpensTheListAndTheMission() {
             using(GameRun game = new GameRun()) {
@@ -177,7 +172,7 @@ namespace Obbenor.Tests.Jobs {
                 int diamonds = user.Diamond;
                 int shown = int.Parse(Screen.SkipAmountText.text);
                 Screen.OnSkipMissionClick();
-                ConfirmAlert(game);
+                game.ConfirmAlert();
                 Assert.Equal(diamonds - shown, user.Diamond);
                 Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
                 Assert.True(user.ActiveMission.IsComplete);
@@ -196,7 +191,7 @@ namespace Obbenor.Tests.Jobs {
                 int shown = int.Parse(screen.InstantCostText.text);
 
                 screen.OnInstantCompleteMissionClick();
-                ConfirmAlert(game);
+                game.ConfirmAlert();
                 Assert.Equal(diamonds - shown, user.Diamond);
                 Assert.Equal(1000, user.Supply);
                 Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
@@ -237,7 +232,7 @@ namespace Obbenor.Tests.Jobs {
 
                 // The scout camp's cancel button, confirmed.
                 ScoutCampButtons(game).OnCancelButtonClick();
-                ConfirmAlert(game);
+                game.ConfirmAlert();
                 Assert.Null(user.ActiveMission);
                 Assert.Null(GameRun.Get<TimerManager>().GetMissionTimer(user));
                 Assert.Equal(1000 - MissionCost / 2, user.Supply);

@@ -27,11 +27,6 @@ namespace Obbenor.Tests.Jobs {
         static PeopleInfoUIManager PeopleInfo { get { return GameRun.Get<PeopleInfoUIManager>(); } }
         static BuildingInfoPopupManager BuildingInfo { get { return GameRun.Get<BuildingInfoPopupManager>(); } }
 
-        static GameObject Body(string id) {
-            Structure structure = GameRun.Get<WorldEngine>().World.GetAllStructures().First(s => s.Id == id);
-            return GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(structure).gameObject;
-        }
-
         static void TapSlot(PeopleAssignmentEntry slot) {
             slot.PointerClick(new PointerEventData(null));
         }
@@ -58,18 +53,13 @@ namespace Obbenor.Tests.Jobs {
             return refugee;
         }
 
-        static void ConfirmAlert(GameRun game) {
-            Object.FindObjectOfType<AlertPopup>().OnConfirmClick();
-            game.RunSeconds(1f);
-        }
-
         [Fact]
         public void StationSlotsShowTheArrivalsAndTheirInfoAcceptsOrRejects() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 UserDataModel user = GameRun.UserData;
                 // The station's quick button: a slot for each refugee, empty ones up to its capacity.
-                Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
+                GameRun.Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
                 Assert.True(Station.IsOpened());
                 Assert.Equal(new[] { "Survivor1", "Survivor2", "Survivor3" }, Names(Station.PeopleAssignmentSlots));
                 Assert.Equal(5, Station.PeopleAssignmentSlots.Count(slot => slot.gameObject.activeSelf));
@@ -103,7 +93,7 @@ namespace Obbenor.Tests.Jobs {
                 for(int id = 1; user.Refugees.Count < max; id++)
                     Accept(NewRefugee(1, GradeEnum.Junior, PeopleAbilityCategory.Defence, id));
 
-                Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
+                GameRun.Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
                 TapSlot(Station.PeopleAssignmentSlots[0]);
                 PeopleInfo.OnAcceptButtonClick();
                 Assert.DoesNotContain("Survivor1", user.Refugees);
@@ -150,7 +140,7 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 Accept("Survivor1", "Survivor2", "Survivor3");
                 // The warehouse tapped: its info shows its free slot, one its next level opens and a paid one.
-                GameRun.Get<HomeSiteManager>().SelectStructure(Body(WarehouseId));
+                GameRun.Get<HomeSiteManager>().SelectStructure(GameRun.Body(WarehouseId));
                 game.RunSeconds(1f);
                 Assert.True(BuildingInfo.IsOpened());
                 PeopleAssignmentEntry slot = BuildingInfo.BuildingAssignmentContent.AssignmentSlots[0];
@@ -183,7 +173,7 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-                GameRun.Get<HomeSiteManager>().SelectStructure(Body(WorkshopId));
+                GameRun.Get<HomeSiteManager>().SelectStructure(GameRun.Body(WorkshopId));
                 game.RunSeconds(1f);
                 PeopleAssignmentEntry slot = BuildingInfo.BuildingAssignmentContent.AssignmentSlots[0];
                 Assert.Equal("Worker1", slot.PeopleName);
@@ -208,7 +198,8 @@ namespace Obbenor.Tests.Jobs {
 
                 // The auto-assign button, confirmed.
                 PeopleScreen.OnAutoAssign();
-                ConfirmAlert(game);
+                game.ConfirmAlert();
+                game.RunSeconds(0.5f);
                 Assert.True(game.RunUntil(() => !PeopleScreen.IsAutoAssigining, 300));
                 Assert.Equal(new[] { "Survivor1" }, assignments.GetAssignmentForObjectId(user, FarmId).AssignedPeople);
                 Assert.Equal(new[] { "Survivor2" }, assignments.GetAssignmentForObjectId(user, WarehouseId).AssignedPeople);

@@ -18,16 +18,6 @@ namespace Obbenor.Tests.Jobs {
             return GameRun.Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(structure => structure.Id == id);
         }
 
-        static GameObject Body(string id) {
-            return GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(InWorld(id)).gameObject;
-        }
-
-        // The player taps the object on the site.
-        static void Tap(GameRun game, string id) {
-            GameRun.Get<HomeSiteManager>().SelectStructure(Body(id));
-            game.RunSeconds(1f);
-        }
-
         [Fact]
         public void TappingAFarmThatHoldsSupplyCollectsItIntoTheResourceBar() {
             using(GameRun game = new GameRun()) {
@@ -39,7 +29,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(held > 0);
 
                 // The tap collects; the icons reach the resource bar, which shows the new amount.
-                Tap(game, "FarmLv1_2");
+                game.Tap("FarmLv1_2");
                 game.RunSeconds(2f);
                 Assert.Equal(supply + held, user.Supply);
                 Assert.Equal(0, currencies.GetCollectableCurrency(user, "FarmLv1_2").Amount);
@@ -47,7 +37,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Null(GameRun.Get<HomeSiteManager>().SelectedStructure);
 
                 // Emptied, the farm is selected by the next tap instead.
-                Tap(game, "FarmLv1_2");
+                game.Tap("FarmLv1_2");
                 Assert.Equal(supply + held, user.Supply);
                 Assert.Equal("FarmLv1_2", GameRun.Get<HomeSiteManager>().SelectedStructure.Id);
                 Assert.Empty(game.Faults);
@@ -57,8 +47,8 @@ namespace Obbenor.Tests.Jobs {
         // The tree dragged three squares south; its move preview's accept opens the payment popup.
         static ReplaceSiteObstaclePopup MoveTree(GameRun game, Vector3 from) {
             HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
-            Tap(game, "Tree_2");
-            homeSite.HandleDrag(from, from + new Vector3(0f, 0f, -3f), new List<GameObject> { Body("Tree_2") });
+            game.Tap("Tree_2");
+            homeSite.HandleDrag(from, from + new Vector3(0f, 0f, -3f), new List<GameObject> { GameRun.Body("Tree_2") });
             homeSite.OnEndDrag();
             game.RunSeconds(0.5f);
             Assert.Equal(26 - 3, GameRun.UserData.Nature.Single(nature => nature.Id == "Tree_2").GridPosY);
@@ -76,7 +66,7 @@ namespace Obbenor.Tests.Jobs {
         public void ObstacleMoveClosedOrRefusedLeavesTheObstacleWhereItWas() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
-                Vector3 from = Body("Tree_2").transform.position;
+                Vector3 from = GameRun.Body("Tree_2").transform.position;
                 int diamonds = GameRun.UserData.Diamond;
 
                 // The payment popup closed.
@@ -160,11 +150,11 @@ namespace Obbenor.Tests.Jobs {
                 store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "BunkerLv1").OnButtonClick();
                 GameRun.Get<HomeSiteManager>().SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
                 game.RunSeconds(1f);
-                HomeStatusIndicator indicator = Body("BunkerLv1_8").GetComponent<HomeStatusIndicator>();
+                HomeStatusIndicator indicator = GameRun.Body("BunkerLv1_8").GetComponent<HomeStatusIndicator>();
                 BunkerManager bunker = GameRun.Get<BunkerManager>();
 
                 // The banking button: nothing banked of what it holds, no cooldown.
-                Tap(game, "BunkerLv1_8");
+                game.Tap("BunkerLv1_8");
                 indicator.OnBunkerBankingClick();
                 Assert.True(bunker.SavingUIObject.activeSelf);
                 Assert.Equal("0/500", bunker.BankedSupplyText.text);

@@ -42,15 +42,6 @@ namespace Obbenor.Tests.Jobs {
             return space.IndicatorUI;
         }
 
-        // The player taps the building: the camera focuses on it and its buttons show.
-        static HomeStatusIndicator TapBuilding(GameRun game, string id) {
-            Structure structure = GameRun.Get<WorldEngine>().World.GetAllStructures().Single(s => s.Id == id);
-            GameObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(structure).gameObject;
-            HomeSite.SelectStructure(body);
-            game.RunSeconds(1f);
-            return body.GetComponent<HomeStatusIndicator>();
-        }
-
         // Timers run on the clock: the time passes, then frames until the timer is done.
         static void PassTimer(GameRun game, TimerEvent timer) {
             GameRun.PassTime((timer.ExpirationTime - GlobalManager.Instance.GetTime()).TotalSeconds + 1);
@@ -219,7 +210,7 @@ namespace Obbenor.Tests.Jobs {
                 int block = HomeSite.InputManager.BlockWorldInput;
 
                 // The lab's research button, the biters' portrait, then the research button.
-                TapBuilding(game, lab.Id).OnZLabResearchClick();
+                game.Tap(lab.Id).OnZLabResearchClick();
                 Assert.True(zLab.UIObject.activeSelf);
                 zLab.ZombieSlotEntries[0].OnPortraitClick();
                 Assert.True(zLab.ResearchTargetUIObject.activeSelf);
@@ -232,7 +223,7 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal("BitersLv2", timer.TargetOfEvent);
 
                 // While it runs the biters' portrait is busy: tapping it starts nothing.
-                TapBuilding(game, lab.Id).OnZLabResearchClick();
+                game.Tap(lab.Id).OnZLabResearchClick();
                 zLab.ZombieSlotEntries[0].OnPortraitClick();
                 Assert.True(zLab.ResearchListUIObject.activeSelf);
                 zLab.OnCloseButtonClick();

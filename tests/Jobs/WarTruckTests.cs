@@ -15,15 +15,6 @@ namespace Obbenor.Tests.Jobs {
     public class WarTruckTests {
         static HomeSiteManager HomeSite { get { return GameRun.Get<HomeSiteManager>(); } }
 
-        // The player taps the building: the camera focuses on it and its buttons show.
-        static HomeStatusIndicator TapBuilding(GameRun game, string id) {
-            Structure structure = GameRun.Get<WorldEngine>().World.GetAllStructures().Single(s => s.Id == id);
-            GameObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(structure).gameObject;
-            HomeSite.SelectStructure(body);
-            game.RunSeconds(1f);
-            return body.GetComponent<HomeStatusIndicator>();
-        }
-
         [Fact]
         public void AbilityIsResearchedInTheArmoryAndTheArmoryIsBusyUntilItsTime() {
             using(GameRun game = new GameRun()) {
@@ -43,7 +34,7 @@ namespace Obbenor.Tests.Jobs {
 
                 // The armory's research button lists the five abilities, the flare first; its
                 // portrait opens its upgrade, whose button starts the research.
-                TapBuilding(game, armory.Id).OnWarTruckResearchClick();
+                game.Tap(armory.Id).OnWarTruckResearchClick();
                 Assert.True(garage.CanvasUIObject.activeSelf);
                 Assert.All(garage.AbilitySlotList, slot => Assert.True(slot.EntryObject.activeSelf));
                 garage.AbilitySlotList[0].OnPortraitButtonClick();
@@ -58,7 +49,7 @@ namespace Obbenor.Tests.Jobs {
 
                 // While it runs, the rocket's research is refused: the player is asked to finish
                 // the running one first.
-                TapBuilding(game, armory.Id).OnWarTruckResearchClick();
+                game.Tap(armory.Id).OnWarTruckResearchClick();
                 garage.AbilitySlotList[1].OnPortraitButtonClick();
                 garage.AbilityUpgradeUI.OnUpgradeClicked();
                 game.RunSeconds(0.5f);
