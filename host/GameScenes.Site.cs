@@ -8,10 +8,10 @@ namespace Obbenor.Host
 {
     public static partial class GameScenes
     {
-        // The static data's site (PlayerDefault): 30 squares of one unit a side, centred on the
+        // The static data's site (PlayerDefault): 80 squares of one unit a side, centred on the
         // origin; its walls run from square 8 to its north and east edges, and the base's
         // buildings stand around its headquarters (square 18), in its south-west corner.
-        const float SiteHalfSize = 15f;
+        const float SiteHalfSize = 40f;
         const float BaseCentre = 18.5f - SiteHalfSize;
 
         // The world camera looks down at the base's centre from ten units away; the limits of its

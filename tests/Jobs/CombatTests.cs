@@ -47,6 +47,14 @@ namespace Obbenor.Tests.Jobs {
             return new Vector3(corner.x + east, 0f, corner.y + north);
         }
 
+        // Waits for the stage's combat with its chance fixed, as a replay fixes it: on the
+        // watchtower's chance the dropped zombies can die first, and a PvE stage then waits for the
+        // war truck's abilities (it has no time limit).
+        internal static void StageLoads(GameRun game) {
+            GameRun.Get<CombatModel>().RandomSeed = 1;
+            Assert.True(game.RunUntil(InMission), "the stage did not load");
+        }
+
         // Runs the combat to its end and past the score's stars, accepting the reward refugee when
         // the stage gives one, until the result screen shows.
         internal static void RunCombatToResult(GameRun game) {
@@ -72,7 +80,7 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 int supply = GameRun.UserData.Supply;
                 OpenStage(game).StartStage();
-                Assert.True(game.RunUntil(InMission), "the stage did not load");
+                StageLoads(game);
 
                 // The first truck's slot is selected; it is dropped inside the base.
                 Drop(InBase(5f, 3f));

@@ -34,11 +34,7 @@ namespace Obbenor.Tests.Jobs {
 
         static string DataFolder() { return Path.Combine(Path.GetTempPath(), "obbenor-tool-" + Guid.NewGuid().ToString("N")); }
 
-        // The tester places its towers around square 40 (CombatTester.TowerMidX/Y) of the site
-        // PlayerDefault, which the data keeps at 30 squares: on the 80 squares the tester implies,
-        // Home's site loads its walls' models for seconds and the guide missions' controller reads
-        // a body not loaded yet (GuideMissionUIController.cs:319). Until that is settled:
-        [Fact(Skip = "needs the PlayerDefault site at 80 squares, see the comment")]
+        [Fact]
         public void CombatTesterPrintsTheResultOfTheTestScaledByHqLevel() {
             // Two towers (400 HP) at HQ level 2 with 4 refugees each (10% a refugee) against 3 biters.
             var run = Start(DataFolder(), "combat-test", "WatchTowerLv1", "2", "BitersLv1", "3", "2", "4");
@@ -68,7 +64,8 @@ namespace Obbenor.Tests.Jobs {
             Assert.Equal(0, run.ExitCode);
             // The simulator's logger writes to the console.
             Assert.Contains("Log: Loaded static data components: ", run.Output);
-            Assert.Contains(": the defence won, buildings left 2, zombies left 0", run.Output);
+            // The combat's chance is the combat model's own: a biter may pull one tower down first.
+            Assert.Matches(": the defence won, buildings left [12], zombies left 0", run.Output);
         }
 
         [Fact]

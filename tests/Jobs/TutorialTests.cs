@@ -78,7 +78,8 @@ namespace Obbenor.Tests.Jobs {
                 stage.BroadcastSelecting();
                 Read();
                 stage.StartStage();
-                Assert.True(game.RunUntil(() => CombatTests.InMission() && Step() == "tutorial_attack"), "the stage did not load");
+                CombatTests.StageLoads(game);
+                Assert.True(game.RunUntil(() => Step() == "tutorial_attack"), "the stage did not load");
                 CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
                 combatUI.SpawnTogglePanel.ZombieList[0].OnClick(true);
                 Read();
