@@ -19,8 +19,7 @@ namespace Obbenor.Tests.Jobs {
         // A building upgraded from its info (a worker hired first), and its time passed.
         public static void Upgrade(GameRun game, string id, string nextLevel) {
             GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-            SimulationManager simulation = GameRun.Get<SimulationManager>();
-            GameObject body = simulation.GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().World.GetAllStructures().Single(s => s.Id == id)).gameObject;
+            GameObject body = GameRun.Body(id);
             // A tap on a building whose produce waits collects it; the next one selects it.
             HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
             for(int tap = 0; tap < 2 && homeSite.SelectedGameObject != body; tap++) {
@@ -85,7 +84,7 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 Upgrade(game, "HeadquartersLv1_1", "HeadquartersLv2");
                 SimulationManager simulation = GameRun.Get<SimulationManager>();
-                Transform headquarters = simulation.GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().GetWorldObjectFromId("HeadquartersLv1_1")).transform;
+                Transform headquarters = GameRun.Body("HeadquartersLv1_1").transform;
                 GuideMissionIndicatorUI bubble = null;
                 Assert.True(game.RunUntil(() => (bubble = Object.FindObjectOfType<GuideMissionIndicatorUI>()) != null && bubble.transform.parent == headquarters), "no guide bubble");
 

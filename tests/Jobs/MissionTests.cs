@@ -34,15 +34,6 @@ namespace Obbenor.Tests.Jobs {
             return user;
         }
 
-        // The player taps the scout camp on the site: its info and buttons open.
-        static HomeStatusIndicator ScoutCampButtons(GameRun game) {
-            Structure camp = GameRun.Get<WorldEngine>().World.GetAllStructures().First(structure => structure.Id == ScoutCamp);
-            GameObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(camp).gameObject;
-            GameRun.Get<HomeSiteManager>().SelectStructure(body);
-            game.RunSeconds(1f);
-            return body.GetComponent<HomeStatusIndicator>();
-        }
-
         // The mission list's entries, in the data's order.
         static MissionEntryUI[] Entries() {
             return GameRun.Get<MissionUIManager>().MissionListTransform.GetComponentsInChildren<MissionEntryUI>();
@@ -51,7 +42,7 @@ namespace Obbenor.Tests.Jobs {
         // The scout camp's mission button, then the list's entry of the mission (the first one
         // unless another is given).
         static MissionScreenUI OpenMission(GameRun game, int entry = 0) {
-            ScoutCampButtons(game).OnMissionClick();
+            game.Tap(ScoutCamp).OnMissionClick();
             Entries()[entry].OnMissionEntryClicked();
             return Screen;
         }
@@ -73,7 +64,7 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 StartUpWithPeople(game);
                 MissionUIManager missions = GameRun.Get<MissionUIManager>();
-                ScoutCampButtons(game).OnMissionClick();
+                game.Tap(ScoutCamp).OnMissionClick();
                 Assert.True(missions.IsOpened());
                 Assert.Equal(new[] { "Scout the Road", "Scout the Town" }, Entries().Select(e => e.MissionNameText.text));
                 MissionEntryUI entry = Entries()[0];
@@ -115,7 +106,7 @@ namespace Obbenor.Tests.Jobs {
 
                 // The camp's quick button opens the mission; its reward button: the server
                 // confirms, the refugee waits in the station.
-                ScoutCampButtons(game).OnQuickButtonClicked();
+                game.Tap(ScoutCamp).OnQuickButtonClicked();
                 Assert.True(Screen.IsOpened());
                 Screen.OnGetRewardClick();
                 Assert.True(game.RunUntil(() => user.ActiveMission == null));
@@ -146,7 +137,7 @@ namespace Obbenor.Tests.Jobs {
                 GameRun.PassTime((timer.ExpirationTime - timer.StartTime).TotalSeconds);
                 Assert.True(game.RunUntil(() => user.ActiveMission.RewardPersonName != null));
                 string reward = user.ActiveMission.RewardPersonName;
-                ScoutCampButtons(game).OnQuickButtonClicked();
+                game.Tap(ScoutCamp).OnQuickButtonClicked();
                 Screen.OnGetRewardClick();
                 Assert.True(game.RunUntil(() => user.ActiveMission == null));
                 Assert.Contains(reward, user.RefugeeArrivals[0].CurrentInhabitants);
@@ -168,7 +159,7 @@ namespace Obbenor.Tests.Jobs {
                 screen.OnStartMissionClick();
                 game.RunSeconds(1f);
 
-                ScoutCampButtons(game).OnQuickButtonClicked();
+                game.Tap(ScoutCamp).OnQuickButtonClicked();
                 int diamonds = user.Diamond;
                 int shown = int.Parse(Screen.SkipAmountText.text);
                 Screen.OnSkipMissionClick();
@@ -231,7 +222,7 @@ namespace Obbenor.Tests.Jobs {
                 game.RunSeconds(1f);
 
                 // The scout camp's cancel button, confirmed.
-                ScoutCampButtons(game).OnCancelButtonClick();
+                game.Tap(ScoutCamp).OnCancelButtonClick();
                 game.ConfirmAlert();
                 Assert.Null(user.ActiveMission);
                 Assert.Null(GameRun.Get<TimerManager>().GetMissionTimer(user));

@@ -30,11 +30,7 @@ namespace Obbenor.Tests.Jobs {
                 StandInNotifications.Scheduled.Clear();
                 // A worker (the store's first, free), then the warehouse's upgrade from its info.
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-                Structure warehouse = GameRun.Get<WorldEngine>().World.GetAllStructures().First(structure => structure.Id == "WarehouseLv1_3");
-                GameObject body = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(warehouse).gameObject;
-                GameRun.Get<HomeSiteManager>().SelectStructure(body);
-                game.RunSeconds(1f);
-                HomeStatusIndicator indicator = body.GetComponent<HomeStatusIndicator>();
+                HomeStatusIndicator indicator = game.Tap("WarehouseLv1_3");
                 indicator.OnUpgradeButtonClick();
                 GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
                 game.RunSeconds(0.5f);

@@ -140,8 +140,7 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 Accept("Survivor1", "Survivor2", "Survivor3");
                 // The warehouse tapped: its info shows its free slot, one its next level opens and a paid one.
-                GameRun.Get<HomeSiteManager>().SelectStructure(GameRun.Body(WarehouseId));
-                game.RunSeconds(1f);
+                game.Tap(WarehouseId);
                 Assert.True(BuildingInfo.IsOpened());
                 PeopleAssignmentEntry slot = BuildingInfo.BuildingAssignmentContent.AssignmentSlots[0];
                 Assert.True(slot.IsEmptyEntry() && !slot.IsLocked());
@@ -173,8 +172,7 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-                GameRun.Get<HomeSiteManager>().SelectStructure(GameRun.Body(WorkshopId));
-                game.RunSeconds(1f);
+                game.Tap(WorkshopId);
                 PeopleAssignmentEntry slot = BuildingInfo.BuildingAssignmentContent.AssignmentSlots[0];
                 Assert.Equal("Worker1", slot.PeopleName);
 

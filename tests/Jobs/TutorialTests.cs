@@ -101,8 +101,7 @@ namespace Obbenor.Tests.Jobs {
                 GameRun.PassTime((timer.ExpirationTime - timer.StartTime).TotalSeconds);
                 Assert.True(game.RunUntil(() => Step() == "tutorial_quarantine_station"), "the reinforcement did not move the tutorial on");
                 Read();
-                SimulationManager simulation = GameRun.Get<SimulationManager>();
-                GameRun.Get<HomeSiteManager>().SelectStructure(simulation.GetPhysicalObjectForWorldObject(GameRun.Get<Obbenor.Game.World.WorldEngine>().GetWorldObjectFromId("QuarantineStationLv1_7")).gameObject);
+                GameRun.Get<HomeSiteManager>().SelectStructure(GameRun.Body("QuarantineStationLv1_7"));
 
                 // The end: the flag sent, the next worker given (the first was hired), the guide missions' bubble up.
                 Assert.True(game.RunUntil(() => user.TutorialFlags.Contains("_TUTORIAL_DONE")), "the tutorial did not end");
