@@ -2,7 +2,8 @@
 // StandInScenes, Resources and AssetBundle). A placeholder GameObject is like a prefab asset:
 // active, in no scene, never woken and not found by the Find functions; Instantiate makes a live
 // copy of it. It answers GetComponent<T>() and GetComponentInChildren<T>() with a new blank T
-// when it has none, since the absent prefab would have held that component.
+// when it has none, since the absent prefab would have held that component. A component's empty
+// transform field gets a placeholder child of the component's object instead (Part).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,6 +32,15 @@ namespace UnityEngine {
             if(asset != null && asset.GetType().Assembly != standInAssembly)
                 FillFields(asset);
             return asset;
+        }
+
+        // A component's transform field stands for a part of its own object (a slot, a parent, a
+        // point): a blank child, in the object's scene, that goes with the object.
+        static Object Part(Component owner, Type type) {
+            GameObject part = NewObject(type.Name);
+            part.transform.SetParentRaw(owner.transform);
+            GameObject.Adopt(part, owner.gameObject.scene);
+            return AddBlank(part, type);
         }
 
         internal static GameObject NewObject(string name) {
@@ -91,7 +101,7 @@ namespace UnityEngine {
             object value = f.GetValue(target);
             if(typeof(Object).IsAssignableFrom(type)) {
                 if(ReferenceEquals(value, null))
-                    f.SetValue(target, Named(Make(type), f.Name));
+                    f.SetValue(target, Named(typeof(Transform).IsAssignableFrom(type) && target is Component owner ? Part(owner, type) : Make(type), f.Name));
                 return;
             }
             Type element = type.IsArray ? type.GetElementType()

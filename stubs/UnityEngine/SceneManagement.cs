@@ -77,7 +77,9 @@ namespace UnityEngine.SceneManagement {
 
         static void Load(string sceneName, LoadSceneMode mode) {
             if(mode == LoadSceneMode.Single) {
-                foreach(GameObject go in GameObject.All.Where(g => g.transform.parent == null && g.scene != Scene.DontDestroyOnLoadScene).ToList())
+                // The scene's roots, and the live objects put under a placeholder in no scene, which
+                // stands for absent content of the scene.
+                foreach(GameObject go in GameObject.All.Where(g => (g.transform.parent == null || !g.transform.parent.gameObject.scene.IsValid()) && g.scene != Scene.DontDestroyOnLoadScene).ToList())
                     StandInPlayerLoop.DestroyNow(go);
                 loaded.RemoveWhere(handle => handle != Scene.DontDestroyOnLoadScene.handle);
             }
