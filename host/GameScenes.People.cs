@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
+using Obbenor.Game.Unity;
 using Obbenor.Game.Util;
 using UnityEngine;
 
@@ -24,7 +25,8 @@ namespace Obbenor.Host
         // The data's people show two abilities; a legendary one shows one more.
         const int PeopleAbilities = 3;
 
-        // The station's window, hidden until opened, and its page of slots.
+        // The station's window, hidden until opened, and its page of slots, each with the socket of
+        // its newcomer effect.
         static void QuarantineStation(QuarantineStationManager quarantineStationManager)
         {
             quarantineStationManager.QuarantineStationUICanvas = Hidden(quarantineStationManager, "QuarantineStationUICanvas");
@@ -32,6 +34,7 @@ namespace Obbenor.Host
             for (int i = 0; i < StationSlotsPerPage; i++)
             {
                 quarantineStationManager.PeopleAssignmentSlots[i] = Slot(quarantineStationManager.QuarantineStationUICanvas.transform, "Slot" + (i + 1));
+                Child<EffectSocket>(quarantineStationManager.PeopleAssignmentSlots[i], "EffectSocket");
             }
         }
 
@@ -57,8 +60,8 @@ namespace Obbenor.Host
             peopleManagementManager.PeopleCapacityUI = capacity;
         }
 
-        // The building popup, hidden until opened, and its assignment slots: two rows of the
-        // widest layout.
+        // The building popup, hidden until opened, its assignment slots (two rows of the widest
+        // layout) and its upgrade panel.
         static void BuildingInfoPopup(BuildingInfoPopupManager buildingInfoPopupManager)
         {
             buildingInfoPopupManager.PopupUIObject = Hidden(buildingInfoPopupManager, "PopupUIObject");
@@ -69,6 +72,16 @@ namespace Obbenor.Host
                 assignmentContent.AssignmentSlots.Add(Slot(assignmentContent, "Slot" + (i + 1)));
             }
             buildingInfoPopupManager.BuildingAssignmentContent = assignmentContent;
+            UpgradePanel(buildingInfoPopupManager);
+        }
+
+        // The building popup's upgrade panel, hidden until a building's Upgrade opens it.
+        static void UpgradePanel(BuildingInfoPopupManager buildingInfoPopupManager)
+        {
+            BuildingUpgradingContent upgradingContent = Child<BuildingUpgradingContent>(buildingInfoPopupManager, "BuildingUpgradingContent");
+            upgradingContent.UIObject = Hidden(upgradingContent, "UIObject");
+            upgradingContent.ShadowBackground = Hidden(upgradingContent, "ShadowBackground");
+            buildingInfoPopupManager.BuildingUpgradingContent = upgradingContent;
         }
 
         // A person's info popup, hidden until opened, with its ability entries.

@@ -15,7 +15,8 @@ namespace Obbenor.Host
 
         // What the visited site reads as Home has it: the world camera (the scene's main camera,
         // handed to the player after its initial movement), the site zombies, the building info
-        // popup (hidden until a building is chosen) and the status indicator on the building body.
+        // popup (hidden until a building is chosen, with its upgrade panel) and the status indicator
+        // on the building body.
         static void VisitSite(VisitSiteManager visitSiteManager)
         {
             visitSiteManager.WorldCamera = Root<WorldCamera>("WorldCamera");
@@ -25,11 +26,12 @@ namespace Obbenor.Host
             Root<HomeSiteZombieManager>("HomeSiteZombieManager");
             BuildingInfoPopupManager buildingInfoPopup = Root<BuildingInfoPopupManager>("BuildingInfoPopupManager");
             buildingInfoPopup.PopupUIObject = Hidden(buildingInfoPopup, "PopupUIObject");
+            UpgradePanel(buildingInfoPopup);
             StandInScenes.FillPlaceholders(visitSiteManager.VisitBuildingPhysicalObjectPrefab.AddComponent<VisitStatusIndicator>());
         }
 
         // The leaderboard's window, hidden until opened: the global tab's list (one cell prefab)
-        // and the tabs, each telling the manager when it is switched on.
+        // and the tabs, each telling the manager when it is switched on, one of them on at a time.
         static void Leaderboard(LeaderboardUIManager leaderboardUIManager)
         {
             leaderboardUIManager.UIObject = Hidden(leaderboardUIManager, "UIObject");
@@ -49,6 +51,9 @@ namespace Obbenor.Host
             leaderboardUIManager.GlobalLeaderboardTap.onValueChanged.AddListener(leaderboardUIManager.OnGlobalRankingClicked);
             leaderboardUIManager.FriendLeaderboardTap = Child<UnityEngine.UI.Toggle>(leaderboardUIManager.UIObject.transform, "FriendTab");
             leaderboardUIManager.FriendLeaderboardTap.onValueChanged.AddListener(leaderboardUIManager.OnFriendRankingClicked);
+            UnityEngine.UI.ToggleGroup tabs = leaderboardUIManager.UIObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+            leaderboardUIManager.GlobalLeaderboardTap.group = tabs;
+            leaderboardUIManager.FriendLeaderboardTap.group = tabs;
         }
 
         // The league screen, hidden until opened: an entry for each league, with a text for each

@@ -198,6 +198,8 @@ namespace Obbenor.Host
             // One badge for each store tab that shows one: buildings, defence, attack, people.
             StoreUIManager storeUIManager = Window<StoreUIManager>("StoreUIManager", (m, w) => m.StoreUIObject = w);
             storeUIManager.StoreBadgeList = new BadgeUI[4];
+            // A diamond purchase's reward icons fly to the resource bar.
+            storeUIManager.CollectingRewardPrefab = UICollectingEffect("CollectingReward");
             // One tab for each store category, in the categories' order, each telling the manager
             // when it is switched on.
             Action<bool>[] tabClicks = { storeUIManager.OnBuildingsTapClick, storeUIManager.OnDefenseTapClick, storeUIManager.OnAttackTapClick,

@@ -3,7 +3,8 @@
 // active, in no scene, never woken and not found by the Find functions; Instantiate makes a live
 // copy of it. It answers GetComponent<T>() and GetComponentInChildren<T>() with a new blank T
 // when it has none, since the absent prefab would have held that component. A component's empty
-// transform field gets a placeholder child of the component's object instead (Part).
+// transform field, and a prefab's empty object or component field, gets a placeholder child of the
+// component's object instead (Part).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,12 +36,18 @@ namespace UnityEngine {
         }
 
         // A component's transform field stands for a part of its own object (a slot, a parent, a
-        // point): a blank child, in the object's scene, that goes with the object.
+        // point), and a prefab's (in no scene) object and component fields for its own parts, which
+        // each copy holds its own of: a blank child, in the object's scene, that goes with the object.
+        static bool IsPart(Component owner, Type type) {
+            return typeof(Transform).IsAssignableFrom(type) || !owner.gameObject.scene.IsValid() && !type.IsAbstract
+                && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !filling.Any(c => c.GetType() == type));
+        }
+
         static Object Part(Component owner, Type type) {
             GameObject part = NewObject(type.Name);
             part.transform.SetParentRaw(owner.transform);
             GameObject.Adopt(part, owner.gameObject.scene);
-            return AddBlank(part, type);
+            return type == typeof(GameObject) ? part : AddBlank(part, type);
         }
 
         internal static GameObject NewObject(string name) {
@@ -101,7 +108,7 @@ namespace UnityEngine {
             object value = f.GetValue(target);
             if(typeof(Object).IsAssignableFrom(type)) {
                 if(ReferenceEquals(value, null))
-                    f.SetValue(target, Named(typeof(Transform).IsAssignableFrom(type) && target is Component owner ? Part(owner, type) : Make(type), f.Name));
+                    f.SetValue(target, Named(target is Component owner && IsPart(owner, type) ? Part(owner, type) : Make(type), f.Name));
                 return;
             }
             Type element = type.IsArray ? type.GetElementType()

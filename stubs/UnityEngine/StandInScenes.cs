@@ -33,7 +33,8 @@ namespace UnityEngine {
         // (public or [SerializeField], not [NonSerialized], of a UnityEngine.Object type, or a
         // list or array of them) that is still null a blank placeholder, as Unity's loader would
         // give the authored object: a blank GameObject for a GameObject field, a blank GameObject
-        // holding the component for a component field, a blank asset for an asset field. A null
+        // holding the component for a component field (on a prefab, and for a transform field, a
+        // blank child of the component's object), a blank asset for an asset field. A null
         // list or array becomes an empty one; null entries get placeholders. A null list or array
         // of the game's [Serializable] classes becomes an empty one too, as Unity loads it. The
         // placeholders' own components are filled the same way.

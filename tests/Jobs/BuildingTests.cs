@@ -115,8 +115,13 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
                 HireWorker();
-                game.Tap("WarehouseLv1_3").OnUpgradeButtonClick();
-                GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
+                // The first tap shows the building's buttons; Upgrade opens the upgrade window.
+                HomeStatusIndicator warehouse = game.Tap("WarehouseLv1_3");
+                Assert.True(warehouse.BasicIndicator.ButtonListObject.activeSelf);
+                warehouse.OnUpgradeButtonClick();
+                BuildingUpgradingContent upgrade = GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent;
+                Assert.True(upgrade.UIObject.activeSelf);
+                upgrade.OnUpgradeButtonClick();
                 game.RunSeconds(0.5f);
 
                 TimerEvent timer = Assert.Single(GameRun.UserData.TimerEvents);

@@ -1,4 +1,5 @@
 using Obbenor.Game.UI;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -27,6 +28,26 @@ namespace Obbenor.Tests.Jobs {
                 game.Close();
                 game.StartUpToHome();
                 Assert.Null(Object.FindObjectOfType<NewsPopupUI>());
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void SettingsNewsTabListsTheNewsWhileItIsOn() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                SettingNewsUIManager settings = GameRun.Get<SettingNewsUIManager>();
+                settings.OpenSettingNewsUI();
+                settings.UIObject.transform.Find("NewsTab").GetComponent<Toggle>().isOn = true;
+                game.RunSeconds(1f);
+                NewsUI news = Object.FindObjectOfType<NewsUI>();
+                NewsElementUI[] elements = news.ElementPanel.GetComponentsInChildren<NewsElementUI>();
+                Assert.Equal(2, elements.Length);
+                Assert.All(elements, element => Assert.NotNull(element.BackgroundImage.material.mainTexture));
+
+                // The settings tab hides the news.
+                settings.SettingTap.isOn = true;
+                Assert.False(news.UIObject.activeSelf);
                 Assert.Empty(game.Faults);
             }
         }

@@ -1,6 +1,8 @@
 using System;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
+using Obbenor.Game.UI;
+using Obbenor.Game.Util;
 using Xunit;
 
 namespace Obbenor.Tests.Jobs {
@@ -41,7 +43,12 @@ namespace Obbenor.Tests.Jobs {
                 string arrived = station.CurrentInhabitants[waiting];
                 Assert.NotNull(Refugees.GetRefugeeData(arrived));
                 Assert.Equal(due + Refugees.GetArrivalIntervalForStation(GameRun.UserData, StationId), station.NextArrivalTime);
+                // The station opened from its quick button once the refugee has walked in shows
+                // the newcomer's effect.
+                Assert.True(game.RunUntil(() => RefugeeUtil.GetRefugeesPhysicallyInStation(StationId).Contains(arrived)), "the refugee did not walk in");
+                GameRun.Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
                 game.RunSeconds(1f);
+                Assert.True(GameRun.Get<QuarantineStationManager>().IsOpened());
                 Assert.Empty(game.Faults);
             }
         }

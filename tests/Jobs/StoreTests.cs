@@ -1,6 +1,7 @@
 using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
+using Obbenor.Game.UI;
 using Obbenor.Game.Util;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -130,26 +131,27 @@ namespace Obbenor.Tests.Jobs {
                 UserDataModel user = GameRun.UserData;
                 int diamonds = user.Diamond;
 
-                // The billing store answers unpaid: the purchase fails and nothing is given.
-                bool? completed = null;
-                Purchases.PurchaseHardCurrency("DiamondPack1", done => completed = done);
+                // The store's diamond pack. The billing store answers unpaid: the purchase fails
+                // and nothing is given.
+                StoreUIManager store = GameRun.Get<StoreUIManager>();
+                store.OpenStoreUI(StoreData.StoreCategory.Treasure);
+                StoreButton pack = store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "DiamondPack1");
+                pack.OnButtonClick();
                 game.RunSeconds(1f);
-                Assert.False(completed);
                 Assert.Equal(diamonds, user.Diamond);
                 Assert.False(user.HasMadeCashPurchase);
 
                 // Paid: the receipt is verified by the server, then the pack's diamonds arrive.
-                completed = null;
                 StandInStore.PurchasesSucceed = true;
                 try {
-                    Purchases.PurchaseHardCurrency("DiamondPack1", done => completed = done);
+                    pack.OnButtonClick();
                 } finally {
                     StandInStore.PurchasesSucceed = false;
                 }
-                Assert.True(completed);
                 Assert.True(game.RunUntil(() => user.Diamond != diamonds, 300));
                 Assert.Equal(diamonds + 500, user.Diamond);
                 Assert.True(user.HasMadeCashPurchase);
+                game.RunSeconds(3f);
                 Assert.Empty(game.Faults);
             }
         }

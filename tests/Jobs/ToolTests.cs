@@ -103,7 +103,9 @@ namespace Obbenor.Tests.Jobs {
                 // The HUD's store button; in edit mode the edit-mode store opens with every item.
                 store.OpenStoreUI();
                 Assert.True(store.EditorStoreUI.StoreUICanvas.activeSelf);
-                store.EditorStoreUI.ItemListContainer.GetComponentsInChildren<EditorStoreButton>().First(button => button.ItemName == "FarmLv1").OnClick();
+                EditorStoreButton farm = store.EditorStoreUI.ItemListContainer.GetComponentsInChildren<EditorStoreButton>().First(button => button.ItemName == "FarmLv1");
+                Assert.Contains(DataUtil.GetDisplayName("FarmLv1"), farm.DescriptionText.text);
+                farm.OnClick();
                 HomeSiteManager homeSite = GameRun.Get<HomeSiteManager>();
                 Assert.True(homeSite.IsStorePreview);
                 Assert.False(store.EditorStoreUI.StoreUICanvas.activeSelf);

@@ -84,8 +84,12 @@ namespace Obbenor.Tests.Jobs {
                 BuildingInfoPopupManager info = GameRun.Get<BuildingInfoPopupManager>();
                 int gas = user.Gas;
 
-                // No worker in the workshop: the upgrade is refused.
-                TapTruck(game, Truck).BuildingButtons.UpgradeButton.onClick.Invoke();
+                // The first tap shows the truck's buttons. No worker in the workshop: the upgrade
+                // is refused.
+                CargoTruckIndicatorUI truck = TapTruck(game, Truck);
+                Assert.True(truck.ButtonListObject.activeSelf);
+                truck.BuildingButtons.UpgradeButton.onClick.Invoke();
+                Assert.True(info.BuildingUpgradingContent.UIObject.activeSelf);
                 info.BuildingUpgradingContent.OnUpgradeButtonClick();
                 game.RunSeconds(0.5f);
                 Assert.Null(Timer(TimerEvent.EventType.CargoTruckUpgrade));

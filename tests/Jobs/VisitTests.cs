@@ -3,6 +3,7 @@ using System.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.UI;
+using Obbenor.Game.Util;
 using Obbenor.Game.Unity;
 using Obbenor.Game.World;
 using UnityEngine;
@@ -108,6 +109,13 @@ namespace Obbenor.Tests.Jobs {
                 BuildingInfoPopupManager buildingInfo = GameRun.Get<BuildingInfoPopupManager>();
                 Assert.True(buildingInfo.PopupUIObject.activeSelf);
                 Assert.Equal(farm.Id, buildingInfo.BuildingId);
+                VisitStatusIndicator indicator = Body(farm.Id).GetComponent<VisitStatusIndicator>();
+                Assert.True(indicator.NormalCanvas.activeSelf);
+                Assert.Contains(DataUtil.GetDisplayName("FarmLv1"), indicator.BuildingNameText.text);
+                // A tap on open ground closes it.
+                GameRun.Get<SimulationManager>().OnSimulationInput(new RaycastHit[0]);
+                game.RunSeconds(0.5f);
+                Assert.False(buildingInfo.PopupUIObject.activeSelf);
 
                 GameRun.Get<VisitUIManager>().ReturnHome();
                 Assert.True(game.RunUntil(GameRun.HomeHoldsTheBuildings), "not back home");
@@ -121,7 +129,11 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 List<LeaderboardEntry> rows = OpenLeaderboard(game);
                 LeaderboardEntry own = Row(rows, "Survivor");
-                GameRun.Get<LeaderboardUIManager>().OnClosePopup();
+                // The friend tab hides the global list.
+                LeaderboardUIManager leaderboard = GameRun.Get<LeaderboardUIManager>();
+                leaderboard.FriendLeaderboardTap.isOn = true;
+                Assert.False(leaderboard.GlobalContainer.gameObject.activeSelf);
+                leaderboard.OnClosePopup();
                 GameRun.Get<HomeSiteUiManager>().OnTryToChangeName(false);
                 ChangeNamePopup popup = Object.FindObjectOfType<ChangeNamePopup>();
                 popup.InputNameField.text = "Zed";
