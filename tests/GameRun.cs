@@ -50,9 +50,8 @@ namespace Obbenor.Tests {
         public static UserDataModel UserData { get { return Get<UserDataManager>().GetLocalUserData(); } }
 
         // Loads the first scene and runs frames until Home holds the player's buildings and a body
-        // for each structure of its site (one model loads a frame: the walls take
-        // seconds), then two seconds more for the rest of the site. A new player meets the
-        // tutorial there and ends it with its skip button.
+        // for each structure of its site, then a second more. A new player meets the tutorial
+        // there and ends it with its skip button.
         public void StartUpToHome() {
             StartUpToHomeInTheTutorial();
             TutorialManager tutorial = Get<TutorialManager>();
@@ -64,7 +63,7 @@ namespace Obbenor.Tests {
         public void StartUpToHomeInTheTutorial() {
             SceneManager.LoadScene("Loading");
             Assert.True(RunUntil(HomeHoldsTheBuildings), "the game did not reach Home");
-            RunSeconds(2f);
+            RunSeconds(1f);
         }
 
         public bool RunUntil(Func<bool> condition, int maxFrames = MaxFrames) {

@@ -168,10 +168,14 @@ namespace UnityEngine {
             return Time.frameCount > c.YieldFrame;
         }
 
+        // True while the frame resumes its coroutines.
+        internal static bool ResumingCoroutines { get; private set; }
         static void ResumeCoroutines(bool endOfFrame) {
+            ResumingCoroutines = true;
             foreach(Coroutine c in coroutines.ToList())
                 if(!c.Done && c.Child == null && Ready(c, endOfFrame))
                     Step(c);
+            ResumingCoroutines = false;
         }
 
         internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) {

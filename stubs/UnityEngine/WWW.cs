@@ -2,7 +2,8 @@
 // local files for file: and jar: URLs. The request runs on a background task; its result is
 // handed to the frame loop, so isDone, error and the data change between frames, and a coroutine
 // that yields the WWW resumes once it is done. Asset bundles are plain: LoadFromCacheOrDownload
-// fetches nothing and gives a bundle of placeholders on the next frame.
+// fetches nothing and gives a bundle of placeholders: at once to a resumed coroutine, otherwise on
+// the next frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,8 +27,13 @@ namespace UnityEngine {
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
             Task.Run(() => Fetch(url, postData, headers ?? new Dictionary<string, string>()));
         }
+        // Asked for by a resumed coroutine (a loader going through its queue), the bundle is done at
+        // once; asked for elsewhere, on the next frame, so no call gets it back before it returns.
         WWW(AssetBundle bundle) {
-            StandInPlayerLoop.RunOnMainThread(() => Finish(new byte[0], null, new Dictionary<string, string>(), bundle));
+            if(StandInPlayerLoop.ResumingCoroutines)
+                Finish(new byte[0], null, new Dictionary<string, string>(), bundle);
+            else
+                StandInPlayerLoop.RunOnMainThread(() => Finish(new byte[0], null, new Dictionary<string, string>(), bundle));
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(new AssetBundle()); }

@@ -73,26 +73,30 @@ namespace Obbenor.Tests.Jobs {
             }
         }
 
+        // The guide missions' bubble, on the headquarters, tapped: their popup, with the guide
+        // refugee's model.
+        static GuideMissionUI OpenGuide() {
+            GuideMissionIndicatorUI bubble = Object.FindObjectOfType<GuideMissionIndicatorUI>();
+            Assert.Equal(GameRun.Body("HeadquartersLv1_1").transform, bubble.transform.parent);
+            bubble.OnClick();
+            GuideMissionUI popup = Object.FindObjectOfType<GuideMissionUI>();
+            PhysicalObject refugee = GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().GetWorldObjectFromId(GuideRefugee));
+            Assert.Equal(refugee.VisualObject.name + "(Clone)", popup.ModelPosition.GetChild(0).name);
+            return popup;
+        }
+
         [Fact]
         public void FulfilledGuideMissionsRewardIsCollectedFromItsEntry() {
             using(GameRun game = new GameRun()) {
-                // The guide missions start in Home once the tutorial is over: here at the next start.
-                // Their bubble, put up half a second into Home, finds the guide refugee without a
-                // body yet; the headquarters' upgrade puts it up again on the new headquarters.
+                // The guide missions start in Home once the tutorial is over, at its skip and at
+                // each later start: a second into Home, their bubble opens them beside the guide
+                // refugee's model.
                 game.StartUpToHome();
                 game.Close();
                 game.StartUpToHome();
-                Upgrade(game, "HeadquartersLv1_1", "HeadquartersLv2");
-                SimulationManager simulation = GameRun.Get<SimulationManager>();
-                Transform headquarters = GameRun.Body("HeadquartersLv1_1").transform;
-                GuideMissionIndicatorUI bubble = null;
-                Assert.True(game.RunUntil(() => (bubble = Object.FindObjectOfType<GuideMissionIndicatorUI>()) != null && bubble.transform.parent == headquarters), "no guide bubble");
+                GuideMissionUI popup = OpenGuide();
 
-                // The bubble opens the guide missions beside the guide refugee's model: the farm's
-                // upgrade, not yet done, is refused.
-                bubble.OnClick();
-                GuideMissionUI popup = Object.FindObjectOfType<GuideMissionUI>();
-                Assert.Equal(simulation.GetPhysicalObjectForWorldObject(GameRun.Get<WorldEngine>().GetWorldObjectFromId(GuideRefugee)).VisualObject.name + "(Clone)", popup.ModelPosition.GetChild(0).name);
+                // The farm's upgrade, not yet done, is refused.
                 GuideMissionEntryUI farm = popup.GuideMissionEntryList[0];
                 Assert.Equal(GameRun.Get<LocalizationManager>().GetString("guide_1_title"), farm.TitleText.text);
                 Assert.False(farm.CompletedObject.activeSelf);
@@ -101,10 +105,11 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Empty(game.Server.Answered(GuideRewardUrl));
                 popup.OnClose();
 
-                // The farm upgraded, the entry's reward button collects the mission's diamonds.
+                // The farm upgraded (the headquarters first), the entry's reward button collects
+                // the mission's diamonds.
+                Upgrade(game, "HeadquartersLv1_1", "HeadquartersLv2");
                 Upgrade(game, "FarmLv1_2", "FarmLv2");
-                bubble.OnClick();
-                farm = Object.FindObjectOfType<GuideMissionUI>().GuideMissionEntryList[0];
+                farm = OpenGuide().GuideMissionEntryList[0];
                 Assert.True(farm.CompletedObject.activeSelf);
                 int diamonds = GameRun.UserData.Diamond;
                 farm.OnRewardButtonClicked();

@@ -107,6 +107,29 @@ namespace Obbenor.Tests.Jobs {
         }
 
         [Fact]
+        public void PveStageEndedJustAfterTheDropCountsTheTruckAndItsRetryAsksForTheRefill() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                OpenStage(game).StartStage();
+                StageLoads(game);
+
+                // The battle ended from its button two seconds after the truck's drop: the result
+                // lists the truck's zombies as spent, and the retry asks for their refill.
+                Drop(InBase(5f, 3f));
+                game.RunSeconds(2f);
+                GameRun.Get<CombatUIManager>().OnEndCombat();
+                game.ConfirmAlert();
+                RunCombatToResult(game);
+                CombatResultScreenUI result = GameRun.Get<CombatUIManager>().ResultUI;
+                Assert.NotEmpty(Engine.ActiveBattleLog.DeployedUnits);
+                Assert.NotEqual(0, result.ExpendedZombieUI.ExpendedZombieListTransform.childCount);
+                result.RetryPvE();
+                Assert.True(Object.FindObjectOfType<AlertPopup>().CostObject.activeSelf);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
         public void PvpMatchEndsWithABattleLogWhoseReplayPlaysTheSameOutcome() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();

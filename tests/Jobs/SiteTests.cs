@@ -122,7 +122,9 @@ namespace Obbenor.Tests.Jobs {
                 // popup shows them filled and its reward button gives the rewards.
                 PlayPvpMatch(game);
                 Assert.Equal(5, GameRun.Get<WorldEngine>().ActiveBattleLog.Score);
-                Object.FindObjectOfType<LeaguePromotionUI>().OnCloseClick();
+                LeaguePromotionUI promotion = null;
+                Assert.True(game.RunUntil(() => (promotion = Object.FindObjectOfType<LeaguePromotionUI>()) != null, 100), "no promotion");
+                promotion.OnCloseClick();
                 Assert.True(game.RunUntil(() => (popup = Object.FindObjectOfType<SurvivorBonusPopup>()) != null, 100), "no bonus popup");
                 Assert.Equal("5/5", popup.StarText.text);
                 int supply = user.Supply, gas = user.Gas, diamonds = user.Diamond;

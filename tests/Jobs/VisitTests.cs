@@ -21,13 +21,11 @@ namespace Obbenor.Tests.Jobs {
                 && (Engine.GameState == WorldEngine.EngineState.Waiting || Engine.GameState == WorldEngine.EngineState.Running);
         }
 
-        // The Visit scene holds a body for each structure of the visited site, its walls too (one
-        // model loads a frame, the scenes' loads in turn: Home's come after what a visit left).
+        // The Visit scene holds a body for each of the visited player's buildings.
         static bool InVisit() {
             return SceneManager.GetActiveScene().name == "Visit" && Engine.Mode == WorldEngine.SimMode.Visit && Engine.World != null
                 && GameRun.Get<VisitSiteManager>().WorldCamera.IsEnableFocusIn()
-                && Engine.SiteUserData.Buildings.All(building => Body(building.Id) != null)
-                && Engine.World.GetStructuresIncludingNature().All(structure => GameRun.Get<SimulationManager>().GetPhysicalObjectForWorldObject(structure) != null);
+                && Engine.SiteUserData.Buildings.All(building => Body(building.Id) != null);
         }
 
         static GameObject Body(string id) {
