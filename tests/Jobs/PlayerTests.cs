@@ -72,6 +72,11 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal("Spanish", GameRun.Get<LocalizationManager>().GetCurrentLanguage().Name);
                 Assert.Equal("Spanish", GameRun.UserData.Language);
                 Assert.Equal("Spanish", (string)game.Server.Answered(SetLanguageUrl)[0]["NewLanguage"]);
+
+                // The HUD's people button: the capacity tooltip is in Spanish too.
+                PeopleManagementManager people = GameRun.Get<PeopleManagementManager>();
+                people.OnPeopleManagementButtonClicked();
+                Assert.Equal("Supervivientes asignados en todos los edificios", people.PeopleCapacityUI.CapacityTooltips[0].DescriptionText.Text.text);
                 Assert.Empty(game.Faults);
             }
         }
