@@ -124,7 +124,7 @@ namespace Obbenor.Tests.Jobs {
             using(GameRun game = new GameRun()) {
                 UserDataModel user = StartUpWithPeople(game, false);
                 // A level-3 survivor, as a refugee pack brings one (the bronze pack's juniors reach
-                // level 6 at headquarters level 1).
+                // level 5 at headquarters level 1).
                 string scout = RefugeeStringId.EncodeRefugeeData(3, GradeEnum.Junior, PeopleAbilityCategory.Attack, 1);
                 GameRun.Get<UserRefugeeManager>().AcceptRefugeeNotInStation(user, scout);
                 MissionScreenUI screen = OpenMission(game, 1);

@@ -250,6 +250,19 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(packScreen.OkButton.activeSelf);
                 packScreen.OnOkButtonClicked();
                 Assert.False(packScreen.RefugeePackUIObject.activeSelf);
+
+                // Each has the health, damage and ability values of its level and grade; accepted
+                // and put in a building of its category, one adds its first ability's value there.
+                Assert.All(survivors.Select(survivor => Refugees.GetRefugeeData(survivor)), data =>
+                    Assert.True(data.Health > 0 && data.Damage > 0 && data.AbilityList.All(ability => ability.Value > 0)));
+                Accept(survivors);
+                AssignmentManager assignments = GameRun.Get<AssignmentManager>();
+                foreach(string survivor in survivors)
+                    assignments.AssignToAnyBuilding(user, survivor);
+                string placed = survivors.First(survivor => assignments.GetPersonsCurrentAssignment(user, survivor) != null);
+                AssignmentUserData building = assignments.GetPersonsCurrentAssignment(user, placed);
+                RefugeeAbilityData first = Refugees.GetRefugeeData(placed).AbilityList[0];
+                Assert.Equal(first.Value, GameRun.Get<AssignmentBonusManager>().GetTotalOfStatChange(user, building.AssignedPeople, building.Id, first.Type));
                 game.RunSeconds(1f);
                 Assert.Empty(game.Faults);
             }
