@@ -89,6 +89,9 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(2, bots.Count(bot => bot.EndsWith(" is finished")));
                 // The status: each bot sent every command, with no errors.
                 Assert.Equal(2, bots.Count(bot => bot.Contains(commands + "/" + commands) && bot.Contains("  0</color>")));
+                // Each bot signed in as a player of its own, whose name was set.
+                Assert.Equal(2, game.Server.Answered("/user/setname/1").Count);
+                Assert.DoesNotContain("Communication error with server.", run.Output);
             }
         }
 

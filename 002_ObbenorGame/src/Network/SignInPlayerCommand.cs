@@ -37,7 +37,7 @@ namespace Obbenor.Game.Network
 			// Marked as not a write command, unlike the default for the other commands.
 			isWriteCommand = false;
 			// The payload takes the plain CommandPayload base, because no session exists yet.
-			payload = new Payload(networkManager, staticDataVer);
+			payload = new Payload(networkManager, staticDataVer) { Duid = deviceId };
 		}
 
 		protected override void HandleResponse(Response response)
