@@ -3,9 +3,9 @@
 // name with that command's response type (Result 0, the times, and the fields the command's
 // Response declares, filled from the request and from the game's own static data). Compressed
 // fields use the game's CompressionUtil. It keeps each device's player data (with the buildings
-// bought, the refugees taken in and the name set), its started mission, the rivals it hands out,
-// the replays it is sent and which device's player each device is attacking, and lists the
-// commands it answered.
+// bought, the refugees taken in, the paid slots unlocked and the name set), its started mission,
+// the rivals it hands out, the replays it is sent and which device's player each device is
+// attacking, and lists the commands it answered.
 // The CDN files include the news images (Data/News); the player data keeps the tutorial flags, push
 // token, app rating and page like the player sends.
 using System;
@@ -226,6 +226,9 @@ namespace Obbenor.GameServer
                         players[deviceId].Refugees.Add(refugee);
                         players[deviceId].Accommodations.First().Occupants.Add(refugee);
                     }
+                    break;
+                case "/g4d/v1.0/unlock/slot":
+                    players[deviceId].Assignments.First(assignment => assignment.Id == (string)payload["BuildingId"]).PaidSlotsCount++;
                     break;
                 case "/sirm/v1.0/register/player":
                     response["SessionID"] = Guid.NewGuid().ToString();

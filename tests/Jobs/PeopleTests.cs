@@ -162,6 +162,14 @@ namespace Obbenor.Tests.Jobs {
                 PeopleInfo.OnUnassginButtonClick();
                 Assert.Empty(assignments.GetAssignmentForObjectId(GameRun.UserData, WarehouseId).AssignedPeople);
                 Assert.True(slot.IsEmptyEntry());
+
+                // The paid slot tapped and paid for: the server is told, and it stays unlocked at the next start.
+                TapSlot(BuildingInfo.BuildingAssignmentContent.AssignmentSlots[2]);
+                game.ConfirmAlert();
+                Assert.True(game.RunUntil(() => game.Server.Answered("/g4d/v1.0/unlock/slot").Count > 0), "the unlock was not sent");
+                Assert.Equal(WarehouseId, (string)game.Server.Answered("/g4d/v1.0/unlock/slot").Single()["BuildingId"]);
+                CombatDefenceTests.StartOn(game, game.DataPath);
+                Assert.Equal(1, assignments.GetAssignmentForObjectId(GameRun.UserData, WarehouseId).PaidSlotsCount);
                 game.RunSeconds(1f);
                 Assert.Empty(game.Faults);
             }

@@ -10,6 +10,7 @@ namespace Obbenor.Game.Network
         public UnlockSlotCommand(string buildingId)
         {
             commandUrl = CommandUrl;
+            payload = new Payload(networkManager) { BuildingId = buildingId };
         }
 
         public class Payload : SessionCommandPayload
