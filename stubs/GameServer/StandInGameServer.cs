@@ -299,6 +299,13 @@ namespace Obbenor.GameServer
                         defence.AttackerName = players[deviceId].Name;
                         defence.BattleLogId = battleLogId;
                         defence.ReplayAvailable = true;
+                        // The record holds what was taken from every building; the storages'
+                        // take came out of the stock (a generator's was its produce not collected).
+                        List<StoragePlunderedRecord> plunder = payload["PlunderResults"].ToObject<List<StoragePlunderedRecord>>();
+                        defence.SupplyPlundered = plunder.Sum(record => record.SupplyTaken);
+                        defence.GasPlundered = plunder.Sum(record => record.GasTaken);
+                        players[defender].Supply -= plunder.Where(record => !record.IsGenerateBuilding).Sum(record => record.SupplyTaken);
+                        players[defender].Gas -= plunder.Where(record => !record.IsGenerateBuilding).Sum(record => record.GasTaken);
                         players[defender].BattleLog.Add(defence);
                     }
                     break;

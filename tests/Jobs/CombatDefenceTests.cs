@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Obbenor.Game.Core;
 using Obbenor.Game.Data;
 using Obbenor.Game.Network;
@@ -107,6 +108,7 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 TakeInTheWaitingRefugees();
                 string firstDevice = game.DataPath;
+                int supply = GameRun.UserData.Supply, gas = GameRun.UserData.Gas;
                 // Another device's player, named Zed, attacks this base to the end.
                 StartOn(game, OtherDevice(game));
                 PlayerTests.Rename("Zed");
@@ -123,6 +125,12 @@ namespace Obbenor.Tests.Jobs {
                 BattleLogRecord defence = Assert.Single(GameRun.UserData.BattleLog);
                 Assert.Equal("Zed", defence.AttackerName);
                 Assert.Equal(attack.BattleLogId, defence.BattleLogId);
+                // It shows the loot the attacker took; the storages' part came out of the stock.
+                Assert.True(attack.SupplyPlundered > 0 && attack.GasPlundered > 0);
+                Assert.Equal((attack.SupplyPlundered, attack.GasPlundered), (defence.SupplyPlundered, defence.GasPlundered));
+                JToken[] storages = game.Server.Answered("/combat/end_pvp_combat/1").Single()["PlunderResults"].Where(taken => !(bool)taken["IsGenerateBuilding"]).ToArray();
+                Assert.Equal(supply - storages.Sum(taken => (int)taken["SupplyTaken"]), GameRun.UserData.Supply);
+                Assert.Equal(gas - storages.Sum(taken => (int)taken["GasTaken"]), GameRun.UserData.Gas);
                 BattleLogManager battleLogs = GameRun.Get<BattleLogManager>();
                 battleLogs.DisplayUI();
                 Assert.True(battleLogs.ReplayButtonObject.activeSelf);
