@@ -103,8 +103,10 @@ namespace Obbenor.Host
         static GameObject PhysicalObjectPrefab(string name)
         {
             GameObject prefab = StandInScenes.NewPrefab(name);
-            StandInScenes.FillPlaceholders(prefab.AddComponent<PhysicalObject>());
-            prefab.GetComponent<PhysicalObject>().VisualObject = null;
+            PhysicalObject physicalObject = prefab.AddComponent<PhysicalObject>();
+            StandInScenes.FillPlaceholders(physicalObject);
+            UnityEngine.Object.DestroyImmediate(physicalObject.VisualObject);
+            physicalObject.VisualObject = null;
             return prefab;
         }
 

@@ -30,10 +30,11 @@ namespace UnityEngine {
         // Asked for by a resumed coroutine (a loader going through its queue), the bundle is done at
         // once; asked for elsewhere, on the next frame, so no call gets it back before it returns.
         WWW(AssetBundle bundle) {
+            Action finish = () => Finish(new byte[0], null, new Dictionary<string, string>(), bundle);
             if(StandInPlayerLoop.ResumingCoroutines)
-                Finish(new byte[0], null, new Dictionary<string, string>(), bundle);
+                finish();
             else
-                StandInPlayerLoop.RunOnMainThread(() => Finish(new byte[0], null, new Dictionary<string, string>(), bundle));
+                StandInPlayerLoop.RunOnMainThread(finish);
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(new AssetBundle()); }

@@ -88,9 +88,9 @@ namespace Obbenor.Tests.Jobs {
         [Fact]
         public void FulfilledGuideMissionsRewardIsCollectedFromItsEntry() {
             using(GameRun game = new GameRun()) {
-                // The guide missions start in Home once the tutorial is over, at its skip and at
-                // each later start: a second into Home, their bubble opens them beside the guide
-                // refugee's model.
+                // The guide missions start in Home once the tutorial is over: here at the next
+                // start (the skip starts none). A second into Home, their bubble opens them beside
+                // the guide refugee's model.
                 game.StartUpToHome();
                 game.Close();
                 game.StartUpToHome();
