@@ -94,6 +94,13 @@ namespace Obbenor.Tests {
                 && world.GetStructuresIncludingNature().All(structure => simulationManager.GetPhysicalObjectForWorldObject(structure) != null);
         }
 
+        // The store opened on the tab, then the item's button there.
+        public static StoreButton StoreItem(StoreData.StoreCategory category, string entityName) {
+            StoreUIManager store = Get<StoreUIManager>();
+            store.OpenStoreUI(category);
+            return store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == entityName);
+        }
+
         // The body of the site's structure (building, wall or tree) of the id, if it has one.
         public static GameObject Body(string id) {
             Structure structure = Get<WorldEngine>().World.GetStructuresIncludingNature().FirstOrDefault(s => s.Id == id);

@@ -22,9 +22,7 @@ namespace Obbenor.Tests.Jobs {
 
         // The store's buildings tab, then the item's button.
         static void ClickStoreItem(string entityName) {
-            StoreUIManager store = GameRun.Get<StoreUIManager>();
-            store.OpenStoreUI(StoreData.StoreCategory.Buildings);
-            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == entityName).OnButtonClick();
+            GameRun.StoreItem(StoreData.StoreCategory.Buildings, entityName).OnButtonClick();
         }
 
         static Structure InWorld(string id) {

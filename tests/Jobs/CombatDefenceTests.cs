@@ -85,9 +85,7 @@ namespace Obbenor.Tests.Jobs {
                 TakeInTheWaitingRefugees();
                 // A worker (free) builds; the store's defence tab, the tower's button, the preview accepted.
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-                StoreUIManager store = GameRun.Get<StoreUIManager>();
-                store.OpenStoreUI(StoreData.StoreCategory.Defence);
-                store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "WatchTowerLv1").OnButtonClick();
+                GameRun.StoreItem(StoreData.StoreCategory.Defence, "WatchTowerLv1").OnButtonClick();
                 GameRun.Get<HomeSiteManager>().SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
                 Assert.True(game.RunUntil(() => game.Server.Answered("/building/buy/1").Count > 0), "the purchase was not sent");
                 string towerId = GameRun.UserData.Buildings.Single(building => building.ObjectName == "WatchTowerLv1").Id;

@@ -223,10 +223,8 @@ namespace Obbenor.Tests.Jobs {
 
         // The store's people tab, then the pack's button: its popup tells what the pack holds.
         static void ClickPack(string pack) {
-            StoreUIManager store = GameRun.Get<StoreUIManager>();
-            store.OpenStoreUI(StoreData.StoreCategory.People);
-            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == pack).OnButtonClick();
-            Assert.True(store.SurvivorPackPopup.gameObject.activeSelf);
+            GameRun.StoreItem(StoreData.StoreCategory.People, pack).OnButtonClick();
+            Assert.True(GameRun.Get<StoreUIManager>().SurvivorPackPopup.gameObject.activeSelf);
         }
 
         [Fact]

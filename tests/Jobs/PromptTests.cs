@@ -14,9 +14,7 @@ namespace Obbenor.Tests.Jobs {
 
         // The store's treasure tab, then the like's item.
         static void ClickFacebookLike() {
-            StoreUIManager store = GameRun.Get<StoreUIManager>();
-            store.OpenStoreUI(StoreData.StoreCategory.Treasure);
-            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "FacebookLike").OnButtonClick();
+            GameRun.StoreItem(StoreData.StoreCategory.Treasure, "FacebookLike").OnButtonClick();
         }
 
         [Fact]

@@ -147,9 +147,7 @@ namespace Obbenor.Tests.Jobs {
                 game.StartUpToHome();
                 // A worker to build it, then the store's bunker, placed where it is offered.
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-                StoreUIManager store = GameRun.Get<StoreUIManager>();
-                store.OpenStoreUI(StoreData.StoreCategory.Buildings);
-                store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "BunkerLv1").OnButtonClick();
+                GameRun.StoreItem(StoreData.StoreCategory.Buildings, "BunkerLv1").OnButtonClick();
                 GameRun.Get<HomeSiteManager>().SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
                 game.RunSeconds(1f);
                 HomeStatusIndicator indicator = GameRun.Body("BunkerLv1_8").GetComponent<HomeStatusIndicator>();

@@ -133,9 +133,7 @@ namespace Obbenor.Tests.Jobs {
 
                 // The store's diamond pack. The billing store answers unpaid: the purchase fails
                 // and nothing is given.
-                StoreUIManager store = GameRun.Get<StoreUIManager>();
-                store.OpenStoreUI(StoreData.StoreCategory.Treasure);
-                StoreButton pack = store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "DiamondPack1");
+                StoreButton pack = GameRun.StoreItem(StoreData.StoreCategory.Treasure, "DiamondPack1");
                 pack.OnButtonClick();
                 game.RunSeconds(1f);
                 Assert.Equal(diamonds, user.Diamond);

@@ -26,13 +26,6 @@ namespace Obbenor.Tests.Jobs {
             GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
         }
 
-        // The store's tab, then the item's button.
-        static void ClickStoreItem(StoreData.StoreCategory category, string entityName) {
-            StoreUIManager store = GameRun.Get<StoreUIManager>();
-            store.OpenStoreUI(category);
-            store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == entityName).OnButtonClick();
-        }
-
         // The player taps the truck on its space: the camera focuses on it, its info and its
         // indicator's buttons show.
         static CargoTruckIndicatorUI TapTruck(GameRun game, string id) {
@@ -60,13 +53,13 @@ namespace Obbenor.Tests.Jobs {
                 int gas = GameRun.UserData.Gas;
 
                 // No worker in the workshop to build it: the purchase is refused.
-                ClickStoreItem(StoreData.StoreCategory.Attack, "CargoTruckLv1");
+                GameRun.StoreItem(StoreData.StoreCategory.Attack, "CargoTruckLv1").OnButtonClick();
                 game.RunSeconds(1f);
                 Assert.Single(GameRun.UserData.CargoTrucks);
                 Assert.Equal(gas, GameRun.UserData.Gas);
 
                 HireWorker();
-                ClickStoreItem(StoreData.StoreCategory.Attack, "CargoTruckLv1");
+                GameRun.StoreItem(StoreData.StoreCategory.Attack, "CargoTruckLv1").OnButtonClick();
                 game.RunSeconds(1f);
                 Assert.Equal(gas - 200, GameRun.UserData.Gas);
                 Assert.Equal("CargoTruck2", HomeSite.CargoTruckSpaces[1].CurrentTruckId);
@@ -165,7 +158,7 @@ namespace Obbenor.Tests.Jobs {
                 UserDataModel user = GameRun.UserData;
                 HomeSiteUiManager hud = GameRun.Get<HomeSiteUiManager>();
                 HireWorker();
-                ClickStoreItem(StoreData.StoreCategory.Attack, "CargoTruckLv1");
+                GameRun.StoreItem(StoreData.StoreCategory.Attack, "CargoTruckLv1").OnButtonClick();
                 game.RunSeconds(1f);
                 // Both trucks carried biters and came back empty from an attack.
                 foreach(CargoTruckUserData truck in user.CargoTrucks) {
@@ -206,7 +199,7 @@ namespace Obbenor.Tests.Jobs {
                 ZLabUIManager zLab = GameRun.Get<ZLabUIManager>();
                 HireWorker();
                 // The Z-lab from the store's buildings tab, placed where the preview shows it.
-                ClickStoreItem(StoreData.StoreCategory.Buildings, "ZlabLv1");
+                GameRun.StoreItem(StoreData.StoreCategory.Buildings, "ZlabLv1").OnButtonClick();
                 HomeSite.SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
                 game.RunSeconds(1f);
                 StructureUserData lab = user.Buildings.Single(b => b.ObjectName == "ZlabLv1");

@@ -23,9 +23,7 @@ namespace Obbenor.Tests.Jobs {
                 WarTruckGarageUIManager garage = GameRun.Get<WarTruckGarageUIManager>();
                 // A worker, and the armory from the store's buildings tab placed where the preview shows it.
                 GameRun.Get<PurchaseManager>().PurchasePerson("WorkerList", new PaymentContent(), false);
-                StoreUIManager store = GameRun.Get<StoreUIManager>();
-                store.OpenStoreUI(StoreData.StoreCategory.Buildings);
-                store.storeButtonList.First(button => button.gameObject.activeSelf && button.StoreItem.EntityName == "ArmoryLv1").OnButtonClick();
+                GameRun.StoreItem(StoreData.StoreCategory.Buildings, "ArmoryLv1").OnButtonClick();
                 HomeSite.SelectedGameObject.GetComponent<StoreBuildingPreview>().Accept();
                 game.RunSeconds(1f);
                 StructureUserData armory = user.Buildings.Single(b => b.ObjectName == "ArmoryLv1");
