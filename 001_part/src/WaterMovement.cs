@@ -32,9 +32,9 @@ public class WaterMovement : MonoBehaviour {
                 offSet = 1;
                 currentTime = 0;
 
-                // Resetting the delay makes the water pause again before each new cycle.
+                // Keeping the delay spent lets the water scroll straight into each new cycle.
                 if(giveDelay)
-                    animationDelay = 0;
+                    animationDelay = constantDelay;
             }
             
             gameObject.GetComponent<Renderer>().material.mainTextureOffset = new Vector2(0, offSet);

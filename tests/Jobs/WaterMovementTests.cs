@@ -2,10 +2,10 @@ using UnityEngine;
 using Xunit;
 
 namespace Obbenor.Tests.Jobs {
-    // 001_part's WaterMovement: scroll the water texture, pausing between cycles.
+    // 001_part's WaterMovement: scroll the water texture, after a first delay.
     public class WaterMovementTests {
         [Fact]
-        public void OffsetClimbsClampsAtOneAndRestartsAfterTheDelay() {
+        public void OffsetClimbsClampsAtOneAndRestartsWithoutAnotherDelay() {
             GameObject water = new GameObject("Water");
             Renderer renderer = water.AddComponent<Renderer>();
             WaterMovement movement = water.AddComponent<WaterMovement>();
@@ -26,9 +26,7 @@ namespace Obbenor.Tests.Jobs {
             Assert.Equal(new Vector2(0f, 1f), renderer.material.mainTextureOffset);
             Assert.Equal(0f, movement.currentTime);
 
-            StandInPlayerLoop.RunFrame(1f); // waits the delay again
-            Assert.Equal(1f, renderer.material.mainTextureOffset.y);
-            StandInPlayerLoop.RunFrame(1f);
+            StandInPlayerLoop.RunFrame(1f); // scrolls straight into the next cycle
             Assert.Equal(0.15f, renderer.material.mainTextureOffset.y, 4);
             Object.DestroyImmediate(water);
         }
