@@ -216,7 +216,7 @@ namespace Obbenor.Game.AI
                     // Both ends are off the world, so the route is just the chosen off-mesh path,
                     // with points farther from the goal than the start dropped. i-- keeps the
                     // index in place after a removal.
-                    if (!startInWorld)
+                    if (!startInWorld && offMeshPath != null)
                     {
                         if (start.IsPracticallyEqual(offMeshPath[offMeshPath.Count - 1]))
                         {
@@ -326,8 +326,12 @@ namespace Obbenor.Game.AI
                 goal = goalRegion.Bounds.ClosestPoint(goal);
             }
 
-            // Returns null when no region chain exists. The loop below would then throw.
+            // Returns null when no region chain exists, and then the path holds only the start.
             List<MeshRegion> regionPath = FindRegionPath(startRegion, goalRegion, costMultiplier);
+            if (regionPath == null)
+            {
+                return path;
+            }
 
             // create a list of portals between the mesh regions on the path
             List<FunPortal> portals = new List<FunPortal>();
