@@ -38,6 +38,8 @@ namespace Obbenor.Game.AI
                 targetTrap = targetTrap.Health <= 0 ? null : targetTrap;
             }
 
+            var previousTrap = targetTrap;
+            targetTrap = null;
             int numberOfTraps = 0;
             bool runEvent = false;
             var structures = worldEngine.World.GetStructures();
@@ -58,7 +60,7 @@ namespace Obbenor.Game.AI
                     {
                         // The event fires only when the pawn had no trap before this tick, not on
                         // every tick.
-                        if (targetTrap == null)
+                        if (previousTrap == null)
                         {
                             runEvent = true;
                         }
