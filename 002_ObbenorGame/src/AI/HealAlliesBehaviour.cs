@@ -36,7 +36,7 @@ namespace Obbenor.Game.AI
             {
                 if (enumerator.Current.Team == actingPawn.Team &&
                     enumerator.Current.Health < enumerator.Current.MaxHealth &&
-                    enumerator.Current.Name != actingPawn.Name)
+                    enumerator.Current != actingPawn)
                 {
                     var distance = (enumerator.Current.Position - actingPawn.Position).sqrMagnitude;
                     if (distance < closestDistance)
