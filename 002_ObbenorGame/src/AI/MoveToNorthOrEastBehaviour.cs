@@ -94,6 +94,7 @@ namespace Obbenor.Game.AI
 					sideChosen = true;
 				}
 
+				bool plannedThisCall = !destinationSet;
 				if (!destinationSet)
 				{
 					destination = actingPawn.Position;
@@ -141,8 +142,12 @@ namespace Obbenor.Game.AI
 					else
 					{
 						destinationSet = false;
-						// Recursion plans the next leg in the same tick. It ends because a fresh
-						// destination is normally not yet reached.
+						// Recursion plans the next leg in the same tick. A leg that is reached as
+						// soon as it is planned waits for the next tick instead.
+						if (plannedThisCall)
+						{
+							return true;
+						}
 						return DoAction(actingPawn);
 					}
 				}
