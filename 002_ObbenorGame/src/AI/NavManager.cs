@@ -273,9 +273,9 @@ namespace Obbenor.Game.AI
                 }
                 else
                 {
-                    // When no replan is needed, MoveTarget is overwritten with the current
-                    // waypoint rather than the final target.
-                    this.MoveTarget = this.GetMoveWaypoint();
+                    // When no replan is needed, MoveTarget is kept as the final node of the
+                    // current path.
+                    this.MoveTarget = this.path[this.path.Count - 1].Position;
                 }
             }
         }
