@@ -200,11 +200,11 @@ public abstract class PawnBehaviour {
 	}
 
 	protected bool IsPreferredTarget(Pawn actingPawn, WorldObject worldObj) {
-		// AnyEnemyObject, EnemyPawn and EnemyPawnDuplicated all accept the same objects: enemy
+		// AnyEnemyObject accepts any enemy object; EnemyPawn and EnemyPawnDuplicated accept enemy
 		// pawns only. FriendlyUnit compares teams rather than enemy status.
 		switch (actingPawn.PawnController.PreferredTarget) {
 			case PreferredTargetType.AnyEnemyObject:
-				return worldObj.IsPawn() && actingPawn.IsEnemyToward(worldObj);
+				return actingPawn.IsEnemyToward(worldObj);
 			case PreferredTargetType.Wall:
 				// Unlike the other structure cases, walls and resources are matched whatever their
 				// team.
