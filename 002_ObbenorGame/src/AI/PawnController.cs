@@ -155,7 +155,7 @@ namespace Obbenor.Game.AI
                 }
             }
 
-            for (int i = 0; i < priorities.Count && !actionStarted; i ++)
+            for (int i = 0; i < priorities.Count && !actionStarted && !(LockScriptedPriorities && scriptedPriorities.Count > 0); i ++)
             {
                 if (priorities[i].FastUpdatesEnabled)
                 {
