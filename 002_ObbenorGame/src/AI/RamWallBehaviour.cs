@@ -73,7 +73,7 @@ public class RamWallBehaviour : PawnBehaviour {
 				float speedMultiplier = metersLeft / cargoTruckFollowThroughDistance;
 
 				if (!hasToBreakWall)
-					speedMultiplier = (float) System.Math.Pow(speedMultiplier, 0.5);
+					speedMultiplier = (float) System.Math.Pow(System.Math.Max(0f, speedMultiplier), 0.5);
 				// The floor of 0.1 keeps the truck moving once past the planned distance, where
 				// the ratio would reach zero or go negative.
 				speedMultiplier = System.Math.Max(0.1f, speedMultiplier);
