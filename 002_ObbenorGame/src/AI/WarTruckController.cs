@@ -120,7 +120,7 @@ namespace Obbenor.Game.AI
                 float xWhereCrossCorner = ((TravelCorner.x - warTruck.Position.x) / direction.x) * direction.y + warTruck.Position.y;
 
                 // Passes the diagonal
-                if (xWhereCrossCorner > TravelCorner.x + SmallDistance)
+                if (xWhereCrossCorner > TravelCorner.y + SmallDistance)
                 {
                     wayPoint = TravelCorner;
                 }
