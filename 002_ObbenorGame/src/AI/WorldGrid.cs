@@ -446,9 +446,8 @@ namespace Obbenor.Game.AI
         public Vec2 GetCenterOfArea(int originX, int originY, int extentX, int extentY)
         {
             Vec2 basePos = this.GetGridSquarePostion(originX, originY);
-            // The offset here is in cells, not scaled by gridSpacing. It is only correct in world
-            // units when gridSpacing is 1.
-            Vec2 offset = new Vec2(extentX - 1, extentY - 1) / 2f;
+            // The offset is counted in cells and scaled by gridSpacing into world units.
+            Vec2 offset = new Vec2(extentX - 1, extentY - 1) * (gridSpacing / 2f);
             return basePos + offset;
         }
 
@@ -580,7 +579,7 @@ namespace Obbenor.Game.AI
 
                 yStart = i;
                 yStartX = i + 1;
-                for (int j = yStartX; j <= Squares.Length - 1 - (xSize - 1); j++)
+                for (int j = yStartX; yStart <= Squares[0].Length - ySize && j <= Squares.Length - 1 - (xSize - 1); j++)
                 {
                     if (this.IsAreaClear(j, yStart, xSize, ySize))
                     {
