@@ -48,6 +48,10 @@ namespace Obbenor.Game.Core
         public void AssignPersonToAssignment(UserDataModel userData, string personName, AssignmentUserData assignment, string unassignPersonName = null, int insertIndex = -1)
         {
             AssignPerson(userData, personName, assignment, unassignPersonName, insertIndex, true);
+            if (!assignment.AssignedPeople.Contains(personName))
+            {
+                return;
+            }
 
             AssignPersonCommand command = new AssignPersonCommand(personName, assignment.Id);
             command.Send();
@@ -625,13 +629,16 @@ namespace Obbenor.Game.Core
 
         /// <summary>
         /// Places the refugee in the first building with a matching category and a free slot. The
-        /// search stops entirely, assigning nothing, once it reaches a building the refugee is
-        /// already in.
+        /// search does nothing, assigning nothing, if the refugee is already in any building.
         /// </summary>
         public void AssignToAnyBuilding(UserDataModel userData, string refugeeName)
         {
             RefugeeData refugeeData = userRefugeeManager.GetRefugeeData(refugeeName, false);
             AssignmentUserData assignmentUserData = null;
+            if (GetPersonsCurrentAssignment(userData, refugeeName) != null)
+            {
+                return;
+            }
             for (int i = 0; i < userData.Assignments.Count; i++)
             {
                 AssignmentUserData candidateAssignment = userData.Assignments[i];
