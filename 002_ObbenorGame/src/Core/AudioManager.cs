@@ -314,7 +314,7 @@ namespace Obbenor.Game.Core {
 		/// <param name="fromPreviousPosition"></param>
 		/// <returns></returns>
 		public CustomAudioSource Play(CustomAudioSource.Type soundType, AudioDataType audioType, string objectId, bool bLoop = false, bool fromPreviousPosition = false) {
-			// soundType is ignored here; the clip always plays as Effect.
+			// The clip plays tagged with the given soundType.
 			string clipName = GetAudioClipName(audioType);
 			float gap = GetGapTime(audioType);
 
@@ -331,7 +331,7 @@ namespace Obbenor.Game.Core {
 						return null;
 					}
 				}
-				return Play (CustomAudioSource.Type.Effect, clipName, objectId, bLoop, fromPreviousPosition, GetMultiplierVolumeFromAudioType (audioType));
+				return Play (soundType, clipName, objectId, bLoop, fromPreviousPosition, GetMultiplierVolumeFromAudioType (audioType));
 			}
 
 			return null;
