@@ -46,9 +46,9 @@ namespace Obbenor.Game.Core {
 
 		public void SetBufferEffect( UserDataModel userData, string eventName, string buildingId, string buffName, DateTime startTime, DateTime expirationTime, bool allowDuplication = true, bool payWithDiamonds = false ) {
 			if (!allowDuplication) {
-				// Passes buildingId as the event name filter, so the building's earlier buffs are
+				// Passes buildingId as the id filter, so the building's earlier buffs are
 				// cleared before the new one is added.
-				RemoveBuffEffects( userData, buildingId, null );
+				RemoveBuffEffects( userData, null, buildingId );
 			}
 
 			TimerEvent timerEvent = new TimerEvent();
