@@ -82,9 +82,9 @@ namespace Obbenor.Game.Core
                             }
                         }
 
-                        // Add throws if the name is already cached, which can happen when two
-                        // loads for the same stage overlap.
-                        CampaignStages.Add(stageName, stageUserData);
+                        // When two loads for the same stage overlap, the later one replaces the
+                        // cached entry.
+                        CampaignStages[stageName] = stageUserData;
                         if (callback != null)
                         {
                             callback(stageUserData);
