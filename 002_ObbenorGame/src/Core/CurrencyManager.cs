@@ -424,6 +424,10 @@ namespace Obbenor.Game.Core
         public CurrencyAmount GetStorableCollectableCurrency(UserDataModel userData, string structureId)
         {
             CurrencyAmount collectable = GetCollectableCurrency(userData, structureId);
+            if (collectable == null)
+            {
+                return null;
+            }
             int canStore = (GetCurrencyMax(userData, collectable.Currency) - GetCurrencyAmount(userData, collectable.Currency));
             // canStore can be zero or negative when storage is full or over its cap, so the
             // returned amount may be zero or negative.
