@@ -108,7 +108,10 @@ namespace Obbenor.Game.Core
 
             // IsOverMaxStorage reports CostOverMaxStorage through OnFailCallback as a side effect.
             // It is evaluated first, so an oversized cost never reaches the affordability check.
-            if (!IsOverMaxStorage(this.Cost) && CanAfford(this.Cost, this.Discount))
+            if (IsOverMaxStorage(this.Cost))
+                return;
+
+            if (CanAfford(this.Cost, this.Discount))
             {
                 // Recorded before OnCheckProcess so the check sees the full payment list that
                 // PayCost will charge.
@@ -136,9 +139,7 @@ namespace Obbenor.Game.Core
 
             else
             {
-                // Only reached when the cost is within storage but unaffordable, or when it
-                // exceeds storage. In the storage case IsOverMaxStorage has already fired
-                // OnFailCallback.
+                // Only reached when the cost is within storage but unaffordable.
                 CurrencyAmount shortfall = currencyManager.GetExtraResourceNeededToPay(this.UserData, Cost);
 
                 // A discount in the shortfall currency lowers the amount that must be exchanged,
