@@ -15,6 +15,7 @@ namespace Obbenor.Game.Core
     public class PvpManager : ISingleton
     {
         System.Action finishedCallback;
+        System.Action errorCallback;
         System.Action revengeSuccessCallback;
         BattleLogRecord revengeTargetBattleLog;
 
@@ -63,6 +64,8 @@ namespace Obbenor.Game.Core
             System.Action errorCallback)
 		{
             this.finishedCallback = finishedCallback;
+            this.errorCallback = errorCallback;
+            revengeSuccessCallback = null;
             // Online Request to search for random Opponent.
             FetchPvPOpponentCommand command = new FetchPvPOpponentCommand(
                 new FetchPvPOpponentCommand.FetchCallback(OnOpponentDataFetched),
@@ -87,20 +90,26 @@ namespace Obbenor.Game.Core
                 int loseTrophy
             )
         {
-            // Do this first to ensure that we can show revenge combat instead of PvP if revenge data is passed in
-            if (revengeSuccessCallback != null)
-            {
-                // The revenge callback is never cleared here, so after one revenge it also fires
-                // on later scout replies.
-                revengeSuccessCallback();
-            }
+            System.Action revengeSuccess = revengeSuccessCallback;
+            revengeSuccessCallback = null;
 
-            // A null opponent stops here after the revenge callback has run, and neither
-            // finishedCallback nor any error callback is called.
+            // A null opponent stops here before the revenge callback runs, and the error callback
+            // of the request is called.
             if (opponentData == null)
             {
                 logger.LogError("Server returned no opponent data");
+                if (errorCallback != null)
+                {
+                    errorCallback();
+                }
                 return;
+            }
+
+            // Do this first to ensure that we can show revenge combat instead of PvP if revenge data is passed in
+            if (revengeSuccess != null)
+            {
+                // The revenge callback is cleared above, so it fires only for its own reply.
+                revengeSuccess();
             }
 
             // The local player is always the attacker; the defender is the opponent the server
@@ -141,6 +150,7 @@ namespace Obbenor.Game.Core
             // reply starts the fight instead of the preview.
             finishedCallback = new Action(StartRevenge);
             revengeSuccessCallback = onSuccess;
+            this.errorCallback = errorCallback;
             revengeTargetBattleLog = logRecord;
             // Reuses the scout fetch callback, so a revenge target fills the combat model in the
             // same way as a random opponent.
