@@ -758,12 +758,12 @@ namespace Obbenor.Game.Core
 
             // Catches up on missed intervals one at a time. Zombies still waiting on a server
             // reply count toward the cap through requestedZombies, which avoids over-requesting.
-            // The cap is tested per interval, so one batch can overshoot it.
+            // Each batch is also clipped so it cannot overshoot the cap.
             while (totalZombies + requestedZombies < maxZombies && (GlobalManager.Instance.GetTime() - userData.ZombieLastArrivedTime).TotalMinutes > waitMinutes)
             {
                 int numZombies = siteZombieData.SpawnRates[hqLevel - 1].ZombieCount;
-                // This limits by distinct zombie types in the list, not by total count.
-                numZombies = Math.Min(numZombies, maxZombies - userData.ZombiesOnSite.Count);
+                // This limits by the total count, including zombies still awaiting a reply.
+                numZombies = Math.Min(numZombies, maxZombies - totalZombies - requestedZombies);
 
                 List<SiteZombieData.ZombieRate> zombiesToSpawn = siteZombieData.ZombiesToSpawn;
                 float sumOfWeights = 0f;
@@ -790,8 +790,8 @@ namespace Obbenor.Game.Core
         }
 
         /// <summary>
-        /// The server picks the zombie type. A failed reply leaves requestedZombies raised, which
-        /// keeps counting against the cap.
+        /// The server picks the zombie type. A failed reply also lowers requestedZombies, so it
+        /// stops counting against the cap.
         /// </summary>
         private void ResponseSpawnZombie(bool success, string zombieToSpawn)
         {
@@ -814,6 +814,7 @@ namespace Obbenor.Game.Core
             }
             else
             {
+                requestedZombies--;
                 logger.LogError("Not able to findnext zombie to spawn");
             }
         }
