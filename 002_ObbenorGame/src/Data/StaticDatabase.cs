@@ -36,6 +36,11 @@ namespace Obbenor.Game.Data
 
         public static StaticDatabase DeserializeFromSeparateFiles(string path, JsonSerializerSettings serializerSettings = null) 
         {
+            if (serializerSettings == null) {
+                serializerSettings = new JsonSerializerSettings() {
+                    TypeNameHandling = TypeNameHandling.Objects
+                };
+            }
             List<StaticDataComponent> components = new List<StaticDataComponent>();
             string[] files = Directory.GetFiles(path, "*.json", System.IO.SearchOption.AllDirectories);
             for (int i = 0; i < files.Length; i++)
