@@ -12,7 +12,7 @@ namespace Obbenor.Game.Network
     public class KeepConnectionAlive
     {
         /// <summary>
-        /// The delay equals the server's session lifetime.
+        /// The server's session lifetime; the ping is sent after half of it.
         /// </summary>
         public const float HeartbeatTimeSec = 120f; // サーバー側のセッション有効時間
 
@@ -34,7 +34,7 @@ namespace Obbenor.Game.Network
         /// </summary>
         public static IEnumerator WaitAndPingServer()
         {
-            yield return new WaitForSeconds(HeartbeatTimeSec);
+            yield return new WaitForSeconds(HeartbeatTimeSec / 2f);
             var command = new KeepConnectionAliveCommand();
             command.Send();
         }
