@@ -319,7 +319,7 @@ namespace Obbenor.Game.Network
             userDataManager.PostProcessUserData(playerData);
 
             // order trucks
-            userDataModel.CargoTrucks.Sort((truckA, truckB) => truckA.Id.CompareTo(truckB.Id));
+            playerData.CargoTrucks.Sort((truckA, truckB) => truckA.Id.CompareTo(truckB.Id));
 
             // update difference in inventories in order to play asset delivery notifications
             UserDataModel oldData = userDataManager.GetLocalUserData();
