@@ -26,6 +26,9 @@ namespace Obbenor.Game.Network
         public RegisterPlayerCommand(string playerName, string deviceId, RegisterCallback callback)
         {
             commandUrl = CommandUrl;
+            payload = new Payload(networkManager);
+            payload.Name = playerName;
+            payload.Did = deviceId;
             this.callback = callback;
             isWriteCommand = false;
         }
