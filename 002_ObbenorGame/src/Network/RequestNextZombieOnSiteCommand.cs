@@ -27,7 +27,7 @@ namespace Obbenor.Game.Network
         protected override void HandleResponse(Response response)
         {
             // Any non-zero result reports false with a null type.
-            if (response.Result == 0)
+            if (response != null && response.Result == 0)
             {
                 onResponseCallback.Invoke(true, response.ZombieType);
             }
