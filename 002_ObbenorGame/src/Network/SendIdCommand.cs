@@ -45,7 +45,7 @@ namespace Obbenor.Game.Network
         {
             // The raw result number is cast straight to Result, so any value the server adds must
             // also be added to the enum.
-            if (responseCallback != null)
+            if (responseCallback != null && response != null)
                 responseCallback((Result)response.Result);
         }
 
