@@ -141,7 +141,7 @@ namespace Obbenor.Game.Network
 					// caught even when the body does not fit ResponseType.
 					CommandResponse commonCommandResponse = JsonConvert.DeserializeObject<CommandResponse>(responseJson);
 					commonResult = commonCommandResponse.Result;
-				} catch (JsonSerializationException exception) {
+				} catch (JsonException exception) {
 					string msg = string.Format("Could not deserialize server response. Error: {0}\n\nResponse JSON:\n{1}", exception.Message, responseJson);
 					networkManager.OnServerError(msg);
 					return;
@@ -176,10 +176,10 @@ namespace Obbenor.Game.Network
 
 				try
 				{
-					// Only JsonSerializationException is caught. Other Json exceptions thrown by
-					// malformed text propagate.
+					// Any Json exception, from the reader or the serializer, is reported as a
+					// server error.
 					response = JsonConvert.DeserializeObject<ResponseType>(responseJson);
-				} catch (JsonSerializationException exception)
+				} catch (JsonException exception)
 				{
 					string msg = string.Format("Could not deserialize server response. Error: {0}\n\nResponse JSON:\n{1}", exception.Message, responseJson);
 					networkManager.OnServerError(msg);
