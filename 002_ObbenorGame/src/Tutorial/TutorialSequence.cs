@@ -189,6 +189,7 @@ namespace Obbenor.Game.Tutorial
 				if (!flagFound)
 				{
 					CurrentStep = Steps[i];
+					this.currentStepStartedTime = DateTime.Now;
 					CurrentStep.BeginStep();
 					beganTutorial = true;
 					break;
