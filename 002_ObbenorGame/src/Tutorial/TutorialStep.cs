@@ -308,11 +308,11 @@ namespace Obbenor.Game.Tutorial
 			var targetScreenPos = Camera.main.WorldToScreenPoint(targetObject.transform.position + this.WorldSpaceInputAreaOffset);
 			// If the target projects off screen through the main camera, it is taken as a UI
 			// element and its rect is measured instead.
-			if (targetScreenPos.x < 0 || targetScreenPos.x > Screen.width || targetScreenPos.y < 0 || targetScreenPos.y > Screen.height)
+			if ((targetScreenPos.x < 0 || targetScreenPos.x > Screen.width || targetScreenPos.y < 0 || targetScreenPos.y > Screen.height) && targetObject.transform is RectTransform)
 			{
 				var targetCanvas = targetObject.transform.GetComponentInParent<Canvas>();
 				Camera uiCamera = null;
-				if (targetCanvas.renderMode == RenderMode.ScreenSpaceCamera)
+				if (targetCanvas != null && targetCanvas.renderMode == RenderMode.ScreenSpaceCamera)
 				{
 					uiCamera = targetCanvas.worldCamera;
 				}
@@ -526,8 +526,9 @@ namespace Obbenor.Game.Tutorial
 				if (!String.IsNullOrEmpty(www.error))
 				{
 					logger.LogError("Couldn't load movie: " + www.error);
-					// On error the loop exits early, isLoadingMovie stays true and the cutscene
-					// trigger never fires.
+					// On error the loop exits early and the loading flag is cleared, so the
+					// cutscene trigger still fires.
+					this.isLoadingMovie = false;
 					yield break;
 				}
 				// Set after the first frame with no error. A request that completes before the
