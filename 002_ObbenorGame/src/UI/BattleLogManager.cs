@@ -79,10 +79,11 @@ namespace Obbenor.Game.UI
         {
             homeSiteUiManager.OnOpenUI();
 
-            // Subscribes only when opening from the closed state; OnClose unsubscribes only while
-            // the UI is still active, which keeps the handler from being added twice.
+            // Subscribes only when opening from the closed state; any earlier subscription is
+            // removed first, which keeps the handler from being added twice.
             if (!UIObject.activeSelf)
             {
+                homeSiteUiManager.OnEnterUICallback -= OnClose;
                 homeSiteUiManager.OnEnterUICallback += OnClose;
             }
 
@@ -291,11 +292,9 @@ namespace Obbenor.Game.UI
 
         public void OnClose()
         {
-            // Mirrors the subscription condition in DisplayUI.
-            if (UIObject.activeSelf)
-            {
-                homeSiteUiManager.OnEnterUICallback -= OnClose;
-            }
+            // Unsubscribes whether or not the panel was shown, since DisplayUI subscribes even
+            // when the log is empty.
+            homeSiteUiManager.OnEnterUICallback -= OnClose;
             // New-entry markers are cleared on every close, including when the list was never
             // opened because it was empty.
             userDataManager.ClearNewBattleLogEntries();
