@@ -248,6 +248,7 @@ namespace Obbenor.Game.UI
 
                         AssignmentSlots[i].PaidSlotUnlockedOnNextLevel = false;
                         AssignmentSlots[i].DisplayMoreButton(cost, String.Empty);
+                        restPaidSlotCount--;
                     }
                     else
                     {
