@@ -862,8 +862,8 @@ namespace Obbenor.Game.UI
             if (this.RefugeeStorageInfo.GetActiveSelf())
             {
                 QuarantineStationData firstDataComponent4 = this.staticData.GetFirstDataComponent<QuarantineStationData>(nextBuildingName, false);
-                // The interval delta is in minutes, while the arrival slider runs in seconds.
-                float data1 = firstDataComponent4.RefugeeArrivalIntervalMinutes - this.quarantineStationData.RefugeeArrivalIntervalMinutes;
+                // The interval delta is converted from minutes to seconds to match the arrival slider.
+                float data1 = (float)((firstDataComponent4.RefugeeArrivalIntervalMinutes - this.quarantineStationData.RefugeeArrivalIntervalMinutes) * 60.0);
                 float data2 = (float)(firstDataComponent4.MaximumCapacity - this.quarantineStationData.MaximumCapacity);
                 if ((double)data2 != 0.0)
                     this.RefugeeStorageInfo.DisplayUpgradeUI(data2, false);
