@@ -413,7 +413,7 @@ namespace Obbenor.Game.UI
             truckHeight *= offsetByTruckSize;
             
             Vector3 newPosition = TopUIObject.transform.localPosition;
-            newPosition.y = offsetByTruckSize + 1.7f;
+            newPosition.y = truckHeight + 1.7f;
             TopUIObject.transform.localPosition = newPosition;
         }
         /// <summary>
