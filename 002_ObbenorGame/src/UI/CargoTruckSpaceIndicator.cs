@@ -176,8 +176,10 @@ namespace Obbenor.Game.UI
             InitStatus();
             caroTruckAssignInfoIndicator.InitializeIndicator(truckUserData); 
             assetLoader.Load(cargoTruckData.TruckPrefab, SpawnTruck);
-            // These subscriptions are added on every call, and only UnregisterCallback removes
-            // them. That removal happens only if RegisterCallback ran, which is in Home mode only.
+            // Any earlier subscription is removed first so each handler is added once, and
+            // UnregisterCallback removes them in every mode.
+            assignmentManager.OnAssignment -= RecalculateAssignmentBonus;
+            assignmentManager.OnAutoAssign -= RecalculateAssignmentBonus;
             assignmentManager.OnAssignment += RecalculateAssignmentBonus;
             assignmentManager.OnAutoAssign += RecalculateAssignmentBonus;
             if(simulationManager.Mode == SimulationManager.SimMode.Home)
@@ -772,6 +774,8 @@ namespace Obbenor.Game.UI
         }
         private void UnregisterCallback()
         {
+            assignmentManager.OnAssignment -= RecalculateAssignmentBonus;
+            assignmentManager.OnAutoAssign -= RecalculateAssignmentBonus;
             if (registeredCallbacks)
             {
                 timerManager.OnTimerStarted -= OnTimerEventStarted;
