@@ -60,24 +60,20 @@ namespace Obbenor.Game.UI
         #endregion
 
         /// <summary>
-        /// Paid bonus slots are added only when the assignment is fetched on this call. On a later
-        /// Initialize, with the assignment already cached, bonusSlotCount stays 0. When the
-        /// defender has no assignment for the building, nothing is displayed.
+        /// The structure's slot count already holds the paid bonus slots. When the defender has no
+        /// assignment for the building, nothing is displayed.
         /// </summary>
         public override void Initialize(GameObject visualObject, WorldObject worldObject, bool firstTime)
         {
             structure = worldObject as Structure;
-            var bonusSlotCount = 0;
             if (assignmentUserData == null)
             {
                 assignmentUserData = assignmentManager.GetAssignmentForObjectId(combatModel.DefenderData, structure.Id);
                 if (assignmentUserData == null)
                     return;
-
-                bonusSlotCount = assignmentUserData.PaidSlotsCount;
             }
 
-            DisplayAssignInfo(structure.SlotCount + bonusSlotCount, structure.AssignedOccupants.Count);
+            DisplayAssignInfo(structure.SlotCount, structure.AssignedOccupants.Count);
         }
 
         private void DisplayAssignInfo(int maxSlotCount, int assignedSlotCount)
@@ -88,11 +84,10 @@ namespace Obbenor.Game.UI
                 return;
             }
 
-            // Only the slot right after the last used one is hidden. Any further slots keep
-            // whatever state they had.
-            if (maxSlotCount < AssignSlots.Length)
+            // Slots up to the maximum are shown and any further slots are hidden.
+            for (int i = 0; i < AssignSlots.Length; i++)
             {
-                AssignSlots[maxSlotCount].gameObject.SetActive(false);
+                AssignSlots[i].gameObject.SetActive(i < maxSlotCount);
             }
             AssignInfoCanvas.SetActive(true);
 
