@@ -36,18 +36,19 @@ namespace Obbenor.Game.UI
             if (bonusGas > 0)
             {
                 BonusGasText.text = bonusGas.ToString("n0");
+                PlunderedGasObject.SetActive(true);
                 activeObjectCount++;
             }
             else
             {
-                // Hidden rows are never reactivated here, so a reused panel keeps rows hidden by
-                // an earlier call.
+                // Rows without a bonus are hidden here and shown again when a later call has one.
                 PlunderedGasObject.SetActive(false);
             }
 
             if (bonusSupply > 0)
             {
                 BonusSupplyText.text = bonusSupply.ToString("n0");
+                PlunderedSupplyObject.SetActive(true);
                 activeObjectCount++;
             }
             else
@@ -58,6 +59,7 @@ namespace Obbenor.Game.UI
             if (bonusZChemical > 0)
             {
                 BonusZChemicalText.text = bonusZChemical.ToString("n0");
+                PlunderedZChemicalObject.SetActive(true);
                 activeObjectCount++;
             }
             else
