@@ -23,6 +23,8 @@ namespace Obbenor.Game.UI
 
 		protected bool dragging;
 
+		private bool dragStarted;
+
 		private static IOC.Context context => IOC.MainContext.Instance;
 		private IStaticDataModel staticData => context.GetInstance<IStaticDataModel>(true);
 		private UISpriteLoader uiSpriteLoader => context.GetInstance<UISpriteLoader>(true);
@@ -116,6 +118,7 @@ namespace Obbenor.Game.UI
 		{
 			if (!Toggle.interactable) return;
 			if (beginDragCallback != null) beginDragCallback(eventData, this);
+			dragStarted = true;
 
 			// Multi-touch stays off until OnEndDrag turns it back on.
 			Unity.InputManager.EnableMultiTouch(false);
@@ -123,7 +126,8 @@ namespace Obbenor.Game.UI
 
 		public void OnEndDrag(PointerEventData eventData)
 		{
-			if (!Toggle.interactable) return;
+			if (!dragStarted) return;
+			dragStarted = false;
 			if (endDragCallback != null) endDragCallback(eventData, this);
 			// Cleared after the end callback, so that callback still sees whether the drag passed
 			// the distance threshold.
