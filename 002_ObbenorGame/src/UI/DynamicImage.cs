@@ -99,7 +99,14 @@ namespace Obbenor.Game.UI
         {
             if (loadedImage != null)
             {
-                Destroy(loadedImage);
+                if (Application.isPlaying)
+                {
+                    Destroy(loadedImage);
+                }
+                else
+                {
+                    DestroyImmediate(loadedImage);
+                }
                 loadedImage = null;
 
                 // Lets the destroyed prefab's assets be freed; this call can be slow, so it runs
