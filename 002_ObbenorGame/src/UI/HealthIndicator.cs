@@ -98,7 +98,7 @@ namespace Obbenor.Game.UI
 
             // A rise in value can mean a switch from health to armor or a heal, so the max is
             // reread before the slider value is set against it.
-            if (cachedValue < value)
+            if (cachedValue < value || !Mathf.Approximately(HealthSlider.maxValue, GetMaxHealthValue()))
             {
                 // The health of this object will be restored
                 HealthSlider.maxValue = GetMaxHealthValue();
@@ -108,6 +108,7 @@ namespace Obbenor.Game.UI
             // destroyed object's bar stays hidden.
             if (!Mathf.Approximately(cachedValue, value))
             {
+                lastChangeTime = Time.time;
                 if (worldObject.Visible || !isCombat)
                 {
                     HealthObject.SetActiveIfNot(value > 0);
