@@ -147,6 +147,9 @@ namespace Obbenor.Game.UI
                 if (isStructure)
                 {
                     accommodationData = userRefugeeManager.GetAccommodationForStructure(context.GetInstance<UserDataManager>().GetLocalUserData(), worldObject.Id);
+                    assignmentManager.OnAssignment -= OnAssignChanged;
+                    assignmentManager.OnAutoAssign -= OnAssignChanged;
+                    userRefugeeManager.OnBanish -= OnBanished;
                     assignmentManager.OnAssignment += OnAssignChanged;
                     assignmentManager.OnAutoAssign += OnAssignChanged;
                     userRefugeeManager.OnBanish += OnBanished;
@@ -363,8 +366,8 @@ namespace Obbenor.Game.UI
                 if (!showSlot || refresh)
                 {
                     // Show all slots of this structure.
-                    int totalSlot = assignmentManager.GetTotalSlotCount(userDataManager.GetLocalUserData(), structure.Id);
-                    // Slot total includes paid extra slots from the local user's data.
+                    int totalSlot = assignmentManager.GetTotalSlotCount(isCombatMode ? combatModel.DefenderData : userDataManager.GetLocalUserData(), structure.Id);
+                    // Slot total includes paid extra slots from the owner's data.
                     physicalObject.ShowSlot(assignmentUserData.AssignedPeople, totalSlot, false);
                     showSlot = true;
                 }
