@@ -118,8 +118,8 @@ namespace Obbenor.Game.UI
         }
 
         /// <summary>
-        /// Only destroys the child objects; newsElementObjects keeps its entries, so a second
-        /// DisplayUI appends after stale ones.
+        /// Destroys the child objects and clears newsElementObjects, so a second DisplayUI
+        /// starts from an empty list.
         /// </summary>
         public void DisableUI()
         {
@@ -130,6 +130,8 @@ namespace Obbenor.Game.UI
             {
                 Destroy(ElementPanel.transform.GetChild(i).gameObject);
             }
+
+            newsElementObjects.Clear();
         }
 
         /// <summary>
