@@ -100,7 +100,7 @@ namespace Obbenor.Game.UI
             }
             else if (weaponData.BurningDuration > 0)
             {
-                damage = weaponData.BurningDamagePerSecond * weaponData.BurningDuration;
+                damage = weaponData.BurningDamagePerSecond;
             }
             else
             {

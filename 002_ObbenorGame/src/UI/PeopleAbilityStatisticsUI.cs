@@ -398,7 +398,7 @@ namespace Obbenor.Game.UI
                             {
                                 // Poison is checked first, so a weapon with both poison and
                                 // burning is counted only by its poison.
-                                damagePerSceondNormal = weaponData.BurningDamagePerSecond * weaponData.BurningDuration;
+                                damagePerSceondNormal = weaponData.BurningDamagePerSecond;
                             }
                             
                             towerDamage += damagePerSceondNormal;
