@@ -246,8 +246,7 @@ namespace Obbenor.Game.UI
 
             EmptySlotColorScaler.ChangeColor(true);
             LockImage.gameObject.SetActive(isLocked);
-            // Uses DataUtil.GetLevelText, while UpdateLocalizedTexts formats the raw number, so
-            // the text can change after a language refresh.
+            // Uses DataUtil.GetLevelText, as UpdateLocalizedTexts does after a language refresh.
             UnlockLevelText.text = string.Format(localizationManager.GetString(UnlockLevelFormat), DataUtil.GetLevelText(unlocklevel));
             this.notificationMessage = notificationMessage;
 
@@ -567,11 +566,10 @@ namespace Obbenor.Game.UI
 
         public void UpdateLocalizedTexts()
         {
-            if (UnlockLevelText.isActiveAndEnabled)
+            if (UnlockLevelText.isActiveAndEnabled && isLocked && !PayCost)
             {
-                // Formats the raw unlockLevel, unlike DisplayLockedLevel, which formats
-                // DataUtil.GetLevelText.
-                UnlockLevelText.text = string.Format(localizationManager.GetString(UnlockLevelFormat), unlockLevel);
+                // Formats DataUtil.GetLevelText, as DisplayLockedLevel does.
+                UnlockLevelText.text = string.Format(localizationManager.GetString(UnlockLevelFormat), DataUtil.GetLevelText(unlockLevel));
             }
         }
 
