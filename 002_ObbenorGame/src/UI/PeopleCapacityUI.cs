@@ -86,7 +86,6 @@ namespace Obbenor.Game.UI
         {
             assignmentManager.OnAssignment -= OnAssigned;
             userRefugeeManager.OnBanish -= OnPopulationChanged;
-            toggledIndex = 0;
             SelectedCategory = PeopleAbilityCategory.None;
             CapacityUIObject.SetActive(false);
             intialized = false;
