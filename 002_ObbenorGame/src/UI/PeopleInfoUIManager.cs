@@ -476,6 +476,7 @@ namespace Obbenor.Game.UI
 			}
 
 			PeopleInfoUIObject.SetActive (true);
+			showMode = ShowMode.Default;
 
 			this.peopleName = peopleName;
 			refugeeData = userRefugeeManager.GetRefugeeData (peopleName);
