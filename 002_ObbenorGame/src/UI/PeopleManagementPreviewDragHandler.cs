@@ -221,9 +221,9 @@ namespace Obbenor.Game.UI
 
             // 건물이 유닛을 수용할 수 없을 때
             AssignmentData assignmentData = staticData.GetFirstDataComponent<AssignmentData>(foundObjectId, false);
-            // Unlike OnDrag, a slot count of zero is not rejected here. Only a missing record or a
-            // category mismatch cancels the drop.
-            if (assignmentData == null || assignmentData.AssignmentCategory != selectedEntry.RefugeeData.AbilityCategory)
+            // As in OnDrag, a missing record, a slot count of zero or a category mismatch cancels
+            // the drop.
+            if (assignmentData == null || assignmentData.SlotCount == 0 || assignmentData.AssignmentCategory != selectedEntry.RefugeeData.AbilityCategory)
             {
                 return;
             }
