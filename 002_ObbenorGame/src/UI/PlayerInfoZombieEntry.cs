@@ -62,7 +62,7 @@ namespace Obbenor.Game.UI
                 {
                     UpgradableComponent heavyTruckRequirement = lockManager.GetCachedUpgradableComponent(heavyTruckUnlockRequirement);
                     // If the player has no cargo trucks, heavyTruckComponent is null here.
-                    isActive = heavyTruckComponent.EntityLevel.Level >= heavyTruckRequirement.EntityLevel.Level;
+                    isActive = heavyTruckComponent != null && heavyTruckComponent.EntityLevel.Level >= heavyTruckRequirement.EntityLevel.Level;
                 }
 
                 string iteratingZombieName = zombieComponent.EntityName;
