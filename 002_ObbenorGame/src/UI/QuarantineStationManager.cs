@@ -209,7 +209,9 @@ namespace Obbenor.Game.UI
 				peopleManager.CloseCallback -= CloseQuaratineStation;
 				peopleManager.CloseCallback += CloseQuaratineStation;
 			
+				userRefugeeManager.OnBanish -= OnBanish;
 				userRefugeeManager.OnBanish += OnBanish;
+				userRefugeeManager.OnRefugeesChanged -= OnRefugeesChanged;
 				userRefugeeManager.OnRefugeesChanged += OnRefugeesChanged;
 				IntializeMaxSlotCountPerPage();
 				if (!QuarantineStationUICanvas.activeSelf)
