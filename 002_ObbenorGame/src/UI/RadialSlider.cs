@@ -214,8 +214,6 @@ namespace Obbenor.Game.UI
         _value = maxSliderValue;
       }
 
-      _value = _value / 360;
-
       sliderValue = _value;
 
       foreach (Image fillImage in FillImages)
