@@ -241,9 +241,9 @@ namespace Obbenor.Game.UI
 			Obbenor.Game.Data.CurrencyAmount totalCompleteCost = timerManager.GetInstantCompleteCost (reinforceTimerList);
 			FinishAllCostText.text = totalCompleteCost.Amount.ToString("n0");
 			FinishAllButton.SetActive(true);
-			int reinforcementCount = reinforceTimerList.Count;
-			// Nothing here limits the timer count to ReinforcedZombieList.Length, so more timers
-			// than entries would index past the array.
+			int reinforcementCount = Mathf.Min (reinforceTimerList.Count, ReinforcedZombieList.Length);
+			// The timer count is limited to ReinforcedZombieList.Length, so timers past the last
+			// entry are not shown.
 			for (int i = 0; i < reinforcementCount; ++i) {
 				if (!ReinforcedZombieList [i].gameObject.activeSelf) {
 					ReinforcedZombieList [i].gameObject.SetActive (true);
