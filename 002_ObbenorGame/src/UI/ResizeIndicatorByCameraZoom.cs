@@ -195,6 +195,11 @@ namespace Obbenor.Game.UI
 			// is resolved here too.
 			InitializeWorldCamera();
 
+			if (!isInitialized)
+			{
+				return;
+			}
+
 			float normalizeRate = worldCamera.GetCameraZoomRate();
 			float zoomScaleRate = ZoomOutScaleRate * (1.0f - normalizeRate);
 			// The canvas x scale stands for the screen scale factor and assumes uniform scaling.
