@@ -82,9 +82,8 @@ namespace Obbenor.Game.UI
           float velocity = MinimumPctVelocity + (PctAcceleration * pressTime);
           velocity = Mathf.Min(1, Slider.normalizedValue + velocity);
 
-          // The new value is maxValue times the clamped fraction, truncated to int. This matches
-          // the slider value when minValue is 0.
-          nextIntValue = (int)(Slider.maxValue * velocity);
+          // The new value maps the clamped fraction onto the slider range, truncated to int.
+          nextIntValue = (int)(Slider.minValue + ((Slider.maxValue - Slider.minValue) * velocity));
         }
         else
         {
@@ -105,7 +104,7 @@ namespace Obbenor.Game.UI
           float velocity = MinimumPctVelocity + (PctAcceleration * pressTime);
           velocity = Mathf.Max(0, Slider.normalizedValue - velocity);
 
-          nextIntValue = (int)(Slider.maxValue * velocity);
+          nextIntValue = (int)(Slider.minValue + ((Slider.maxValue - Slider.minValue) * velocity));
         }
         else
         {
