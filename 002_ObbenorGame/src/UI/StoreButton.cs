@@ -753,11 +753,12 @@ namespace Obbenor.Game.UI
 			var portraitData = staticData.GetFirstDataComponent<Data.PortraitDataComponent>(StoreItem.EntityName);
 			if (portraitData != null && portraitData.PortraitAsset.IsNull() == false)
 			{
+				var requestedItem = StoreItem;
 				uiSpriteLoader.LoadSpriteAsset(portraitData.PortraitAsset, (Sprite loadedSprite) =>
 				{
-					// The callback may run after this button is destroyed; the Unity null check on
-					// "this" stops it touching destroyed components.
-					if (loadedSprite != null && this != null)
+					// The callback may run after this button is destroyed or has moved on to another
+					// item; the Unity null check on "this" and the item check skip it then.
+					if (loadedSprite != null && this != null && StoreItem == requestedItem)
 					{
 						ItemImage.gameObject.SetActive(true);
 						ItemImage.sprite = loadedSprite;
@@ -881,11 +882,13 @@ namespace Obbenor.Game.UI
 			ItemImage.gameObject.SetActive(false);
 			if (assetLink.IsNull() == false)
 			{
+				var requestedItem = StoreItem;
 				assetLoader.Load(assetLink, (Object loadedAsset) =>
 				{
 					// The load finishes later, so this button may be gone by then; the Unity null
-					// check on "this" skips the instantiation in that case.
-					if (loadedAsset != null && this != null)
+					// check on "this" skips the instantiation in that case, as does the button
+					// having moved on to another item meanwhile.
+					if (loadedAsset != null && this != null && StoreItem == requestedItem)
 					{
 						var loadedPrefab = loadedAsset as GameObject;
 
