@@ -66,8 +66,9 @@ namespace Obbenor.Game.UI {
                     alertDialog.Call<AndroidJavaObject>("setPositiveButton", buttonText, new FirstButtonListner(this));
                     AndroidJavaObject dialog = alertDialog.Call<AndroidJavaObject>("create");
                     dialog.Call("show");
-                    // Tapping outside the dialog does not close it, so only the button clears the
-                    // flag.
+                    // Neither the back key nor tapping outside the dialog closes it, so only the
+                    // button clears the flag.
+                    dialog.Call("setCancelable", false);
                     dialog.Call("setCanceledOnTouchOutside", false);
 
                     isRestart = true;
