@@ -6,17 +6,18 @@ using Obbenor.Game.Util;
 
 namespace Obbenor.Game.UI {
     /// <summary>
-    /// Counts down to a target time. Frame time is subtracted each frame rather than reading the
-    /// clock again.
+    /// Counts down to a target time. The remaining time is read from the clock each frame.
     /// </summary>
     public class TextTimer : Text {
         private TimeSpan deltaTime;
+        private DateTime targetTime;
         private StringBuilder stringBuilder;
         
         private string prefix;
         private string suffix;
 
         public void Initialize(DateTime dateTime) {
+            targetTime = dateTime;
             deltaTime = dateTime - DateTime.Now;
 
             // This overload keeps any old prefix and suffix, and they return on the next Update.
@@ -28,13 +29,14 @@ namespace Obbenor.Game.UI {
             this.suffix = suffix;
 
             // Sets no text now, so the label shows its old text until the first Update.
+            targetTime = dateTime;
             deltaTime = dateTime - DateTime.Now;
         }
 
         private void Update() {
-            // The countdown goes on past zero, into negative values. Time.deltaTime follows
-            // timeScale, so pausing stops it.
-            deltaTime = deltaTime - TimeSpan.FromSeconds(Time.deltaTime);
+            // The countdown goes on past zero, into negative values. It follows the clock, so
+            // timeScale and pausing do not affect it.
+            deltaTime = targetTime - DateTime.Now;
 
             stringBuilder = new StringBuilder();
             stringBuilder.Append(prefix);
