@@ -99,9 +99,9 @@ namespace Obbenor.Game.UI
                 // to be visited.
                 for (int i = list.Count - 1; i >= 0; i--)
                 {
-                    // The == here goes through the interface, so a destroyed Unity object may not
-                    // show as null.
-                    if (list[i] == null)
+                    // The == here goes through UnityEngine.Object, so a destroyed Unity object
+                    // shows as null.
+                    if ((list[i] as UnityEngine.Object) == null)
                     {
                         list.RemoveAt(i);
                     }
@@ -281,7 +281,11 @@ namespace Obbenor.Game.UI
 
                 for (int i = this.PoolList.Count - 1; i >= 0; i--)
                 {
-                    if (!this.PoolList[i].IsActive())
+                    if ((this.PoolList[i] as UnityEngine.Object) == null)
+                    {
+                        this.PoolList.RemoveAt(i);
+                    }
+                    else if (!this.PoolList[i].IsActive())
                     {
                         GameObject gameObject = this.PoolList[i].GetObject();
 
