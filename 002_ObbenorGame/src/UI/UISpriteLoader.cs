@@ -116,11 +116,11 @@ namespace Obbenor.Game.UI
                     
                     if (string.IsNullOrEmpty(pictureURLDownload.error))
                     {
-                        // The picture is always read into a fixed 64x64 texture in this format.
+                        // The picture is read into a texture in this format; loading sets its size to the image's.
                         int imageSize = 64;
                         Texture2D texture = new Texture2D(imageSize, imageSize, TextureFormat.PVRTC_RGBA4, false);
                         pictureURLDownload.LoadImageIntoTexture(texture);
-                        sprite = Sprite.Create(texture, new Rect(0, 0, imageSize, imageSize), new Vector2(0.5f, 0.5f));
+                        sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 
                         // Downloads of the same id at the same time all run. Only the first result
                         // is cached.
