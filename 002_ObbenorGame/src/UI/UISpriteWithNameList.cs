@@ -26,8 +26,8 @@ namespace Obbenor.Game.UI
                 return item.Name == name;
             });
 
-            // Find returns null for an unknown name, so this line throws.
-            return spriteImage.Sprite;
+            // Find returns null for an unknown name, so no sprite is returned then.
+            return spriteImage != null ? spriteImage.Sprite : null;
         }
     }
 }
