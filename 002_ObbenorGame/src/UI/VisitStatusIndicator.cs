@@ -115,8 +115,8 @@ namespace Obbenor.Game.UI
 			if (sdata.HasTag(StructureTag.Armory))
 			{
 				// Armory shows the ability upgrade portrait and effect only while the building
-				// itself is upgrading.
-				if (timerManager.IsBuildingUpgrading(worldEngine.SiteUserData, Structure.Id))
+				// itself is not upgrading.
+				if (!timerManager.IsBuildingUpgrading(worldEngine.SiteUserData, Structure.Id))
 				{
 					busyTimerEvent = timerManager.GetAbilityUpgradeTimer(worldEngine.SiteUserData);
 					if (busyTimerEvent != null)
@@ -134,7 +134,7 @@ namespace Obbenor.Game.UI
 			else if (sdata.HasTag(StructureTag.Zlab))
 			{
 				// Zlab shows the zombie upgrade only while the building is not upgrading, the
-				// opposite of the armory check.
+				// same as the armory check.
 				if (!timerManager.IsBuildingUpgrading(worldEngine.SiteUserData, Structure.Id))
 				{
 					busyTimerEvent = timerManager.GetZombieUpgradeTimer(worldEngine.SiteUserData);
