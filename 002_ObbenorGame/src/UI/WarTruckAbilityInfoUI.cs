@@ -100,8 +100,8 @@ namespace Obbenor.Game.UI
       AbilityNameText.text = DataUtil.GetDisplayNameIncludingLevel(abilityName, AbilityNameText.fontSize, AbilityNameText.fontSize * 2/3, false);
 
       DescriptionData description = staticData.GetFirstDataComponent<DescriptionData>(abilityName, false);
-      // Assumes the ability has a description; a missing one fails here.
-      DescriptionText.text = localizationManager.GetString(description.Description);
+      // An ability without a description shows an empty text.
+      DescriptionText.text = description != null ? localizationManager.GetString(description.Description) : string.Empty;
 
       LoadAbilityImage();
       UpdateAbilityData();
