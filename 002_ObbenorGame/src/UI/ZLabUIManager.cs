@@ -426,11 +426,11 @@ namespace Obbenor.Game.UI
             {
                 int index = (int)Stat.Speed;
                 float increasingSpeed = nextSkillData.MovementSpeed - currentSkillData.MovementSpeed;
-                // The rate is scaled by 100 and then formatted with "%", which multiplies by 100
-                // again. A delta of 0.05 therefore ends up as "+500%".
+                // The rate is scaled by 100 and the "%" sign is appended as a literal character.
+                // A delta of 0.05 therefore ends up as "+5%".
                 increasingSpeed *= 100;
                 SkillStatList[index].gameObject.SetActive(true);
-                SkillStatTextList[index].text = increasingSpeed.ToString("+#.#%;-#.#%;0%");
+                SkillStatTextList[index].text = increasingSpeed.ToString("+#.#'%';-#.#'%';0'%'");
                 float width = SkillStatTextList[index].preferredWidth + SkillStatTextList[index].rectTransform.localPosition.x;
                 maxStatWidth = Mathf.Max(width, maxStatWidth);
             }
@@ -441,7 +441,7 @@ namespace Obbenor.Game.UI
                 float increasingHp = nextSkillData.PhantomHpRate - currentSkillData.PhantomHpRate;
                 increasingHp *= 100;
                 SkillStatList[index].gameObject.SetActive(true);
-                SkillStatTextList[index].text = increasingHp.ToString("+#.#%;-#.#%;0%");
+                SkillStatTextList[index].text = increasingHp.ToString("+#.#'%';-#.#'%';0'%'");
                 float width = SkillStatTextList[index].preferredWidth + SkillStatTextList[index].rectTransform.localPosition.x;
                 maxStatWidth = Mathf.Max(width, maxStatWidth);
             }
@@ -452,7 +452,7 @@ namespace Obbenor.Game.UI
                 float increasingDamage = nextSkillData.DamageResistance - currentSkillData.DamageResistance;
                 increasingDamage *= 100;
                 SkillStatList[index].gameObject.SetActive(true);
-                SkillStatTextList[index].text = increasingDamage.ToString("+#.#%;-#.#%;0%");
+                SkillStatTextList[index].text = increasingDamage.ToString("+#.#'%';-#.#'%';0'%'");
                 float width = SkillStatTextList[index].preferredWidth + SkillStatTextList[index].rectTransform.localPosition.x;
                 maxStatWidth = Mathf.Max(width, maxStatWidth);
             }
@@ -609,8 +609,8 @@ namespace Obbenor.Game.UI
             }
 
             // The instant cost is recomputed here rather than taken from the displayed text. The
-            // time reduction comes from the first building tagged Zlab, not from structureId, so
-            // the two can differ when there are several labs.
+            // time reduction comes from the first building tagged Zlab, the lab that
+            // TimerManager.RequestZombieUpgrade charges for; the static data allows one lab only.
             UpgradableComponent nextUpgradableComponent = lockManager.GetCachedUpgradableComponent(nextZombieName);
             CostData nextCostData = staticData.GetFirstDataComponent<CostData>(nextZombieName, false);
             CurrencyAmount nextCost = new CurrencyAmount(nextCostData);
