@@ -26,8 +26,7 @@ namespace Obbenor.Game.Unity
 
 		void Update()
 		{
-			// Recomputes only when MoveSpeed changes, so a later SetWorldSpeedMultiplier has no
-			// effect until it changes.
+			// Recomputes only when MoveSpeed changes or SetWorldSpeedMultiplier is called.
 			if (currentAnimator.GetFloat("MoveSpeed") != moveSpeed)
 			{
 				moveSpeed = currentAnimator.GetFloat("MoveSpeed");
@@ -48,6 +47,7 @@ namespace Obbenor.Game.Unity
 		public void SetWorldSpeedMultiplier(float worldSpeedMultiplier)
 		{
             worldSpeedModifier = worldSpeedMultiplier;
+            moveSpeed = float.NaN;
 		}
 	}
 }
