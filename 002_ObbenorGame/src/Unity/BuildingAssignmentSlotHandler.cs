@@ -61,8 +61,10 @@ namespace Obbenor.Game.Unity
                 }
             }
             
-            // Both lists are rebuilt from scratch, so refugees still listed are recorded again
-            // with their slot position as their last position.
+            // Both lists are rebuilt from scratch; refugees still listed keep the state recorded
+            // before they were first placed.
+            var previousRefugees = new List<Pawn>(assignedRefugees);
+            var previousPositions = new List<PawnInformation>(lastPositions);
             assignedRefugees.Clear();
             lastPositions.Clear();
             
@@ -96,6 +98,11 @@ namespace Obbenor.Game.Unity
                     {
                         WorldObject target = worldEngine.GetWorldObjectFromId(refugeesName[i]);
                         CallToStructure(structure, (Pawn)target, SlotTransforms[i].position.Vec2(), true);
+                        int previousIndex = previousRefugees.IndexOf((Pawn)target);
+                        if (previousIndex >= 0)
+                        {
+                            lastPositions[lastPositions.Count - 1] = previousPositions[previousIndex];
+                        }
                         var physicalObject = simManager.GetPhysicalObjectForWorldObject(target);
                         // With updatePeopleOnly the placed pawn is forced inactive and slot
                         // objects keep their current state.
@@ -132,6 +139,12 @@ namespace Obbenor.Game.Unity
                 {
                     assignedRefugees[i].Visible = false;
                 }
+            }
+
+            if (bringBackRefugees)
+            {
+                assignedRefugees.Clear();
+                lastPositions.Clear();
             }
         }
         
