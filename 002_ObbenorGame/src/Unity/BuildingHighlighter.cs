@@ -185,8 +185,11 @@ namespace Obbenor.Game.Unity
 
 			for(int i = 0; i < SpriteRenderersToHighlight.Count; ++i)
 			{
-				// Unlike the mesh list, sprite entries are used without a null check.
-				SpriteRenderersToHighlight[i].color = flashColor;
+				// As with the mesh list, unassigned sprite entries are skipped.
+				if (SpriteRenderersToHighlight[i] != null)
+				{
+					SpriteRenderersToHighlight[i].color = flashColor;
+				}
 			}
 		}
 
