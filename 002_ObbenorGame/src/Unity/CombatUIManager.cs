@@ -440,17 +440,16 @@ namespace Obbenor.Game.Unity
                         truckData.PassengerType,
                         truckData.PassengerCount,
                         OnToggleButtonClicked);
+                    if (!tutorialManager.IsTutorialActive())
+                    {
+                        // Drag callbacks are registered by packed slot index.
+                        SpawnTogglePanel.ZombieList[index].RegisterDragCallback(null, OnEndZombieDrag, OnZombieDrag);
+                    }
                     ++index;
                 }
                 else if (index >= SpawnTogglePanel.ZombieList.Length)
                 {
                     logger.LogWarning("Cargo truck count is over the spawn slot count!! : " + truckData.PassengerType);
-                }
-
-                if (!tutorialManager.IsTutorialActive())
-                {
-                    // Drag callbacks are registered by truck index, not by packed slot index.
-                    SpawnTogglePanel.ZombieList[i].RegisterDragCallback(null, OnEndZombieDrag, OnZombieDrag);
                 }
             }
 
@@ -484,8 +483,8 @@ namespace Obbenor.Game.Unity
             //War Truck init
             WarTruck warTruck = worldEngine.World.GetWarTruck();
             List<string> availableAbilities = new List<string>(warTruck.Abilities.Keys);
-            // An ability without order data becomes null, and the sort and initialisation below
-            // would then dereference it.
+            // An ability without order data becomes null and is removed before the sort and
+            // initialisation below.
             List<IntConstantData> availableAbilitiesData = availableAbilities.ConvertAll(abilityName => 
                 {
                     var data = staticData.GetDataComponents<IntConstantData>(abilityName);
@@ -498,6 +497,7 @@ namespace Obbenor.Game.Unity
                     logger.LogWarning("Ability doesn't have a order data : " + abilityName);
                     return null;
                 });
+            availableAbilitiesData.RemoveAll(abilityData => abilityData == null);
             // Abilities are ordered by their UI order constant, lowest first.
             availableAbilitiesData.Sort((abilityA, abilityB) =>
             {
@@ -525,7 +525,7 @@ namespace Obbenor.Game.Unity
             }
 
             // Slots beyond the ability count lose their count handler and are hidden.
-            for (int i = availableAbilities.Count; i < AbilitiesTogglePanel.AbilityList.Length; i++)
+            for (int i = availableAbilitiesData.Count; i < AbilitiesTogglePanel.AbilityList.Length; i++)
             {
                 ZombieCountHandler handler = AbilitiesTogglePanel.AbilityList[i].GetComponentInChildren<ZombieCountHandler>();
                 GameObject.Destroy(handler);
