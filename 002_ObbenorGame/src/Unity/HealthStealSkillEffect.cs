@@ -67,11 +67,12 @@ namespace Obbenor.Game.Unity
 
             for (int i = 0; i < EffectHandler.Prefabs.Count; ++i)
             {
-                if (EffectHandler.Prefabs[i].type == Effects.AttackEffect)
+                if (originalAttackEffect != null && EffectHandler.Prefabs[i].type == Effects.AttackEffect)
                 {
-                    // Puts back whatever prefab was saved in originalAttackEffect; if the load
-                    // never completed, that value may be null.
+                    // Puts back whatever prefab was saved in originalAttackEffect; if nothing
+                    // was saved, the prefab is left as it is.
                     EffectHandler.Prefabs[i].prefab = originalAttackEffect;
+                    originalAttackEffect = null;
                     break;
                 }
             }
