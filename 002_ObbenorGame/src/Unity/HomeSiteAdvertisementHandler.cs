@@ -120,9 +120,12 @@ namespace Obbenor.Game.Unity
 
         private void UpdateTruckAdvertisementState()
         {
-            // A failed request or an unavailable ad blocks all further spawn attempts. Only a new
-            // successful request result resets requestFailed, and no new request is made while
-            // this gate is closed.
+            // A failed request blocks all further spawn attempts; an unavailable ad is checked
+            // again each frame. Only a new successful request result resets requestFailed, and no
+            // new request is made while this gate is closed.
+            if (advertisementData != null && !availableAdvertisement)
+                availableAdvertisement = advertisementManager.AvailableAdvertisement(advertisementData);
+
             if (advertisementData == null || tutorialManager.IsTutorialActive() || !GetAdvertisementState())
                 return;
 
