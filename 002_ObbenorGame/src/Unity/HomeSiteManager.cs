@@ -765,6 +765,11 @@ namespace Obbenor.Game.Unity
 				}
 			}
 
+			if (builderIds == null)
+			{
+				return;
+			}
+
 			for (int i = 0; i < builderIds.Count; i++)
             {
                 Pawn builder = worldEngine.GetWorldObjectFromId(builderIds[i]) as Pawn;
