@@ -225,7 +225,9 @@ namespace Obbenor.Game.Unity
 
         void RewardedVideoAdShowFailedEvent(IronSourceError error)
         {
+            Util.AdEventListener.Instance.IsAdPlaying = false;
             logger.Log(String.Format("Ironsource: Reward video failed with error {0} - {1} ", error.getErrorCode(), error.getDescription()));
+            RequestFail();
         }
 
         void RewardedVideoAdStartedEvent()
