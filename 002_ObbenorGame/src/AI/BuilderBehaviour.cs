@@ -309,7 +309,7 @@ namespace Obbenor.Game.AI
 
                                 List<Vec2> path = closestWalkablePath.FindPath(actingPawn.Position, finalPoint);
 
-                                actingPawn.PawnController.NavManager.MoveToTarget(finalPoint, false, path.ConvertAll(item => new NavNode(item)));
+                                actingPawn.PawnController.NavManager.MoveToTarget(finalPoint, false, path != null ? path.ConvertAll(item => new NavNode(item)) : null);
                             }
 
                             // When the upgraded object moved, the builder runs again until it

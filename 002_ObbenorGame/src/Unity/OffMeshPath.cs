@@ -57,6 +57,7 @@ namespace Obbenor.Game.Unity
             OffMeshPoint from = GetNearestWanderPoint(startPos);
             OffMeshPoint to = GetNearestWanderPoint(destinationPos);
             List<OffMeshPoint> points= DFS(from, to);
+            if (points == null) return null;
             // DFS returns the list destination first. Reversing it gives start-to-destination
             // order. The path is the first one found, not the shortest.
             points.Reverse();
