@@ -327,9 +327,9 @@ namespace Obbenor.Game.Unity
 			// the closeness to no reduction. If higher than heightBeforeNoReduction, set to 1
 			float amountToNoReduction = Mathf.Clamp(jobsiteBounds.size.y - heightBeforeNoReduction, 0f, 1f);
 			// At a visual height of 1.8 or less the multiplier is MeshHeightReduction, and at 2.8
-			// or more it is 1. For example, a height of 2.3 and a reduction of 0.5 gives Lerp(1,
-			// 0.5, 0.5) = 0.75.
-			float finalReduction = Mathf.Lerp(1f, simManager.MeshHeightReduction, amountToNoReduction);
+			// or more it is 1. For example, a height of 2.3 and a reduction of 0.5 gives Lerp(0.5,
+			// 1, 0.5) = 0.75.
+			float finalReduction = Mathf.Lerp(simManager.MeshHeightReduction, 1f, amountToNoReduction);
 			
 			// After scaling, the height is clamped to the simulation's limits no matter how tall
 			// the visual is.
@@ -395,13 +395,16 @@ namespace Obbenor.Game.Unity
 					// height, so height builds up frame by frame instead of being set outright.
 					yPos = this.VisualObject.transform.position.y + verticalOffset * deltaPos.magnitude * 2;
 
-					// Cleared on every flying frame so the landing trigger below can fire again on
-					// this frame or on the first grounded frame.
-					this.landingAnimPlayed = false;
+					// Cleared while the unit is still climbing so the landing trigger below can
+					// fire once on the descent or on the first grounded frame.
+					if (progress <= 0.5)
+					{
+						this.landingAnimPlayed = false;
+					}
 
 					// Landing plays only once past the midpoint and below FlyingLandHeight, so a
 					// low start cannot trigger it on the climb.
-					if (progress > 0.5 && yPos < PhysicalObject.FlyingLandHeight)
+					if (!this.landingAnimPlayed && progress > 0.5 && yPos < PhysicalObject.FlyingLandHeight)
 					{
 						this.SetUseAlternateAnimsParameter((float)this.rand.NextDouble());
 						this.PlayAnimation(PhysicalObject.AirborneLandingTrigger, 0);
@@ -549,8 +552,8 @@ namespace Obbenor.Game.Unity
                 return this.cachedAnimationParameters[animator.GetInstanceID()][animParameterName] && animator.isInitialized;
             }
             
-            // A false result found while the animator is not yet initialized is cached too, and
-            // stays false for that parameter from then on.
+            // A result found while the animator is not yet initialized is not cached, so the
+            // parameter is checked again on a later call.
             bool animParameterExists = false;
 		    if (animator != null && animator.isInitialized)
 		    {
@@ -565,6 +568,11 @@ namespace Obbenor.Game.Unity
                     }
                 }
 		    }
+
+            if (animator == null || !animator.isInitialized)
+            {
+                return animParameterExists;
+            }
             
             if (!this.cachedAnimationParameters.ContainsKey(animator.GetInstanceID()))
             {
