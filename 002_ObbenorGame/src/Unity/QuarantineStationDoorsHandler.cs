@@ -98,9 +98,9 @@ namespace Obbenor.Game.Unity
                 }
             }
 
-            // This needs both doors. A station with only one door never gets this far, so its
-            // doors open from no pawn at all.
-            if (FrontDoor == null || BackDoor == null)
+            // This needs the front door. A station with only one door has no back door, so only
+            // its front door opens.
+            if (FrontDoor == null)
 			{
 				return;
 			}
@@ -137,7 +137,7 @@ namespace Obbenor.Game.Unity
                     // This is a point one unit to the left of FrontDoor, taken along its local
                     // right axis.
                     var nextFrontDoorDistance = (FrontDoor.transform.position - FrontDoor.transform.right - pawnPos).sqrMagnitude; // the next door is right of FrontDoor
-					var backDoorDistance = (BackDoor.transform.position - pawnPos).sqrMagnitude;
+					var backDoorDistance = BackDoor != null ? (BackDoor.transform.position - pawnPos).sqrMagnitude : float.MaxValue;
 
                     // game could not open back door mesh animation result of lacking mesh data
                     if (userRefugeeManager.IsQuarantineRefugee(userData, pawn.Id))
