@@ -1606,11 +1606,11 @@ namespace Obbenor.Game.Unity
             {
                 Structure structure = worldObject as Structure;
                 // A non-nature structure that is no longer current in the world gets no visual.
-                // Its id is just dropped from the pending list.
+                // Its id still counts as attempted: it may be the last one the list waits for.
                 if (!structure.HasTag(StructureTag.Nature) && !worldEngine.World.IsStructureCurrent(structure))
                 {
                     // remove from list
-                    initialBuildingsToInstantiate.Remove(worldObject.Id);
+                    OnCreateStructureAttempted(worldObject.Id);
                     return;
                 }
             }
@@ -1781,19 +1781,19 @@ namespace Obbenor.Game.Unity
         }
 
         /// <summary>
-        /// Every structure that reaches this point removes its id from the pending list. Structures
-        /// skipped in InitWorldObjectPrefab leave the list without notifying.
+        /// Every structure that reaches this point removes its id from the pending list, also one
+        /// that InitWorldObjectPrefab skips.
         /// </summary>
         public void OnCreateStructureAttempted(string structureId)
         {
             initialBuildingsToInstantiate.Remove(structureId);
             // When the last initial structure is done and no transition is showing, the ready
-            // notice is delayed by 0.5 s. Otherwise the scene-enter task is completed at once.
+            // notice is delayed by 0.5 s. If a transition is showing, it is completed at once.
             if (initialBuildingsToInstantiate.Count == 0 && !sceneNavigationManager.IsShowingTransition())
             {
                 StartCoroutine(NotifySimulationReadyAfterDelay());
             }
-            else
+            else if (initialBuildingsToInstantiate.Count == 0)
             {
                 sceneNavigationManager.NotifySceneEnterTaskComplete();
             }
