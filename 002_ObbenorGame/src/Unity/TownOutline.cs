@@ -37,8 +37,8 @@ namespace Obbenor.Game.Unity
 
             // Width is the x span and height is the z span; for example, a 0 to 100 inner span
             // with size 50 gives a scale of 2 in each direction.
-            float width = (corner2 - topRight).magnitude;
-            float height = (corner1 - topRight).magnitude;
+            float width = (corner1 - topRight).magnitude;
+            float height = (corner2 - topRight).magnitude;
 
             objectToRescale.transform.localScale = new Vector3(width / size, 1f, height / size);
             // The outline is placed at topRight, so the prefab's pivot must be at that corner.
