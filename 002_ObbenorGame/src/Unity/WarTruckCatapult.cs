@@ -66,7 +66,7 @@ namespace Obbenor.Game.Unity
 
             // Cancels the parent's rotation so the aim is computed in world space, then applied as
             // a local rotation.
-            Quaternion parentRotationOffset = transform.parent != null ? Quaternion.Inverse(CatapultObject.transform.parent.rotation) : Quaternion.identity;
+            Quaternion parentRotationOffset = CatapultObject.transform.parent != null ? Quaternion.Inverse(CatapultObject.transform.parent.rotation) : Quaternion.identity;
             CatapultObject.transform.localRotation = parentRotationOffset * Quaternion.FromToRotation(defaultLookVector, lookVector);
 
             CatapultObject.GetComponent<Animator>().SetTrigger(ThrowTriggerName);
