@@ -477,10 +477,9 @@ namespace Obbenor.Game.Unity
 
             ratio = Mathf.Clamp(ratio, MinRatioForFullZoomOut, MaxRatioForPartialZoomOut);
 
-            // Linear map of the clamped ratio: at 4:3 returns 0, at 16:9 returns
-            // PartialZoomOutAnimPosition minus FullZoomOutAnimPosition; FullZoomOutAnimPosition is
-            // never added back as an offset.
-            return ((this.PartialZoomOutAnimPosition - this.FullZoomOutAnimPosition) * (ratio - this.MinRatioForFullZoomOut))
+            // Linear map of the clamped ratio: at 4:3 returns FullZoomOutAnimPosition, at 16:9
+            // returns PartialZoomOutAnimPosition.
+            return this.FullZoomOutAnimPosition + ((this.PartialZoomOutAnimPosition - this.FullZoomOutAnimPosition) * (ratio - this.MinRatioForFullZoomOut))
                    / (this.MaxRatioForPartialZoomOut - this.MinRatioForFullZoomOut);
         }
         #endregion
