@@ -636,7 +636,7 @@ namespace Obbenor.Game.Util
       {
         logger.LogError("No Wartruck Ability Data for this ability name");
       }
-      return warTruckAbilityData.AbilityType;
+      return warTruckAbilityData != null ? warTruckAbilityData.AbilityType : default(WarTruckAbility.AbilityType);
     }
 
     /// <summary>
@@ -877,7 +877,7 @@ namespace Obbenor.Game.Util
       {
         logger.LogError("Mission not found");
       }
-      return localizationManager.GetString(missionData.MissionName);
+      return missionData != null ? localizationManager.GetString(missionData.MissionName) : string.Empty;
     }
 
     public static int GetLevel(string entity)
