@@ -146,10 +146,12 @@ namespace Obbenor.Game.Util
                 }
                 if (timedOut)
                 {
+                    client.Errors++;
                     Debug.Log(String.Format("Server communication timed out.\nCommand URL: {0}\nContents: {1}", url, payloadJson));
                 }
                 else if (!string.IsNullOrEmpty(www.error))
                 {
+                    client.Errors++;
                     Debug.Log(String.Format("Communication error with server.\nCommand URL: {0}\nContents: {1}\nError message: {2}", url, payloadJson, www.error));
                 }
                 else
@@ -196,10 +198,12 @@ namespace Obbenor.Game.Util
                 }
                 if (timedOut)
                 {
+                    client.Errors++;
                     Debug.Log(String.Format("Server communication timed out.\nCommand URL: {0}\nContents: {1}", url, payloadJson));
                 }
                 else if (!string.IsNullOrEmpty(www.error))
                 {
+                    client.Errors++;
                     Debug.Log(String.Format("Communication error with server.\nCommand URL: {0}\nContents: {1}\nError message: {2}", url, payloadJson, www.error));
                 }
             }
@@ -231,10 +235,12 @@ namespace Obbenor.Game.Util
                         }
                         if (timedOut)
                         {
+                            client.Errors++;
                             Debug.Log(String.Format("Server communication timed out.\nCommand URL: {0}\nContents: {1}", url, payloadJson));
                         }
                         else if (!string.IsNullOrEmpty(www.error))
                         {
+                            client.Errors++;
                             Debug.Log(String.Format("Communication error with server.\nCommand URL: {0}\nContents: {1}\nError message: {2}", url, payloadJson, www.error));
                         }
                         else
