@@ -391,9 +391,13 @@ namespace Obbenor.Game.Util
         private void QuarantineStationNotification(UserDataModel userData)
         {
             var storedId = string.Format(FormatKey, StoredTypeQuarantineStation);
-            // Find returns null without a quarantine station, and the following lines would then
-            // throw.
+            // Find returns null without a quarantine station, and then there is nothing to
+            // schedule.
             var building = userData.Buildings.Find(i => i.HasTag(StructureTag.QuarantineStation));
+            if (building == null)
+            {
+                return;
+            }
             var arrivalData = userRefugeeManager.GetRefugeeArrivalData(userData, building.Id);
             var refugeesInStation = userRefugeeManager.GetRefugeeCountInStation(arrivalData);
             var totalCapacity = userRefugeeManager.GetStationCapacity(userDataManager.GetLocalUserData(), building.Id);
