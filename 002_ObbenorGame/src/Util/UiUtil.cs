@@ -186,8 +186,8 @@ namespace Obbenor.Game.Util {
         }
 
         public static bool CheckCameraRenderUIValid(Vector3 screenPos, RectTransform targetTransform, Camera screenCamera) {
-            screenPos = screenCamera.ScreenToWorldPoint(screenPos);
-            Vector3 targetLocalPos = targetTransform.position;
+            screenPos = targetTransform.InverseTransformPoint(screenCamera.ScreenToWorldPoint(screenPos));
+            Vector3 targetLocalPos = Vector3.zero;
             // Moves from the pivot to the top-left corner: x minus width times pivot.x, y plus
             // height times (1 - pivot.y).
             targetLocalPos.x -= targetTransform.rect.width * targetTransform.pivot.x;
