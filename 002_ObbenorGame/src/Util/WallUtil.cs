@@ -123,7 +123,7 @@ namespace Obbenor.Game.Util {
       int wallLvl = DataUtil.GetLevel(wall.Name);
 
       // A single neighbour picks a one-sided debris piece; masks with three or four neighbours, or
-      // corners, leave debrisGO null.
+      // corners, use the between-intact-walls piece.
       if(neighbourWallBits == South || neighbourWallBits == East) {
         debrisGO = wallDebris.BrokenWallHoleLeftIntactWallRight[wallLvl-1];
       }
@@ -135,6 +135,9 @@ namespace Obbenor.Game.Util {
       }
       else if(neighbourWallBits == 0) {
         debrisGO = wallDebris.BrokenWallBetweenBrokenWalls[wallLvl - 1];
+      }
+      else {
+        debrisGO = wallDebris.BrokenWallBetweenIntactWalls[wallLvl - 1];
       }
 
       UnityEngine.Vector3 rotation = GetEulerRotationForWallPrefab(wall, world, additionalWallPresentCondition);
