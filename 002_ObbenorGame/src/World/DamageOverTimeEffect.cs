@@ -121,8 +121,8 @@ namespace Obbenor.Game.World {
     }
 
     /// <summary>
-    /// Newer effect replaces timing and damage values; poison stacks by taking the newer multiplier
-    /// plus one, capped. E.g. a fresh effect (1) gives 2, capped at max.
+    /// Newer effect replaces timing and damage values; poison stacks by adding one to the current
+    /// multiplier, capped. E.g. a fresh effect (1) gives 2, then 3, capped at max.
     /// </summary>
     public void Combine(DamageOverTimeEffect newEffect) {
       TimeRemaining = newEffect.TimeRemaining;
@@ -132,7 +132,7 @@ namespace Obbenor.Game.World {
       MaxPoisonCumulation = newEffect.MaxPoisonCumulation;
 
       if(DamageType == DamageTypes.Poison) {
-        Multiplier = newEffect.Multiplier + 1;  // Apply poison mutliplier
+        Multiplier = Multiplier + 1;  // Apply poison mutliplier
         if(Multiplier > MaxPoisonCumulation) {
           Multiplier = MaxPoisonCumulation; //Clamped to max poison cumulation
         }
