@@ -82,8 +82,8 @@ namespace Obbenor.Game.World
               // 8, child 0 gets its centre at (4,4).
               center.x += (QuadTree<T>.childXBounds[i] * 2f - 1f) * Bounds.extents.x / 2f;
               center.y += (QuadTree<T>.childZBounds[i] * 2f - 1f) * Bounds.extents.y / 2f;
-              // Children keep the parent's full extents, so siblings overlap rather than tiling
-              // the parent exactly.
+              // Bounds2 halves the size it is given, so passing the parent's extents gives each
+              // child half the parent's extents, and the four siblings tile the parent exactly.
               Vec2 extents = Bounds.extents;
               children.Add(new QuadTree<T>(new Bounds2(center, extents), this, this.performUpdates));
             }
@@ -200,14 +200,16 @@ namespace Obbenor.Game.World
         else
         {
           // This count includes duplicates of objects that span several leaves. After the merge,
-          // such an object can appear more than once in objects.
+          // such an object appears once in objects.
           bool fewObjects = GetChildObjectCount() <= MaxObjectsPerLeaf;
           if (fewObjects)
           {
+            List<T> merged = new List<T>();
             for (int j = 0; j < children.Count; j++)
             {
-              children[j].GetChildObjects(this.objects);
+              children[j].GetChildObjects(merged);
             }
+            AddDistinct(merged, this.objects);
             this.children = null;
           }
           else
@@ -259,14 +261,16 @@ namespace Obbenor.Game.World
 
     /// <summary>
     /// Appends to results and never clears it. Any node lying fully inside the query has all of its
-    /// objects added without per-object tests.
+    /// objects added without per-object intersection tests.
     /// </summary>
     public void Query(Bounds2 queryBounds, List<T> results)
     {
       bool coversAll = queryBounds.Contains(Bounds);
       if (coversAll)
       {
-        GetChildObjects(results);
+        List<T> found = new List<T>();
+        GetChildObjects(found);
+        AddDistinct(found, results);
       }
       else
       {
@@ -338,6 +342,21 @@ namespace Obbenor.Game.World
         result = text2;
       }
       return result;
+    }
+
+    /// <summary>
+    /// Appends each source object to target, skipping objects with extents already in target.
+    /// </summary>
+    private static void AddDistinct(List<T> source, List<T> target)
+    {
+      for (int i = 0; i < source.Count; i++)
+      {
+        bool shouldAdd = source[i].GetBounds().extents == Vec2.zero || !target.Contains(source[i]);
+        if (shouldAdd)
+        {
+          target.Add(source[i]);
+        }
+      }
     }
 
     /// <summary>
