@@ -387,7 +387,7 @@ namespace Obbenor.Game.World
                         // The sideways push goes away from the truck's center line and scales with
                         // this frame's travel, at 0.3 of the distance moved.
                         float dotWithTruckPerp = Vec2.Dot(pawnsCollidingWithTankTreads[i].Position - Position, start);
-                        float dir = dotWithTruckPerp / Math.Abs(dotWithTruckPerp);
+                        float dir = dotWithTruckPerp < 0f ? -1f : 1f;
                         pawnsCollidingWithTankTreads[i].Position += start * (dir*pawnPushSpeed*0.3f);
 
                         pawnsCollidingWithTankTreads[i].PawnController.NavManager.Stop();
