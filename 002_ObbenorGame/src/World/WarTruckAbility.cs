@@ -202,9 +202,16 @@ namespace Obbenor.Game.World
                     // shot count goes up.
                     warTruck.Power -= GetCost();
                     List<Pawn> currentZombies = warTruck.GetCurrentPassengersForCatapult();
-                    // Two catapult shots aimed at the exact same position would throw on the
-                    // duplicate key.
-                    catapultedZombies.Add(actionPosition, currentZombies);
+                    // A second shot at a position whose earlier shot is still in flight joins
+                    // that shot's zombies, and the first impact releases them all.
+                    if (catapultedZombies.ContainsKey(actionPosition))
+                    {
+                        catapultedZombies[actionPosition].AddRange(currentZombies);
+                    }
+                    else
+                    {
+                        catapultedZombies.Add(actionPosition, currentZombies);
+                    }
                     weapon.Attack(warTruck, actionPosition);
                     // The callback is set after Attack, so it only affects projectiles fired
                     // later.
@@ -236,8 +243,13 @@ namespace Obbenor.Game.World
 
         private void ReleaseZombiesWhereCatapulted(Vec2 impactPosition)
         {
-            // The impact position must exactly match the key stored when firing.
-            List<Pawn> zombies = catapultedZombies[impactPosition];
+            // The impact position must exactly match the key stored when firing. A later shot at
+            // the same position finds its zombies already released.
+            List<Pawn> zombies;
+            if (!catapultedZombies.TryGetValue(impactPosition, out zombies))
+            {
+                return;
+            }
             catapultedZombies.Remove(impactPosition);
             WarTruck warTruck = worldEngine.World.GetWarTruck();
             while (zombies.Count > 0)
