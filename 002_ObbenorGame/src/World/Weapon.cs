@@ -90,9 +90,13 @@ namespace Obbenor.Game.World
 		WorldEngine worldEngine;
 
 		private Effects effectsOnTarget = Effects.None;
-		private WorldObject projectileDelayAttacker;
-		private Vec2 projectilDelayTargetPoint;
-		private float projectileDelayTime = -1f;
+		private class PendingProjectile
+		{
+			public WorldObject Attacker;
+			public Vec2 TargetPoint;
+			public float DelayTime;
+		}
+		private List<PendingProjectile> pendingProjectiles = new List<PendingProjectile>();
 
 		public Weapon( WorldEngine worldEngine, WeaponData weaponData, WeaponSpawnAttributes weaponAttributes = null )
 		{
@@ -383,14 +387,20 @@ namespace Obbenor.Game.World
 
 		public void Update(float deltaSeconds)
 		{
-			// A negative delay means no launch is pending. The projectile spawns on the frame the
-			// countdown first drops below zero, so a delay of 0 fires on the next Update.
-			if ( projectileDelayTime >= 0.0f )
+			// Each pending launch spawns its projectile on the frame its countdown first drops
+			// below zero, so a delay of 0 fires on the next Update.
+			for ( int i = 0; i < pendingProjectiles.Count; )
 			{
-				projectileDelayTime -= deltaSeconds;
-				if ( projectileDelayTime < 0.0f )
+				var pending = pendingProjectiles[i];
+				pending.DelayTime -= deltaSeconds;
+				if ( pending.DelayTime >= 0.0f )
 				{
-					Projectile thisProjectile = new Projectile( projectileDelayAttacker, projectilDelayTargetPoint, this );
+					++i;
+				}
+				else
+				{
+					pendingProjectiles.RemoveAt( i );
+					Projectile thisProjectile = new Projectile( pending.Attacker, pending.TargetPoint, this );
 					worldEngine.World.AddCombatProcessable( thisProjectile );
 					gameEventHandler.OnProjectileFired( thisProjectile, weaponName );
 					if( ProjectileFiredCallback != null )
@@ -558,14 +568,12 @@ namespace Obbenor.Game.World
 		}
 
 		/// <summary>
-		/// Only one pending launch is stored. Each call overwrites the attacker, target point and
-		/// delay of the one before it.
+		/// Queues a pending launch with its attacker, target point and delay. Earlier pending
+		/// launches are kept.
 		/// </summary>
 		void DelayLaunchProjectile(WorldObject attacker, Vec2 targetPoint, float delay)
 		{
-			projectileDelayAttacker = attacker;
-			projectilDelayTargetPoint = targetPoint;
-			projectileDelayTime = delay;
+			pendingProjectiles.Add( new PendingProjectile { Attacker = attacker, TargetPoint = targetPoint, DelayTime = delay } );
 		}
 		
 		Vec2 GetRandomOffsetPosition(float magnitude)
