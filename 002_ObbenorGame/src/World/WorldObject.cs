@@ -257,7 +257,7 @@ namespace Obbenor.Game.World
         /// Gets bounds using the Position as the center.
         /// Subclasses should override this method to take their size and rotation into account.
         /// </summary>
-        public Bounds2 GetBounds()
+        public virtual Bounds2 GetBounds()
         {
             // Only the centre moves. The extents keep the zero size set at construction.
             cachedBounds.center = this.Position;
