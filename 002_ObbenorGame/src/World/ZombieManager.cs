@@ -136,6 +136,7 @@ namespace Obbenor.Game.World
         private void UpdateZombieSpawning(float deltaSeconds)
         {
             // Remove dead zombies from the list of existing zombies.
+            int livingZombies = 0;
             for (int i = 0; i < zombieNames.Count; i++)
             {
                 List<Pawn> currentZombies = existingZombies[zombieNames[i]];
@@ -148,10 +149,11 @@ namespace Obbenor.Game.World
                         currentZombies.RemoveAt(j--);
                     }
                 }
+                livingZombies += currentZombies.Count;
             }
 
             // Spawn additional zombies if some have died and if it is time to respawn.
-            if (existingZombies.Count < totalZombiesToExist)
+            if (livingZombies < totalZombiesToExist)
             {
                 timeUntilNextRespawn -= deltaSeconds;
                 if (timeUntilNextRespawn <= 0)
@@ -257,11 +259,16 @@ namespace Obbenor.Game.World
                 return false;
             }
 
+            //Closest wall.
+            List <Structure> walls = GetNearestNWall(actionPosition, WallsBrokenByTrucks);
+            if (walls == null)
+            {
+                return false;
+            }
+
             //Removing one cargo truck of the player avaiable spawn uses.  
             worldEngine.Objective.DecrementSpawns(truckId);
 
-            //Closest wall.
-            List <Structure> walls = GetNearestNWall(actionPosition, WallsBrokenByTrucks);
             //Spawn point.
             Vec2 truckPos = walls[walls.Count / 2].Position;
             // The truck starts off-map on the edge facing the middle wall of the chosen run (index
