@@ -275,6 +275,44 @@ namespace Obbenor.Tests.Jobs {
         }
 
         [Fact]
+        public void ClosingTheStoresWorkerPopupAfterARefugeePackBuysNothing() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                UserDataModel user = GameRun.UserData;
+                RefugeePackUI packScreen = GameRun.Get<RefugeePackUI>();
+                List<string> waiting = user.RefugeeArrivals[0].CurrentInhabitants;
+                user.Diamond = GameRun.Get<PurchaseManager>().RequestStoreList()[StoreData.StoreCategory.People].Single(item => item.EntityName == "BronzePack").Cost.Amount;
+
+                // A pack bought, each survivor revealed and its info accepted, then OK back to the store.
+                ClickPack("BronzePack");
+                GameRun.Get<StoreUIManager>().SurvivorPackPopup.OnClick();
+                Assert.True(game.RunUntil(() => waiting.Count == 3 + 5, 300));
+                Assert.True(game.RunUntil(() => packScreen.RefugeeButtons.All(button => button.gameObject.activeSelf), 300));
+                for(int i = 0; i < 5; i++) {
+                    packScreen.OnRefugeeClicked(i);
+                    Assert.True(game.RunUntil(() => PeopleInfo.PeopleInfoUIObject.activeSelf, 100));
+                    PeopleInfo.OnAcceptButtonClick();
+                }
+                packScreen.OnOkButtonClicked();
+                // Workshop survivors waiting count as workers bought: the station turns them away,
+                // so the store still sells a worker.
+                foreach(string survivor in waiting.Where(r => Refugees.GetRefugeeData(r).AbilityCategory == PeopleAbilityCategory.Workshop).ToList())
+                    Refugees.RejectRefugee(user, survivor, StationId);
+                int diamonds = user.Diamond, people = user.Refugees.Count + waiting.Count;
+
+                // The store's worker button shows the person to buy; its close button buys nothing.
+                GameRun.StoreItem(StoreData.StoreCategory.People, "WorkerList").OnButtonClick();
+                Assert.True(PeopleInfo.PeopleInfoUIObject.activeSelf);
+                PeopleInfo.OnCloseButtonClick();
+                game.RunSeconds(1f);
+                Assert.False(PeopleInfo.PeopleInfoUIObject.activeSelf);
+                Assert.Equal(diamonds, user.Diamond);
+                Assert.Equal(people, user.Refugees.Count + waiting.Count);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
         public void RefugeePackIsRefusedWithTooFewDiamonds() {
             using(GameRun game = new GameRun()) {
                 game.StartUpToHome();
