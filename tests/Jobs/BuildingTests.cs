@@ -245,5 +245,30 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Empty(game.Faults);
             }
         }
+
+        [Fact]
+        public void UpgradeCostingMoreThanTheStorageHoldsIsRefusedWithoutADiamondOffer() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                HireWorker();
+                UserDataModel user = GameRun.UserData;
+                // The warehouse's next level costs one supply more than the player's storage holds.
+                int max = GameRun.Get<CurrencyManager>().GetCurrencyMax(user, Currency.Supply);
+                GameRun.Get<IStaticDataModel>().GetFirstDataComponent<CostData>("WarehouseLv2").Amount = max + 1;
+                int supply = user.Supply, diamonds = user.Diamond;
+
+                // The player taps the warehouse, Upgrade, then the upgrade window's button.
+                game.Tap("WarehouseLv1_3").OnUpgradeButtonClick();
+                GameRun.Get<BuildingInfoPopupManager>().BuildingUpgradingContent.OnUpgradeButtonClick();
+                game.RunSeconds(0.5f);
+
+                // No offer to make up the rest with diamonds, nothing paid, no upgrade started.
+                Assert.Null(Object.FindObjectOfType<AlertPopup>());
+                Assert.Equal(supply, user.Supply);
+                Assert.Equal(diamonds, user.Diamond);
+                Assert.Empty(user.TimerEvents);
+                Assert.Empty(game.Faults);
+            }
+        }
     }
 }
