@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Obbenor.Game.Core;
@@ -65,27 +66,34 @@ namespace Obbenor.Tests.Jobs {
         }
 
         // The combat UI's drop on the ground: the drag's or tap's end raycasts the ground (the
-        // stand-in's physics hits nothing) and hands the hit point on.
-        static void Drop(Vector3 groundPoint) {
+        // stand-in's physics hits nothing) and hands the hit point on. Only a short tap outside the
+        // base moves the war truck there.
+        static void Drop(Vector3 groundPoint, bool tap = false) {
             typeof(CombatUIManager).GetMethod("HandleLocationChosen", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(GameRun.Get<CombatUIManager>(), new object[] { groundPoint, false });
+                .Invoke(GameRun.Get<CombatUIManager>(), new object[] { groundPoint, tap });
+        }
+
+        // The Old_Farm stage started from the world map, up to its combat waiting for the first drop.
+        static WorldEngine StartOldFarm(GameRun game) {
+            game.StartUpToHome();
+            WorldMapManager worldMap = GameRun.Get<WorldMapManager>();
+            worldMap.OpenWorldMap();
+            Assert.True(game.RunUntil(worldMap.IsOpened), "the world map did not open");
+            CampaignStageView stage = worldMap.WorldMapIndicator.CampaignList.Single(s => s.StageName == "Old_Farm");
+            stage.BroadcastSelecting();
+            stage.StartStage();
+            // The combat's chance fixed, as a replay fixes it: a zombie wandering outside the
+            // base then comes by the war truck (the player's own zombies don't board it).
+            GameRun.Get<CombatModel>().RandomSeed = 1;
+            WorldEngine engine = GameRun.Get<WorldEngine>();
+            Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "Mission" && engine.GameState == WorldEngine.EngineState.Waiting), "the stage did not load");
+            return engine;
         }
 
         [Fact]
         public void EachAbilityIsFiredInCombatAndTheCatapultOnlyWithZombiesAboard() {
             using(GameRun game = new GameRun()) {
-                game.StartUpToHome();
-                WorldMapManager worldMap = GameRun.Get<WorldMapManager>();
-                worldMap.OpenWorldMap();
-                Assert.True(game.RunUntil(worldMap.IsOpened), "the world map did not open");
-                CampaignStageView stage = worldMap.WorldMapIndicator.CampaignList.Single(s => s.StageName == "Old_Farm");
-                stage.BroadcastSelecting();
-                stage.StartStage();
-                // The combat's chance fixed, as a replay fixes it: a zombie wandering outside the
-                // base then comes by the war truck (the player's own zombies don't board it).
-                GameRun.Get<CombatModel>().RandomSeed = 1;
-                WorldEngine engine = GameRun.Get<WorldEngine>();
-                Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "Mission" && engine.GameState == WorldEngine.EngineState.Waiting), "the stage did not load");
+                WorldEngine engine = StartOldFarm(game);
                 CombatUIManager combatUI = GameRun.Get<CombatUIManager>();
                 WarTruck warTruck = engine.World.GetWarTruck();
                 // A slot for each ability, in their UI order.
@@ -114,6 +122,43 @@ namespace Obbenor.Tests.Jobs {
                 Assert.True(game.RunUntil(() => warTruck.PassengerZombies.Count > 0), "no zombie boarded the war truck");
                 game.RunSeconds(0.5f);
                 Assert.True(Fire(catapult));
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void CatapultFiredTwiceAtOneSpotReleasesBothShotsZombiesAtTheFirstImpact() {
+            using(GameRun game = new GameRun()) {
+                WorldEngine engine = StartOldFarm(game);
+                WarTruck warTruck = engine.World.GetWarTruck();
+                WarTruckAbilityToggleUI catapult = GameRun.Get<CombatUIManager>().AbilitiesTogglePanel.AbilityList[2];
+                WarTruckAbility ability = warTruck.Abilities[catapult.EntityName];
+                Vec2 corner = engine.GetBuildingMinPoint();
+                Vector3 target = new Vector3(corner.x + 4f, 0f, corner.y + 28f);
+                Drop(CombatTests.InBase(5f, 3f));
+                // A zombie boards at the corner; a tap up the west side drives the truck to
+                // where another one wanders, 29 units from the target.
+                Assert.True(game.RunUntil(() => warTruck.PassengerZombies.Count > 0), "no zombie boarded the war truck");
+                List<Pawn> catapulted = warTruck.PassengerZombies.ToList();
+                Drop(new Vector3(corner.x - 4f, 0f, corner.y + 56f), true);
+                Assert.True(game.RunUntil(warTruck.WarTruckController.Arrived), "the war truck did not get there");
+                // While the other zombie comes to it, the catapult fires at the target. Past the
+                // reload, that zombie boards (the catapult's slot lights up again), and the
+                // catapult fires at the same target while the first shot still flies.
+                game.RunSeconds(1f);
+                catapult.OnClick(true);
+                Drop(target);
+                game.RunSeconds(1.2f);
+                Assert.True(game.RunUntil(() => !catapult.ToggleColorScaler.IsTurnedOn), "no second zombie boarded");
+                catapulted.AddRange(warTruck.PassengerZombies);
+                Assert.NotEmpty(ability.GetCatapultedZombies());
+                catapult.OnClick(true);
+                Drop(target);
+                // Both shots were taken (the cost rose twice), and every zombie has landed.
+                Assert.Equal(ability.CostBValue + 2 * ability.CostAValue, ability.GetCost());
+                game.RunSeconds(5f);
+                Assert.Empty(ability.GetCatapultedZombies());
+                Assert.All(catapulted, zombie => Assert.True(zombie.Visible));
                 Assert.Empty(game.Faults);
             }
         }
