@@ -10,7 +10,7 @@ using Xunit;
 namespace Obbenor.Tests.Jobs {
     // Zombies and trucks: a truck bought onto its space, upgrading and reinforcing a truck from its
     // buttons, refilling all trucks, researching a zombie in the Z-lab, a site zombie arriving and
-    // being killed.
+    // being killed, site zombies stopping at the headquarters cap.
     public class TruckTests {
         const string Truck = "CargoTruck1";
         const string Biters = "BitersLv1";
@@ -258,6 +258,25 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Empty(user.ZombiesOnSite);
                 Assert.Equal(supply + 50, user.Supply);
                 game.RunSeconds(1f);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        [Fact]
+        public void SiteZombiesStopAtTheHeadquartersCap() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                // At headquarters level 2 a batch brings two zombies, and the site holds five at most.
+                AchievementTests.Upgrade(game, "HeadquartersLv1_1", "HeadquartersLv2");
+                UserDataModel user = GameRun.UserData;
+                user.ZombiesOnSite.Clear();
+                user.ZombiesOnSite.Add(new SiteZombie { ZombieType = Biters, Count = 4 });
+
+                // The spawn interval passes: only the one zombie that still fits arrives.
+                GameRun.PassTime(10 * 60 + 1);
+                Assert.True(game.RunUntil(() => user.ZombiesOnSite.Sum(z => z.Count) >= 5));
+                game.RunSeconds(2f);
+                Assert.Equal(5, user.ZombiesOnSite.Sum(z => z.Count));
                 Assert.Empty(game.Faults);
             }
         }
