@@ -259,10 +259,10 @@ namespace Obbenor.Game.UI
                 this.protectionRateData = this.staticData.GetFirstDataComponent<ProtectionRateBuffData>(buildingName, false);
                 this.loudspeakerData = this.staticData.GetFirstDataComponent<LoudspeakerData>(buildingName, false);
                 this.arrivalRefugeeInfoData = this.staticData.GetFirstDataComponent<ArrivalRefugeeInfoData>(buildingName, false);
-                string buildingName1 = buildingId;
-                string id = buildingName;
-                this.cargoTruckData = this.staticData.GetFirstDataComponent<CargoTruckData>(id, false);
-                this.pawnData = this.staticData.GetFirstDataComponent<PawnData>(id, false);
+                string truckId = buildingId;
+                string truckName = buildingName;
+                this.cargoTruckData = this.staticData.GetFirstDataComponent<CargoTruckData>(truckName, false);
+                this.pawnData = this.staticData.GetFirstDataComponent<PawnData>(truckName, false);
 
                 this.ClearInfoObject();
                 // Because of operator precedence this reads "structure exists OR (data exists AND
@@ -274,104 +274,104 @@ namespace Obbenor.Game.UI
                     float buildingHpBonusPct = this.assignmentBonusManager.GetBuildingHpBonusPct(userData, buildingId);
                     // The bonus is a percentage of base health, floored. For example, 1,250 health
                     // with a 15% bonus gives 187.5, which shows as +187.
-                    float num = health * (buildingHpBonusPct / 100f);
-                    num = Mathf.Floor(num);
-                    this.HpInfo.SetValue(health, num, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    float hpBonus = health * (buildingHpBonusPct / 100f);
+                    hpBonus = Mathf.Floor(hpBonus);
+                    this.HpInfo.SetValue(health, hpBonus, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                 }
                 // Cargo trucks are excluded even when their structure data names a defence weapon;
                 // their damage row comes from the pawn weapon further down instead.
                 if (this.structData != null && !string.IsNullOrEmpty(this.structData.DefenceWeapon) && this.cargoTruckData == null)
                 {
-                    WeaponData firstDataComponent = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
-                    if (firstDataComponent != null)
+                    WeaponData defenceWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
+                    if (defenceWeaponData != null)
                     {
                         // A weapon that poisons or burns counts as damage-over-time. It gets the
                         // DoT row instead of the instant-damage or DPS rows.
-                        bool flag = (double)firstDataComponent.PoisonDuration > 0.0 || (double)firstDataComponent.BurningDuration > 0.0;
+                        bool isDotWeapon = (double)defenceWeaponData.PoisonDuration > 0.0 || (double)defenceWeaponData.BurningDuration > 0.0;
                         // The multiplier is stored as a factor, so subtracting 1 leaves only the
                         // bonus part. A factor of 1.2 gives 0.2, and the bonus shown is 20% of the
                         // base value.
                         float multiplier = this.assignmentBonusManager.GetDefensiveBuildingDamageMultiplier(userData, buildingId) - 1f;
                         // Traps without DoT show damage per hit rather than DPS, because a trap
                         // fires once when triggered instead of on a reload cycle.
-                        if (this.structData.HasTag(StructureTag.Trap) && !flag)
+                        if (this.structData.HasTag(StructureTag.Trap) && !isDotWeapon)
                         {
-                            StructureControllerData firstDataComponent1 = this.staticData.GetFirstDataComponent<StructureControllerData>(this.structData.EntityName, false);
-                            float dam = firstDataComponent.Damage;
-                            float num = UiUtil.ConvertDamageForDisplay(multiplier * dam);
-                            this.InstantDamageInfo.SetValue(dam, num, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
-                            if (firstDataComponent1 != null)
+                            StructureControllerData structureControllerData = this.staticData.GetFirstDataComponent<StructureControllerData>(this.structData.EntityName, false);
+                            float damage = defenceWeaponData.Damage;
+                            float damageBonus = UiUtil.ConvertDamageForDisplay(multiplier * damage);
+                            this.InstantDamageInfo.SetValue(damage, damageBonus, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                            if (structureControllerData != null)
                             {
-                                this.TriggerRadiusInfo.SetValue(firstDataComponent1.TriggerRadius, 0.0f, this.localizationManager.GetString("normal_tile_unit"), (string)null);
+                                this.TriggerRadiusInfo.SetValue(structureControllerData.TriggerRadius, 0.0f, this.localizationManager.GetString("normal_tile_unit"), (string)null);
                             }
                         }
-                        else if ((double)firstDataComponent.Damage > 1.0)
+                        else if ((double)defenceWeaponData.Damage > 1.0)
                         {
-                            float n1 = this.GetDps(firstDataComponent);
-                            float n2 = UiUtil.ConvertDamageForDisplay(multiplier * n1);
+                            float dps = this.GetDps(defenceWeaponData);
+                            float dpsBonus = UiUtil.ConvertDamageForDisplay(multiplier * dps);
                             // Bonuses below 0.1 would round to +0 with one decimal, so a
                             // two-decimal format is used to keep them visible.
-                            if (n2 >= 0.1f)
+                            if (dpsBonus >= 0.1f)
                             {
-                                this.DpsInfo.SetValue(n1, n2, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                                this.DpsInfo.SetValue(dps, dpsBonus, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                             }
                             else
                             {
-                                this.DpsInfo.SetValue(n1, n2, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.##}</color>");
+                                this.DpsInfo.SetValue(dps, dpsBonus, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.##}</color>");
                             }
                         }
-                        if (flag)
+                        if (isDotWeapon)
                         {
-                            float n1 = this.GetDotDamage(firstDataComponent);
-                            float num = 0.0f;
-                            if ((double)firstDataComponent.PoisonDuration > 0.0)
+                            float dotDamage = this.GetDotDamage(defenceWeaponData);
+                            float dotDuration = 0.0f;
+                            if ((double)defenceWeaponData.PoisonDuration > 0.0)
                             {
-                                num = firstDataComponent.PoisonDuration;
+                                dotDuration = defenceWeaponData.PoisonDuration;
                                 // The stack row appears only for poison with a positive cumulation
                                 // cap. Burning never shows stacks.
-                                if (firstDataComponent.PoisonCumulationMax > 0)
+                                if (defenceWeaponData.PoisonCumulationMax > 0)
                                 {
-                                    float maximumValue = (float)firstDataComponent.PoisonCumulationMax;
-                                    this.StackDamageInfo.SetValue(maximumValue, 0.0f, "x{0:n0}", string.Empty);
+                                    float poisonCumulationMax = (float)defenceWeaponData.PoisonCumulationMax;
+                                    this.StackDamageInfo.SetValue(poisonCumulationMax, 0.0f, "x{0:n0}", string.Empty);
                                 }
                             }
-                            else if ((double)firstDataComponent.BurningDuration > 0.0)
-                                num = firstDataComponent.BurningDuration;
+                            else if ((double)defenceWeaponData.BurningDuration > 0.0)
+                                dotDuration = defenceWeaponData.BurningDuration;
                             // The DoT text has two localized forms. The bonus form takes arguments
                             // {0}=base, {1}=bonus and {2}=duration, and the plain form takes
                             // {0}=base and {1}=duration, so the argument order must match each
                             // string.
-                            float n2 = UiUtil.ConvertDamageForDisplay(multiplier * n1);
+                            float dotDamageBonus = UiUtil.ConvertDamageForDisplay(multiplier * dotDamage);
                             if ((double)multiplier > 0.0)
                             {
-                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_with_bonus_description"), (object)n1, (object)n2, (object)num);
+                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_with_bonus_description"), (object)dotDamage, (object)dotDamageBonus, (object)dotDuration);
                             }
                             else
                             {
-                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_description"), (object)n1, (object)num);
+                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_description"), (object)dotDamage, (object)dotDuration);
                             }
                             this.DotDamageInfo.SetActive(true);
                         }
                         // A splash radius with no target cap shows area splash. A splash radius
                         // with a target cap shows multi-target. No radius shows single target.
-                        if ((double)firstDataComponent.AreaDamageRadius > 0.0 && firstDataComponent.MaxTargetsPerShot == 0)
+                        if ((double)defenceWeaponData.AreaDamageRadius > 0.0 && defenceWeaponData.MaxTargetsPerShot == 0)
                         {
                             // structureFromId is dereferenced here and in the later bonus lookups
                             // that use its Id.
                             float splashAreaIncrease = this.assignmentBonusManager.GetSplashAreaIncrease(userData, structureFromId.Id);
-                            this.AttackTypeInfo.SetSplashValue(firstDataComponent.AreaDamageRadius, splashAreaIncrease, this.localizationManager.GetString("attack_type_splash_start"), "<color=#F2B597FF>+{1:#,##0.#}</color>", this.localizationManager.GetString("attack_type_splash_end"));
+                            this.AttackTypeInfo.SetSplashValue(defenceWeaponData.AreaDamageRadius, splashAreaIncrease, this.localizationManager.GetString("attack_type_splash_start"), "<color=#F2B597FF>+{1:#,##0.#}</color>", this.localizationManager.GetString("attack_type_splash_end"));
                         }
-                        else if ((double)firstDataComponent.AreaDamageRadius > 0.0)
+                        else if ((double)defenceWeaponData.AreaDamageRadius > 0.0)
                         {
                             int maxTargetsIncrease = this.assignmentBonusManager.GetMaxTargetsIncrease(userData, structureFromId.Id);
-                            this.AttackTypeInfo.SetMultipleAttackValue(this.localizationManager.GetString("attack_type_multiple"), firstDataComponent.MaxTargetsPerShot, "{0:n0}", maxTargetsIncrease, "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                            this.AttackTypeInfo.SetMultipleAttackValue(this.localizationManager.GetString("attack_type_multiple"), defenceWeaponData.MaxTargetsPerShot, "{0:n0}", maxTargetsIncrease, "<color=#F2B597FF>+{1:#,##0.#}</color>");
                         }
                         else
                             this.AttackTypeInfo.SetValue(0.0f, 0.0f, this.localizationManager.GetString("attack_type_single"), string.Empty);
-                        if ((double)firstDataComponent.BuffDuration > 0.0)
+                        if ((double)defenceWeaponData.BuffDuration > 0.0)
                         {
                             float crossbowSlowPct = this.assignmentBonusManager.GetCrossbowSlowPct(userData, structureFromId.Id);
-                            this.SlowEffectInfo.SetValue(firstDataComponent.BuffSpeedBonus, crossbowSlowPct, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                            this.SlowEffectInfo.SetValue(defenceWeaponData.BuffSpeedBonus, crossbowSlowPct, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                             this.SlowEffectInfo.SetActive(true);
                         }
                     }
@@ -380,16 +380,16 @@ namespace Obbenor.Game.UI
                 {
                     int researchTimeReductionSec = this.assignmentBonusManager.GetResearchTimeReductionSec(userData, buildingId);
                     // The reduction is negated, so the time string is built from a negative span.
-                    string buildTimeString = UiUtil.GetTimeStringWithStringBuilder(new TimeSpan(0, 0, -researchTimeReductionSec), false, true);
+                    string researchTimeReductionString = UiUtil.GetTimeStringWithStringBuilder(new TimeSpan(0, 0, -researchTimeReductionSec), false, true);
                     // The colored format only applies when there is a research-time reduction to
                     // highlight.
                     if (researchTimeReductionSec != 0)
                     {
-                        this.ResearchIconInfo.AmountText.text = string.Format("<color=#F2B597FF>{0:0}</color>", (object)buildTimeString);
+                        this.ResearchIconInfo.AmountText.text = string.Format("<color=#F2B597FF>{0:0}</color>", (object)researchTimeReductionString);
                     }
                     else
                     {
-                        this.ResearchIconInfo.AmountText.text = string.Format("{0:n0}", (object)buildTimeString);
+                        this.ResearchIconInfo.AmountText.text = string.Format("{0:n0}", (object)researchTimeReductionString);
                     }
 
                     this.ResearchIconInfo.SetActive(true);
@@ -411,10 +411,10 @@ namespace Obbenor.Game.UI
                     }
                     // For bunkers the storage bonus is a multiplier on the base capacity. For
                     // generic storage below, it is an absolute amount.
-                    float maximumValue1 = (float)this.bunkerData.MaxGasStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
-                    float maximumValue2 = (float)this.bunkerData.MaxSupplyStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
-                    this.GasStoredInfo.InitializeSlider((float)this.bunkerData.MaxGasStorage, maximumValue1, (float)bunkerUserData.BankedGas, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
-                    this.SupplyStoredInfo.InitializeSlider((float)this.bunkerData.MaxSupplyStorage, maximumValue2, (float)bunkerUserData.BankedSupply, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    float gasStorageIncrease = (float)this.bunkerData.MaxGasStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
+                    float supplyStorageIncrease = (float)this.bunkerData.MaxSupplyStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
+                    this.GasStoredInfo.InitializeSlider((float)this.bunkerData.MaxGasStorage, gasStorageIncrease, (float)bunkerUserData.BankedGas, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.SupplyStoredInfo.InitializeSlider((float)this.bunkerData.MaxSupplyStorage, supplyStorageIncrease, (float)bunkerUserData.BankedSupply, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     this.GasStoredInfo.SetActive(true);
                     // The text icon is hidden for storage sliders. Only production sliders turn it
                     // on, in UpdateResourceProductionData.
@@ -456,26 +456,26 @@ namespace Obbenor.Game.UI
                 // generation data when both exist.
                 if (this.resGenData != null || this.resStoreData != null && (this.resStoreData.SupplyStorage > 0 || this.resStoreData.GasStorage > 0))
                 {
-                    float num1 = this.resStoreData != null ? (float)this.resStoreData.ProtectionRatePct : (float)this.resGenData.ProtectionRatePct;
-                    float num2 = num1 / 100f;
+                    float baseProtectionPct = this.resStoreData != null ? (float)this.resStoreData.ProtectionRatePct : (float)this.resGenData.ProtectionRatePct;
+                    float baseProtectionRate = baseProtectionPct / 100f;
                     float protectionRateIncreaseMultiplier = this.assignmentBonusManager.GetProtectionRateIncreaseMultiplier(userData, structureFromId.Id);
                     // The refugee assignment and the bunker buff each recompute the rate from the
                     // base fraction, and both are converted back to percent for display. For
                     // example, base 20% becomes 0.2, goes through the calculation, and is
                     // multiplied back by 100.
-                    float num3 = BuffEffectManager.CalculateRefugeeProtectionRate(num2, protectionRateIncreaseMultiplier) * 100f;
-                    ProtectionRateBuffData fromBuilding = this.buffEffectManager.GetBuffStaticDataFromBuilding(userData, "antiLootingActive");
-                    float num4 = 0.0f;
-                    if (fromBuilding != null)
+                    float refugeeProtectionPct = BuffEffectManager.CalculateRefugeeProtectionRate(baseProtectionRate, protectionRateIncreaseMultiplier) * 100f;
+                    ProtectionRateBuffData antilootingBuffData = this.buffEffectManager.GetBuffStaticDataFromBuilding(userData, "antiLootingActive");
+                    float bunkerProtectionPct = 0.0f;
+                    if (antilootingBuffData != null)
                     {
-                        float num5 = (float)fromBuilding.ProtectionEffectRatePct / 100f;
-                        num4 = BuffEffectManager.CalculateBunkerProtectionRate(num2, num5) * 100f;
+                        float bunkerEffectRate = (float)antilootingBuffData.ProtectionEffectRatePct / 100f;
+                        bunkerProtectionPct = BuffEffectManager.CalculateBunkerProtectionRate(baseProtectionRate, bunkerEffectRate) * 100f;
                     }
                     // The bunker bonus format reads argument {2} when a refugee bonus is shown and
                     // argument {1} otherwise, which lets the bunker value sit in the slot the
                     // display uses.
-                    string format = (double)num3 > 0.0 ? "<color=#9BCCDDFF>+{2:0.#}%</color>" : "<color=#9BCCDDFF>+{1:0.#}%</color>";
-                    this.AntilootingInfo.SetValue(num1, num3, num4, "{0:n0}%", "<color=#F2B597FF>+{1:0.#}%</color>", format);
+                    string format = (double)refugeeProtectionPct > 0.0 ? "<color=#9BCCDDFF>+{2:0.#}%</color>" : "<color=#9BCCDDFF>+{1:0.#}%</color>";
+                    this.AntilootingInfo.SetValue(baseProtectionPct, refugeeProtectionPct, bunkerProtectionPct, "{0:n0}%", "<color=#F2B597FF>+{1:0.#}%</color>", format);
                     this.GeneratedAntilootingInfo.SetActive(false);
                 }
                 if (this.quarantineStationData != null)
@@ -486,21 +486,21 @@ namespace Obbenor.Game.UI
                 }
                 if (this.cargoTruckData != null)
                 {
-                    // buildingName1 is the building id, not the name. Truck seat and wall-damage
+                    // truckId is the building id, not the name. Truck seat and wall-damage
                     // bonuses are looked up by id.
-                    int seatCountIncrease = this.assignmentBonusManager.GetCargoTruckSeatSpaceIncrease(userData, buildingName1);
+                    int seatCountIncrease = this.assignmentBonusManager.GetCargoTruckSeatSpaceIncrease(userData, truckId);
                     this.ZombieSeatInfo.SetValue((float)this.cargoTruckData.SeatCount, (float)seatCountIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     // The seat text produced by SetValue is wrapped as "used/capacity", so this
                     // must run after SetValue.
-                    this.ZombieSeatInfo.AmountText.text = string.Format("{0}/{1}", (object)this.cargoTruckManager.GetTruckSeatUsage(userData, buildingName1), (object)this.ZombieSeatInfo.AmountText.text);
+                    this.ZombieSeatInfo.AmountText.text = string.Format("{0}/{1}", (object)this.cargoTruckManager.GetTruckSeatUsage(userData, truckId), (object)this.ZombieSeatInfo.AmountText.text);
                 }
                 if (this.pawnData != null)
                 {
-                    WeaponData firstDataComponent = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
-                    if (firstDataComponent != null)
+                    WeaponData pawnWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
+                    if (pawnWeaponData != null)
                     {
-                        float wallDamageIncrease = this.assignmentBonusManager.GetCargoTruckWallDamageIncrease(userData, buildingName1);
-                        this.WallCrashDamageInfo.SetValue(firstDataComponent.Damage, wallDamageIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                        float wallDamageIncrease = this.assignmentBonusManager.GetCargoTruckWallDamageIncrease(userData, truckId);
+                        this.WallCrashDamageInfo.SetValue(pawnWeaponData.Damage, wallDamageIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     }
                 }
                 if (this.loudspeakerData != null)
@@ -518,11 +518,11 @@ namespace Obbenor.Game.UI
                 {
                     // The armory's power row comes from the user's current war truck, not from the
                     // building's own data.
-                    WarTruckData firstDataComponent = this.staticData.GetFirstDataComponent<WarTruckData>(userData.WarTruck, false);
-                    if (firstDataComponent != null)
+                    WarTruckData warTruckData = this.staticData.GetFirstDataComponent<WarTruckData>(userData.WarTruck, false);
+                    if (warTruckData != null)
                     {
                         int increase = this.assignmentBonusManager.GetTotalWarTruckPowerIncrease(userData);
-                        this.PowerInfo.SetValue(firstDataComponent.Power, (float)increase, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                        this.PowerInfo.SetValue(warTruckData.Power, (float)increase, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     }
                 }
                 if (this.arrivalRefugeeInfoData != null)
@@ -555,41 +555,41 @@ namespace Obbenor.Game.UI
             if (this.quarantineStationData != null && this.userRefugeeManager.IsAwaitingArrival(userData, buildingId))
             {
                 RefugeeArrivalData refugeeArrivalData = this.userRefugeeManager.GetRefugeeArrivalData(userData, buildingId);
-                float value;
-                float data;
+                float arrivalIntervalSec;
+                float arrivalBonusSec;
                 // Until the first refugee has arrived, the interval comes from a named constant
                 // with a default of 60 seconds, and no assignment bonus is shown.
                 if (userData.TutorialFlags.Contains("_FIRST_REFUGEE_ARRIVED"))
                 {
-                    value = (float)(this.quarantineStationData.RefugeeArrivalIntervalMinutes * 60.0);
-                    data = this.assignmentBonusManager.GetRefugeeArrivalTimeSec(userData, buildingId);
+                    arrivalIntervalSec = (float)(this.quarantineStationData.RefugeeArrivalIntervalMinutes * 60.0);
+                    arrivalBonusSec = this.assignmentBonusManager.GetRefugeeArrivalTimeSec(userData, buildingId);
                 }
                 else
                 {
-                    DataUtil.TryGetFloatConstantWithName(this.staticData, "FirstRefugeeArrivalInterval", out value, 60f);
-                    data = 0.0f;
+                    DataUtil.TryGetFloatConstantWithName(this.staticData, "FirstRefugeeArrivalInterval", out arrivalIntervalSec, 60f);
+                    arrivalBonusSec = 0.0f;
                 }
                 // Clamped at zero so an arrival time that has already passed doesn't show a
                 // negative countdown.
-                float currentTime = Mathf.Max((float)(refugeeArrivalData.NextArrivalTime - GlobalManager.Instance.GetTime()).TotalSeconds, 0.0f);
+                float timeLeftSec = Mathf.Max((float)(refugeeArrivalData.NextArrivalTime - GlobalManager.Instance.GetTime()).TotalSeconds, 0.0f);
                 this.RefugeeStorageInfo.AmountText.text = string.Format("{0:n0}/{1:n0}", (object)RefugeeUtil.GetRefugeesPhysicallyInStation(this.buildingId).Count, (object)this.quarantineStationData.MaximumCapacity);
-                this.RefugeeArrivalInfo.InitializeSlider(value, data, currentTime, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
+                this.RefugeeArrivalInfo.InitializeSlider(arrivalIntervalSec, arrivalBonusSec, timeLeftSec, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
                 // After the first arrival, the slider range is the actual scheduled span minus the
                 // bonus seconds, so the bar matches the bonus-reduced wait rather than the base
                 // interval.
                 if (userData.TutorialFlags.Contains("_FIRST_REFUGEE_ARRIVED"))
-                    this.RefugeeArrivalInfo.Slider.maxValue = (float)(refugeeArrivalData.NextArrivalTime - refugeeArrivalData.StartArrivalTime).TotalSeconds - data;
+                    this.RefugeeArrivalInfo.Slider.maxValue = (float)(refugeeArrivalData.NextArrivalTime - refugeeArrivalData.StartArrivalTime).TotalSeconds - arrivalBonusSec;
                 else
-                    this.RefugeeArrivalInfo.Slider.maxValue = value;
-                this.RefugeeArrivalInfo.Slider.value = currentTime;
+                    this.RefugeeArrivalInfo.Slider.maxValue = arrivalIntervalSec;
+                this.RefugeeArrivalInfo.Slider.value = timeLeftSec;
             }
             else
             {
                 if (!(this.quarantineStationData != null))
                     return;
                 RefugeeArrivalData refugeeArrivalData = this.userRefugeeManager.GetRefugeeArrivalData(userData, buildingId);
-                float num1 = (float)(this.quarantineStationData.RefugeeArrivalIntervalMinutes * 60.0);
-                float refugeeArrivalTimeSec = this.assignmentBonusManager.GetRefugeeArrivalTimeSec(userData, buildingId);
+                float arrivalIntervalSec = (float)(this.quarantineStationData.RefugeeArrivalIntervalMinutes * 60.0);
+                float arrivalBonusSec = this.assignmentBonusManager.GetRefugeeArrivalTimeSec(userData, buildingId);
                 int count = RefugeeUtil.GetRefugeesPhysicallyInStation(this.buildingId).Count;
                 // The count is drawn in red when more refugees are physically present than the
                 // station's capacity.
@@ -597,7 +597,7 @@ namespace Obbenor.Game.UI
                 this.RefugeeStorageInfo.AmountText.text = string.Format(format, (object)count, (object)this.quarantineStationData.MaximumCapacity);
                 // The slider is filled to its maximum, and its text is then overwritten with a
                 // state label.
-                this.RefugeeArrivalInfo.InitializeSlider(num1, refugeeArrivalTimeSec, num1, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
+                this.RefugeeArrivalInfo.InitializeSlider(arrivalIntervalSec, arrivalBonusSec, arrivalIntervalSec, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
                 // A station that is not waiting reads "full" unless it is being upgraded, in which
                 // case it reads "disabled".
                 if (!this.timerManager.IsBuildingUpgrading(this.userData, refugeeArrivalData.StationId))
@@ -615,46 +615,46 @@ namespace Obbenor.Game.UI
             float generatorProductionRate = this.assignmentBonusManager.GetResourceGenerationIncrease(this.userData, this.buildingId);
             // The generation bonus is converted to a percentage before being applied. For example,
             // 600 per hour with a 12.5% bonus gives 75.
-            float num1 = UiUtil.ConvertDataForDisplay(generatorProductionRate);
-            float num2 = resourcePerHour * num1 / 100f;
-            float num3 = Mathf.Floor(num2);
-            this.ResourceProductionInfo.SetValue(resourcePerHour, num3, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+            float productionBonusPct = UiUtil.ConvertDataForDisplay(generatorProductionRate);
+            float productionBonus = resourcePerHour * productionBonusPct / 100f;
+            float flooredProductionBonus = Mathf.Floor(productionBonus);
+            this.ResourceProductionInfo.SetValue(resourcePerHour, flooredProductionBonus, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
             float holdsMax = (float)this.resGenData.HoldsMax;
             float holdingIncrease = this.assignmentBonusManager.GetGeneratorMaxHoldingIncrease(this.userData, this.buildingId);
-            BuildingInfoSliderUI buildingInfoSliderUi = (BuildingInfoSliderUI)null;
+            BuildingInfoSliderUI storageSlider = (BuildingInfoSliderUI)null;
             // Image indexes 0, 1 and 2 correspond to Supply, Gas and ZChemical. Any other resource
             // kind leaves the image unchanged and shows no slider.
             if (this.resGenData.ResourceKind == Currency.Supply)
             {
                 this.ResourceProductionInfo.ChangeImage(0);
-                buildingInfoSliderUi = this.SupplyStoredInfo;
+                storageSlider = this.SupplyStoredInfo;
             }
             else if (this.resGenData.ResourceKind == Currency.Gas)
             {
                 this.ResourceProductionInfo.ChangeImage(1);
-                buildingInfoSliderUi = this.GasStoredInfo;
+                storageSlider = this.GasStoredInfo;
             }
             else if (this.resGenData.ResourceKind == Currency.ZChemical)
             {
                 this.ResourceProductionInfo.ChangeImage(2);
-                buildingInfoSliderUi = this.ZChemicalStoredInfo;
+                storageSlider = this.ZChemicalStoredInfo;
             }
             // While the building is upgrading, the slider is shown full at max plus bonus and
             // labeled "disabled" instead of showing the collectable amount.
-            if (buildingInfoSliderUi != (BuildingInfoSliderUI)null && !this.timerManager.IsBuildingUpgrading(this.userData, this.buildingId))
+            if (storageSlider != (BuildingInfoSliderUI)null && !this.timerManager.IsBuildingUpgrading(this.userData, this.buildingId))
             {
-                buildingInfoSliderUi.SetActive(true);
-                buildingInfoSliderUi.InitializeSlider(holdsMax, holdingIncrease, (float)this.currenyManager.GetCollectableCurrency(this.userData, this.buildingId).Amount, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                storageSlider.SetActive(true);
+                storageSlider.InitializeSlider(holdsMax, holdingIncrease, (float)this.currenyManager.GetCollectableCurrency(this.userData, this.buildingId).Amount, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
             }
-            else if (buildingInfoSliderUi != (BuildingInfoSliderUI)null)
+            else if (storageSlider != (BuildingInfoSliderUI)null)
             {
-                buildingInfoSliderUi.SetActive(true);
-                buildingInfoSliderUi.InitializeSlider(holdsMax, holdingIncrease, holdsMax + holdingIncrease, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
-                buildingInfoSliderUi.AmountText.text = this.localizationManager.GetString("disabled");
+                storageSlider.SetActive(true);
+                storageSlider.InitializeSlider(holdsMax, holdingIncrease, holdsMax + holdingIncrease, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                storageSlider.AmountText.text = this.localizationManager.GetString("disabled");
             }
-            if (!(buildingInfoSliderUi != (BuildingInfoSliderUI)null) || buildingInfoSliderUi.TextIcon.activeSelf)
+            if (!(storageSlider != (BuildingInfoSliderUI)null) || storageSlider.TextIcon.activeSelf)
                 return;
-            buildingInfoSliderUi.TextIcon.SetActive(true);
+            storageSlider.TextIcon.SetActive(true);
         }
 
         private void UpdateProtectionBuffData()
@@ -667,11 +667,11 @@ namespace Obbenor.Game.UI
             TimerEvent buffEffect = this.buffEffectManager.GetBuffEffect(this.userData, "antiLootingActive", this.buildingId);
             if (buffEffect != null)
             {
-                TimeSpan timeSpan1 = buffEffect.ExpirationTime - buffEffect.StartTime;
-                TimeSpan timeSpan2 = buffEffect.ExpirationTime - GlobalManager.Instance.GetTime();
+                TimeSpan buffDuration = buffEffect.ExpirationTime - buffEffect.StartTime;
+                TimeSpan buffTimeLeft = buffEffect.ExpirationTime - GlobalManager.Instance.GetTime();
                 // The buff slider measures seconds: the range is the buff's total length and the
                 // value is the time left.
-                this.GeneratedAntilootingInfo.InitializeSlider((float)timeSpan1.TotalSeconds, 0.0f, (float)timeSpan2.TotalSeconds, true, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                this.GeneratedAntilootingInfo.InitializeSlider((float)buffDuration.TotalSeconds, 0.0f, (float)buffTimeLeft.TotalSeconds, true, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
             }
             else
             {
@@ -722,119 +722,120 @@ namespace Obbenor.Game.UI
         /// </summary>
         public void DisplayUpgradeUI(string nextBuildingName)
         {
-            PawnData firstDataComponent1 = this.staticData.GetFirstDataComponent<PawnData>(nextBuildingName, false);
-            StructureData firstDataComponent2 = this.staticData.GetFirstDataComponent<StructureData>(nextBuildingName, false);
-            ResourceStorageData firstDataComponent3 = this.staticData.GetFirstDataComponent<ResourceStorageData>(nextBuildingName, false);
-            WeaponData weaponData1 = (WeaponData)null;
+            PawnData nextPawnData = this.staticData.GetFirstDataComponent<PawnData>(nextBuildingName, false);
+            StructureData nextStructData = this.staticData.GetFirstDataComponent<StructureData>(nextBuildingName, false);
+            ResourceStorageData nextResStoreData = this.staticData.GetFirstDataComponent<ResourceStorageData>(nextBuildingName, false);
+            WeaponData currentWeaponData = (WeaponData)null;
             if (this.structData != null)
-                weaponData1 = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
+                currentWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
             else if (this.pawnData != null)
-                weaponData1 = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
-            WeaponData weaponData2 = (WeaponData)null;
-            if (firstDataComponent2 != null)
-                weaponData2 = this.staticData.GetFirstDataComponent<WeaponData>(firstDataComponent2.DefenceWeapon, false);
-            else if (firstDataComponent1 != null)
-                weaponData2 = this.staticData.GetFirstDataComponent<WeaponData>(firstDataComponent1.DefaultWeapon, false);
+                currentWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
+            WeaponData nextWeaponData = (WeaponData)null;
+            if (nextStructData != null)
+                nextWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(nextStructData.DefenceWeapon, false);
+            else if (nextPawnData != null)
+                nextWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(nextPawnData.DefaultWeapon, false);
             // The row's active state is what gates these blocks. The next-level data is assumed to
             // exist whenever the matching row is visible.
             if (this.HpInfo.GetActiveSelf())
             {
-                float data = (float)(firstDataComponent2.Health - this.structData.Health);
-                if ((double)data != 0.0)
-                    this.HpInfo.DisplayUpgradeUI(data, false);
+                float hpDelta = (float)(nextStructData.Health - this.structData.Health);
+                if ((double)hpDelta != 0.0)
+                    this.HpInfo.DisplayUpgradeUI(hpDelta, false);
             }
             if (this.DpsInfo.GetActiveSelf())
             {
-                float dps = this.GetDps(weaponData1);
-                float num = this.GetDps(weaponData2) - dps;
-                if ((double)num != 0.0)
-                    this.DpsInfo.DisplayUpgradeUI(num, true);
+                float currentDps = this.GetDps(currentWeaponData);
+                float dpsDelta = this.GetDps(nextWeaponData) - currentDps;
+                if ((double)dpsDelta != 0.0)
+                    this.DpsInfo.DisplayUpgradeUI(dpsDelta, true);
             }
             if (this.InstantDamageInfo.GetActiveSelf())
             {
-                float data = (float)((double)weaponData2.Damage - (double)weaponData1.Damage);
-                if ((double)data != 0.0)
-                    this.InstantDamageInfo.DisplayUpgradeUI(data, true);
+                float damageDelta = (float)((double)nextWeaponData.Damage - (double)currentWeaponData.Damage);
+                if ((double)damageDelta != 0.0)
+                    this.InstantDamageInfo.DisplayUpgradeUI(damageDelta, true);
             }
             // Stack, target-count, radius, protection-buff and supply-storage rows only show
             // increases. The other rows show any nonzero change, including decreases.
             if (this.StackDamageInfo.GetActiveSelf())
             {
-                float data = (float)((double)weaponData2.PoisonCumulationMax - (double)weaponData1.PoisonCumulationMax);
-                if ((double)data > 0.0)
-                    this.StackDamageInfo.DisplayUpgradeUI(data, false);
+                float stackDelta = (float)((double)nextWeaponData.PoisonCumulationMax - (double)currentWeaponData.PoisonCumulationMax);
+                if ((double)stackDelta > 0.0)
+                    this.StackDamageInfo.DisplayUpgradeUI(stackDelta, false);
             }
             if (this.DotDamageInfo.GetActiveSelf())
             {
-                float dotDamage = this.GetDotDamage(weaponData1);
-                float num = this.GetDotDamage(weaponData2) - dotDamage;
-                if ((double)num != 0.0)
-                    this.DotDamageInfo.DisplayUpgradeUI(num, true);
+                float currentDotDamage = this.GetDotDamage(currentWeaponData);
+                float dotDamageDelta = this.GetDotDamage(nextWeaponData) - currentDotDamage;
+                if ((double)dotDamageDelta != 0.0)
+                    this.DotDamageInfo.DisplayUpgradeUI(dotDamageDelta, true);
             }
-            if (this.AttackTypeInfo.GetActiveSelf() && weaponData1 != null && weaponData2 != null)
+            if (this.AttackTypeInfo.GetActiveSelf() && currentWeaponData != null && nextWeaponData != null)
             {
                 // The target-count check here uses greater than zero, which is the reverse of the
                 // splash/multi split in DisplayBuildingInfo.
-                if ((double)weaponData1.AreaDamageRadius > 0.0 && weaponData1.MaxTargetsPerShot > 0)
+                if ((double)currentWeaponData.AreaDamageRadius > 0.0 && currentWeaponData.MaxTargetsPerShot > 0)
                 {
-                    float data = (float)((double)weaponData2.MaxTargetsPerShot - (double)weaponData1.MaxTargetsPerShot);
-                    if ((double)data > 0.0)
-                        this.AttackTypeInfo.DisplayUpgradeUI(data, false);
+                    float targetsDelta = (float)((double)nextWeaponData.MaxTargetsPerShot - (double)currentWeaponData.MaxTargetsPerShot);
+                    if ((double)targetsDelta > 0.0)
+                        this.AttackTypeInfo.DisplayUpgradeUI(targetsDelta, false);
                 }
-                else if ((double)weaponData1.AreaDamageRadius > 0.0)
+                else if ((double)currentWeaponData.AreaDamageRadius > 0.0)
                 {
-                    float data = weaponData2.AreaDamageRadius - weaponData1.AreaDamageRadius;
-                    if ((double)data > 0.0)
-                        this.AttackTypeInfo.DisplayUpgradeUI(data, true);
+                    float splashRadiusDelta = nextWeaponData.AreaDamageRadius - currentWeaponData.AreaDamageRadius;
+                    if ((double)splashRadiusDelta > 0.0)
+                        this.AttackTypeInfo.DisplayUpgradeUI(splashRadiusDelta, true);
                 }
             }
             if (this.PeopleCapacityInfo.GetActiveSelf())
             {
-                float data = (float)(firstDataComponent3.PeopleStorage - this.resStoreData.PeopleStorage);
-                if ((double)data != 0.0)
-                    this.PeopleCapacityInfo.DisplayUpgradeUI(data, false);
+                float peopleCapacityDelta = (float)(nextResStoreData.PeopleStorage - this.resStoreData.PeopleStorage);
+                if ((double)peopleCapacityDelta != 0.0)
+                    this.PeopleCapacityInfo.DisplayUpgradeUI(peopleCapacityDelta, false);
             }
             if (this.GeneratedAntilootingInfo.GetActiveSelf())
             {
-                ProtectionRateBuffData firstDataComponent4 = this.staticData.GetFirstDataComponent<ProtectionRateBuffData>(nextBuildingName, false);
-                float data = (float)(firstDataComponent4.ProtectionEffectRatePct - this.protectionRateData.ProtectionEffectRatePct);
-                if ((double)data > 0.0)
-                    this.GeneratedAntilootingInfo.DisplayUpgradeUI(data, false, true);
+                ProtectionRateBuffData nextProtectionRateData = this.staticData.GetFirstDataComponent<ProtectionRateBuffData>(nextBuildingName, false);
+                float protectionEffectDelta = (float)(nextProtectionRateData.ProtectionEffectRatePct - this.protectionRateData.ProtectionEffectRatePct);
+                if ((double)protectionEffectDelta > 0.0)
+                    this.GeneratedAntilootingInfo.DisplayUpgradeUI(protectionEffectDelta, false, true);
             }
             if (this.bunkerData != null)
             {
-                BunkerData firstDataComponent4 = this.staticData.GetFirstDataComponent<BunkerData>(nextBuildingName, false);
-                float data1 = (float)(firstDataComponent4.MaxGasStorage - this.bunkerData.MaxGasStorage);
-                float data2 = (float)(firstDataComponent4.MaxSupplyStorage - this.bunkerData.MaxSupplyStorage);
-                if ((double)data1 != 0.0)
-                    this.GasStoredInfo.DisplayUpgradeUI(data1, false, true);
-                if ((double)data2 != 0.0)
-                    this.SupplyStoredInfo.DisplayUpgradeUI(data2, false, true);
+                BunkerData nextBunkerData = this.staticData.GetFirstDataComponent<BunkerData>(nextBuildingName, false);
+                float gasStorageDelta = (float)(nextBunkerData.MaxGasStorage - this.bunkerData.MaxGasStorage);
+                float supplyStorageDelta = (float)(nextBunkerData.MaxSupplyStorage - this.bunkerData.MaxSupplyStorage);
+                if ((double)gasStorageDelta != 0.0)
+                    this.GasStoredInfo.DisplayUpgradeUI(gasStorageDelta, false, true);
+                if ((double)supplyStorageDelta != 0.0)
+                    this.SupplyStoredInfo.DisplayUpgradeUI(supplyStorageDelta, false, true);
             }
-            // num1 and num2 hold the current and next protection percentages. Storage data below
-            // overwrites generation data, keeping the same priority as the antilooting row.
-            float num1 = 0.0f;
-            float num2 = 0.0f;
+            // currentProtectionPct and nextProtectionPct hold the current and next protection
+            // percentages. Storage data below overwrites generation data, keeping the same priority
+            // as the antilooting row.
+            float currentProtectionPct = 0.0f;
+            float nextProtectionPct = 0.0f;
             if (this.ResourceProductionInfo.GetActiveSelf())
             {
-                ResourceGenerationData firstDataComponent4 = this.staticData.GetFirstDataComponent<ResourceGenerationData>(nextBuildingName, false);
-                float data1 = (float)(firstDataComponent4.ResourcePerHour - this.resGenData.ResourcePerHour);
-                num1 = (float)this.staticData.GetFirstDataComponent<ResourceGenerationData>(this.structData.EntityName, false).ProtectionRatePct;
-                num2 = (float)firstDataComponent4.ProtectionRatePct;
-                if ((double)data1 != 0.0)
-                    this.ResourceProductionInfo.DisplayUpgradeUI(data1, false);
-                BuildingInfoSliderUI buildingInfoSliderUi = (BuildingInfoSliderUI)null;
+                ResourceGenerationData nextResGenData = this.staticData.GetFirstDataComponent<ResourceGenerationData>(nextBuildingName, false);
+                float productionDelta = (float)(nextResGenData.ResourcePerHour - this.resGenData.ResourcePerHour);
+                currentProtectionPct = (float)this.staticData.GetFirstDataComponent<ResourceGenerationData>(this.structData.EntityName, false).ProtectionRatePct;
+                nextProtectionPct = (float)nextResGenData.ProtectionRatePct;
+                if ((double)productionDelta != 0.0)
+                    this.ResourceProductionInfo.DisplayUpgradeUI(productionDelta, false);
+                BuildingInfoSliderUI storageSlider = (BuildingInfoSliderUI)null;
                 if (this.resGenData.ResourceKind == Currency.Gas)
-                    buildingInfoSliderUi = this.GasStoredInfo;
+                    storageSlider = this.GasStoredInfo;
                 else if (this.resGenData.ResourceKind == Currency.Supply)
-                    buildingInfoSliderUi = this.SupplyStoredInfo;
+                    storageSlider = this.SupplyStoredInfo;
                 else if (this.resGenData.ResourceKind == Currency.ZChemical)
-                    buildingInfoSliderUi = this.ZChemicalStoredInfo;
-                if (buildingInfoSliderUi != (BuildingInfoSliderUI)null)
+                    storageSlider = this.ZChemicalStoredInfo;
+                if (storageSlider != (BuildingInfoSliderUI)null)
                 {
-                    float data3 = (float)(firstDataComponent4.HoldsMax - this.resGenData.HoldsMax);
-                    if ((double)data3 != 0.0)
-                        buildingInfoSliderUi.DisplayUpgradeUI(data3, false, true);
+                    float holdsMaxDelta = (float)(nextResGenData.HoldsMax - this.resGenData.HoldsMax);
+                    if ((double)holdsMaxDelta != 0.0)
+                        storageSlider.DisplayUpgradeUI(holdsMaxDelta, false, true);
                 }
                 // Production is redrawn after the deltas, so the slider values reflect current
                 // state.
@@ -842,51 +843,51 @@ namespace Obbenor.Game.UI
             }
             if (this.resStoreData != null)
             {
-                num1 = (float)this.resStoreData.ProtectionRatePct;
-                num2 = (float)firstDataComponent3.ProtectionRatePct;
+                currentProtectionPct = (float)this.resStoreData.ProtectionRatePct;
+                nextProtectionPct = (float)nextResStoreData.ProtectionRatePct;
                 if (this.resStoreData.GasStorage > 0)
                 {
-                    float data = (float)(firstDataComponent3.GasStorage - this.resStoreData.GasStorage);
-                    if ((double)data != 0.0)
-                        this.GasStoredInfo.DisplayUpgradeUI(data, false, true);
+                    float gasStorageDelta = (float)(nextResStoreData.GasStorage - this.resStoreData.GasStorage);
+                    if ((double)gasStorageDelta != 0.0)
+                        this.GasStoredInfo.DisplayUpgradeUI(gasStorageDelta, false, true);
                 }
                 if (this.resStoreData.SupplyStorage > 0)
                 {
-                    float data = (float)(firstDataComponent3.SupplyStorage - this.resStoreData.SupplyStorage);
-                    if ((double)data > 0.0)
-                        this.SupplyStoredInfo.DisplayUpgradeUI(data, false, true);
+                    float supplyStorageDelta = (float)(nextResStoreData.SupplyStorage - this.resStoreData.SupplyStorage);
+                    if ((double)supplyStorageDelta > 0.0)
+                        this.SupplyStoredInfo.DisplayUpgradeUI(supplyStorageDelta, false, true);
                 }
             }
-            if (this.AntilootingInfo.GetActiveSelf() && (double)num2 - (double)num1 > 0.0)
-                this.AntilootingInfo.DisplayUpgradeUI(num2 - num1, false);
+            if (this.AntilootingInfo.GetActiveSelf() && (double)nextProtectionPct - (double)currentProtectionPct > 0.0)
+                this.AntilootingInfo.DisplayUpgradeUI(nextProtectionPct - currentProtectionPct, false);
             if (this.RefugeeStorageInfo.GetActiveSelf())
             {
-                QuarantineStationData firstDataComponent4 = this.staticData.GetFirstDataComponent<QuarantineStationData>(nextBuildingName, false);
+                QuarantineStationData nextStationData = this.staticData.GetFirstDataComponent<QuarantineStationData>(nextBuildingName, false);
                 // The interval delta is converted from minutes to seconds to match the arrival slider.
-                float data1 = (float)((firstDataComponent4.RefugeeArrivalIntervalMinutes - this.quarantineStationData.RefugeeArrivalIntervalMinutes) * 60.0);
-                float data2 = (float)(firstDataComponent4.MaximumCapacity - this.quarantineStationData.MaximumCapacity);
-                if ((double)data2 != 0.0)
-                    this.RefugeeStorageInfo.DisplayUpgradeUI(data2, false);
-                if ((double)data1 != 0.0)
-                    this.RefugeeArrivalInfo.DisplayUpgradeUI(data1, true, false);
+                float arrivalIntervalDelta = (float)((nextStationData.RefugeeArrivalIntervalMinutes - this.quarantineStationData.RefugeeArrivalIntervalMinutes) * 60.0);
+                float capacityDelta = (float)(nextStationData.MaximumCapacity - this.quarantineStationData.MaximumCapacity);
+                if ((double)capacityDelta != 0.0)
+                    this.RefugeeStorageInfo.DisplayUpgradeUI(capacityDelta, false);
+                if ((double)arrivalIntervalDelta != 0.0)
+                    this.RefugeeArrivalInfo.DisplayUpgradeUI(arrivalIntervalDelta, true, false);
             }
             if (this.ZombieSeatInfo.GetActiveSelf())
             {
-                int data = this.staticData.GetFirstDataComponent<CargoTruckData>(nextBuildingName, false).SeatCount - this.cargoTruckData.SeatCount;
-                if (data != 0)
-                    this.ZombieSeatInfo.DisplayUpgradeUI(data, false);
+                int seatCountDelta = this.staticData.GetFirstDataComponent<CargoTruckData>(nextBuildingName, false).SeatCount - this.cargoTruckData.SeatCount;
+                if (seatCountDelta != 0)
+                    this.ZombieSeatInfo.DisplayUpgradeUI(seatCountDelta, false);
             }
             if (this.WallCrashDamageInfo.GetActiveSelf())
             {
-                float data = weaponData2.Damage - weaponData1.Damage;
-                if ((double)data != 0.0)
-                    this.WallCrashDamageInfo.DisplayUpgradeUI(data, true);
+                float damageDelta = nextWeaponData.Damage - currentWeaponData.Damage;
+                if ((double)damageDelta != 0.0)
+                    this.WallCrashDamageInfo.DisplayUpgradeUI(damageDelta, true);
             }
             if (this.RadiusInfo.GetActiveSelf())
             {
-                float data = this.staticData.GetFirstDataComponent<LoudspeakerData>(nextBuildingName, false).RadiusMax - this.loudspeakerData.RadiusMax;
+                float radiusMaxDelta = this.staticData.GetFirstDataComponent<LoudspeakerData>(nextBuildingName, false).RadiusMax - this.loudspeakerData.RadiusMax;
                 if (this.loudspeakerData != null)
-                    this.RadiusInfo.DisplayUpgradeUI(data, true);
+                    this.RadiusInfo.DisplayUpgradeUI(radiusMaxDelta, true);
             }
         }
 
@@ -919,30 +920,30 @@ namespace Obbenor.Game.UI
 
         private float GetDotDamage(WeaponData weaponData)
         {
-            float num = 0.0f;
+            float dotDamage = 0.0f;
             if ((double)weaponData.PoisonDuration > 0.0)
             {
                 // Total poison damage equals the number of ticks times damage per tick. For
                 // example, a 6-second duration with a 2-second interval and 5 damage per tick
                 // gives 15.
-                num = (float)((double)weaponData.PoisonDuration / (double)weaponData.PoisonInterval * (double)weaponData.PoisonDamagePerInterval);
+                dotDamage = (float)((double)weaponData.PoisonDuration / (double)weaponData.PoisonInterval * (double)weaponData.PoisonDamagePerInterval);
             }
             else if ((double)weaponData.BurningDuration > 0.0)
             {
-                num = weaponData.BurningDamagePerSecond * weaponData.BurningDuration;
+                dotDamage = weaponData.BurningDamagePerSecond * weaponData.BurningDuration;
             }
-            return num;
+            return dotDamage;
         }
 
         private float GetDps(WeaponData weaponData)
         {
             // DPS is hit damage over reload time, plus the poison damage rate when poison ticks.
-            float num = weaponData.Damage / weaponData.ReloadTime;
+            float dps = weaponData.Damage / weaponData.ReloadTime;
             if ((double)weaponData.PoisonDuration > 0.0 && (double)weaponData.PoisonInterval > 0.0)
             {
-                num += weaponData.PoisonDamagePerInterval / weaponData.PoisonInterval;
+                dps += weaponData.PoisonDamagePerInterval / weaponData.PoisonInterval;
             }
-            return num;
+            return dps;
         }
     }
 }
