@@ -163,8 +163,8 @@ namespace Obbenor.Game.Unity
 				physicalObjectForWorldObject.ShowAttackEffect();
 				if (weaponName != null)
 				{
-					WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
-					audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.AttemptFireSound, attacker.Id);
+					WeaponData weaponData = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
+					audioManager.Play(CustomAudioSource.Type.Effect, weaponData.AttemptFireSound, attacker.Id);
 				}
 			}
 			catch (Exception ex)
@@ -249,24 +249,24 @@ namespace Obbenor.Game.Unity
 						{
 							// Each plunder effect plays only when the building holds a positive
 							// amount of that currency.
-							bool flag = false;
-							bool flag2 = false;
+							bool hasGas = false;
+							bool hasSupply = false;
 							for (int i = 0; i < structure.ContainedResources.Count; i++)
 							{
 								if (structure.ContainedResources[i].Currency == Currency.Gas && structure.ContainedResources[i].Amount > 0)
 								{
-									flag = true;
+									hasGas = true;
 								}
 								if (structure.ContainedResources[i].Currency == Currency.Supply && structure.ContainedResources[i].Amount > 0)
 								{
-									flag2 = true;
+									hasSupply = true;
 								}
 							}
-							if (flag)
+							if (hasGas)
 							{
 								physicalObjectForWorldObject.PlayEffect(Effects.PlunderGas, false, false, true, false);
 							}
-							if (flag2)
+							if (hasSupply)
 							{
 								physicalObjectForWorldObject.PlayEffect(Effects.PlunderSupply, false, false, true, false);
 							}
@@ -332,8 +332,8 @@ namespace Obbenor.Game.Unity
 		{
 			try
 			{
-				WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
-				audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.FireSound, weaponName);
+				WeaponData weaponData = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
+				audioManager.Play(CustomAudioSource.Type.Effect, weaponData.FireSound, weaponName);
 				simManager.CreateAndTrackProjectile(projectile);
 			}
 			catch (Exception ex)
@@ -364,20 +364,20 @@ namespace Obbenor.Game.Unity
 		{
 			try
 			{
-				WeaponData firstDataComponent = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
+				WeaponData weaponData = staticData.GetFirstDataComponent<WeaponData>(weaponName, errorOnFail: true);
 				if (target != null)
 				{
 					if (target.IsPawn())
 					{
-						audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.ImpactPawnSound, weaponName);
+						audioManager.Play(CustomAudioSource.Type.Effect, weaponData.ImpactPawnSound, weaponName);
 						// An impact on a pawn plays the pawn sound and the optional effect, then
 						// returns, so the building sound never plays for pawns.
-						if (!(firstDataComponent.ImpactEffectPrefab != null))
+						if (!(weaponData.ImpactEffectPrefab != null))
 						{
 							return;
 						}
 						{
-							assetLoader.Load(firstDataComponent.ImpactEffectPrefab, delegate(UnityEngine.Object loadedAsset)
+							assetLoader.Load(weaponData.ImpactEffectPrefab, delegate(UnityEngine.Object loadedAsset)
 							{
 								if (loadedAsset != null)
 								{
@@ -389,11 +389,11 @@ namespace Obbenor.Game.Unity
 							return;
 						}
 					}
-					audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.ImpactBuildingSound, weaponName);
+					audioManager.Play(CustomAudioSource.Type.Effect, weaponData.ImpactBuildingSound, weaponName);
 				}
 				else
 				{
-					audioManager.Play(CustomAudioSource.Type.Effect, firstDataComponent.ImpactSound, weaponName);
+					audioManager.Play(CustomAudioSource.Type.Effect, weaponData.ImpactSound, weaponName);
 				}
 			}
 			catch (Exception ex)
@@ -449,8 +449,8 @@ namespace Obbenor.Game.Unity
 						// skipped, matched by approximate equality.
 						if (worldEngine.EnemySiteRecoveryData.ZombieData.FindIndex((SiteRecoveryZombie item) => item.DeathGridSquareCoordinates.ToVec2().IsPracticallyEqual(gridSquarePostion)) == -1)
 						{
-							SiteRecoveryZombie item2 = new SiteRecoveryZombie(gridSquarePostion);
-							worldEngine.EnemySiteRecoveryData.ZombieData.Add(item2);
+							SiteRecoveryZombie recoveryZombie = new SiteRecoveryZombie(gridSquarePostion);
+							worldEngine.EnemySiteRecoveryData.ZombieData.Add(recoveryZombie);
 						}
 					}
 				}
@@ -518,15 +518,15 @@ namespace Obbenor.Game.Unity
 				GameObject gameObject = UnityEngine.Object.Instantiate(combatPrefabModel.CollectingPowerPrefab);
 				gameObject.transform.position = position.Vector3();
 				gameObject.layer = LayerMask.NameToLayer("FrontHighlightLayer");
-				PopupTextUI component = gameObject.GetComponent<PopupTextUI>();
+				PopupTextUI popupText = gameObject.GetComponent<PopupTextUI>();
 				// The amount is truncated to an integer and grouped with thousands separators, for
 				// example 1234.7 shows as "1,234".
-				component.Initialize(((int)amountOfPower).ToString("n0"), destroyAfterFinish: true);
-				CollectingEffectManager component2 = gameObject.GetComponent<CollectingEffectManager>();
-				component2.SetUICamera(combatUIManager.UICamera);
+				popupText.Initialize(((int)amountOfPower).ToString("n0"), destroyAfterFinish: true);
+				CollectingEffectManager collectingEffect = gameObject.GetComponent<CollectingEffectManager>();
+				collectingEffect.SetUICamera(combatUIManager.UICamera);
 				// The power total on screen is updated only when the collecting animation reaches
 				// the power display.
-				component2.StartEffect(combatUIManager.PowerDisplayText.transform, delegate
+				collectingEffect.StartEffect(combatUIManager.PowerDisplayText.transform, delegate
 				{
 					combatUIManager.OnPowerAmountChange();
 				});
@@ -584,19 +584,19 @@ namespace Obbenor.Game.Unity
 					}
 				}
 				PhysicalObject physicalObjectForWorldObject = simManager.GetPhysicalObjectForWorldObject(warTruck);
-				WarTruckCatapult component = physicalObjectForWorldObject.VisualObject.GetComponent<WarTruckCatapult>();
+				WarTruckCatapult warTruckCatapult = physicalObjectForWorldObject.VisualObject.GetComponent<WarTruckCatapult>();
 				// The game state above has already changed even when the catapult visual is
 				// missing. Only the visual step is skipped.
-				if (component == null)
+				if (warTruckCatapult == null)
 				{
 					logger.LogWarning("War truck net not found");
 					return;
 				}
-				PhysicalObject physicalObjectForWorldObject2 = simManager.GetPhysicalObjectForWorldObject(zombie);
+				PhysicalObject zombiePhysicalObject = simManager.GetPhysicalObjectForWorldObject(zombie);
 				// Effects are stopped before the visual moves onto the catapult, so burning or
 				// similar effects do not follow it.
-				physicalObjectForWorldObject2.StopAllEffect();
-				component.PutZombieOnCatapult(physicalObjectForWorldObject2.VisualObject);
+				zombiePhysicalObject.StopAllEffect();
+				warTruckCatapult.PutZombieOnCatapult(zombiePhysicalObject.VisualObject);
 				audioManager.Play(CustomAudioSource.Type.Effect, AudioDataType.Capture_Zombie, warTruck.Id);
 			}
 			catch (Exception ex)
@@ -686,11 +686,11 @@ namespace Obbenor.Game.Unity
 					gameObject.SetActive(value: true);
 					// Jitter in the range -0.25 to 0.25 on each axis, so the copied zombies
 					// cluster around the projectile instead of overlapping.
-					UnityEngine.Vector3 vector = new UnityEngine.Vector3(((float)random.NextDouble() - 0.5f) * 2f * 0.25f, ((float)random.NextDouble() - 0.5f) * 2f * 0.25f, ((float)random.NextDouble() - 0.5f) * 2f * 0.25f);
+					UnityEngine.Vector3 jitter = new UnityEngine.Vector3(((float)random.NextDouble() - 0.5f) * 2f * 0.25f, ((float)random.NextDouble() - 0.5f) * 2f * 0.25f, ((float)random.NextDouble() - 0.5f) * 2f * 0.25f);
 					// A random direction on each axis from -1 to 1 gives each copy a random
 					// facing. An all-zero vector would give an identity rotation.
 					UnityEngine.Vector3 direction = new UnityEngine.Vector3(((float)random.NextDouble() - 0.5f) * 2f, ((float)random.NextDouble() - 0.5f) * 2f, ((float)random.NextDouble() - 0.5f) * 2f);
-					gameObject.transform.position = physicalProjectile.transform.position + vector;
+					gameObject.transform.position = physicalProjectile.transform.position + jitter;
 					gameObject.transform.localRotation = Quaternion.FromToRotation(UnityEngine.Vector3.forward, direction);
 					// The parent is set after the world position is placed, so the clones keep
 					// their jittered world placement.
@@ -701,25 +701,25 @@ namespace Obbenor.Game.Unity
 				{
 					logger.Log("warTruck null");
 				}
-				PhysicalObject physicalObjectForWorldObject2 = simManager.GetPhysicalObjectForWorldObject(warTruck);
-				if (physicalObjectForWorldObject2 == null)
+				PhysicalObject warTruckPhysicalObject = simManager.GetPhysicalObjectForWorldObject(warTruck);
+				if (warTruckPhysicalObject == null)
 				{
 					logger.Log("warTruckPhysObj null");
 				}
-				WarTruckCatapult component = physicalObjectForWorldObject2.VisualObject.gameObject.GetComponent<WarTruckCatapult>();
-				if (component == null)
+				WarTruckCatapult warTruckCatapult = warTruckPhysicalObject.VisualObject.gameObject.GetComponent<WarTruckCatapult>();
+				if (warTruckCatapult == null)
 				{
 					logger.LogWarning("War truck catapult not found");
 					return;
 				}
-				WarTruckCatapultProjectile component2 = physicalProjectile.GetComponent<WarTruckCatapultProjectile>();
-				if (component2 != null)
+				WarTruckCatapultProjectile catapultProjectile = physicalProjectile.GetComponent<WarTruckCatapultProjectile>();
+				if (catapultProjectile != null)
 				{
 					// Tells the projectile how many zombies it carries. This is skipped when the
 					// prefab has no such component.
-					component2.Initialize(zombies.Count);
+					catapultProjectile.Initialize(zombies.Count);
 				}
-				component.FireCatapult(projectile.Destination.Vector3());
+				warTruckCatapult.FireCatapult(projectile.Destination.Vector3());
 				// The thrown count is logged only for live PvP raids, never for replays.
 				if (!combatModel.IsReplay && combatModel.IsPvp())
 				{
@@ -1108,28 +1108,28 @@ namespace Obbenor.Game.Unity
 		{
 			GameObject gameObject = UnityEngine.Object.Instantiate(effectPrefab, position, rotation);
 			ParticleSystem[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystem>();
-			float num = -1f;
-			float num2 = 0f;
+			float referenceDuration = -1f;
+			float longestDuration = 0f;
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
 				ParticleSystem.MainModule main = componentsInChildren[i].main;
-				float num3 = main.duration;
+				float systemDuration = main.duration;
 				// The first child's duration is the reference that all the others scale against. A
 				// first child with zero duration would divide by zero.
-				if (num < 0f)
+				if (referenceDuration < 0f)
 				{
-					num = num3;
+					referenceDuration = systemDuration;
 				}
 				// Lifetime stays -1 for curve modes. The sum then shortens the total by one
 				// second, and the subtraction adds it back before clamping.
-				float num4 = -1f;
+				float startLifetime = -1f;
 				if (main.startLifetime.mode == ParticleSystemCurveMode.Constant)
 				{
-					num4 = main.startLifetime.constant;
+					startLifetime = main.startLifetime.constant;
 				}
 				else if (main.startLifetime.mode == ParticleSystemCurveMode.TwoConstants)
 				{
-					num4 = main.startLifetime.constantMax;
+					startLifetime = main.startLifetime.constantMax;
 				}
 				// A particle system must be stopped before main.duration is assigned, or Unity
 				// rejects the change. Play restarts it afterwards.
@@ -1137,16 +1137,16 @@ namespace Obbenor.Game.Unity
 				// Rescales each child's cycle so the longest, duration plus lifetime, fits the
 				// requested duration. Example: first duration 2, this duration 2, lifetime 1,
 				// requested 4: 4*(2+1)/2 = 6 seconds total for this system.
-				num3 = duration * (num3 + num4) / num;
-				if (num3 > num2)
+				systemDuration = duration * (systemDuration + startLifetime) / referenceDuration;
+				if (systemDuration > longestDuration)
 				{
-					num2 = num3;
+					longestDuration = systemDuration;
 				}
 				// Emission stops a lifetime early so the last particles fade by the computed end.
 				// The 0.1 floor keeps the duration positive when the lifetime is as long as the
 				// scaled total. Example: 6 - 1 = 5.
-				num3 = Math.Max(num3 - num4, 0.1f);
-				main.duration = num3;
+				systemDuration = Math.Max(systemDuration - startLifetime, 0.1f);
+				main.duration = systemDuration;
 				// Scale applies only when it is positive. The default -1 leaves size and radius
 				// unchanged.
 				if (scale > 0f)
@@ -1177,7 +1177,7 @@ namespace Obbenor.Game.Unity
 			}
 			// The object lives until the requested duration or the longest rescaled system,
 			// whichever is later, so no tail is cut off.
-			UnityEngine.Object.Destroy(gameObject, Math.Max(duration, num2));
+			UnityEngine.Object.Destroy(gameObject, Math.Max(duration, longestDuration));
 		}
 
 		public void OnActiveSkillInPawn(WorldObject attacker, Skill skill)
