@@ -203,12 +203,12 @@ namespace Obbenor.Game.AI
                     float shortestDist = (goal - endClampedToWorld).sqrMagnitude;
                     for (int i = 0; i < navGrid.NavMesh.OffMeshPathCoords.Count; i++)
                     {
-                        List<Vec2> path1 = navGrid.NavMesh.OffMeshPathCoords[i];
-                        float dist = (path1[path1.Count - 1] - goal).sqrMagnitude;
+                        List<Vec2> candidatePath = navGrid.NavMesh.OffMeshPathCoords[i];
+                        float dist = (candidatePath[candidatePath.Count - 1] - goal).sqrMagnitude;
                         if (dist < shortestDist)
                         {
                             shortestDist = dist;
-                            offMeshPath = path1;
+                            offMeshPath = candidatePath;
                             startingOffMesh = true;
                         }
                     }
@@ -408,8 +408,8 @@ namespace Obbenor.Game.AI
                             funnelRight = apex;
                             funnelRightIndex = funnelIndex;
                             // pinch point
-                            var node2 = new NavNode(apex, false);
-                            path.Add(node2);
+                            var pinchNode = new NavNode(apex, false);
+                            path.Add(pinchNode);
                             // Restarts the scan from the new apex portal. The loop increment then
                             // moves to the next portal after it.
                             i = funnelIndex;
@@ -432,8 +432,8 @@ namespace Obbenor.Game.AI
                             funnelLeft = apex;
                             funnelLeftIndex = funnelIndex;
                             // pinch point
-                            var node1 = new NavNode(apex, false);
-                            path.Add(node1);
+                            var pinchNode = new NavNode(apex, false);
+                            path.Add(pinchNode);
 
                             i = funnelIndex;
                             continue;
