@@ -214,13 +214,13 @@ namespace Obbenor.Game.Unity
             Vector2 deltaTouch0 = Input.GetTouch(0).deltaPosition;
             Vector2 deltaTouch1 = Input.GetTouch(1).deltaPosition;
 
-            float deltaTouch0SqrtMag = deltaTouch0.sqrMagnitude;
-            float deltaTouch1SqrtMag = deltaTouch1.sqrMagnitude;
+            float deltaTouch0SqrMagnitude = deltaTouch0.sqrMagnitude;
+            float deltaTouch1SqrMagnitude = deltaTouch1.sqrMagnitude;
 
 
             // Both fingers still means no pinch; at least one must move for the angle test below
             // to mean anything.
-            if (Mathf.Approximately(deltaTouch0SqrtMag, 0) && Mathf.Approximately(deltaTouch1SqrtMag, 0))
+            if (Mathf.Approximately(deltaTouch0SqrMagnitude, 0) && Mathf.Approximately(deltaTouch1SqrMagnitude, 0))
             {
                 wasZooming = false;
                 return false;
@@ -241,10 +241,10 @@ namespace Obbenor.Game.Unity
             // before this frame's movement.
             var afterDistance = (touch0Position - deltaTouch0 - touch1Position + deltaTouch1).magnitude;
 
-            var transformPosition = InputAuxiliary.GetWorldPosFromScreenPos(touch0Position);
-            var transformPosition2 = InputAuxiliary.GetWorldPosFromScreenPos(touch1Position);
+            var touch0WorldPosition = InputAuxiliary.GetWorldPosFromScreenPos(touch0Position);
+            var touch1WorldPosition = InputAuxiliary.GetWorldPosFromScreenPos(touch1Position);
 
-            Vector3 beforeZoomWorldPoint = (transformPosition + transformPosition2) / 2f;
+            Vector3 beforeZoomWorldPoint = (touch0WorldPosition + touch1WorldPosition) / 2f;
 
             if(!wasZooming && Mathf.Abs(beforeDistance - afterDistance) < DistanceThresholdForZoom)
             {
@@ -262,11 +262,11 @@ namespace Obbenor.Game.Unity
 
             wasZooming = true;
 
-            transformPosition = InputAuxiliary.GetWorldPosFromScreenPos(touch0Position);
+            touch0WorldPosition = InputAuxiliary.GetWorldPosFromScreenPos(touch0Position);
 
-            transformPosition2 = InputAuxiliary.GetWorldPosFromScreenPos(touch1Position);
+            touch1WorldPosition = InputAuxiliary.GetWorldPosFromScreenPos(touch1Position);
 
-            Vector3 afterZoomWorldPoint = (transformPosition + transformPosition2) / 2f;
+            Vector3 afterZoomWorldPoint = (touch0WorldPosition + touch1WorldPosition) / 2f;
 
 
             // Validation is skipped here so the anchor correction is not undone mid-pinch; the
