@@ -207,9 +207,9 @@ namespace Obbenor.Game.Tutorial
             const string checkpointFlagString = "CHECKPOINT";
 
             //Find checkpoint flag of sequence
-            string flag = userDataModel.TutorialFlags.Find(delegate(string obj)
+            string flag = userDataModel.TutorialFlags.Find(delegate(string tutorialFlag)
             {
-                return obj.Contains(checkpointFlagString);
+                return tutorialFlag.Contains(checkpointFlagString);
             });
 
             if (!string.IsNullOrEmpty(flag) && HasCheckpointFlag(flag))
