@@ -1437,7 +1437,7 @@ namespace Obbenor.Game.Core
                 }
             }
 
-            List<RefugeePortraitData> portraitList1 = null;
+            List<RefugeePortraitData> gradePortraitList = null;
             List<RefugeePortraitData> portraitList = new List<RefugeePortraitData>();
             // Junior and Senior lists are filtered by race and gender below. Elite and Hero lists
             // are used whole, ignoring race and gender. Any other grade leaves the list empty and
@@ -1445,10 +1445,10 @@ namespace Obbenor.Game.Core
             switch (grade)
             {
                 case GradeEnum.Junior:
-                    portraitList1 = refugeePortraitList.JuniorPortrait;
+                    gradePortraitList = refugeePortraitList.JuniorPortrait;
                     break;
                 case GradeEnum.Senior:
-                    portraitList1 = refugeePortraitList.SeniorPortrait;
+                    gradePortraitList = refugeePortraitList.SeniorPortrait;
                     break;
                 case GradeEnum.Elite:
                     portraitList = refugeePortraitList.ElitePortrait;
@@ -1460,10 +1460,10 @@ namespace Obbenor.Game.Core
 
             if (grade == GradeEnum.Junior || grade == GradeEnum.Senior)
             {
-                int count = portraitList1.Count;
+                int count = gradePortraitList.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    RefugeePortraitData data = portraitList1[i];
+                    RefugeePortraitData data = gradePortraitList[i];
                     if (data.Race == race && data.Gender == gender)
                     {
                         portraitList.Add(data);
