@@ -233,12 +233,12 @@ namespace Obbenor.Game.World
       }
       else
       {
-        int num = 0;
+        int childObjectCount = 0;
         for (int i = 0; i < children.Count; i++)
         {
-          num += children[i].GetChildObjectCount();
+          childObjectCount += children[i].GetChildObjectCount();
         }
-        result = num;
+        result = childObjectCount;
       }
       return result;
     }
@@ -311,35 +311,35 @@ namespace Obbenor.Game.World
     /// </summary>
     public string GetDescription(int indentLevel = 0)
     {
-      string text = string.Empty;
+      string indent = string.Empty;
       for (int i = 0; i < indentLevel; i++)
       {
-        text += "  ";
+        indent += "  ";
       }
       bool isLeaf = children == null;
       string result;
       if (isLeaf)
       {
-        result = text + "Leaf. Object count " + this.objects.Count;
+        result = indent + "Leaf. Object count " + this.objects.Count;
       }
       else
       {
-        string text2 = string.Empty;
+        string childDescriptions = string.Empty;
         for (int i = 0; i < children.Count; i++)
         {
-          text2 = string.Concat(new string[]
+          childDescriptions = string.Concat(new string[]
           {
-            text2,
-            text,
+            childDescriptions,
+            indent,
             "{\n",
-            text,
+            indent,
             children[i].GetDescription(indentLevel + 1),
             "\n",
-            text,
+            indent,
             "}\n"
           });
         }
-        result = text2;
+        result = childDescriptions;
       }
       return result;
     }
