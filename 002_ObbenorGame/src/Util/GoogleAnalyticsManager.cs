@@ -127,25 +127,25 @@ namespace Obbenor.Game.Util
             // diamonds after buying a 100-diamond pack gives 50 before. GetFirstDataComponent is
             // called with false, and this line dereferences its result, so itemName must resolve
             // to PaidHardCurrencyData.
-            int num = userDataModel.Diamond - paidHardCurrencyData.HardCurrencyAmount;
-            int diamond = userDataModel.Diamond;
+            int diamondBefore = userDataModel.Diamond - paidHardCurrencyData.HardCurrencyAmount;
+            int diamondAfter = userDataModel.Diamond;
             int gas = userDataModel.Gas;
             int supply = userDataModel.Supply;
-            int refugeeCount = userRefugeeManager.GetRefugeeCount(userDataModel, PeopleAbilityCategory.Workshop);
-            int refugeeCount2 = userRefugeeManager.GetRefugeeCount(userDataModel, PeopleAbilityCategory.Quarantine);
+            int workerCount = userRefugeeManager.GetRefugeeCount(userDataModel, PeopleAbilityCategory.Workshop);
+            int quarantineCount = userRefugeeManager.GetRefugeeCount(userDataModel, PeopleAbilityCategory.Quarantine);
             int residenceCount = GetResidenceCount(userDataModel);
             // Remaining shield time is measured against the game clock, not the device clock; an
             // expired shield gives a negative span, which is clamped to zero just below.
-            TimeSpan timeSpan = userDataModel.Shield.ExpirationTime - GlobalManager.Instance.GetTime();
+            TimeSpan shieldTimeLeft = userDataModel.Shield.ExpirationTime - GlobalManager.Instance.GetTime();
             int trophy = userDataModel.Trophy;
-            if (timeSpan < TimeSpan.Zero)
+            if (shieldTimeLeft < TimeSpan.Zero)
             {
-                timeSpan = TimeSpan.Zero;
+                shieldTimeLeft = TimeSpan.Zero;
             }
             // The private overload receives the before value as diamondBefore and the current
             // balance as diamondAfter, so the argument order here decides which balance is
             // reported as "Diamond After".
-            PushForPurchase(userDataModel, itemName, productId, unitPrice, currencyCode, receipt, hQLevel, num, diamond, gas, supply, refugeeCount, refugeeCount2, residenceCount, timeSpan, trophy, isFirstIAP);
+            PushForPurchase(userDataModel, itemName, productId, unitPrice, currencyCode, receipt, hQLevel, diamondBefore, diamondAfter, gas, supply, workerCount, quarantineCount, residenceCount, shieldTimeLeft, trophy, isFirstIAP);
         }
         /// <summary>
         /// Logs one transaction, one item and five separate InAppPurchase events. Several
@@ -156,7 +156,7 @@ namespace Obbenor.Game.Util
         {
             string purchaseItemName = "Purchase Item Name";
             string purchasePrice = "Purchase Price";
-            string diamondAfter2 = "Diamond After";
+            string diamondAfterLabel = "Diamond After";
             string purchaseCategory = "Not First InApp Purchase";
             if (isFirstIAP)
             {
@@ -176,7 +176,7 @@ namespace Obbenor.Game.Util
             googleAnalytics.LogEvent(EventName.InAppPurchase, hqLevel, string.Empty, 0);
             googleAnalytics.LogEvent(EventName.InAppPurchase, purchaseCategory, string.Empty, 0);
             // Only the post-purchase balance is sent; diamondBefore is not logged anywhere.
-            googleAnalytics.LogEvent(EventName.InAppPurchase, string.Format(GoogleAnalyticsManager.ColonFormat, diamondAfter2, diamondAfter.ToString()), string.Empty, 0);
+            googleAnalytics.LogEvent(EventName.InAppPurchase, string.Format(GoogleAnalyticsManager.ColonFormat, diamondAfterLabel, diamondAfter.ToString()), string.Empty, 0);
         }
         public void PushForCheckoutInitiated(string itemName, string productId, string currencyCode, float unitPrice)
         {
@@ -212,8 +212,8 @@ namespace Obbenor.Game.Util
             string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, GetToStringNumber(TutorialSequenceFormat, tutorialSequence, 1), GetToStringNumber(TutorialStepFormat, tutorialStep));
             // Dividing the milliseconds by 100 gives tenths of a second, so a 2.5 s step is sent
             // as the label "25".
-            float num = (float)duration.TotalMilliseconds / 100f;
-            googleAnalytics.LogEvent(EventName.Tutorial, eventLabels, num.ToString(), 0);
+            float durationInTenths = (float)duration.TotalMilliseconds / 100f;
+            googleAnalytics.LogEvent(EventName.Tutorial, eventLabels, durationInTenths.ToString(), 0);
         }
         public void PushForTutorialComplete()
         {
@@ -232,25 +232,25 @@ namespace Obbenor.Game.Util
         /// </summary>
         private void PushForPveCombatResult(string hqLevel, string stageName, int starCount, bool isWin)
         {
-            string arg = "Star";
+            string starText = "Star";
             // stageIndexData is read with the indexer, so an unregistered stage name throws
             // instead of logging.
-            string arg2 = string.Format(DefaultStageFormat, stageIndexData[stageName].ToString(GoogleAnalyticsManager.DefaultLevelNumberFormat), stageName);
-            string label = string.Format(GoogleAnalyticsManager.ColonFormat, arg, starCount.ToString());
-            string arg3;
+            string stageFullName = string.Format(DefaultStageFormat, stageIndexData[stageName].ToString(GoogleAnalyticsManager.DefaultLevelNumberFormat), stageName);
+            string starCountLabel = string.Format(GoogleAnalyticsManager.ColonFormat, starText, starCount.ToString());
+            string combatResult;
             if (isWin)
             {
-                arg3 = "Win";
+                combatResult = "Win";
             }
             else
             {
-                arg3 = "Lose";
+                combatResult = "Lose";
             }
-            string label2 = string.Format(GoogleAnalyticsManager.SubCategoryFormat, arg2, arg3);
-            string label3 = string.Format(GoogleAnalyticsManager.SubCategoryFormat, arg2, label);
-            googleAnalytics.LogEvent(EventName.PvECombatResult, hqLevel, label2, 0);
-            googleAnalytics.LogEvent(EventName.PvECombatResult, hqLevel, label3, 0);
-            googleAnalytics.LogEvent(EventName.PvECombatResult, arg2, label, 0);
+            string stageResultLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, stageFullName, combatResult);
+            string stageStarCountLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, stageFullName, starCountLabel);
+            googleAnalytics.LogEvent(EventName.PvECombatResult, hqLevel, stageResultLabel, 0);
+            googleAnalytics.LogEvent(EventName.PvECombatResult, hqLevel, stageStarCountLabel, 0);
+            googleAnalytics.LogEvent(EventName.PvECombatResult, stageFullName, starCountLabel, 0);
         }
         public void PushForZombieCorpsCountForCombatStart(CombatModel combatModel)
         {
@@ -278,8 +278,8 @@ namespace Obbenor.Game.Util
             // This uses the same stageIndexData lookup as the PvE result, so it also throws when
             // the stage has not been registered.
             string eventAction = string.Format(DefaultStageFormat, stageIndexData[stageName].ToString(GoogleAnalyticsManager.DefaultLevelNumberFormat), stageName);
-            string str = string.Format(DefaultStageFormat, zombieKind, zombieLevel);
-            string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, str, zombieCount.ToString());
+            string zombieKindLevel = string.Format(DefaultStageFormat, zombieKind, zombieLevel);
+            string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, zombieKindLevel, zombieCount.ToString());
             googleAnalytics.LogEvent(EventName.ZombieCorpsCountForCombatStart, eventAction, eventLabels, 0);
             googleAnalytics.LogEvent(EventName.ZombieCorpsCountForCombatStart, hqLevel, eventLabels, 0);
         }
@@ -315,8 +315,8 @@ namespace Obbenor.Game.Util
         /// </summary>
         private void PushForRefugeeStatus(string hqLevel, int amount, bool isAccept, bool isBanish)
         {
-            string arg = "Amount";
-            string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, arg, amount.ToString());
+            string amountText = "Amount";
+            string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, amountText, amount.ToString());
             if (isBanish)
             {
                 googleAnalytics.LogEvent(EventName.RefugeeBanish, hqLevel, eventLabels, 0);
@@ -324,10 +324,10 @@ namespace Obbenor.Game.Util
             }
             if (isAccept)
             {
-                googleAnalytics.LogEvent(EventName.RefugeeAccept, hqLevel, arg, 0);
+                googleAnalytics.LogEvent(EventName.RefugeeAccept, hqLevel, amountText, 0);
                 return;
             }
-            googleAnalytics.LogEvent(EventName.RefugeeReject, hqLevel, arg, 0);
+            googleAnalytics.LogEvent(EventName.RefugeeReject, hqLevel, amountText, 0);
         }
         public void PushForDayAssignedStatus(UserDataModel userDataModel)
         {
@@ -354,29 +354,29 @@ namespace Obbenor.Game.Util
         {
             // A Currency value outside the four cases leaves the kind empty, so the label then
             // starts with a space.
-            string str = string.Empty;
+            string resourceKindName = string.Empty;
             switch (resourceKind)
             {
                 case Currency.Diamond:
-                    str = "Diamond";
+                    resourceKindName = "Diamond";
                     break;
                 case Currency.Gas:
-                    str = "Gas";
+                    resourceKindName = "Gas";
                     break;
                 case Currency.Supply:
-                    str = "Supply";
+                    resourceKindName = "Supply";
                     break;
                 case Currency.ZChemical:
-                    str = "ZChemical";
+                    resourceKindName = "ZChemical";
                     break;
             }
-            PushForResourceStatus(GetHQLevel(userDataModel), str, resourceAmount, source, isGain);
+            PushForResourceStatus(GetHQLevel(userDataModel), resourceKindName, resourceAmount, source, isGain);
         }
         private void PushForResourceStatus(string hqLevel, string resourceKind, int resourceAmount, string source, bool isGain)
         {
             // For example, Gas from "Mission" with amount 200 gives the label "Gas Mission - 200".
-            string str = string.Format(DefaultStageFormat, resourceKind, source);
-            string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, str, resourceAmount.ToString());
+            string resourceKindSource = string.Format(DefaultStageFormat, resourceKind, source);
+            string eventLabels = string.Format(GoogleAnalyticsManager.SubCategoryFormat, resourceKindSource, resourceAmount.ToString());
             if (isGain)
             {
                 googleAnalytics.LogEvent(EventName.ResourceGain, hqLevel, eventLabels, 0);
@@ -399,16 +399,16 @@ namespace Obbenor.Game.Util
         }
         private void PushForDayBulidingInfo(string hqLevel, string buildingKind, int totalLevel, int totalAmount)
         {
-            string arg = "Level";
-            string arg2 = "Amount";
+            string levelText = "Level";
+            string amountText = "Amount";
             // totalLevel is summed across all instances of that building kind, not averaged. For
             // example, two barracks at levels 3 and 5 report 8.
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, buildingKind, totalLevel);
-            string label2 = string.Format(GoogleAnalyticsManager.SubCategoryFormat, buildingKind, totalAmount);
+            string levelLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, buildingKind, totalLevel);
+            string amountLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, buildingKind, totalAmount);
             // The level and amount sub-events are separated by a suffix on the event category
             // itself, for example "DayBuildingInfo - Level", instead of by the action.
-            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.DayBuildingInfo, arg), hqLevel, label, 0);
-            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.DayBuildingInfo, arg2), hqLevel, label2, 0);
+            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.DayBuildingInfo, levelText), hqLevel, levelLabel, 0);
+            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.DayBuildingInfo, amountText), hqLevel, amountLabel, 0);
         }
         public void PushForDiamondSpent(UserDataModel userDataModel, string source, int amount)
         {
@@ -436,10 +436,10 @@ namespace Obbenor.Game.Util
         }
         private void PushForPeopleManagementStatus(string hqLevel, string status, int level, string jobClass, string grade)
         {
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, status, level.ToString());
-            string label2 = string.Format(GoogleAnalyticsManager.SubCategoryFormat, jobClass, grade);
-            googleAnalytics.LogEvent(EventName.PeopleManagementStatus, hqLevel, label, 0);
-            googleAnalytics.LogEvent(EventName.PeopleManagementStatus, hqLevel, label2, 0);
+            string statusLevelLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, status, level.ToString());
+            string jobGradeLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, jobClass, grade);
+            googleAnalytics.LogEvent(EventName.PeopleManagementStatus, hqLevel, statusLevelLabel, 0);
+            googleAnalytics.LogEvent(EventName.PeopleManagementStatus, hqLevel, jobGradeLabel, 0);
         }
         public void PushForPvPCombatStart(CombatModel combatModel)
         {
@@ -473,46 +473,46 @@ namespace Obbenor.Game.Util
             int levelGap = GetPvPLevelGap(combatModel);
             // Leave overrides win or loss, and timeout overrides all three. If both flags are set,
             // "Time Out" is reported.
-            string text = string.Empty;
+            string endCombatStatus = string.Empty;
             if (isWin)
             {
-                text = "Win";
+                endCombatStatus = "Win";
             }
             else
             {
-                text = "Loss";
+                endCombatStatus = "Loss";
             }
             if (isLeave)
             {
-                text = "Leave Battle";
+                endCombatStatus = "Leave Battle";
             }
             if (isTimeout)
             {
-                text = "Time Out";
+                endCombatStatus = "Time Out";
             }
-            PushForPvPCombatComplete(hQLevel, defenderHQLevel, levelGap, text, starCount);
+            PushForPvPCombatComplete(hQLevel, defenderHQLevel, levelGap, endCombatStatus, starCount);
             if (combatModel.AttackIsRevenge)
             {
-                PushForRevengeCombatComplete(hQLevel, defenderHQLevel, levelGap, text, starCount);
+                PushForRevengeCombatComplete(hQLevel, defenderHQLevel, levelGap, endCombatStatus, starCount);
             }
         }
         private void PushForPvPCombatComplete(string hqLevel, string defenderHQLevel, int levelGap, string endCombatStatus, int starCount)
         {
-            string arg = "LevelGap";
-            string arg2 = "Star";
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, defenderHQLevel, string.Format(GoogleAnalyticsManager.ColonFormat, arg, levelGap.ToString()));
+            string levelGapText = "LevelGap";
+            string starText = "Star";
+            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, defenderHQLevel, string.Format(GoogleAnalyticsManager.ColonFormat, levelGapText, levelGap.ToString()));
             googleAnalytics.LogEvent(EventName.PvPCombatComplete, hqLevel, label, 0);
             googleAnalytics.LogEvent(EventName.PvPCombatComplete, hqLevel, endCombatStatus, 0);
-            googleAnalytics.LogEvent(EventName.PvPCombatComplete, hqLevel, string.Format(GoogleAnalyticsManager.ColonFormat, arg2, starCount.ToString()), 0);
+            googleAnalytics.LogEvent(EventName.PvPCombatComplete, hqLevel, string.Format(GoogleAnalyticsManager.ColonFormat, starText, starCount.ToString()), 0);
         }
         private void PushForRevengeCombatComplete(string hqLevel, string defenderHQLevel, int levelGap, string endCombatStatus, int starCount)
         {
-            string arg = "LevelGap";
-            string arg2 = "Star";
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, defenderHQLevel, string.Format(GoogleAnalyticsManager.ColonFormat, arg, levelGap.ToString()));
+            string levelGapText = "LevelGap";
+            string starText = "Star";
+            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, defenderHQLevel, string.Format(GoogleAnalyticsManager.ColonFormat, levelGapText, levelGap.ToString()));
             googleAnalytics.LogEvent(EventName.RevengeCombatComplete, hqLevel, label, 0);
             googleAnalytics.LogEvent(EventName.RevengeCombatComplete, hqLevel, endCombatStatus, 0);
-            googleAnalytics.LogEvent(EventName.RevengeCombatComplete, hqLevel, string.Format(GoogleAnalyticsManager.ColonFormat, arg2, starCount.ToString()), 0);
+            googleAnalytics.LogEvent(EventName.RevengeCombatComplete, hqLevel, string.Format(GoogleAnalyticsManager.ColonFormat, starText, starCount.ToString()), 0);
         }
         /// <summary>
         /// Attacker totals are logged under the attacker's HQ level and defender totals under the
@@ -521,28 +521,28 @@ namespace Obbenor.Game.Util
         /// </summary>
         public void PushForPvPDamageResult(CombatModel combatModel, int starCount)
         {
-            string hQLevel = GetHQLevel(combatModel.AttackerData);
-            string hQLevel2 = GetHQLevel(combatModel.DefenderData);
-            IDictionaryEnumerator enumerator = attackerDamange.GetEnumerator();
-            IDictionaryEnumerator enumerator2 = defenderDamange.GetEnumerator();
-            while (enumerator.MoveNext())
+            string attackerHQLevel = GetHQLevel(combatModel.AttackerData);
+            string defenderHQLevel = GetHQLevel(combatModel.DefenderData);
+            IDictionaryEnumerator attackerEnumerator = attackerDamange.GetEnumerator();
+            IDictionaryEnumerator defenderEnumerator = defenderDamange.GetEnumerator();
+            while (attackerEnumerator.MoveNext())
             {
-                string unitKind = enumerator.Entry.Key.ToString();
-                float damage = (float)enumerator.Entry.Value;
-                PushForPvPDamageResult(hQLevel, unitKind, damage, starCount);
+                string unitKind = attackerEnumerator.Entry.Key.ToString();
+                float damage = (float)attackerEnumerator.Entry.Value;
+                PushForPvPDamageResult(attackerHQLevel, unitKind, damage, starCount);
                 if (combatModel.AttackIsRevenge)
                 {
-                    PushForRevengeDamageResult(hQLevel, unitKind, damage, starCount);
+                    PushForRevengeDamageResult(attackerHQLevel, unitKind, damage, starCount);
                 }
             }
-            while (enumerator2.MoveNext())
+            while (defenderEnumerator.MoveNext())
             {
-                string unitKind2 = enumerator2.Entry.Key.ToString();
-                float damage2 = (float)enumerator2.Entry.Value;
-                PushForPvPDamageResult(hQLevel2, unitKind2, damage2, starCount);
+                string unitKind = defenderEnumerator.Entry.Key.ToString();
+                float damage = (float)defenderEnumerator.Entry.Value;
+                PushForPvPDamageResult(defenderHQLevel, unitKind, damage, starCount);
                 if (combatModel.AttackIsRevenge)
                 {
-                    PushForRevengeDamageResult(hQLevel2, unitKind2, damage2, starCount);
+                    PushForRevengeDamageResult(defenderHQLevel, unitKind, damage, starCount);
                 }
             }
             // Without these clears, damage from this battle would be added into the next battle's
@@ -554,18 +554,18 @@ namespace Obbenor.Game.Util
         {
             // The damage is formatted with the current culture's float formatting, so the decimal
             // separator depends on the device locale.
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, damage.ToString());
-            string label2 = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, starCount.ToString());
-            googleAnalytics.LogEvent(EventName.PvPDamageResult, hqLevel, label, 0);
-            googleAnalytics.LogEvent(EventName.PvPDamageResult, hqLevel, label2, 0);
+            string damageLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, damage.ToString());
+            string starCountLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, starCount.ToString());
+            googleAnalytics.LogEvent(EventName.PvPDamageResult, hqLevel, damageLabel, 0);
+            googleAnalytics.LogEvent(EventName.PvPDamageResult, hqLevel, starCountLabel, 0);
         }
 
         private void PushForRevengeDamageResult(string hqLevel, string unitKind, float damage, int starCount)
         {
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, damage.ToString());
-            string label2 = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, starCount.ToString());
-            googleAnalytics.LogEvent(EventName.RevengeDamageResult, hqLevel, label, 0);
-            googleAnalytics.LogEvent(EventName.RevengeDamageResult, hqLevel, label2, 0);
+            string damageLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, damage.ToString());
+            string starCountLabel = string.Format(GoogleAnalyticsManager.SubCategoryFormat, unitKind, starCount.ToString());
+            googleAnalytics.LogEvent(EventName.RevengeDamageResult, hqLevel, damageLabel, 0);
+            googleAnalytics.LogEvent(EventName.RevengeDamageResult, hqLevel, starCountLabel, 0);
         }
 
 
@@ -599,19 +599,19 @@ namespace Obbenor.Game.Util
         {
             // Gain and use are separated by a suffix on the category, and each sends three events:
             // amount by kind, location by kind, and kind with location by HQ level.
-            string arg = "Gain";
-            string arg2 = "Use";
+            string gainText = "Gain";
+            string useText = "Use";
             string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, resourceKind, resourceLocation);
             if (isGain)
             {
-                googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, arg), resourceKind, resourceAmount.ToString(), 0);
-                googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, arg), resourceKind, resourceLocation, 0);
-                googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, arg), hqLevel, label, 0);
+                googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, gainText), resourceKind, resourceAmount.ToString(), 0);
+                googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, gainText), resourceKind, resourceLocation, 0);
+                googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, gainText), hqLevel, label, 0);
                 return;
             }
-            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, arg2), resourceKind, resourceAmount.ToString(), 0);
-            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, arg2), resourceKind, resourceLocation, 0);
-            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, arg2), hqLevel, label, 0);
+            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, useText), resourceKind, resourceAmount.ToString(), 0);
+            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, useText), resourceKind, resourceLocation, 0);
+            googleAnalytics.LogEvent(string.Format(GoogleAnalyticsManager.SubCategoryFormat, EventName.ResourceSpent, useText), hqLevel, label, 0);
         }
         public void PushForReplay(UserDataModel userDataModel, string attackerName, bool isStart)
         {
@@ -623,12 +623,12 @@ namespace Obbenor.Game.Util
         }
         private void PushForReplay(string hqLevel, string logType, bool isStart)
         {
-            string arg = "Stop";
+            string replayState = "Stop";
             if (isStart)
             {
-                arg = "Start";
+                replayState = "Start";
             }
-            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, logType, arg);
+            string label = string.Format(GoogleAnalyticsManager.SubCategoryFormat, logType, replayState);
             googleAnalytics.LogEvent(EventName.Replay, hqLevel, label, 0);
         }
         public void PushForPvEReward(CombatModel combatModel, string rewardType, int rewardAmount)
@@ -734,14 +734,14 @@ namespace Obbenor.Game.Util
                 zombieKind = GetName(zombieKind);
                 PushForNumberOfUsedZombieWhenPvPCombatComplete(hQLevel, zombieKind, zombieLevel, zombieCount);
             }
-            string str = "Lose";
+            string combatResult = "Lose";
             if (isWin)
             {
-                str = "Win";
+                combatResult = "Win";
             }
             // After the per-type counts, one summary event records the outcome under the same
             // category.
-            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedZombie, hQLevel, str, 0);
+            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedZombie, hQLevel, combatResult, 0);
         }
         private void PushForNumberOfUsedZombieWhenPvPCombatComplete(string hqLevel, string zombieKind, string zombieLevel, int zombieAmount)
         {
@@ -761,12 +761,12 @@ namespace Obbenor.Game.Util
                 abilityKind = GetName(abilityKind);
                 PushForNumberOfUsedAbilitiesWhenPvPCombatComplete(hQLevel, abilityKind, abilityLevel, abilityAmount);
             }
-            string str = "Lose";
+            string combatResult = "Lose";
             if (isWin)
             {
-                str = "Win";
+                combatResult = "Win";
             }
-            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedAbility, hQLevel, str, 0);
+            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedAbility, hQLevel, combatResult, 0);
         }
         private void PushForNumberOfUsedAbilitiesWhenPvPCombatComplete(string hqLevel, string abilityKind, string abilityLevel, int abilityAmount)
         {
@@ -820,19 +820,19 @@ namespace Obbenor.Game.Util
         }
         private void PushForGuideMissionComplete(int mainQuestId, int missionId, string hqLevel, bool wasActiveMission, long diamonds)
         {
-            string arg = "MainQuestID";
-            string arg2 = "MissionQuestID";
-            string arg3 = "WasActiveMission";
-            string arg4 = "Diamonds";
-            string arg5 = "true";
+            string mainQuestIdText = "MainQuestID";
+            string missionQuestIdText = "MissionQuestID";
+            string wasActiveMissionText = "WasActiveMission";
+            string diamondsText = "Diamonds";
+            string wasActiveMissionValue = "true";
             if (!wasActiveMission)
             {
-                arg5 = "false";
+                wasActiveMissionValue = "false";
             }
-            googleAnalytics.LogEvent(EventName.GuideMissionComplete, arg, mainQuestId.ToString(), 0);
-            googleAnalytics.LogEvent(EventName.GuideMissionComplete, arg2, missionId.ToString(), 0);
-            googleAnalytics.LogEvent(EventName.GuideMissionComplete, arg3, arg5, 0);
-            googleAnalytics.LogEvent(EventName.GuideMissionComplete, hqLevel, arg4, diamonds);
+            googleAnalytics.LogEvent(EventName.GuideMissionComplete, mainQuestIdText, mainQuestId.ToString(), 0);
+            googleAnalytics.LogEvent(EventName.GuideMissionComplete, missionQuestIdText, missionId.ToString(), 0);
+            googleAnalytics.LogEvent(EventName.GuideMissionComplete, wasActiveMissionText, wasActiveMissionValue, 0);
+            googleAnalytics.LogEvent(EventName.GuideMissionComplete, hqLevel, diamondsText, diamonds);
         }
         public void PushForGuideMissionBubbleClick(UserDataModel userDataModel)
         {
@@ -930,10 +930,10 @@ namespace Obbenor.Game.Util
             // The level is read from the last character only, so a name ending in a two-digit
             // level such as "Lv10" reports 0. A name that does not end in a digit throws
             // FormatException.
-            int num = int.Parse(zombieUnit[zombieUnit.Length - 1].ToString());
+            int zombieLevel = int.Parse(zombieUnit[zombieUnit.Length - 1].ToString());
             // DefaultLevelFormat here receives the raw int, so the level is not zero-padded, for
             // example "Lv 3", unlike the "Lv 03" produced by GetEntityLevel.
-            string eventLabels = string.Format(GoogleAnalyticsManager.DefaultLevelFormat, num);
+            string eventLabels = string.Format(GoogleAnalyticsManager.DefaultLevelFormat, zombieLevel);
             zombieUnit = GetName(zombieUnit);
             googleAnalytics.LogEvent(EventName.ZombieReinforce, zombieUnit, eventLabels, 1L);
             googleAnalytics.LogEvent(EventName.ZombieReinforce, hqLevel, zombieUnit, 1L);
@@ -976,10 +976,10 @@ namespace Obbenor.Game.Util
             int result = 0;
             // Only buildings whose ObjectName is exactly "LivingSpace" are counted. FindAll never
             // returns null, so the check just below only guards the count.
-            List<StructureUserData> list = userDataModel.Buildings.FindAll((StructureUserData structureUserData) => structureUserData.ObjectName.Equals("LivingSpace"));
-            if (list != null && list.Count > 0)
+            List<StructureUserData> userResidences = userDataModel.Buildings.FindAll((StructureUserData structureUserData) => structureUserData.ObjectName.Equals("LivingSpace"));
+            if (userResidences != null && userResidences.Count > 0)
             {
-                result = list.Count;
+                result = userResidences.Count;
             }
             return result;
         }
@@ -987,10 +987,10 @@ namespace Obbenor.Game.Util
         {
             // Find returns null when the model has no headquarters-tagged building, and the next
             // line then throws NullReferenceException. Every model passed here must contain an HQ.
-            StructureUserData structureUserData = userDataModel.Buildings.Find((StructureUserData data) => data.HasTag(StructureTag.Headquarters));
+            StructureUserData headquarters = userDataModel.Buildings.Find((StructureUserData data) => data.HasTag(StructureTag.Headquarters));
             // The level is padded to two digits, for example level 7 becomes "HQ Level 07", so
             // labels sort correctly as text.
-            return string.Format(GoogleAnalyticsManager.HqLevelFormat, lockManager.GetEntityLevel(structureUserData.ObjectName).ToString(GoogleAnalyticsManager.DefaultLevelNumberFormat));
+            return string.Format(GoogleAnalyticsManager.HqLevelFormat, lockManager.GetEntityLevel(headquarters.ObjectName).ToString(GoogleAnalyticsManager.DefaultLevelNumberFormat));
         }
         private string GetEntityLevel(string objectName)
         {
@@ -998,27 +998,27 @@ namespace Obbenor.Game.Util
         }
         private string GetName(string objectName)
         {
-            string arg = "Lv";
+            string levelPrefix = "Lv";
             // Only the exact "Lv" plus the unpadded level is removed, for example "TankLv3"
             // becomes "Tank". Every occurrence of that substring is removed, not just the suffix.
-            return objectName.Replace(arg + lockManager.GetEntityLevel(objectName).ToString(), string.Empty);
+            return objectName.Replace(levelPrefix + lockManager.GetEntityLevel(objectName).ToString(), string.Empty);
         }
         private string GetEntityName(string objectName)
         {
-            DisplayNameData firstDataComponent = staticData.GetFirstDataComponent<DisplayNameData>(objectName, false);
-            return firstDataComponent.EntityObjectName;
+            DisplayNameData displayNameData = staticData.GetFirstDataComponent<DisplayNameData>(objectName, false);
+            return displayNameData.EntityObjectName;
         }
         private int GetPvPLevelGap(CombatModel combatModel)
         {
             UserDataModel attackerData = combatModel.AttackerData;
             UserDataModel defenderData = combatModel.DefenderData;
-            StructureUserData structureUserData = attackerData.Buildings.Find((StructureUserData data) => data.HasTag(StructureTag.Headquarters));
-            StructureUserData structureUserData2 = defenderData.Buildings.Find((StructureUserData data) => data.HasTag(StructureTag.Headquarters));
-            int entityLevel = lockManager.GetEntityLevel(structureUserData.ObjectName);
-            int entityLevel2 = lockManager.GetEntityLevel(structureUserData2.ObjectName);
+            StructureUserData attackerHeadquarters = attackerData.Buildings.Find((StructureUserData data) => data.HasTag(StructureTag.Headquarters));
+            StructureUserData defenderHeadquarters = defenderData.Buildings.Find((StructureUserData data) => data.HasTag(StructureTag.Headquarters));
+            int attackerHQLevel = lockManager.GetEntityLevel(attackerHeadquarters.ObjectName);
+            int defenderHQLevel = lockManager.GetEntityLevel(defenderHeadquarters.ObjectName);
             // The result is the defender's level minus the attacker's. As in GetHQLevel, either
             // side lacking an HQ throws.
-            return entityLevel2 - entityLevel;
+            return defenderHQLevel - attackerHQLevel;
         }
         private string GetAdRewardTypeName(AdRewardType type)
         {
@@ -1042,47 +1042,47 @@ namespace Obbenor.Game.Util
             {
                 return 0f;
             }
-            float num = (float)currentData * 1f / (float)totalData;
-            return num;
+            float rate = (float)currentData * 1f / (float)totalData;
+            return rate;
         }
         private Dictionary<string, RefugeeAssignedData> GetRefugeeAssignedData(UserDataModel userDataModel)
         {
-            Dictionary<string, RefugeeAssignedData> dictionary = new Dictionary<string, RefugeeAssignedData>();
+            Dictionary<string, RefugeeAssignedData> assignedDataByCategory = new Dictionary<string, RefugeeAssignedData>();
             List<AssignmentUserData> assignments = userDataModel.Assignments;
             // The categories are iterated by casting 0..n-1, which assumes PeopleAbilityCategory
             // values are contiguous from zero.
-            int num = Enum.GetNames(typeof(PeopleAbilityCategory)).Length;
-            Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
-            Dictionary<string, int> dictionary3 = new Dictionary<string, int>();
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
+            int categoryCount = Enum.GetNames(typeof(PeopleAbilityCategory)).Length;
+            Dictionary<string, int> capacityByCategory = new Dictionary<string, int>();
+            Dictionary<string, int> peopleAssignedByCategory = new Dictionary<string, int>();
+            int totalCapacity = 0;
+            int totalPeopleInTown = 0;
+            int totalPeopleAssigned = 0;
             for (int i = 0; i < assignments.Count; i++)
             {
                 string assignedBuilding = userDataManager.GetBuildingNameFromId(assignments[i].Id, false, null);
-                int num5 = 0;
+                int existingTotal = 0;
                 if (string.IsNullOrEmpty(assignedBuilding))
                 {
                     // Ids that are not buildings are looked up as cargo trucks; a missing truck
                     // here throws NullReferenceException.
                     assignedBuilding = cargoTruckManager.GetTruckFromId(userDataModel, assignments[i].Id).TruckName;
                 }
-                AssignmentData firstDataComponent = staticData.GetFirstDataComponent<AssignmentData>(assignedBuilding, false);
+                AssignmentData assignmentData = staticData.GetFirstDataComponent<AssignmentData>(assignedBuilding, false);
                 // Assignments whose building or truck has no AssignmentData add neither capacity
                 // nor people.
-                if (firstDataComponent == null)
+                if (assignmentData == null)
                 {
                     continue;
                 }
-                if (dictionary2.TryGetValue(firstDataComponent.AssignmentCategory.ToString(), out num5))
+                if (capacityByCategory.TryGetValue(assignmentData.AssignmentCategory.ToString(), out existingTotal))
                 {
                     // Capacity counts base slots plus extra slots. For example, 2 slots plus 1
                     // extra adds 3 to the category.
-                    dictionary2[firstDataComponent.AssignmentCategory.ToString()] = num5 + firstDataComponent.SlotCount + firstDataComponent.ExtraSlots.Count;
+                    capacityByCategory[assignmentData.AssignmentCategory.ToString()] = existingTotal + assignmentData.SlotCount + assignmentData.ExtraSlots.Count;
                 }
                 else
                 {
-                    dictionary2.Add(firstDataComponent.AssignmentCategory.ToString(), firstDataComponent.SlotCount + firstDataComponent.ExtraSlots.Count);
+                    capacityByCategory.Add(assignmentData.AssignmentCategory.ToString(), assignmentData.SlotCount + assignmentData.ExtraSlots.Count);
                 }
                 // Capacity is added before this check, so a building with no assigned people still
                 // counts toward capacity.
@@ -1090,51 +1090,51 @@ namespace Obbenor.Game.Util
                 {
                     continue;
                 }
-                if (dictionary3.TryGetValue(firstDataComponent.AssignmentCategory.ToString(), out num5))
+                if (peopleAssignedByCategory.TryGetValue(assignmentData.AssignmentCategory.ToString(), out existingTotal))
                 {
-                    dictionary3[firstDataComponent.AssignmentCategory.ToString()] = num5 + assignments[i].AssignedPeople.Count;
+                    peopleAssignedByCategory[assignmentData.AssignmentCategory.ToString()] = existingTotal + assignments[i].AssignedPeople.Count;
                 }
                 else
                 {
-                    dictionary3.Add(firstDataComponent.AssignmentCategory.ToString(), assignments[i].AssignedPeople.Count);
+                    peopleAssignedByCategory.Add(assignmentData.AssignmentCategory.ToString(), assignments[i].AssignedPeople.Count);
                 }
             }
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < categoryCount; j++)
             {
                 PeopleAbilityCategory peopleAbilityCategory = (PeopleAbilityCategory)j;
                 RefugeeAssignedData refugeeAssignedData = new RefugeeAssignedData();
-                if (dictionary2.ContainsKey(peopleAbilityCategory.ToString()))
+                if (capacityByCategory.ContainsKey(peopleAbilityCategory.ToString()))
                 {
-                    refugeeAssignedData.Capacity = dictionary2[peopleAbilityCategory.ToString()];
+                    refugeeAssignedData.Capacity = capacityByCategory[peopleAbilityCategory.ToString()];
                 }
-                if (dictionary3.ContainsKey(peopleAbilityCategory.ToString()))
+                if (peopleAssignedByCategory.ContainsKey(peopleAbilityCategory.ToString()))
                 {
-                    refugeeAssignedData.PeopleAssigned = dictionary3[peopleAbilityCategory.ToString()];
+                    refugeeAssignedData.PeopleAssigned = peopleAssignedByCategory[peopleAbilityCategory.ToString()];
                 }
                 // People in town come from the refugee manager per category, independent of
                 // assignments.
                 refugeeAssignedData.PeopleInTown = userRefugeeManager.GetRefugeeCount(userDataModel, peopleAbilityCategory);
-                num2 += refugeeAssignedData.Capacity;
-                num3 += refugeeAssignedData.PeopleInTown;
-                num4 += refugeeAssignedData.PeopleAssigned;
-                dictionary.Add(peopleAbilityCategory.ToString(), refugeeAssignedData);
+                totalCapacity += refugeeAssignedData.Capacity;
+                totalPeopleInTown += refugeeAssignedData.PeopleInTown;
+                totalPeopleAssigned += refugeeAssignedData.PeopleAssigned;
+                assignedDataByCategory.Add(peopleAbilityCategory.ToString(), refugeeAssignedData);
             }
             // Rates need the totals from the first pass, so they are filled in a second loop. For
             // example, capacities 3 and 1 give rates 0.75 and 0.25.
-            for (int k = 0; k < num; k++)
+            for (int k = 0; k < categoryCount; k++)
             {
                 PeopleAbilityCategory peopleAbilityCategory = (PeopleAbilityCategory)k;
-                RefugeeAssignedData refugeeAssignedData2 = dictionary[peopleAbilityCategory.ToString()];
-                refugeeAssignedData2.CapacityRate = GetRate(refugeeAssignedData2.Capacity, num2);
-                refugeeAssignedData2.PeopleInTownRate = GetRate(refugeeAssignedData2.PeopleInTown, num3);
-                refugeeAssignedData2.PeopleAssignedRate = GetRate(refugeeAssignedData2.PeopleAssigned, num4);
-                dictionary[peopleAbilityCategory.ToString()] = refugeeAssignedData2;
+                RefugeeAssignedData refugeeAssignedData = assignedDataByCategory[peopleAbilityCategory.ToString()];
+                refugeeAssignedData.CapacityRate = GetRate(refugeeAssignedData.Capacity, totalCapacity);
+                refugeeAssignedData.PeopleInTownRate = GetRate(refugeeAssignedData.PeopleInTown, totalPeopleInTown);
+                refugeeAssignedData.PeopleAssignedRate = GetRate(refugeeAssignedData.PeopleAssigned, totalPeopleAssigned);
+                assignedDataByCategory[peopleAbilityCategory.ToString()] = refugeeAssignedData;
             }
-            return dictionary;
+            return assignedDataByCategory;
         }
         private Dictionary<string, BuildingInfoData> GetBuildingInfo(List<StructureUserData> structureList)
         {
-            Dictionary<string, BuildingInfoData> dictionary = new Dictionary<string, BuildingInfoData>();
+            Dictionary<string, BuildingInfoData> buildingInfoByName = new Dictionary<string, BuildingInfoData>();
             for (int i = 0; i < structureList.Count; i++)
             {
                 // Grouping is by display name, so different object names that share a display name
@@ -1142,61 +1142,61 @@ namespace Obbenor.Game.Util
                 string entityName = GetEntityName(structureList[i].ObjectName);
                 int entityLevel = lockManager.GetEntityLevel(structureList[i].ObjectName);
                 BuildingInfoData buildingInfoData = null;
-                if (dictionary.TryGetValue(entityName, out buildingInfoData))
+                if (buildingInfoByName.TryGetValue(entityName, out buildingInfoData))
                 {
                     buildingInfoData.TotalAmount++;
                     buildingInfoData.TotalLevel += entityLevel;
-                    dictionary[entityName] = buildingInfoData;
+                    buildingInfoByName[entityName] = buildingInfoData;
                 }
                 else
                 {
                     buildingInfoData = new BuildingInfoData();
                     buildingInfoData.TotalAmount = 1;
                     buildingInfoData.TotalLevel = entityLevel;
-                    dictionary.Add(entityName, buildingInfoData);
+                    buildingInfoByName.Add(entityName, buildingInfoData);
                 }
             }
-            return dictionary;
+            return buildingInfoByName;
         }
         private Dictionary<string, int> GetAbilitesCount(List<CombatInputEvent> abilityList)
         {
-            Dictionary<string, int> dictionary = new Dictionary<string, int>();
-            List<CombatInputEvent> list = abilityList.FindAll((CombatInputEvent currentEvent) => currentEvent.EventAction == CombatInputEvent.InputAction.WarTruckAction);
-            for (int i = 0; i < list.Count; i++)
+            Dictionary<string, int> abilityCounts = new Dictionary<string, int>();
+            List<CombatInputEvent> warTruckActions = abilityList.FindAll((CombatInputEvent currentEvent) => currentEvent.EventAction == CombatInputEvent.InputAction.WarTruckAction);
+            for (int i = 0; i < warTruckActions.Count; i++)
             {
-                int num = 0;
-                if (dictionary.TryGetValue(list[i].Argument, out num))
+                int count = 0;
+                if (abilityCounts.TryGetValue(warTruckActions[i].Argument, out count))
                 {
-                    dictionary[list[i].Argument] = ++num;
+                    abilityCounts[warTruckActions[i].Argument] = ++count;
                 }
                 else
                 {
-                    dictionary.Add(list[i].Argument, 1);
+                    abilityCounts.Add(warTruckActions[i].Argument, 1);
                 }
             }
-            return dictionary;
+            return abilityCounts;
         }
         private Dictionary<string, int> GetZombiesCount(List<CargoTruckUserData> cargoTruckData)
         {
-            Dictionary<string, int> dictionary = new Dictionary<string, int>();
+            Dictionary<string, int> zombieCounts = new Dictionary<string, int>();
             for (int i = 0; i < cargoTruckData.Count; i++)
             {
-                int num = 0;
+                int count = 0;
                 if (!string.IsNullOrEmpty(cargoTruckData[i].PassengerType) && cargoTruckData[i].PassengerCount > 0)
                 {
-                    if (dictionary.TryGetValue(cargoTruckData[i].PassengerType, out num))
+                    if (zombieCounts.TryGetValue(cargoTruckData[i].PassengerType, out count))
                     {
                         // This counts trucks per passenger type, not the number of passengers;
                         // PassengerCount only gates inclusion.
-                        dictionary[cargoTruckData[i].PassengerType] = ++num;
+                        zombieCounts[cargoTruckData[i].PassengerType] = ++count;
                     }
                     else
                     {
-                        dictionary.Add(cargoTruckData[i].PassengerType, 1);
+                        zombieCounts.Add(cargoTruckData[i].PassengerType, 1);
                     }
                 }
             }
-            return dictionary;
+            return zombieCounts;
         }
 
         /// <summary>
@@ -1210,49 +1210,49 @@ namespace Obbenor.Game.Util
             {
                 return;
             }
-            DisplayNameData firstDataComponent = staticData.GetFirstDataComponent<DisplayNameData>(unit.Name, false);
-            string text = unit.Name;
-            bool flag = unit.Team == WorldObject.GameTeam.Attack;
-            if (firstDataComponent == null)
+            DisplayNameData displayNameData = staticData.GetFirstDataComponent<DisplayNameData>(unit.Name, false);
+            string unitKind = unit.Name;
+            bool isAttacker = unit.Team == WorldObject.GameTeam.Attack;
+            if (displayNameData == null)
             {
                 // Units without display-name data whose name contains "normalZombie",
                 // case-insensitively, are pooled under one "Normal Zombie" key. Other unnamed
                 // units keep their raw name.
-                if (text.ToLower().Contains(NormalZombieContainWord.ToLower()))
+                if (unitKind.ToLower().Contains(NormalZombieContainWord.ToLower()))
                 {
-                    text = NormalZombieCategory;
+                    unitKind = NormalZombieCategory;
                 }
             }
             else
             {
-                text = firstDataComponent.EntityObjectName;
+                unitKind = displayNameData.EntityObjectName;
             }
-            if (flag)
+            if (isAttacker)
             {
-                AttackZombieData firstDataComponent2 = staticData.GetFirstDataComponent<AttackZombieData>(unit.Name, false);
+                AttackZombieData attackZombieData = staticData.GetFirstDataComponent<AttackZombieData>(unit.Name, false);
                 // Attacking damage counts only for pawns with AttackZombieData, or for the pooled
                 // normal zombies.
-                if ((unit.IsPawn() && firstDataComponent2 != null) || text.Contains(NormalZombieCategory))
+                if ((unit.IsPawn() && attackZombieData != null) || unitKind.Contains(NormalZombieCategory))
                 {
-                    if (attackerDamange.ContainsKey(text))
+                    if (attackerDamange.ContainsKey(unitKind))
                     {
-                        attackerDamange[text] += damage;
+                        attackerDamange[unitKind] += damage;
                     }
                     else
                     {
-                        attackerDamange.Add(text, damage);
+                        attackerDamange.Add(unitKind, damage);
                     }
                 }
             }
             else if (unit.IsStructure())
             {
-                if (defenderDamange.ContainsKey(text))
+                if (defenderDamange.ContainsKey(unitKind))
                 {
-                    defenderDamange[text] += damage;
+                    defenderDamange[unitKind] += damage;
                 }
                 else
                 {
-                    defenderDamange.Add(text, damage);
+                    defenderDamange.Add(unitKind, damage);
                 }
             }
         }
@@ -1262,20 +1262,20 @@ namespace Obbenor.Game.Util
         /// </summary>
         private Dictionary<string, int> GetZombiesCount(List<DeployedUnitRecord> unitList)
         {
-            Dictionary<string, int> dictionary = new Dictionary<string, int>();
+            Dictionary<string, int> zombieCounts = new Dictionary<string, int>();
             for (int i = 0; i < unitList.Count; i++)
             {
-                int num = 0;
-                if (dictionary.TryGetValue(unitList[i].ZombieType, out num))
+                int count = 0;
+                if (zombieCounts.TryGetValue(unitList[i].ZombieType, out count))
                 {
-                    dictionary[unitList[i].ZombieType] = ++num;
+                    zombieCounts[unitList[i].ZombieType] = ++count;
                 }
                 else
                 {
-                    dictionary.Add(unitList[i].ZombieType, 1);
+                    zombieCounts.Add(unitList[i].ZombieType, 1);
                 }
             }
-            return dictionary;
+            return zombieCounts;
         }
         /// <summary>
         /// These strings are the category names the analytics service receives. Renaming a value
