@@ -379,7 +379,7 @@ namespace Obbenor.Game.AI
 				// Errands are blocked only when more than 3 refugees are outside buildings and
 				// they are over 20% of all refugees. For example, 5 of 20 (25%) blocks, but 3 of 5
 				// does not.
-				if (pawnsWithNoBuilding > MinumumRefugeeLimit && ((float)pawnsWithNoBuilding) / ((float)totalPawns) > (MaxRefugeeErrandPercent / 100f))
+				if (pawnsWithNoBuilding > MinumumRefugeeLimit && pawnsWithNoBuilding / ((float)totalPawns) > (MaxRefugeeErrandPercent / 100f))
 				{
 					// More than the limit are already on errands.
 					return;

@@ -86,8 +86,8 @@ namespace Obbenor.Game.AI
         public bool GetMinGridCoords(Vec2 center, int xExtent, int yExtent, out int minX, out int minY)
         {
             Vec2 min = center;
-            min.x -= (((float)xExtent / 2f) - 0.5f) * this.gridSpacing;
-            min.y -= (((float)yExtent / 2f) - 0.5f) * this.gridSpacing;
+            min.x -= ((xExtent / 2f) - 0.5f) * this.gridSpacing;
+            min.y -= ((yExtent / 2f) - 0.5f) * this.gridSpacing;
 
             return this.GetGridCoords(min, out minX, out minY);
         }

@@ -578,10 +578,10 @@ namespace Obbenor.Game.Core
             }
 
             TimeSpan timeSinceUpdate = timeSource.GetTime().RoundToSeconds() - record.UpdatedTime;
-            int currencyGenerated = (int)(timeSinceUpdate.TotalHours * ((double)generationData.ResourcePerHour + (double)assignmentBonusManager.GetResourceGenerationIncreaseAmount(userData, structureId)));
+            int currencyGenerated = (int)(timeSinceUpdate.TotalHours * (generationData.ResourcePerHour + (double)assignmentBonusManager.GetResourceGenerationIncreaseAmount(userData, structureId)));
             // The percentage is measured against the cap and is not clamped by the stored amount,
             // so the bounds below keep it within 0 to 100.
-            double unroundedPercentage = (double)currencyGenerated / (double)(generationData.HoldsMax + assignmentBonusManager.GetGeneratorMaxHoldingIncrease(userData, structureId));
+            double unroundedPercentage = currencyGenerated / (double)(generationData.HoldsMax + assignmentBonusManager.GetGeneratorMaxHoldingIncrease(userData, structureId));
             // Rounding to two decimals before scaling gives whole percents. Example: 0.456 becomes
             // 46.
             int percentage = (int)(Math.Round(unroundedPercentage, 2) * 100);
@@ -672,7 +672,7 @@ namespace Obbenor.Game.Core
                     string otherStructureid = storageBuildingIds[k];
 
                     int baseBuildingStorage = GetResourceStorageForCurrency(currencyType, resourceStorageDatas[otherStructureid]);
-                    int finalBuildingStorage = baseBuildingStorage + (int)Math.Round((double)baseBuildingStorage * (double)storageIncreaseValues[otherStructureid]);
+                    int finalBuildingStorage = baseBuildingStorage + (int)Math.Round(baseBuildingStorage * (double)storageIncreaseValues[otherStructureid]);
 
                     totalBuildingAmount += finalBuildingStorage;
                 }
@@ -982,7 +982,7 @@ namespace Obbenor.Game.Core
             int maxStorage = GetCurrencyMax(userData, paidResourceData.ResourceType);
             // The bought amount is a percentage of total storage, truncated. Example: cap 10000 at
             // 25 percent gives 2500.
-            int paidAmount = (int)((double)maxStorage * (double)paidResourceData.PercentageOfStorage / 100.0);
+            int paidAmount = (int)(maxStorage * (double)paidResourceData.PercentageOfStorage / 100.0);
 
             int currentHolding = Math.Max(maxStorage - GetCurrencyAmount(userData, paidResourceData.ResourceType), 0);
             // At exactly 100 percent the purchase instead fills only the free space, never less

@@ -140,7 +140,7 @@ namespace Obbenor.Game.Core
 
         public void SetName(string name, Action<string, int> callback = null, bool skipServerCommand = false)
         {
-            callback = (Action<string, int>)OnSetNameCallback + callback;
+            callback = OnSetNameCallback + callback;
 
             if (!skipServerCommand)
             {

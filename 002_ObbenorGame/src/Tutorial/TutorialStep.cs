@@ -230,7 +230,7 @@ namespace Obbenor.Game.Tutorial
 				{
 					// Measured in game time, not real time, from the moment BeginStep ran.
 					double secondsElapsed = (worldEngine.GetElapsedGameTime() - stepStartGameTime).TotalSeconds;
-					if (secondsElapsed > (double)StepTimerSeconds)
+					if (secondsElapsed > StepTimerSeconds)
 					{
 						tutorialManager.OnTrigger(TutorialManager.TutorialTrigger.TimeElapsed);
 					}

@@ -214,7 +214,7 @@ namespace Obbenor.Game.UI
             {
                 RefugeeData refugeeData = userRefugeeManager.GetRefugeeData(rewardEntity);
                 RefugeeDataListComponent refugeeDataList = staticData.GetFirstDataComponent<RefugeeDataListComponent>(DataUtil.GetRefugeeDataListName());
-                string entityType = ((int)refugeeData.Gender == (int)GenderEnum.MALE) ? refugeeDataList.MalePawnEntityName : refugeeDataList.FemalePawnEntityName;
+                string entityType = (refugeeData.Gender == (int)GenderEnum.MALE) ? refugeeDataList.MalePawnEntityName : refugeeDataList.FemalePawnEntityName;
                 PawnData pawnData = staticData.GetFirstDataComponent<PawnData>(entityType);
                 // Dismiss runs even if the prefab fails to load, so a null asset closes the popup
                 // with no people-info panel shown and no accept path.

@@ -287,7 +287,7 @@ namespace Obbenor.Game.UI
                     {
                         // A weapon that poisons or burns counts as damage-over-time. It gets the
                         // DoT row instead of the instant-damage or DPS rows.
-                        bool isDotWeapon = (double)defenceWeaponData.PoisonDuration > 0.0 || (double)defenceWeaponData.BurningDuration > 0.0;
+                        bool isDotWeapon = defenceWeaponData.PoisonDuration > 0.0 || defenceWeaponData.BurningDuration > 0.0;
                         // The multiplier is stored as a factor, so subtracting 1 leaves only the
                         // bonus part. A factor of 1.2 gives 0.2, and the bonus shown is 20% of the
                         // base value.
@@ -302,10 +302,10 @@ namespace Obbenor.Game.UI
                             this.InstantDamageInfo.SetValue(damage, damageBonus, "{0:#,##0.#}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                             if (structureControllerData != null)
                             {
-                                this.TriggerRadiusInfo.SetValue(structureControllerData.TriggerRadius, 0.0f, this.localizationManager.GetString("normal_tile_unit"), (string)null);
+                                this.TriggerRadiusInfo.SetValue(structureControllerData.TriggerRadius, 0.0f, this.localizationManager.GetString("normal_tile_unit"), null);
                             }
                         }
-                        else if ((double)defenceWeaponData.Damage > 1.0)
+                        else if (defenceWeaponData.Damage > 1.0)
                         {
                             float dps = this.GetDps(defenceWeaponData);
                             float dpsBonus = UiUtil.ConvertDamageForDisplay(multiplier * dps);
@@ -324,18 +324,18 @@ namespace Obbenor.Game.UI
                         {
                             float dotDamage = this.GetDotDamage(defenceWeaponData);
                             float dotDuration = 0.0f;
-                            if ((double)defenceWeaponData.PoisonDuration > 0.0)
+                            if (defenceWeaponData.PoisonDuration > 0.0)
                             {
                                 dotDuration = defenceWeaponData.PoisonDuration;
                                 // The stack row appears only for poison with a positive cumulation
                                 // cap. Burning never shows stacks.
                                 if (defenceWeaponData.PoisonCumulationMax > 0)
                                 {
-                                    float poisonCumulationMax = (float)defenceWeaponData.PoisonCumulationMax;
+                                    float poisonCumulationMax = defenceWeaponData.PoisonCumulationMax;
                                     this.StackDamageInfo.SetValue(poisonCumulationMax, 0.0f, "x{0:n0}", string.Empty);
                                 }
                             }
-                            else if ((double)defenceWeaponData.BurningDuration > 0.0)
+                            else if (defenceWeaponData.BurningDuration > 0.0)
                                 dotDuration = defenceWeaponData.BurningDuration;
                             // The DoT text has two localized forms. The bonus form takes arguments
                             // {0}=base, {1}=bonus and {2}=duration, and the plain form takes
@@ -344,31 +344,31 @@ namespace Obbenor.Game.UI
                             float dotDamageBonus = UiUtil.ConvertDamageForDisplay(multiplier * dotDamage);
                             if ((double)multiplier > 0.0)
                             {
-                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_with_bonus_description"), (object)dotDamage, (object)dotDamageBonus, (object)dotDuration);
+                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_with_bonus_description"), dotDamage, dotDamageBonus, dotDuration);
                             }
                             else
                             {
-                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_description"), (object)dotDamage, (object)dotDuration);
+                                this.DotDamageInfo.AmountText.text = string.Format(this.localizationManager.GetString("dot_damage_value_description"), dotDamage, dotDuration);
                             }
                             this.DotDamageInfo.SetActive(true);
                         }
                         // A splash radius with no target cap shows area splash. A splash radius
                         // with a target cap shows multi-target. No radius shows single target.
-                        if ((double)defenceWeaponData.AreaDamageRadius > 0.0 && defenceWeaponData.MaxTargetsPerShot == 0)
+                        if (defenceWeaponData.AreaDamageRadius > 0.0 && defenceWeaponData.MaxTargetsPerShot == 0)
                         {
                             // structureFromId is dereferenced here and in the later bonus lookups
                             // that use its Id.
                             float splashAreaIncrease = this.assignmentBonusManager.GetSplashAreaIncrease(userData, structureFromId.Id);
                             this.AttackTypeInfo.SetSplashValue(defenceWeaponData.AreaDamageRadius, splashAreaIncrease, this.localizationManager.GetString("attack_type_splash_start"), "<color=#F2B597FF>+{1:#,##0.#}</color>", this.localizationManager.GetString("attack_type_splash_end"));
                         }
-                        else if ((double)defenceWeaponData.AreaDamageRadius > 0.0)
+                        else if (defenceWeaponData.AreaDamageRadius > 0.0)
                         {
                             int maxTargetsIncrease = this.assignmentBonusManager.GetMaxTargetsIncrease(userData, structureFromId.Id);
                             this.AttackTypeInfo.SetMultipleAttackValue(this.localizationManager.GetString("attack_type_multiple"), defenceWeaponData.MaxTargetsPerShot, "{0:n0}", maxTargetsIncrease, "<color=#F2B597FF>+{1:#,##0.#}</color>");
                         }
                         else
                             this.AttackTypeInfo.SetValue(0.0f, 0.0f, this.localizationManager.GetString("attack_type_single"), string.Empty);
-                        if ((double)defenceWeaponData.BuffDuration > 0.0)
+                        if (defenceWeaponData.BuffDuration > 0.0)
                         {
                             float crossbowSlowPct = this.assignmentBonusManager.GetCrossbowSlowPct(userData, structureFromId.Id);
                             this.SlowEffectInfo.SetValue(defenceWeaponData.BuffSpeedBonus, crossbowSlowPct, "{0:n0}%", "<color=#F2B597FF>+{1:#,##0.#}</color>");
@@ -385,17 +385,17 @@ namespace Obbenor.Game.UI
                     // highlight.
                     if (researchTimeReductionSec != 0)
                     {
-                        this.ResearchIconInfo.AmountText.text = string.Format("<color=#F2B597FF>{0:0}</color>", (object)researchTimeReductionString);
+                        this.ResearchIconInfo.AmountText.text = string.Format("<color=#F2B597FF>{0:0}</color>", researchTimeReductionString);
                     }
                     else
                     {
-                        this.ResearchIconInfo.AmountText.text = string.Format("{0:n0}", (object)researchTimeReductionString);
+                        this.ResearchIconInfo.AmountText.text = string.Format("{0:n0}", researchTimeReductionString);
                     }
 
                     this.ResearchIconInfo.SetActive(true);
                 }
                 if (this.resStoreData != null && this.resStoreData.PeopleStorage > 0)
-                    this.PeopleCapacityInfo.SetValue((float)this.resStoreData.PeopleStorage, 0.0f, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.PeopleCapacityInfo.SetValue(this.resStoreData.PeopleStorage, 0.0f, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                 if (this.protectionRateData != null)
                     this.UpdateProtectionBuffData();
                 if (this.bunkerData != null)
@@ -411,10 +411,10 @@ namespace Obbenor.Game.UI
                     }
                     // For bunkers the storage bonus is a multiplier on the base capacity. For
                     // generic storage below, it is an absolute amount.
-                    float gasStorageIncrease = (float)this.bunkerData.MaxGasStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
-                    float supplyStorageIncrease = (float)this.bunkerData.MaxSupplyStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
-                    this.GasStoredInfo.InitializeSlider((float)this.bunkerData.MaxGasStorage, gasStorageIncrease, (float)bunkerUserData.BankedGas, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
-                    this.SupplyStoredInfo.InitializeSlider((float)this.bunkerData.MaxSupplyStorage, supplyStorageIncrease, (float)bunkerUserData.BankedSupply, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    float gasStorageIncrease = this.bunkerData.MaxGasStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
+                    float supplyStorageIncrease = this.bunkerData.MaxSupplyStorage * this.assignmentBonusManager.GetResourceStorageIncrease(userData, buildingId);
+                    this.GasStoredInfo.InitializeSlider(this.bunkerData.MaxGasStorage, gasStorageIncrease, bunkerUserData.BankedGas, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.SupplyStoredInfo.InitializeSlider(this.bunkerData.MaxSupplyStorage, supplyStorageIncrease, bunkerUserData.BankedSupply, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     this.GasStoredInfo.SetActive(true);
                     // The text icon is hidden for storage sliders. Only production sliders turn it
                     // on, in UpdateResourceProductionData.
@@ -435,7 +435,7 @@ namespace Obbenor.Game.UI
                     // re-initialize the same Gas and Supply sliders, and the last writer wins.
                     if (this.resStoreData.GasStorage > 0)
                     {
-                        float gasStorage = (float)this.resStoreData.GasStorage;
+                        float gasStorage = this.resStoreData.GasStorage;
                         float storageIncreaseAmount = this.assignmentBonusManager.GetResourceStorageIncreaseAmount(userData, buildingId, Currency.Gas);
                         float remainedResource = structureFromId.GetRemainedResource(Currency.Gas);
                         this.GasStoredInfo.InitializeSlider(gasStorage, storageIncreaseAmount, remainedResource, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
@@ -444,7 +444,7 @@ namespace Obbenor.Game.UI
                     }
                     if (this.resStoreData.SupplyStorage > 0)
                     {
-                        float supplyStorage = (float)this.resStoreData.SupplyStorage;
+                        float supplyStorage = this.resStoreData.SupplyStorage;
                         float storageIncreaseAmount = this.assignmentBonusManager.GetResourceStorageIncreaseAmount(userData, buildingId, Currency.Supply);
                         float remainedResource = structureFromId.GetRemainedResource(Currency.Supply);
                         this.SupplyStoredInfo.InitializeSlider(supplyStorage, storageIncreaseAmount, remainedResource, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
@@ -456,7 +456,7 @@ namespace Obbenor.Game.UI
                 // generation data when both exist.
                 if (this.resGenData != null || this.resStoreData != null && (this.resStoreData.SupplyStorage > 0 || this.resStoreData.GasStorage > 0))
                 {
-                    float baseProtectionPct = this.resStoreData != null ? (float)this.resStoreData.ProtectionRatePct : (float)this.resGenData.ProtectionRatePct;
+                    float baseProtectionPct = this.resStoreData != null ? this.resStoreData.ProtectionRatePct : this.resGenData.ProtectionRatePct;
                     float baseProtectionRate = baseProtectionPct / 100f;
                     float protectionRateIncreaseMultiplier = this.assignmentBonusManager.GetProtectionRateIncreaseMultiplier(userData, structureFromId.Id);
                     // The refugee assignment and the bunker buff each recompute the rate from the
@@ -468,7 +468,7 @@ namespace Obbenor.Game.UI
                     float bunkerProtectionPct = 0.0f;
                     if (antilootingBuffData != null)
                     {
-                        float bunkerEffectRate = (float)antilootingBuffData.ProtectionEffectRatePct / 100f;
+                        float bunkerEffectRate = antilootingBuffData.ProtectionEffectRatePct / 100f;
                         bunkerProtectionPct = BuffEffectManager.CalculateBunkerProtectionRate(baseProtectionRate, bunkerEffectRate) * 100f;
                     }
                     // The bunker bonus format reads argument {2} when a refugee bonus is shown and
@@ -489,10 +489,10 @@ namespace Obbenor.Game.UI
                     // truckId is the building id, not the name. Truck seat and wall-damage
                     // bonuses are looked up by id.
                     int seatCountIncrease = this.assignmentBonusManager.GetCargoTruckSeatSpaceIncrease(userData, truckId);
-                    this.ZombieSeatInfo.SetValue((float)this.cargoTruckData.SeatCount, (float)seatCountIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                    this.ZombieSeatInfo.SetValue(this.cargoTruckData.SeatCount, seatCountIncrease, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     // The seat text produced by SetValue is wrapped as "used/capacity", so this
                     // must run after SetValue.
-                    this.ZombieSeatInfo.AmountText.text = string.Format("{0}/{1}", (object)this.cargoTruckManager.GetTruckSeatUsage(userData, truckId), (object)this.ZombieSeatInfo.AmountText.text);
+                    this.ZombieSeatInfo.AmountText.text = string.Format("{0}/{1}", this.cargoTruckManager.GetTruckSeatUsage(userData, truckId), this.ZombieSeatInfo.AmountText.text);
                 }
                 if (this.pawnData != null)
                 {
@@ -511,7 +511,7 @@ namespace Obbenor.Game.UI
                     this.AttackTypeInfo.SetActive(true);
                     float triggerRadiusIncrease = this.assignmentBonusManager.GetTriggerRadiusIncrease(userData, structureFromId.Id);
                     this.TriggerRadiusInfo.SetValue(this.loudspeakerData.TriggerArea, triggerRadiusIncrease, this.localizationManager.GetString("normal_tile_unit"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
-                    this.RadiusInfo.AmountText.text = string.Format(this.localizationManager.GetString("min_max_title_unit"), (object)this.loudspeakerData.InitialRadius, (object)this.loudspeakerData.RadiusMax);
+                    this.RadiusInfo.AmountText.text = string.Format(this.localizationManager.GetString("min_max_title_unit"), this.loudspeakerData.InitialRadius, this.loudspeakerData.RadiusMax);
                     this.RadiusInfo.SetActive(true);
                 }
                 if (structureFromId != null && structureFromId.HasTag(StructureTag.Armory))
@@ -522,7 +522,7 @@ namespace Obbenor.Game.UI
                     if (warTruckData != null)
                     {
                         int increase = this.assignmentBonusManager.GetTotalWarTruckPowerIncrease(userData);
-                        this.PowerInfo.SetValue(warTruckData.Power, (float)increase, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                        this.PowerInfo.SetValue(warTruckData.Power, increase, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
                     }
                 }
                 if (this.arrivalRefugeeInfoData != null)
@@ -572,7 +572,7 @@ namespace Obbenor.Game.UI
                 // Clamped at zero so an arrival time that has already passed doesn't show a
                 // negative countdown.
                 float timeLeftSec = Mathf.Max((float)(refugeeArrivalData.NextArrivalTime - GlobalManager.Instance.GetTime()).TotalSeconds, 0.0f);
-                this.RefugeeStorageInfo.AmountText.text = string.Format("{0:n0}/{1:n0}", (object)RefugeeUtil.GetRefugeesPhysicallyInStation(this.buildingId).Count, (object)this.quarantineStationData.MaximumCapacity);
+                this.RefugeeStorageInfo.AmountText.text = string.Format("{0:n0}/{1:n0}", RefugeeUtil.GetRefugeesPhysicallyInStation(this.buildingId).Count, this.quarantineStationData.MaximumCapacity);
                 this.RefugeeArrivalInfo.InitializeSlider(arrivalIntervalSec, arrivalBonusSec, timeLeftSec, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
                 // After the first arrival, the slider range is the actual scheduled span minus the
                 // bonus seconds, so the bar matches the bonus-reduced wait rather than the base
@@ -594,7 +594,7 @@ namespace Obbenor.Game.UI
                 // The count is drawn in red when more refugees are physically present than the
                 // station's capacity.
                 string format = count > this.quarantineStationData.MaximumCapacity ? "<color=#D6263DFF>{0:n0}</color>/{1:n0}" : "{0:n0}/{1:n0}";
-                this.RefugeeStorageInfo.AmountText.text = string.Format(format, (object)count, (object)this.quarantineStationData.MaximumCapacity);
+                this.RefugeeStorageInfo.AmountText.text = string.Format(format, count, this.quarantineStationData.MaximumCapacity);
                 // The slider is filled to its maximum, and its text is then overwritten with a
                 // state label.
                 this.RefugeeArrivalInfo.InitializeSlider(arrivalIntervalSec, arrivalBonusSec, arrivalIntervalSec, true, this.localizationManager.GetString("arrival_time_value_description"), "<color=#F2B597FF>-{1:n0}</color>");
@@ -611,7 +611,7 @@ namespace Obbenor.Game.UI
         {
             if (this.resGenData == null)
                 return;
-            float resourcePerHour = (float)this.resGenData.ResourcePerHour;
+            float resourcePerHour = this.resGenData.ResourcePerHour;
             float generatorProductionRate = this.assignmentBonusManager.GetResourceGenerationIncrease(this.userData, this.buildingId);
             // The generation bonus is converted to a percentage before being applied. For example,
             // 600 per hour with a 12.5% bonus gives 75.
@@ -619,9 +619,9 @@ namespace Obbenor.Game.UI
             float productionBonus = resourcePerHour * productionBonusPct / 100f;
             float flooredProductionBonus = Mathf.Floor(productionBonus);
             this.ResourceProductionInfo.SetValue(resourcePerHour, flooredProductionBonus, "{0:n0}", "<color=#F2B597FF>+{1:#,##0.#}</color>");
-            float holdsMax = (float)this.resGenData.HoldsMax;
+            float holdsMax = this.resGenData.HoldsMax;
             float holdingIncrease = this.assignmentBonusManager.GetGeneratorMaxHoldingIncrease(this.userData, this.buildingId);
-            BuildingInfoSliderUI storageSlider = (BuildingInfoSliderUI)null;
+            BuildingInfoSliderUI storageSlider = null;
             // Image indexes 0, 1 and 2 correspond to Supply, Gas and ZChemical. Any other resource
             // kind leaves the image unchanged and shows no slider.
             if (this.resGenData.ResourceKind == Currency.Supply)
@@ -641,18 +641,18 @@ namespace Obbenor.Game.UI
             }
             // While the building is upgrading, the slider is shown full at max plus bonus and
             // labeled "disabled" instead of showing the collectable amount.
-            if (storageSlider != (BuildingInfoSliderUI)null && !this.timerManager.IsBuildingUpgrading(this.userData, this.buildingId))
+            if (storageSlider != null && !this.timerManager.IsBuildingUpgrading(this.userData, this.buildingId))
             {
                 storageSlider.SetActive(true);
-                storageSlider.InitializeSlider(holdsMax, holdingIncrease, (float)this.currenyManager.GetCollectableCurrency(this.userData, this.buildingId).Amount, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
+                storageSlider.InitializeSlider(holdsMax, holdingIncrease, this.currenyManager.GetCollectableCurrency(this.userData, this.buildingId).Amount, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
             }
-            else if (storageSlider != (BuildingInfoSliderUI)null)
+            else if (storageSlider != null)
             {
                 storageSlider.SetActive(true);
                 storageSlider.InitializeSlider(holdsMax, holdingIncrease, holdsMax + holdingIncrease, false, this.localizationManager.GetString("max_value_description"), "<color=#F2B597FF>+{1:#,##0.#}</color>");
                 storageSlider.AmountText.text = this.localizationManager.GetString("disabled");
             }
-            if (!(storageSlider != (BuildingInfoSliderUI)null) || storageSlider.TextIcon.activeSelf)
+            if (!(storageSlider != null) || storageSlider.TextIcon.activeSelf)
                 return;
             storageSlider.TextIcon.SetActive(true);
         }
@@ -662,7 +662,7 @@ namespace Obbenor.Game.UI
             if (this.protectionRateData == null)
                 return;
             // Buildings with this buff always show a flat 100% protection, with no bonus.
-            this.AntilootingInfo.SetValue(100f, 0.0f, "{0:n0}%", (string)null);
+            this.AntilootingInfo.SetValue(100f, 0.0f, "{0:n0}%", null);
             this.GeneratedAntilootingInfo.SetActive(true);
             TimerEvent buffEffect = this.buffEffectManager.GetBuffEffect(this.userData, "antiLootingActive", this.buildingId);
             if (buffEffect != null)
@@ -680,7 +680,7 @@ namespace Obbenor.Game.UI
             }
             // The max label is replaced with the buff's effect rate inserted into the localized
             // text.
-            this.GeneratedAntilootingInfo.MaxText.text = string.Format(this.localizationManager.GetString("generated_antilooting"), (object)this.protectionRateData.ProtectionEffectRatePct);
+            this.GeneratedAntilootingInfo.MaxText.text = string.Format(this.localizationManager.GetString("generated_antilooting"), this.protectionRateData.ProtectionEffectRatePct);
         }
 
         /// <summary>
@@ -725,12 +725,12 @@ namespace Obbenor.Game.UI
             PawnData nextPawnData = this.staticData.GetFirstDataComponent<PawnData>(nextBuildingName, false);
             StructureData nextStructData = this.staticData.GetFirstDataComponent<StructureData>(nextBuildingName, false);
             ResourceStorageData nextResStoreData = this.staticData.GetFirstDataComponent<ResourceStorageData>(nextBuildingName, false);
-            WeaponData currentWeaponData = (WeaponData)null;
+            WeaponData currentWeaponData = null;
             if (this.structData != null)
                 currentWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(this.structData.DefenceWeapon, false);
             else if (this.pawnData != null)
                 currentWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(this.pawnData.DefaultWeapon, false);
-            WeaponData nextWeaponData = (WeaponData)null;
+            WeaponData nextWeaponData = null;
             if (nextStructData != null)
                 nextWeaponData = this.staticData.GetFirstDataComponent<WeaponData>(nextStructData.DefenceWeapon, false);
             else if (nextPawnData != null)
@@ -752,7 +752,7 @@ namespace Obbenor.Game.UI
             }
             if (this.InstantDamageInfo.GetActiveSelf())
             {
-                float damageDelta = (float)((double)nextWeaponData.Damage - (double)currentWeaponData.Damage);
+                float damageDelta = (float)(nextWeaponData.Damage - (double)currentWeaponData.Damage);
                 if ((double)damageDelta != 0.0)
                     this.InstantDamageInfo.DisplayUpgradeUI(damageDelta, true);
             }
@@ -760,7 +760,7 @@ namespace Obbenor.Game.UI
             // increases. The other rows show any nonzero change, including decreases.
             if (this.StackDamageInfo.GetActiveSelf())
             {
-                float stackDelta = (float)((double)nextWeaponData.PoisonCumulationMax - (double)currentWeaponData.PoisonCumulationMax);
+                float stackDelta = (float)(nextWeaponData.PoisonCumulationMax - (double)currentWeaponData.PoisonCumulationMax);
                 if ((double)stackDelta > 0.0)
                     this.StackDamageInfo.DisplayUpgradeUI(stackDelta, false);
             }
@@ -775,13 +775,13 @@ namespace Obbenor.Game.UI
             {
                 // The target-count check here uses greater than zero, which is the reverse of the
                 // splash/multi split in DisplayBuildingInfo.
-                if ((double)currentWeaponData.AreaDamageRadius > 0.0 && currentWeaponData.MaxTargetsPerShot > 0)
+                if (currentWeaponData.AreaDamageRadius > 0.0 && currentWeaponData.MaxTargetsPerShot > 0)
                 {
-                    float targetsDelta = (float)((double)nextWeaponData.MaxTargetsPerShot - (double)currentWeaponData.MaxTargetsPerShot);
+                    float targetsDelta = (float)(nextWeaponData.MaxTargetsPerShot - (double)currentWeaponData.MaxTargetsPerShot);
                     if ((double)targetsDelta > 0.0)
                         this.AttackTypeInfo.DisplayUpgradeUI(targetsDelta, false);
                 }
-                else if ((double)currentWeaponData.AreaDamageRadius > 0.0)
+                else if (currentWeaponData.AreaDamageRadius > 0.0)
                 {
                     float splashRadiusDelta = nextWeaponData.AreaDamageRadius - currentWeaponData.AreaDamageRadius;
                     if ((double)splashRadiusDelta > 0.0)
@@ -790,7 +790,7 @@ namespace Obbenor.Game.UI
             }
             if (this.PeopleCapacityInfo.GetActiveSelf())
             {
-                float peopleCapacityDelta = (float)(nextResStoreData.PeopleStorage - this.resStoreData.PeopleStorage);
+                float peopleCapacityDelta = nextResStoreData.PeopleStorage - this.resStoreData.PeopleStorage;
                 if ((double)peopleCapacityDelta != 0.0)
                     this.PeopleCapacityInfo.DisplayUpgradeUI(peopleCapacityDelta, false);
             }
@@ -804,8 +804,8 @@ namespace Obbenor.Game.UI
             if (this.bunkerData != null)
             {
                 BunkerData nextBunkerData = this.staticData.GetFirstDataComponent<BunkerData>(nextBuildingName, false);
-                float gasStorageDelta = (float)(nextBunkerData.MaxGasStorage - this.bunkerData.MaxGasStorage);
-                float supplyStorageDelta = (float)(nextBunkerData.MaxSupplyStorage - this.bunkerData.MaxSupplyStorage);
+                float gasStorageDelta = nextBunkerData.MaxGasStorage - this.bunkerData.MaxGasStorage;
+                float supplyStorageDelta = nextBunkerData.MaxSupplyStorage - this.bunkerData.MaxSupplyStorage;
                 if ((double)gasStorageDelta != 0.0)
                     this.GasStoredInfo.DisplayUpgradeUI(gasStorageDelta, false, true);
                 if ((double)supplyStorageDelta != 0.0)
@@ -819,21 +819,21 @@ namespace Obbenor.Game.UI
             if (this.ResourceProductionInfo.GetActiveSelf())
             {
                 ResourceGenerationData nextResGenData = this.staticData.GetFirstDataComponent<ResourceGenerationData>(nextBuildingName, false);
-                float productionDelta = (float)(nextResGenData.ResourcePerHour - this.resGenData.ResourcePerHour);
-                currentProtectionPct = (float)this.staticData.GetFirstDataComponent<ResourceGenerationData>(this.structData.EntityName, false).ProtectionRatePct;
-                nextProtectionPct = (float)nextResGenData.ProtectionRatePct;
+                float productionDelta = nextResGenData.ResourcePerHour - this.resGenData.ResourcePerHour;
+                currentProtectionPct = this.staticData.GetFirstDataComponent<ResourceGenerationData>(this.structData.EntityName, false).ProtectionRatePct;
+                nextProtectionPct = nextResGenData.ProtectionRatePct;
                 if ((double)productionDelta != 0.0)
                     this.ResourceProductionInfo.DisplayUpgradeUI(productionDelta, false);
-                BuildingInfoSliderUI storageSlider = (BuildingInfoSliderUI)null;
+                BuildingInfoSliderUI storageSlider = null;
                 if (this.resGenData.ResourceKind == Currency.Gas)
                     storageSlider = this.GasStoredInfo;
                 else if (this.resGenData.ResourceKind == Currency.Supply)
                     storageSlider = this.SupplyStoredInfo;
                 else if (this.resGenData.ResourceKind == Currency.ZChemical)
                     storageSlider = this.ZChemicalStoredInfo;
-                if (storageSlider != (BuildingInfoSliderUI)null)
+                if (storageSlider != null)
                 {
-                    float holdsMaxDelta = (float)(nextResGenData.HoldsMax - this.resGenData.HoldsMax);
+                    float holdsMaxDelta = nextResGenData.HoldsMax - this.resGenData.HoldsMax;
                     if ((double)holdsMaxDelta != 0.0)
                         storageSlider.DisplayUpgradeUI(holdsMaxDelta, false, true);
                 }
@@ -843,17 +843,17 @@ namespace Obbenor.Game.UI
             }
             if (this.resStoreData != null)
             {
-                currentProtectionPct = (float)this.resStoreData.ProtectionRatePct;
-                nextProtectionPct = (float)nextResStoreData.ProtectionRatePct;
+                currentProtectionPct = this.resStoreData.ProtectionRatePct;
+                nextProtectionPct = nextResStoreData.ProtectionRatePct;
                 if (this.resStoreData.GasStorage > 0)
                 {
-                    float gasStorageDelta = (float)(nextResStoreData.GasStorage - this.resStoreData.GasStorage);
+                    float gasStorageDelta = nextResStoreData.GasStorage - this.resStoreData.GasStorage;
                     if ((double)gasStorageDelta != 0.0)
                         this.GasStoredInfo.DisplayUpgradeUI(gasStorageDelta, false, true);
                 }
                 if (this.resStoreData.SupplyStorage > 0)
                 {
-                    float supplyStorageDelta = (float)(nextResStoreData.SupplyStorage - this.resStoreData.SupplyStorage);
+                    float supplyStorageDelta = nextResStoreData.SupplyStorage - this.resStoreData.SupplyStorage;
                     if ((double)supplyStorageDelta > 0.0)
                         this.SupplyStoredInfo.DisplayUpgradeUI(supplyStorageDelta, false, true);
                 }
@@ -865,7 +865,7 @@ namespace Obbenor.Game.UI
                 QuarantineStationData nextStationData = this.staticData.GetFirstDataComponent<QuarantineStationData>(nextBuildingName, false);
                 // The interval delta is converted from minutes to seconds to match the arrival slider.
                 float arrivalIntervalDelta = (float)((nextStationData.RefugeeArrivalIntervalMinutes - this.quarantineStationData.RefugeeArrivalIntervalMinutes) * 60.0);
-                float capacityDelta = (float)(nextStationData.MaximumCapacity - this.quarantineStationData.MaximumCapacity);
+                float capacityDelta = nextStationData.MaximumCapacity - this.quarantineStationData.MaximumCapacity;
                 if ((double)capacityDelta != 0.0)
                     this.RefugeeStorageInfo.DisplayUpgradeUI(capacityDelta, false);
                 if ((double)arrivalIntervalDelta != 0.0)
@@ -921,14 +921,14 @@ namespace Obbenor.Game.UI
         private float GetDotDamage(WeaponData weaponData)
         {
             float dotDamage = 0.0f;
-            if ((double)weaponData.PoisonDuration > 0.0)
+            if (weaponData.PoisonDuration > 0.0)
             {
                 // Total poison damage equals the number of ticks times damage per tick. For
                 // example, a 6-second duration with a 2-second interval and 5 damage per tick
                 // gives 15.
-                dotDamage = (float)((double)weaponData.PoisonDuration / (double)weaponData.PoisonInterval * (double)weaponData.PoisonDamagePerInterval);
+                dotDamage = (float)(weaponData.PoisonDuration / (double)weaponData.PoisonInterval * weaponData.PoisonDamagePerInterval);
             }
-            else if ((double)weaponData.BurningDuration > 0.0)
+            else if (weaponData.BurningDuration > 0.0)
             {
                 dotDamage = weaponData.BurningDamagePerSecond * weaponData.BurningDuration;
             }
@@ -939,7 +939,7 @@ namespace Obbenor.Game.UI
         {
             // DPS is hit damage over reload time, plus the poison damage rate when poison ticks.
             float dps = weaponData.Damage / weaponData.ReloadTime;
-            if ((double)weaponData.PoisonDuration > 0.0 && (double)weaponData.PoisonInterval > 0.0)
+            if (weaponData.PoisonDuration > 0.0 && weaponData.PoisonInterval > 0.0)
             {
                 dps += weaponData.PoisonDamagePerInterval / weaponData.PoisonInterval;
             }

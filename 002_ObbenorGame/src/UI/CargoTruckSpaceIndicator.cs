@@ -583,7 +583,7 @@ namespace Obbenor.Game.UI
             System.Action callback = delegate
             {
                 // busyTimerEvent is read when the callback runs, not when it was created.
-                timerManager.InstantComplete(worldEngine.SiteUserData, busyTimerEvent, false, (PaymentContent)null, true);
+                timerManager.InstantComplete(worldEngine.SiteUserData, busyTimerEvent, false, null, true);
             };
 
             if (tutorialManager.IsTutorialActive())

@@ -85,7 +85,7 @@ namespace Obbenor.Game.UI
                 int currencyMax = currencyManager.GetCurrencyMax(userDataModel, paidResoucesData.ResourceType);
                 // Example: max 1000 and 30 percent gives 300; with 900 already stored only 100
                 // fits, so 100 is shown.
-                int currentAmount = (int)((double)currencyMax * (double)paidResoucesData.PercentageOfStorage / 100d);
+                int currentAmount = (int)(currencyMax * (double)paidResoucesData.PercentageOfStorage / 100d);
                 int fillableResources = currencyMax - currencyManager.GetCurrencyAmount(userDataModel, paidResoucesData.ResourceType);
                 currentAmount = Math.Min(currentAmount, fillableResources);
 

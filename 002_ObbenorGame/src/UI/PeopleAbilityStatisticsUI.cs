@@ -435,7 +435,7 @@ namespace Obbenor.Game.UI
                 }
             }
 
-            float newValue = seatSpace == 0 ? 0 : (float)newSeatSpace / (float)seatSpace;
+            float newValue = seatSpace == 0 ? 0 : newSeatSpace / (float)seatSpace;
             newValue *= 100;
             newValue = Mathf.Floor(newValue);
             string capacityStr = string.Format(ValueTextFormat, newValue);

@@ -273,7 +273,7 @@ namespace Obbenor.Game.UI
 
 			PeopleName.text = refugeeData.RefugeeName;
 			string rarity = RefugeeUtil.GetGradeLocalizationData (refugeeData.Grade);
-			PeopleRarity.text = DataUtil.GetDisplayNameIncludingLevel (localizationManager.GetString (rarity), refugeeData.Level, (int)PeopleRarity.fontSize, (int)PeopleRarity.fontSize);
+			PeopleRarity.text = DataUtil.GetDisplayNameIncludingLevel (localizationManager.GetString (rarity), refugeeData.Level, PeopleRarity.fontSize, PeopleRarity.fontSize);
 			PeopleLevel.text = refugeeData.Level.ToString ("n0");
 			RarityList.ChangeImage ((int)refugeeData.Grade);
 			CategoryText.text = userRefugeeManager.GetRefugeeCategoryText (refugeeData.AbilityCategory);
@@ -494,7 +494,7 @@ namespace Obbenor.Game.UI
 
 			PeopleName.text = localizationManager.GetString(PurchasePeopleTitle);
 			string rarity = RefugeeUtil.GetGradeLocalizationData (refugeeData.Grade);
-			PeopleRarity.text = DataUtil.GetDisplayNameIncludingLevel (localizationManager.GetString (rarity), refugeeData.Level, (int)PeopleRarity.fontSize, (int)PeopleRarity.fontSize);
+			PeopleRarity.text = DataUtil.GetDisplayNameIncludingLevel (localizationManager.GetString (rarity), refugeeData.Level, PeopleRarity.fontSize, PeopleRarity.fontSize);
 			PeopleLevel.text = refugeeData.Level.ToString ("n0");
 			RarityList.ChangeImage ((int)refugeeData.Grade);
 			CategoryText.text = userRefugeeManager.GetRefugeeCategoryText (refugeeData.AbilityCategory);

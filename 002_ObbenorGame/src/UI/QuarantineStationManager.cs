@@ -506,7 +506,7 @@ namespace Obbenor.Game.UI
 		/// </summary>
 		private void IntializeMaxSlotCountPerPage()
 		{
-			double currentAspectRatio = (float)Screen.width / (float)Screen.height;
+			double currentAspectRatio = Screen.width / (float)Screen.height;
 			double requiredWidth = currentAspectRatio / 0.09881481481481481;
 			requiredWidth = Math.Ceiling(requiredWidth);
 

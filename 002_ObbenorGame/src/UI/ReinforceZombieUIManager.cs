@@ -215,7 +215,7 @@ namespace Obbenor.Game.UI
             InstantiateZombie(zombieData);
 
             ZombieNameText.text =
-                DataUtil.GetDisplayNameIncludingLevel(truckUserData.PassengerType, ZombieNameText.fontSize, ((int)ZombieNameText.fontSize * 2 / 3));
+                DataUtil.GetDisplayNameIncludingLevel(truckUserData.PassengerType, ZombieNameText.fontSize, (ZombieNameText.fontSize * 2 / 3));
             ZombieCountText.text = String.Format(CountDescription, truckUserData.PassengerCount);
             RefundTooltipText.text = localizationManager.GetString(ReinforcedRefundDescription);
 
@@ -236,7 +236,7 @@ namespace Obbenor.Game.UI
             int targetZombieAmount = cargoTruckManager.GetAddableZombieCount(userData, truckUserData.Id, reinforcingEvent.TargetOfEvent);
 
             ZombieNameText.text =
-                DataUtil.GetDisplayNameIncludingLevel(reinforcingEvent.TargetOfEvent, ZombieNameText.fontSize, ((int)ZombieNameText.fontSize * 2 / 3));
+                DataUtil.GetDisplayNameIncludingLevel(reinforcingEvent.TargetOfEvent, ZombieNameText.fontSize, (ZombieNameText.fontSize * 2 / 3));
             ZombieCountText.text = String.Format(CountDescription, targetZombieAmount);
 
             // The refund text is filled with the cancel value, because cancelling an in-progress

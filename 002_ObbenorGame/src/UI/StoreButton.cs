@@ -892,7 +892,7 @@ namespace Obbenor.Game.UI
 					{
 						var loadedPrefab = loadedAsset as GameObject;
 
-						itemModelObject = GameObject.Instantiate(loadedPrefab) as GameObject;
+						itemModelObject = GameObject.Instantiate(loadedPrefab);
 						SetModelParent(parent);
 						// Scale is reset after parenting so the slot's scale does not change the
 						// model size; person models override it again in InitializeModelObject.

@@ -381,7 +381,7 @@ namespace Obbenor.Game.UI
 
         private GameObject CreateStoreButton()
         {
-            GameObject itemGameobject = GameObject.Instantiate(StoreElementPrefab) as GameObject;
+            GameObject itemGameobject = GameObject.Instantiate(StoreElementPrefab);
             itemGameobject.transform.SetParent(ItemListTransform);
             itemGameobject.transform.localPosition = new Vector3(homeSiteManager.UICamera.pixelWidth, 0.0f, 0.0f);
             itemGameobject.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -536,7 +536,7 @@ namespace Obbenor.Game.UI
             System.Action onSucceedPayment = () =>
             {
                 PaymentContent context = new PaymentContent();
-                context.OnSucessCallback = (System.Action)RefreshUI;
+                context.OnSucessCallback = RefreshUI;
                 context.OnSucessCallback += peopleInfoUIManager.ClosePopup;
                 purchaseManager.PurchasePerson(paidPersonListData.EntityName, context, tutorialManager.IsTutorialActive());
             };
@@ -726,7 +726,7 @@ namespace Obbenor.Game.UI
                         string.Format(localizationManager.GetString(PurchaseDiamondMessage), amount),
                         GameNotificationManager.InGameMessageType.Notice, 1.0f);
 
-                    GameObject collectingGameobject = GameObject.Instantiate(CollectingRewardPrefab) as GameObject;
+                    GameObject collectingGameobject = GameObject.Instantiate(CollectingRewardPrefab);
                     PopupTextUI popup = collectingGameobject.GetComponent<PopupTextUI>();
                     // The reward is shown with thousands separators, so 12000 appears as "12,000"
                     // in the current culture.
@@ -768,7 +768,7 @@ namespace Obbenor.Game.UI
             // just play the click sound.
             if (paidEventData.Type == PaidEventData.EventType.FacebookLike && userData.FacebookLike == false)
             {
-                GameObject popupObject = GameObject.Instantiate(homePrefabModel.FacebookConfirmPopup) as GameObject;
+                GameObject popupObject = GameObject.Instantiate(homePrefabModel.FacebookConfirmPopup);
                 FacebookLikePopup popup = popupObject.GetComponent<FacebookLikePopup>();
                 popup.DisplayPopup(paidEventData, RefreshUI);
             }

@@ -70,7 +70,7 @@ namespace Obbenor.Game.UI
 
             GameObject gameObject = Instantiate(prefab, PoolParent);
             T instantiatedObject = gameObject.GetComponent<T>();
-            IUIPool poolObject = instantiatedObject as IUIPool;
+            IUIPool poolObject = instantiatedObject;
 
             List<IUIPool> list = null;
             if (!poolData.TryGetValue(objectType, out list))

@@ -872,7 +872,7 @@ namespace Obbenor.Game.Unity
 					CargoTruckSpaceIndicator indicator = CargoTruckSpaces[i];
 					if (indicator.CurrentTruckId == timerEvent.BuildingOrTruckId)
 					{
-						cargoTruckObject = indicator.DummyStructure as World.WorldObject;
+						cargoTruckObject = indicator.DummyStructure;
 					}
 				}
 
@@ -1477,7 +1477,7 @@ namespace Obbenor.Game.Unity
 			SelectedStructure = structure;
 
 			this.InputManager.BlockWorldInput++;
-			GameObject previewGameObject = (GameObject)GameObject.Instantiate(homePrefabModel.StorePreviewPrefab, centerPosition, Quaternion.identity);
+			GameObject previewGameObject = GameObject.Instantiate(homePrefabModel.StorePreviewPrefab, centerPosition, Quaternion.identity);
 			SelectedGameObject = previewGameObject;
 
 			StructureData structData = staticData.GetFirstDataComponent<StructureData>(structureName);
@@ -1496,7 +1496,7 @@ namespace Obbenor.Game.Unity
 			{
 				if (loadedObject != null)
 				{
-					GameObject structureGo = GameObject.Instantiate((GameObject)loadedObject, centerPosition, Quaternion.identity) as GameObject;
+					GameObject structureGo = GameObject.Instantiate((GameObject)loadedObject, centerPosition, Quaternion.identity);
 					structureGo.transform.SetParent(previewGameObject.transform);
 					structureGo.transform.localPosition = Vector3.zero;
 

@@ -753,7 +753,7 @@ namespace Obbenor.Game.Unity
 					// RealAmount. For example, max 1,000 with 900 shown and amount 250 gives 100.
 					// A full bar or a non-positive amount gives 0 or less, and the bar is left
 					// untouched.
-					amountToChange = Math.Min((float)amount, maxAmount - this.GasAmountDisplaySlider.RealAmount);
+					amountToChange = Math.Min(amount, maxAmount - this.GasAmountDisplaySlider.RealAmount);
 					if (amountToChange > 0) {
 						// TimeToAnimating is set before Amount so the new target is eased over
 						// sliderAnimationTime rather than jumping.
@@ -762,7 +762,7 @@ namespace Obbenor.Game.Unity
 					}
 					break;
 				case Currency.Supply:
-					amountToChange = Math.Min((float)amount, maxAmount - this.SupplyAmountSlider.RealAmount);
+					amountToChange = Math.Min(amount, maxAmount - this.SupplyAmountSlider.RealAmount);
 					if (amountToChange > 0) {
 						this.SupplyAmountSlider.TimeToAnimating = sliderAnimationTime;
 						this.SupplyAmountSlider.Amount = this.SupplyAmountSlider.RealAmount + amountToChange;

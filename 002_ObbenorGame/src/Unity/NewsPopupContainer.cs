@@ -294,7 +294,7 @@ namespace Obbenor.Game.Unity
 					if (loadedObject != null) {
 						GameObject prefab = loadedObject as GameObject;
 						
-						GameObject arrowInst = GameObject.Instantiate(prefab) as GameObject;
+						GameObject arrowInst = GameObject.Instantiate(prefab);
 						
 						NewsPopupGuideArrow arrow = arrowInst.GetComponent<NewsPopupGuideArrow>();
 						// Either finds the target by parent and object name under the reference,

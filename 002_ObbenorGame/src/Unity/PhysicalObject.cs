@@ -171,7 +171,7 @@ namespace Obbenor.Game.Unity
 				{
 					// Kept if already present, so calling this again on reinitialisation reuses
 					// the existing visual instead of creating a second one.
-					this.VisualObject = Instantiate(physicalPrefab, this.transform.position, Quaternion.identity) as GameObject;
+					this.VisualObject = Instantiate(physicalPrefab, this.transform.position, Quaternion.identity);
 					this.VisualObject.transform.SetParent(this.gameObject.transform);
 				}
 				this.effectHandler = this.VisualObject.GetComponentInChildren<EffectHandler>();
@@ -276,7 +276,7 @@ namespace Obbenor.Game.Unity
 
 			if (constructionPrefab != null && this.constructionObject == null)
 			{
-				this.constructionObject = Instantiate(constructionPrefab, this.transform.position, Quaternion.identity) as GameObject;
+				this.constructionObject = Instantiate(constructionPrefab, this.transform.position, Quaternion.identity);
 				this.constructionObject.transform.SetParent(this.gameObject.transform);
 				// Starts hidden; UpdateFromWorldObject shows it while the building is upgrading.
 				this.constructionObject.SetActive(false);
@@ -370,7 +370,7 @@ namespace Obbenor.Game.Unity
 					// The angle is halved before the tangent (PI / 360 rather than PI / 180), so a
 					// start angle of 45 gives a climb of tan(22.5°) ≈ 0.41 per unit of horizontal
 					// travel.
-					direction.y = (float)System.Math.Tan((double)flightStartAngle * System.Math.PI / 360.0);
+					direction.y = (float)System.Math.Tan(flightStartAngle * System.Math.PI / 360.0);
 					direction.Normalize();
 
 					var spawnPos = pawn.PawnController.SpawnPoint.Vector3();
@@ -776,7 +776,7 @@ namespace Obbenor.Game.Unity
 		{
 			if (show && this.selectedIndicator == null)
 			{
-				this.selectedIndicator = MonoBehaviour.Instantiate(context.GetInstance<CombatPrefabModel>(true).WarTruckSelectionPrefab, this.VisualObject.transform.position, Quaternion.identity) as GameObject;
+				this.selectedIndicator = MonoBehaviour.Instantiate(context.GetInstance<CombatPrefabModel>(true).WarTruckSelectionPrefab, this.VisualObject.transform.position, Quaternion.identity);
 				this.selectedIndicator.transform.SetParent(this.VisualObject.transform);
 			}
 			else if (!show && this.selectedIndicator != null)
@@ -974,7 +974,7 @@ namespace Obbenor.Game.Unity
 				{
 					pos.y = pawn.Position.y - (1f * j);
 					var square = this.worldEngine.World.NavGrid.GetGridSquareContainingPosition(pos);
-					occupyingStructure = square.OccupyingStructure as Structure;
+					occupyingStructure = square.OccupyingStructure;
 					shouldBeInvisible |= occupyingStructure != null && occupyingStructure.HasTag(StructureTag.Tree) && occupyingStructure.GridSizeX >= 3;
 				}
 			}
@@ -982,7 +982,7 @@ namespace Obbenor.Game.Unity
 
 			// The tree shake is played only for the square directly under the pawn, so a pawn
 			// hidden by a nearby square shakes nothing.
-			occupyingStructure = this.worldEngine.World.NavGrid.GetGridSquareContainingPosition(pawn.Position).OccupyingStructure as Structure;
+			occupyingStructure = this.worldEngine.World.NavGrid.GetGridSquareContainingPosition(pawn.Position).OccupyingStructure;
 
 			if (shouldBeInvisible && occupyingStructure != null)
 			{
@@ -1161,7 +1161,7 @@ namespace Obbenor.Game.Unity
 			}
 			else if (debrisPrefab != null)
 			{
-				this.debrisObject = Instantiate(debrisPrefab, this.transform.position, Quaternion.identity) as GameObject;
+				this.debrisObject = Instantiate(debrisPrefab, this.transform.position, Quaternion.identity);
 			}
 
 			if (this.debrisObject == null)
@@ -1280,7 +1280,7 @@ namespace Obbenor.Game.Unity
 				var structure = this.objectsNearby[i];
                 // Compares references directly, avoiding any overloaded equality on the world
                 // object types.
-                if((object)structure == (object)availableSelectedStructure)
+                if(structure == availableSelectedStructure)
 				{
 					isInRange = true;
 					break;

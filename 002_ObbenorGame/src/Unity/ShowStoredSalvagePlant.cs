@@ -100,8 +100,8 @@ namespace Obbenor.Game.Unity
 			        // Storage splits the range into Length + 1 bands, and the first band shows
 			        // nothing. For example, with 3 steps step 0 covers the range above 0.25 up to
 			        // 0.5.
-			        float MinLevel = (float)(i+1) / (float)(SalvageSteps.Length+1);
-			        float MaxLevel = (float)(i+2) / (float)(SalvageSteps.Length+1);
+			        float MinLevel = (i+1) / (float)(SalvageSteps.Length+1);
+			        float MaxLevel = (i+2) / (float)(SalvageSteps.Length+1);
 			        SalvageSteps[i].SetActive (ratio > MinLevel && ratio <= MaxLevel);
 	        	}
     		}
@@ -111,8 +111,8 @@ namespace Obbenor.Game.Unity
                 {
                     // Generators split into Length bands, so ratio 0.3 with 3 steps shows step 0
                     // (above 0 up to about 0.33).
-                    float MinLevel = (float)i / (float)SalvageSteps.Length;
-                    float MaxLevel = (float)(i+1) / (float)SalvageSteps.Length;
+                    float MinLevel = i / (float)SalvageSteps.Length;
+                    float MaxLevel = (i+1) / (float)SalvageSteps.Length;
                     SalvageSteps[i].SetActive (ratio > MinLevel && ratio <= MaxLevel && !Mathf.Approximately(ratio, 0f));
                 }
             }

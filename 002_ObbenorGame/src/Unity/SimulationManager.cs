@@ -1121,7 +1121,7 @@ namespace Obbenor.Game.Unity
                 {
                     // End time = start + steps × 0.033 s. For example, 1800 steps give 59.4 s
                     // after StartTime.
-                    worldEngine.RecordingReplayData.RecordEndCombatTime(combatModel.StartTime + TimeSpan.FromSeconds((float)worldEngine.StepNumber * 0.033f));
+                    worldEngine.RecordingReplayData.RecordEndCombatTime(combatModel.StartTime + TimeSpan.FromSeconds(worldEngine.StepNumber * 0.033f));
 
                     // The recorded battle must be taken before ResetRecording clears it. It is
                     // then passed to the guide mission, the end command and tracking.

@@ -906,7 +906,7 @@ namespace Obbenor.Game.Unity
 				physicalObject.PlayAnimation("Attack");
 				// The growth is delayed until the eating animation has run for the configured
 				// time.
-				yield return new WaitForSeconds((float)greatZombieData.EatTime);
+				yield return new WaitForSeconds(greatZombieData.EatTime);
 				// The scale compounds with each meal, multiplied by the factor for the level
 				// before eating. The level must be a valid index into the table.
 				physicalObject.VisualObject.transform.localScale *= greatZombieData.SizeMultiplier[oldLevel];

@@ -473,7 +473,7 @@ namespace Obbenor.Game.Unity
 
         private float GetMinZoomAnimPositionForResolution()
         {
-            float ratio = (float)Screen.width / (float)Screen.height;
+            float ratio = Screen.width / (float)Screen.height;
 
             ratio = Mathf.Clamp(ratio, MinRatioForFullZoomOut, MaxRatioForPartialZoomOut);
 

@@ -56,7 +56,7 @@ namespace Obbenor.Game.Util
             string decodedString = DecompressString(compressedData);
             // Input must have been written by CompressJsonObject or CompressString; other text
             // makes FromBase64String throw a FormatException before any decompression.
-            return (T)JsonConvert.DeserializeObject<T>(decodedString);
+            return JsonConvert.DeserializeObject<T>(decodedString);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace Obbenor.Game.Util
             // Null input throws ArgumentNullException here.
             byte[] compressedBytes = System.Convert.FromBase64String(compressedData);
             byte[] data = LZMAtools.DecompressLZMAByteArrayToByteArray(compressedBytes);
-            string decodedString = Encoding.UTF8.GetString((byte[])data);
+            string decodedString = Encoding.UTF8.GetString(data);
             return decodedString;
         }
     }

@@ -302,8 +302,8 @@ namespace Obbenor.Game.Util
         {
             // The zombie count travels as the event value rather than in the label, so the service
             // can sum it.
-            googleAnalytics.LogEvent(EventName.NumberOfUsedZombieWhenPvECombat, zombieKind, zombieLevel, (long)zombieCount);
-            googleAnalytics.LogEvent(EventName.NumberOfUsedZombieWhenPvECombat, hqLevel, zombieKind, (long)zombieCount);
+            googleAnalytics.LogEvent(EventName.NumberOfUsedZombieWhenPvECombat, zombieKind, zombieLevel, zombieCount);
+            googleAnalytics.LogEvent(EventName.NumberOfUsedZombieWhenPvECombat, hqLevel, zombieKind, zombieCount);
         }
         public void PushForRefugeeStatus(UserDataModel userDataModel, int count, bool isAccept, bool isBanish = false)
         {
@@ -348,7 +348,7 @@ namespace Obbenor.Game.Util
         /// </summary>
         private void PushForDayAssignedStatus(string hqLevel, string jobClass, int capacity, float capacityRate, int peopleInTown, float peopleInTownRate, int peopleAssigned, float peopleAssignedRate)
         {
-            googleAnalytics.LogEvent(EventName.DayAssignedStatus, hqLevel, jobClass, (long)capacity);
+            googleAnalytics.LogEvent(EventName.DayAssignedStatus, hqLevel, jobClass, capacity);
         }
         public void PushForResourceStatus(UserDataModel userDataModel, Currency resourceKind, int resourceAmount, string source, bool isGain = false)
         {
@@ -745,8 +745,8 @@ namespace Obbenor.Game.Util
         }
         private void PushForNumberOfUsedZombieWhenPvPCombatComplete(string hqLevel, string zombieKind, string zombieLevel, int zombieAmount)
         {
-            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedZombie, zombieKind, zombieLevel, (long)zombieAmount);
-            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedZombie, hqLevel, zombieKind, (long)zombieAmount);
+            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedZombie, zombieKind, zombieLevel, zombieAmount);
+            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedZombie, hqLevel, zombieKind, zombieAmount);
         }
         public void PushForNumberOfUsedAbilitiesWhenPvPCombatComplete(CombatModel combatModel, List<CombatInputEvent> combatInputs, bool isWin)
         {
@@ -770,8 +770,8 @@ namespace Obbenor.Game.Util
         }
         private void PushForNumberOfUsedAbilitiesWhenPvPCombatComplete(string hqLevel, string abilityKind, string abilityLevel, int abilityAmount)
         {
-            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedAbility, abilityKind, abilityLevel, (long)abilityAmount);
-            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedAbility, hqLevel, abilityKind, (long)abilityAmount);
+            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedAbility, abilityKind, abilityLevel, abilityAmount);
+            googleAnalytics.LogEvent(EventName.WhenPvPCombatCompleteNumberOfUsedAbility, hqLevel, abilityKind, abilityAmount);
         }
         public void PushForNumberOfRefugeePackagePurchased(UserDataModel userDataModel, string itemName)
         {
@@ -816,7 +816,7 @@ namespace Obbenor.Game.Util
         {
             string hQLevel = GetHQLevel(userDataModel);
             // The current diamond balance is sent as the numeric event value of the last event.
-            PushForGuideMissionComplete(mainQuestID, missionQuestID, hQLevel, wasActiveMission, (long)userDataModel.Diamond);
+            PushForGuideMissionComplete(mainQuestID, missionQuestID, hQLevel, wasActiveMission, userDataModel.Diamond);
         }
         private void PushForGuideMissionComplete(int mainQuestId, int missionId, string hqLevel, bool wasActiveMission, long diamonds)
         {
@@ -1042,7 +1042,7 @@ namespace Obbenor.Game.Util
             {
                 return 0f;
             }
-            float rate = (float)currentData * 1f / (float)totalData;
+            float rate = currentData * 1f / totalData;
             return rate;
         }
         private Dictionary<string, RefugeeAssignedData> GetRefugeeAssignedData(UserDataModel userDataModel)

@@ -461,7 +461,7 @@ namespace Obbenor.Game.Util
             {
                 string jobClass = iter.Current.Key.ToString();
 
-                var assignedData = iter.Current.Value as RefugeeAssignedData;
+                var assignedData = iter.Current.Value;
 
                 PushForDayAssignedStatus(hqLevel, jobClass, assignedData.Capacity, assignedData.CapacityRate, assignedData.PeopleInTown, assignedData.PeopleInTownRate, assignedData.PeopleAssigned, assignedData.PeopleAssignedRate, defaultVersion);
             }
@@ -495,7 +495,7 @@ namespace Obbenor.Game.Util
             {
                 string buildingKind = iter.Current.Key.ToString();
 
-                var buildingData = iter.Current.Value as BuildingInfoData;
+                var buildingData = iter.Current.Value;
 
                 // The handler receives the total level before the amount. This is the reverse of
                 // the field order in BuildingInfoData.

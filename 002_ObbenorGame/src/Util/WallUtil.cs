@@ -91,7 +91,7 @@ namespace Obbenor.Game.Util {
         }
       }
 
-      center /= (float)walls.Count;
+      center /= walls.Count;
 
       Structure closestToCenter = walls[0];
       for(int i = 1; i < walls.Count; ++i) {

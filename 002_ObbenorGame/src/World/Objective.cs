@@ -264,7 +264,7 @@ namespace Obbenor.Game.World
 
                 // If totalBuildings is 0, float division gives NaN and the comparison is false, so
                 // the condition never holds.
-                float percentRemaining = 100 * (float)remainingBuildings / (float)totalBuildings;
+                float percentRemaining = 100 * (float)remainingBuildings / totalBuildings;
 
                 float limit = endCondition == EndCondition.HalfOfAllBuildingsDestroyed ? 50 : 0;
                 return percentRemaining <= limit;

@@ -910,11 +910,11 @@ namespace Obbenor.Game.World
 					{
 						if( effectsOnTarget == Effects.None )
 						{
-							gameEventHandler.ShowDamage( (WorldObject)potentialPawnTarget );
+							gameEventHandler.ShowDamage( potentialPawnTarget );
 						}
 						else
 						{
-							gameEventHandler.ShowDamage( (WorldObject)potentialPawnTarget, effectsOnTarget );
+							gameEventHandler.ShowDamage( potentialPawnTarget, effectsOnTarget );
 						}
 						if( potentialPawnTarget != null && !potentialPawnTarget.PawnController.Attackers.Contains( attacker ) )
 						{

@@ -87,13 +87,13 @@ namespace Obbenor.CombatTool
             // The integer division runs before the float cast, so an odd total width is rounded
             // down: width 3, count 2 and gap 1 give 7, and the row starts 3 squares left of
             // centre.
-            Vec2 gridPos = gridSquarePos - rightVec * (float)(towerTotalWidth / 2);
+            Vec2 gridPos = gridSquarePos - rightVec * (towerTotalWidth / 2);
             for (int i = 0; i < test.DefenceBuildingCount; i++)
             {
                 string structureName = string.Format("{0}_{1}", towerData.EntityName, i);
                 // Tower origins step by footprint plus gap, so with width 3 and gap 2 they sit at
                 // offsets 0, 5 and 10.
-                Vec2 localPos = gridPos + (float)((towerWidth + UnitsBetweenDefenceTowers) * i) * rightVec;
+                Vec2 localPos = gridPos + (towerWidth + UnitsBetweenDefenceTowers) * i * rightVec;
                 worldEngine.SpawnManager.SpawnStructure(towerData.EntityName, structureName, localPos);
             }
             // Adding some zombies.
