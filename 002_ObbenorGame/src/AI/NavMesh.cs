@@ -46,8 +46,8 @@ namespace Obbenor.Game.AI
 
             this.regions = new List<MeshRegion>();
 
-            // The quad tree bounds span one unit per grid square. This assumes square positions
-            // run from 0 to the grid size.
+            // The quad tree bounds span one unit per grid square, centred on the origin like the
+            // square positions.
             var quadTreeMax = new Vec2(worldGrid.Squares.Length * 1, worldGrid.Squares[0].Length * 1);
             this.regionQuadTree = new QuadTree<MeshRegion>(new Bounds2(Vec2.zero, quadTreeMax));
 
