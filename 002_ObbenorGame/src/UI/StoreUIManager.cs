@@ -116,8 +116,7 @@ namespace Obbenor.Game.UI
             }
             else
             {
-                StoreData.StoreCategory category2 = category;
-                OpenStoreUI(category2);
+                OpenStoreUI(category);
             }
         }
 
