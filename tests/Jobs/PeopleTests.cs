@@ -104,8 +104,8 @@ namespace Obbenor.Tests.Jobs {
             }
         }
 
-        // Also issue 18's test of the engine stand-in's instance for a [Serializable] class field
-        // left null: the people screen opens and lists the player's people.
+        // The people screen opens and lists the player's people (a [Serializable] class field left
+        // null in the scene gets the engine stand-in's new instance).
         [Fact]
         public void PeopleScreenListsThePlayersPeopleSortedWithTheCapacityFigures() {
             using(GameRun game = new GameRun()) {
