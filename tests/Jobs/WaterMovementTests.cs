@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 namespace Obbenor.Tests.Jobs {
-    // 001_part's WaterMovement: scroll the water texture, after a first delay.
+    // WaterMovement: scroll the water texture, after a first delay.
     public class WaterMovementTests {
         [Fact]
         public void OffsetClimbsClampsAtOneAndRestartsWithoutAnotherDelay() {
