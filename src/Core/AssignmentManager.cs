@@ -642,10 +642,6 @@ namespace Obbenor.Game.Core
             for (int i = 0; i < userData.Assignments.Count; i++)
             {
                 AssignmentUserData candidateAssignment = userData.Assignments[i];
-                if (userData.Assignments[i].AssignedPeople.Contains(refugeeName))
-                {
-                    break;
-                }
                 AssignmentData assignmentData = staticData.GetFirstDataComponent<AssignmentData>(candidateAssignment.AssignmentEntity, false);
                 if (assignmentData.AssignmentCategory != refugeeData.AbilityCategory)
                 {

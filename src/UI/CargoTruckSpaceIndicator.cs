@@ -782,9 +782,6 @@ namespace Obbenor.Game.UI
                 timerManager.OnTimerCompleted -= OnTimerEventCompleted;
                 timerManager.OnTimerCanceled -= OnTimerEventCancel;
 
-                assignmentManager.OnAssignment -= RecalculateAssignmentBonus;
-                assignmentManager.OnAutoAssign -= RecalculateAssignmentBonus;
-
                 currencyManager.OnGasChanged -= OnResourcesChanged;
                 currencyManager.OnSupplyChanged -= OnResourcesChanged;
 
