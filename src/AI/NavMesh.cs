@@ -333,8 +333,8 @@ namespace Obbenor.Game.AI
 
         /// <summary>
         /// Rebuilds the mesh over a new obstacle's grid rectangle. Regions are created only for
-        /// occupiable structures. Edge and corner gap cells between squares of the same structure
-        /// are filled so the obstacle becomes one block.
+        /// structures without initial occupants. Edge and corner gap cells between squares of the
+        /// same structure are filled so the obstacle becomes one block.
         /// </summary>
         public void OnObstacleAdded(Structure structure, int gridMinX, int gridMinY, int gridMaxX, int gridMaxY)
         {
@@ -347,8 +347,9 @@ namespace Obbenor.Game.AI
             // Always insert the obstacle bounds; no region is created there if the
             // added obstacle is non-traversable.
             var insertionBounds = new GridBounds(navMinX, navMinY, navMaxX, navMaxY);
-            // With an initial occupant count of 0, the structure counts as non-traversable and its
-            // area is carved out with no region. Trap structures insert a clear region.
+            // A structure with initial occupants counts as non-traversable and its area is carved
+            // out with no region; any other gets a blocked region that the wall cost multipliers
+            // price. Trap structures insert a clear region.
             this.InsertRegion(insertionBounds, structure.InitialOccupantCount != 0, structure.HasTag(StructureTag.Trap));
 
             for (int xa = navMinX - 1; xa <= navMaxX + 1; xa++)

@@ -20,6 +20,7 @@ namespace Obbenor.Game.Assets
 		private bool loadTaskRunning;
 		
 		private UnityEngine.AssetBundleManifest manifest;
+		private bool manifestLoading;
 		
 		private Dictionary<AssetLink, Object> assetCache = new Dictionary<AssetLink, Object>();
 		
@@ -110,13 +111,14 @@ namespace Obbenor.Game.Assets
 
 			taskManager.StartCoroutine(LoadManifestTask());
 
-			// The bootstrap step is reported before the manifest coroutine finishes, so loads that
-			// start early can still see a null manifest.
+			// The bootstrap step is reported before the manifest coroutine finishes; loads that
+			// start early wait for it in LoadTask.
 			context.GetInstance<BootstrapManager>(true).NotifyBootstrapStepComplete();
 		}
 
 		public IEnumerator LoadManifestTask()
 		{
+			manifestLoading = true;
 			string platformName = GetPlatformString(UnityEngine.Application.platform);
 			// The manifest bundle is named after the platform and sits in the platform folder, for
 			// example "<base>/Android/Android".
@@ -153,6 +155,7 @@ namespace Obbenor.Game.Assets
 					www.assetBundle.Unload(false);
 				}
 			}
+			manifestLoading = false;
 		}
 		
 		/// <summary>
@@ -225,6 +228,16 @@ namespace Obbenor.Game.Assets
 					logger.LogError("Failed to load asset from path " + assetBundlePath + ". Empty asset name!");
 					continue;
 				}
+
+				while (manifest == null && manifestLoading)
+				{
+					yield return null;
+				}
+				if (manifest == null)
+				{
+					logger.LogError("Failed to load asset from path " + assetBundlePath + ". No asset bundle manifest!");
+					continue;
+				}
 				
 				using (UnityEngine.WWW www = UnityEngine.WWW.LoadFromCacheOrDownload(assetBundlePath, manifest.GetAssetBundleHash(GetAssetBundleNameForAsset(request.AssetData.AssetPath)), 0))
 				{
@@ -268,9 +281,9 @@ namespace Obbenor.Game.Assets
 						logger.LogError("Failed to load asset " + request.AssetData.AssetPath);
 					}
 
-					// Unloading with true also destroys the loaded objects, including any that
-					// were just cached or handed to the callback.
-					www.assetBundle.Unload(true);
+					// Unloading with false keeps the loaded asset alive for the cache and the
+					// callback after its bundle is released.
+					www.assetBundle.Unload(false);
 				}
 			}
 			

@@ -473,8 +473,11 @@ namespace Obbenor.Game.Core
                     {
                         max += temp.SupplyStorage;
                     }
-                    // The assignment bonus is added per counted building for every currency,
-                    // including those whose base capacity is not added above.
+                    else if (currency == Currency.ZChemical)
+                    {
+                        max += temp.ZChemicalStorage;
+                    }
+                    // The assignment bonus is added per counted building for every currency.
                     max += assignmentBonusManager.GetResourceStorageIncreaseAmount(userData, userData.Buildings[i].Id, currency);
                 }
             }

@@ -16,6 +16,7 @@ namespace Obbenor.Game.Network
         {
             commandUrl = CommandUrl;
             this.callback = callback;
+            payload = new Payload(networkManager) { PlayerData = playerData };
             // Marked as not a write command, like sign-in.
             isWriteCommand = false;
         }

@@ -256,12 +256,7 @@ namespace Obbenor.Game.UI
 			this.currentPointerEventData = eventData;
 
 			// 월드 입력을 블락 시켜 줍니다.
-			if(homeSiteManager.InputManager.BlockWorldInput != 0)
-            {
-				// The counter is raised only when it is already nonzero, while EndDrag always
-				// lowers it, so the two do not always pair up.
-				++homeSiteManager.InputManager.BlockWorldInput;
-            }
+			++homeSiteManager.InputManager.BlockWorldInput;
 			
 			// 드래깅이 허용되지 않거나, 인력이 대기 중 일 때는 처리를 무시합니다.
 			if (draggable == false || selectedEntry.IsDisabled)

@@ -280,9 +280,8 @@ namespace Obbenor.Game.UI
 			cellSize.y *= 2;
 			AssignmentSlotObjectTransform.sizeDelta = cellSize;
 			
-			// Reset before the loop, because the loop only ever sets it to true. UpdateButtonState
-			// reads the result.
-			isPaidPersonInStation = false;
+			// Every page counts, not only the one shown. UpdateButtonState reads the result.
+			isPaidPersonInStation = refugeeList.Exists(refugee => userRefugeeManager.IsPaidPeople(userRefugeeManager.GetRefugeeData(refugee)));
 			FlushNewComersEffects();
 
 			for (int iter = 0; iter < PeopleAssignmentSlots.Length; ++iter)
@@ -294,11 +293,6 @@ namespace Obbenor.Game.UI
 					{
 						PeopleAssignmentSlots[iter].DisplayAssignmentEntry(userData, refugeeList[realIndex], true, false, 0, false);
 						PeopleAssignmentSlots[iter].gameObject.SetActive(true);
-
-						if (!isPaidPersonInStation) 
-						{
-							isPaidPersonInStation = userRefugeeManager.IsPaidPeople(PeopleAssignmentSlots[iter].RefugeeData);
-						}
 					}
 
 					for (int iter2 = 0; iter2 < newComers.Count; ++iter2)

@@ -54,16 +54,16 @@ namespace Obbenor.Game.UI
         public void LoadScene(Scene sceneToLoad)
         {
             audioManager.StopByType(CustomAudioSource.Type.Effect);
-            // previousScene is set from the last requested target, not from the active scene.
-            previousScene = this.sceneToLoad;
-            this.sceneToLoad = sceneToLoad;
-
             // A new request while a load is already running cancels it. That clears the pending
-            // actions and replays the enter animation first.
+            // actions, replays the enter animation and sets the target back to the scene in use.
             if (isLoadingScene)
             {
                 CancelSceneLoading();
             }
+
+            // previousScene is set from the last requested target, not from the active scene.
+            previousScene = this.sceneToLoad;
+            this.sceneToLoad = sceneToLoad;
 
             isLoadingScene = true;
 

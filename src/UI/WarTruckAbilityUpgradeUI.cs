@@ -191,9 +191,7 @@ namespace Obbenor.Game.UI
             var capacityDataToString = warTruckAbilityUIData.GetCapacityDataToString();
             if (TryToShowDataText(CapacityAbilityObject, CapacityAbilityText, capacityDataToString))
             {
-                // The capacity gain reuses the main upgradable-value difference, not a separate
-                // capacity difference.
-                IncreasedCapacityText.SetText(string.Format(IncreasedValueDescription, upgradableDataIncreased), true);
+                IncreasedCapacityText.SetText(string.Format(IncreasedValueDescription, nextWarTruckUIData.GetCapacityData() - warTruckAbilityUIData.GetCapacityData()), true);
             }
 
             var subAbilityData = warTruckAbilityUIData.GetSubAbilityDataToString();

@@ -202,7 +202,15 @@ namespace Obbenor.Game.Unity
         {
             Util.AdEventListener.Instance.IsAdPlaying = false;
             logger.Log("Ironsource: Reward video closed");
-            RequestSuccess();
+            // A video closed before its reward came earns nothing.
+            if (rewardPlacementList.Count > 0)
+            {
+                RequestSuccess();
+            }
+            else
+            {
+                RequestFail();
+            }
         }
 
         //might get called/triggered multiple times. 

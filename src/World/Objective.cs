@@ -368,7 +368,8 @@ namespace Obbenor.Game.World
                 return;
             }
 
-            // While the last spawned truck's pawn still exists, the force end is held back.
+            // Until the last spawned truck's pawn has joined the world (its spawn lands later),
+            // the force end is held back; the loop below holds it back while the truck lives.
             if (lastSpawnedTruck.Length > 0)
             {
                 using (IEnumerator<Pawn> pawns = this.worldEngine.World.GetPawns())

@@ -285,10 +285,9 @@ namespace Obbenor.Game.World {
 		}
 
 		public override bool IsDisabled() {
-			// A structure counts as disabled while DisabledTimeRemaining is zero or above; Update
-			// only counts it down while it is positive, so after a Disable call it rests at a
-			// value at or below zero.
-			return DisabledTimeRemaining >= 0;
+			// A structure counts as disabled while DisabledTimeRemaining is above zero; Update
+			// counts it down after a Disable call until it rests at or below zero.
+			return DisabledTimeRemaining > 0;
 		}
 
 		public bool HasResource() {
@@ -748,8 +747,8 @@ namespace Obbenor.Game.World {
 		private void UpdateVisibleResident() {
 			// Runs after someone leaves. It unhides hidden residents in list order until
 			// MaxOccupantCount are visible. It is skipped for the -1 "no limit" value and when
-			// residents do not exceed the cap.
-			if (MaxOccupantCount > 0 && Residents.Count > MaxOccupantCount) {
+			// residents are fewer than the cap, as then none is hidden.
+			if (MaxOccupantCount > 0 && Residents.Count >= MaxOccupantCount) {
 				var visibleResidentCount = 0;
 				for (int i = 0; i < Residents.Count; i++) {
 					if (Residents[i].Visible) {

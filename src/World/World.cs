@@ -205,15 +205,14 @@ namespace Obbenor.Game.World
                 structures.Remove(structure);
                 removedStructures.Add(structure);
 
-                // The defender quad tree removal and the dirty flag happen only for blocking
-                // structures; a non-blocking attackable structure stays in the quad tree after
-                // removal.
+                // The grid removal and the dirty flag happen only for blocking structures; any
+                // structure leaves the defender quad tree.
                 if (structure.IsBlocking)
                 {
                     NavGrid.RemoveStructure(structure);
-                    DefenderQuadTree.Remove(structure);
                     worldDirty = true;
                 }
+                DefenderQuadTree.Remove(structure);
 
                 // Once any wall is removed the flag stays false for the life of this world;
                 // nothing sets it back.

@@ -81,6 +81,7 @@ namespace Obbenor.Tests.Jobs {
                 int supply = GameRun.UserData.Supply;
                 OpenStage(game).StartStage();
                 StageLoads(game);
+                Assert.DoesNotContain(Engine.World.GetAllStructures(), structure => structure.IsDisabled());
 
                 // The first truck's slot is selected; it is dropped inside the base.
                 Drop(InBase(5f, 3f));
@@ -102,6 +103,22 @@ namespace Obbenor.Tests.Jobs {
                 Assert.False(GameRun.Get<SceneNavigationManager>().IsLoadingScene());
                 Assert.Equal("Home", SceneManager.GetActiveScene().name);
                 Assert.Equal(gas, GameRun.UserData.Gas);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        // Another scene asked for while the stage's scene is still on its way is the one loaded.
+        [Fact]
+        public void SceneAskedForWhileTheStageLoadsReplacesIt() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                SceneNavigationManager navigation = GameRun.Get<SceneNavigationManager>();
+                OpenStage(game).StartStage();
+                Assert.True(game.RunUntil(navigation.IsLoadingScene), "the stage did not start");
+                navigation.LoadScene(Obbenor.Game.UI.Scene.Home);
+                game.RunSeconds(3f);
+                Assert.Equal("Home", SceneManager.GetActiveScene().name);
+                Assert.True(game.RunUntil(GameRun.HomeHoldsTheBuildings), "not back home");
                 Assert.Empty(game.Faults);
             }
         }

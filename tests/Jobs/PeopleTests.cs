@@ -106,6 +106,41 @@ namespace Obbenor.Tests.Jobs {
 
         // The people screen opens and lists the player's people (a [Serializable] class field left
         // null in the scene gets the engine stand-in's new instance).
+        // A station over its capacity: the arrival hidden beyond it shows once a shown one leaves,
+        // and a paid arrival on the list's second page leaves only the single accept button.
+        [Fact]
+        public void AStationOverItsCapacityShowsItsHiddenArrivalAndHeedsAPaidOneOnTheNextPage() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                Structure station = GameRun.Get<WorldEngine>().World.GetAllStructures().Single(s => s.Id == StationId);
+                for(int id = 1; id <= 3; id++)
+                    NewRefugee(1, GradeEnum.Junior, PeopleAbilityCategory.Defence, id);
+                // They walk in from the station's gate.
+                Assert.True(game.RunUntil(() => station.Residents.Count == 6), "the arrivals did not walk in");
+                Assert.Equal(5, station.Residents.Count(resident => resident.Visible));
+
+                GameRun.Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
+                game.RunSeconds(0.5f);
+                TapSlot(Station.PeopleAssignmentSlots[0]);
+                PeopleInfo.OnAcceptButtonClick();
+                game.RunSeconds(1f);
+                Assert.Equal(5, station.Residents.Count);
+                Assert.All(station.Residents, resident => Assert.True(resident.Visible));
+                Station.CloseQuaratineStation();
+
+                // Fourteen more and a paid one: the paid one is the twentieth, on the second page.
+                for(int id = 4; id <= 17; id++)
+                    NewRefugee(1, GradeEnum.Junior, PeopleAbilityCategory.Defence, id);
+                NewRefugee(1, GradeEnum.Junior, PeopleAbilityCategory.Workshop, 18);
+                Assert.True(game.RunUntil(() => station.Residents.Count == 20), "the arrivals did not walk in");
+                GameRun.Body(StationId).GetComponent<HomeStatusIndicator>().OnQuarantineStationButtonClicked();
+                Assert.True(Station.NextPageButtonObject.activeSelf);
+                Assert.False(Station.RejectParentObject.activeSelf);
+                Assert.True(Station.SingleAcceptObject.activeSelf);
+                Assert.Empty(game.Faults);
+            }
+        }
+
         [Fact]
         public void PeopleScreenListsThePlayersPeopleSortedWithTheCapacityFigures() {
             using(GameRun game = new GameRun()) {
@@ -129,6 +164,13 @@ namespace Obbenor.Tests.Jobs {
                 Assert.Equal(new[] { researcher, storer, "Survivor1", "1Junior1801" }, Listed().Select(entry => entry.PeopleName));
                 PeopleScreen.OnSortByAbility(true);
                 Assert.Equal(new[] { storer, "Survivor1", researcher, "1Junior1801" }, Listed().Select(entry => entry.PeopleName));
+
+                // An entry dragged sideways scrolls the list; the site takes no input meanwhile.
+                PointerEventData pointer = new PointerEventData(null) { pressPosition = Vector2.zero, position = new Vector2(100f, 0f), dragging = true };
+                Listed()[0].BeginDrag(pointer);
+                Assert.Equal(1, GameRun.Get<HomeSiteManager>().InputManager.BlockWorldInput);
+                Listed()[0].EndDrag(pointer);
+                Assert.Equal(0, GameRun.Get<HomeSiteManager>().InputManager.BlockWorldInput);
                 game.RunSeconds(1f);
                 Assert.Empty(game.Faults);
             }

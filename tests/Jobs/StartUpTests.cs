@@ -1,7 +1,11 @@
 using System.IO;
+using Obbenor.Game.Assets;
 using Obbenor.Game.Core;
 using Obbenor.Game.Network;
+using Obbenor.Game.Util;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Obbenor.Tests.Jobs {
     // The start: the host's scenes from Loading to Home, against the server stand-in.
@@ -20,6 +24,20 @@ namespace Obbenor.Tests.Jobs {
                 game.Close();
                 game.StartUpToHome();
                 Assert.Equal(SignInPlayerCommand.Result.Success, GameRun.Get<NetworkManager>().LastSignInResult);
+                Assert.Empty(game.Faults);
+            }
+        }
+
+        // An asset asked for while the asset bundle manifest is still coming waits for it.
+        [Fact]
+        public void AssetAskedForBeforeTheManifestCameIsLoadedOnceItIsIn() {
+            using(GameRun game = new GameRun()) {
+                game.StartUpToHome();
+                AssetLoader loader = new AssetLoader();
+                GameRun.Get<TaskManager>().StartCoroutine(loader.LoadManifestTask());
+                Object loaded = null;
+                loader.Load(new AssetLink { AssetPath = "Prefabs/Truck.prefab", AssetType = typeof(GameObject) }, asset => loaded = asset);
+                Assert.True(game.RunUntil(() => loaded != null), "the asset did not load");
                 Assert.Empty(game.Faults);
             }
         }
