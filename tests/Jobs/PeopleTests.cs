@@ -104,8 +104,6 @@ namespace Obbenor.Tests.Jobs {
             }
         }
 
-        // The people screen opens and lists the player's people (a [Serializable] class field left
-        // null in the scene gets the engine stand-in's new instance).
         // A station over its capacity: the arrival hidden beyond it shows once a shown one leaves,
         // and a paid arrival on the list's second page leaves only the single accept button.
         [Fact]
@@ -141,6 +139,8 @@ namespace Obbenor.Tests.Jobs {
             }
         }
 
+        // The people screen opens and lists the player's people (a [Serializable] class field left
+        // null in the scene gets the engine stand-in's new instance).
         [Fact]
         public void PeopleScreenListsThePlayersPeopleSortedWithTheCapacityFigures() {
             using(GameRun game = new GameRun()) {
